@@ -1,0 +1,661 @@
+using System.Globalization;
+using System.Text.Json.Nodes;
+using System.Windows;
+using System.Windows.Automation;
+using System.Windows.Controls;
+using DravaTra.Money;
+using Garvora.Orders.Integrations;
+using DravaTra.Paper;
+using DravaTra.App.Session;
+using DravaTra.App.Strings;
+using DravaTra.App.Ui;
+using DravaTra.Catalog;
+using DravaTra.Controller;
+using DravaTra.Dashboard;
+using DravaTra.DoorOrders;
+using DravaTra.Host;
+using DravaTra.OrderLifecycle;
+using DravaTra.Scan;
+using DravaTra.Service;
+using DravaTra.Service.KitchenPause;
+using DravaTra.Service.LastCaller;
+using DravaTra.Taking;
+using DravaTra.Watch;
+using DravaTra.Wire;
+using Garvora.Orders.Live;
+using Garvora.Orders.Taking;
+using Garvora.Core.App;
+using Garvora.Core.Models;
+using Garvora.Core.Session;
+using Garvora.Core.Support;
+using Garvora.UI.Controls;
+
+namespace DravaTra.App.Screens;
+
+/// <summary>
+/// Экран приёма заказов.
+/// </summary>
+public sealed partial class OrderTakingView : UserControl
+{
+    /// <summary>Просьба паузы кухни из приложения.</summary>
+    private async Task OpenKitchenPauseAsync()
+    {
+        var loc = KpLocation;
+        if (loc == null) return;
+        var t = KpTexts;
+        // Offline, no request is sent; the dialog shows the last cached state if there is one.
+        if (!Session.Network.IsOnline())
+        {
+            // офлайн: просьба не уходит, показывается последнее известное состояние
+            var last = KpClient.Last(loc);
+            var lastLine = last is { } got
+                ? KitchenPauseTexts.Fill(t.LastKnown, "state", KpStateText(got.State))
+                : null;
+            var offline = lastLine == null ? t.Offline : $"{t.Offline}\n{lastLine}";
+            await GarvoraDialogs.AlertAsync(this, t.Title, offline, "pos-kitchen-pause-offline");
+            return;
+        }
+
+        string? note = null;
+        var noteTone = App.Ui.BannerTone.Info;
+        PauseOutcome outcome;
+        // Cancellation closes quietly; network and IO errors become an Unavailable outcome, so the
+        // sheet still opens.
+        try { outcome = await KpClient.ReadAsync(loc, DateTimeOffset.UtcNow, Session.Life); }
+        catch (OperationCanceledException) { return; }
+        catch (Exception ex) when (ex is HttpRequestException or IOException)
+        {
+            outcome = new PauseOutcome.Unavailable(ex.Message);
+        }
+        // Any outcome other than Done shows a warning note, with the last cached state when one
+        // exists.
+        if (outcome is not PauseOutcome.Done)
+        {
+            var last = KpClient.Last(loc);
+            note = last is { } got
+                ? $"{t.ReadFailed}\n{KitchenPauseTexts.Fill(t.LastKnown, "state", KpStateText(got.State))}"
+                : t.ReadFailed;
+            noteTone = App.Ui.BannerTone.Warning;
+        }
+        QueueRender();
+
+        var busyExtra = 15;
+        var busy = false;
+        var reason = App.Ui.Ux.Input(App.Ui.Ux.Id("pos-kitchen-pause-reason"),
+            t.ReasonPh, "", maxLength: 200);
+        var host = new ContentControl { IsTabStop = false, Focusable = false };
+        var dialog = new GarvoraDialog
+        {
+            Title = t.Title,
+            PrimaryText = t.Close,
+            ShowSecondary = false,
+            PrimaryTestId = App.Ui.Ux.Id("pos-kitchen-pause-close"),
+        };
+
+        host.Content = Panel();
+        dialog.Content = Scrolled(host, width: 520);
+        await GarvoraDialogs.ShowAsync(this, dialog.TestId("pos-kitchen-pause-sheet"));
+    }
+
+    /// <summary>Состояние словами провода для плашки и последней памяти.</summary>
+    private string KpStateText(PauseState s)
+    {
+        var t = KpTexts;
+        return KitchenPauseLogic.LookOf(s, DateTimeOffset.UtcNow) switch
+        {
+            KitchenPauseLogic.Look.Paused => t.StatePaused + KpUntilTail(s),
+            KitchenPauseLogic.Look.Slow =>
+                KitchenPauseTexts.Fill(t.StateBusy, "m", s.ExtraPrepMinutes.ToString(
+                    CultureInfo.CurrentCulture)) + KpUntilTail(s),
+            _ => t.StateOpen,
+        };
+    }
+    // ===================== К ВЫЗОВУ =============
+
+    private LastCallerClient LcClient => _lcClient ??= LastCallerClient.Of(
+        Session.StaffApi,
+        Session.Storage,
+        Session.Auth.Sessions,
+        (domain, id, t) => Session.Monitor.OrdersRepository.FetchOrderDetailsAsync(domain, id, t),
+        (domain, id, t) => Session.OrdersLive.FetchOrderPiiAsync(domain, id, t));
+
+    private LastCallerTexts LcTexts => LastCallerTexts.ForLocale(Session.Locale);
+
+    private CallerLinks LcLinks => CallerLinks.Of(Ctl);
+
+    /// <summary>Команда «К вызову»: факты, подпись, запуск и подсказка отказа.</summary>
+    private PosCommandHandler LastCallerCommands() => new(LcFacts, LcLabel, LcRun, LcHint);
+
+    private PosCommandContext LcFacts(PosCommandContext c)
+    {
+        LcStepLink();
+        var loc = _ui.Location?.Id;
+        return c.With("lc.on", true)
+            .With("lc.location", loc != null)
+            .With("lc.noJournal", loc != null && loc == _lcNoJournalLocation);
+    }
+
+    private string? LcLabel(string id) => id == "lastCaller"
+        ? $"📞 {LcTexts.Cmd}" : null;
+
+    /// <summary>
+    /// The no-journal text applies only when the current location is the one marked as having no
+    /// journal.
+    /// </summary>
+    private string? LcHint(string id) => id == "lastCaller"
+        ? _ui.Location?.Id is string l && l == _lcNoJournalLocation
+            ? LcTexts.NoJournal : LcTexts.Offline
+        : null;
+
+    private bool LcRun(string id)
+    {
+        if (id != "lastCaller") return false;
+        CloseTicketSheet();
+        OpenLastCallerAsync();
+        return true;
+    }
+
+    /// <summary>Снятие разового замка: сменилась точка или чек -- замок снят; чек без позиций и
+    /// не в отправке -- замок снят и шлётся исход.</summary>
+    private void LcStepLink()
+    {
+        var link = LcLinks.Current;
+        if (link == null) return;
+        var loc = _ui.Location?.Id;
+        // A change of location makes the link stale, so it is dropped and no outcome is sent for
+        // it.
+        if (loc != null && loc != link.LocationId) { LcLinks.ClearIf(link); return; }
+        // A different target order also ends the link without an outcome.
+        if (_ui.TargetOrder is { } target && target.OrderId != link.OrderId)
+        { LcLinks.ClearIf(link); return; }
+        var id = link.OrderId;
+        // An outcome goes out only once the linked ticket is empty and not being submitted, so a
+        // ticket with lines keeps the link.
+        if (id == null || _ui.Submitting || _ui.Lines.Count > 0) return;
+        // Only one outcome may be in flight; the flag is cleared in the finally of
+        // SendCallOutcomeAsync.
+        if (_lcOutcomeSending) return;
+
+        // The link is cleared before the send starts, so a later call here finds no link and
+        // cannot send the same outcome twice, even if the send fails.
+        LcLinks.ClearIf(link);
+        _lcOutcomeSending = true;
+        _ = SendCallOutcomeAsync(link.LocationId, link.CallId, id);
+    }
+
+    /// <summary>Исход пуска: отмена и сбои сети или сервера съедаются молча.</summary>
+    private async Task SendCallOutcomeAsync(string loc, string callId, string orderId)
+    {
+        // This runs fire-and-forget, so every expected failure is swallowed here; any other
+        // exception type still escapes the task.
+        try
+        {
+            var owner = await Session.Auth.Sessions.CurrentOwnerIdAsync(Session.Life);
+            await LcClient.OutcomeAsync(owner, loc, callId, orderId, Session.Life);
+        }
+        catch (Exception ex) when (ex is OperationCanceledException
+            or HttpRequestException or IOException or GarvoraCoreException) { }
+        finally { _lcOutcomeSending = false; }
+    }
+
+    /// <summary>Экран «К вызову»: опрос раз в <see cref="LastCallerPoll"/>, пока экран открыт.</summary>
+    private async Task OpenLastCallerAsync()
+    {
+        var loc = _ui.Location?.Id;
+        if (loc == null) return;
+        var t = LcTexts;
+        if (!Session.Network.IsOnline())
+        {
+            await GarvoraDialogs.AlertAsync(this, t.Title, t.Offline, "pos-caller-offline");
+            return;
+        }
+
+        string owner;
+        try { owner = await Session.Auth.Sessions.CurrentOwnerIdAsync(Session.Life); }
+        catch (OperationCanceledException) { return; }
+        var calls = Array.Empty<CallerCall>();
+        var state = "loading";
+        var identities = new Dictionary<string, CallerIdentity>(StringComparer.Ordinal);
+        var asked = new HashSet<string>(StringComparer.Ordinal);
+        var modes = PosCaller.Modes(O.OrderType && _ui.View.ShowOrderTypeToggle, true);
+        bool pending = false;
+
+        var host = new ContentControl { IsTabStop = false, Focusable = false };
+        var dialog = new GarvoraDialog
+        {
+            Title = t.Title,
+            PrimaryText = t.Close,
+            ShowSecondary = false,
+            PrimaryTestId = App.Ui.Ux.Id("pos-caller-close"),
+        };
+
+        var timer = new System.Windows.Threading.DispatcherTimer { Interval = LastCallerPoll };
+        var alive = true;
+        // alive stops ticks that are already queued from fetching after the dialog closes.
+        timer.Tick += (_, _) => { if (alive) _ = Fetch(false); };
+
+        host.Content = Panel();
+        dialog.Content = Scrolled(host, width: 520);
+        // The first fetch runs at once, without waiting one poll interval for the timer.
+        _ = Fetch(true);
+        timer.Start();
+        // The timer is stopped however the dialog ends, including by an exception.
+        try { await GarvoraDialogs.ShowAsync(this, dialog.TestId("pos-caller-sheet")); }
+        finally { alive = false; timer.Stop(); }
+    }
+
+    /// <summary>Старт чека со строки экрана: при позициях в чеке -- подтверждение замены; далее
+    /// новый чек в выбранном режиме и привязка телефона; ошибка -- тост, строка остаётся.</summary>
+    private async Task<bool> StartCallerTicketAsync(CallerCandidate c, CallerTicketMode mode, string? name)
+    {
+        var t = LcTexts;
+        if (_ui.Lines.Count > 0)
+        {
+            var replace = new GarvoraDialog
+            {
+                Title = t.ReplaceTitle,
+                Content = GarvoraDialogs.Message(t.ReplaceConfirm),
+                PrimaryText = t.ReplaceOk,
+                SecondaryText = t.Close,
+                PrimaryTestId = App.Ui.Ux.Id("pos-caller-replace-ok"),
+                SecondaryTestId = App.Ui.Ux.Id("pos-caller-replace-cancel"),
+            }.TestId("pos-caller-replace");
+            // Declining the replacement leaves the current ticket untouched.
+            if (!await GarvoraDialogs.ShowAsync(this, replace)) return false;
+        }
+        var loc = _ui.Location?.Id;
+        if (loc == null) return false;
+        // адрес последней доставки по телефону; без адреса чек идёт доставкой без адреса
+        (string street, string? details)? address = mode == CallerTicketMode.Delivery
+            ? await LcClient.LastDeliveryAsync(loc, c.Phone, Session.Life) : null;
+        // The old link is cleared before the ticket is reset, so it is never paired with the new,
+        // empty ticket.
+        LcLinks.Clear();
+        _taking.NewTicket();
+        if (mode == CallerTicketMode.PickUp) Ctl.SetOrderType("pickup");
+        if (mode == CallerTicketMode.Delivery)
+            Ctl.StartDeliveryTicket(address?.street, address?.details);
+        var note = await Ctl.AttachCustomerAsync(
+            new PosTicketCustomer(c.Phone, name), OperatorSub, default);
+        // If attaching the customer fails, the new ticket stays but no call link is started, and
+        // false is returned.
+        if (note != null) { Session.ShowFlash(note); QueueRender(); return false; }
+        LcLinks.Start(c.CallId, loc);
+        if (mode == CallerTicketMode.Delivery) _ = QuoteDeliveryIfDueAsync(force: false);
+        // With no name, the toast shows the masked phone instead.
+        Session.ShowFlash(mode == CallerTicketMode.Delivery && address == null
+            ? t.NoAddressToast
+            : LastCallerTexts.Fill(t.StartedToast, "name", name ?? PosCustomer.Mask(c.Phone)));
+        QueueRender();
+        return true;
+    }
+    // ===================== КАРТОЧКА СЕТИ: поиск возврата по сети =
+
+    private async Task NetworkReturnAsync(string? query = null)
+    {
+        var model = _shell.Models.Receipts;
+        var t = model.NetworkTexts;
+        var locations = model.NetworkLocations;
+        if (locations.Count == 0) return;
+        NetworkLocation? where = null;
+        NetworkReturnResult? result = null;
+        NetworkLookupError? error = null;
+        var loading = false;
+        var seq = 0;
+        (NetworkMatch, RefundMode)? picked = null;
+        GarvoraDialog? dlg = null;
+        var search = App.Ui.Ux.Input(App.Ui.Ux.Id("pos-network-return-search"),
+            t.SearchLabel, (query ?? "").Trim(), maxLength: 128);
+        var whereHost = new ContentControl { IsTabStop = false, Focusable = false };
+        var body = new ContentControl { IsTabStop = false, Focusable = false };
+        Button? find = null;
+
+        void PickWhere()
+        {
+            whereHost.Content = App.Ui.Ux.Column(4,
+                App.Ui.Ux.Heading(2, t.WhereTitle, id: App.Ui.Ux.Id("pos-network-return-where-title")),
+                App.Ui.Ux.Column(4, locations.Select(l => In(App.Ui.Ux.Button(l.Name,
+                        App.Ui.Ux.Id($"pos-network-return-where-{l.LocationId}"),
+                        () => { where = l; result = null; error = null; DoSearch(); },
+                        App.Ui.ButtonKind.Secondary), 0)).ToArray()));
+        }
+
+        void Render()
+        {
+            // Find is enabled only with a location picked, no search running, a non-blank query
+            // and no match shown yet.
+            find!.IsEnabled = where != null && !loading && search.Text.Trim().Length > 0
+                && result?.Match == null;
+            // Order of precedence: loading, then a match, then an error, then not found, then the
+            // hint.
+            body.Content = loading ? Loading()
+                : result is NetworkMatch.NetworkRefundMatch m ? MatchBody(m)
+                : error != null ? Notice(error == NetworkLookupError.Forbidden
+                    ? t.NotAllowed : t.SearchFailed, App.Ui.BannerTone.Warning,
+                    App.Ui.Ux.Id("pos-network-return-error"))
+                : result is NetworkMatch.NotFound ? Notice(t.NotFound(where!.Name),
+                    App.Ui.BannerTone.Neutral, App.Ui.Ux.Id("pos-network-return-not-found"))
+                : Notice(t.Hint, App.Ui.BannerTone.Info,
+                    App.Ui.Ux.Id("pos-network-return-hint"));
+        }
+
+        void DoSearch()
+        {
+            var loc = where;
+            var q = search.Text.Trim();
+            if (loc == null || q.Length == 0) return;
+            // Each search takes a new sequence number; a reply is applied only if no newer search
+            // has started since.
+            loading = true; result = null; error = null; var mine = ++seq; Render();
+            Ctl.PullNetworkReturnAsync(model.OperatorName, loc.LocationId, q, Session.Life, r =>
+            {
+                // A stale reply is dropped without touching loading, because the newer search owns
+                // that flag.
+                if (mine != seq) return;
+                loading = false;
+                // An error replaces any result, so the error notice wins in Render.
+                if (r.Error != null) { error = r.Error; result = null; Render(); return; }
+                if (r.HistoryError != null)
+                    Session.ShowFlash(t.HistoryUnavailable(
+                        loc.Name + " — " + DiagnosticsStrings.HistoryComparisonFailed(r.HistoryError)));
+                result = r.Value;
+                // A query shaped like an AbUuid that finds nothing gets an extra flash on top of
+                // the not-found notice.
+                if (r.Value is NetworkMatch.NotFound && Looks.AbUuid(q))
+                    Session.ShowFlash(OrdersStrings.NetIdNotLocal);
+                foreach (var w in r.Warnings) Session.ShowFlash(w);
+                Render();
+            });
+        }
+
+        Widget MatchBody(NetworkMatch.NetworkRefundMatch m)
+        {
+            var con = m.Consumed ? t.StatusConsumed : t.StatusIncome;
+            Widget Mode(RefundMode mode) =>
+                In(App.Ui.Ux.Button(OrdersStrings.KindName(mode), RefundModeId(mode),
+                    () => { picked = (m, mode); dlg?.Close(); },
+                    App.Ui.ButtonKind.Primary), 0);
+            Widget Modes(IReadOnlyList<RefundMode> modes) =>
+                App.Ui.Ux.Column(4, modes.Select(Mode).ToArray());
+            return App.Ui.Ux.Column(8,
+                App.Ui.Ux.Heading(2, $"№ {m.Doc.OrderId}", id: "pos-network-return-doc"),
+                Text(m.Host.DocumentDateText ?? ReceiptsStrings.Dash, App.Ui.TextStyle.Muted),
+                Notice(string.IsNullOrEmpty(m.Doc.Status) ? con : m.Doc.Status + " · " + con,
+                    m.Consumed ? App.Ui.BannerTone.Warning : App.Ui.BannerTone.Success,
+                    App.Ui.Ux.Id("pos-network-return-doc-header")),
+                ReceiptView.Render(m.Receipt, m.Host,
+                    replayTestId: App.Ui.Ux.Id("pos-network-return-receipt")),
+                App.Ui.Ux.Clip(m.Host.Consistency is { Consistent: false } err
+                    ? Notice(err.Message, App.Ui.BannerTone.Warning,
+                        App.Ui.Ux.Id("pos-network-return-inconsistent"))
+                    : App.Ui.WidgetTree.None()),
+                App.Ui.Ux.Clip(m.Audio is { Arrivals.Count: > 0 } ? AudioPreview(
+                    m.Audio.Arrivals.Select(a => new AudioRow(a.Name, a.Size)).ToArray(),
+                    t.PreviewTitle) : App.Ui.WidgetTree.None()),
+                m.Consumed ? EmptyBlock(t.ConsumedHint, Id("pos-network-return-consumed"))
+                    : App.Ui.WidgetTree.None(),
+                m.Consumed || m.Host.Warehouse == null ? App.Ui.WidgetTree.None() : Modes(m.Modes));
+        }
+
+        find = App.Ui.Ux.Button(t.Search, "pos-network-return-find", DoSearch,
+            App.Ui.ButtonKind.Primary, isEnabled: true);
+        // Editing the query drops the old result and error, so Find becomes enabled again.
+        search.TextChanged += (_, _) => { result = null; error = null; Render(); };
+        search.KeyDown += (_, e) =>
+        {
+            // Enter obeys the same enabled rule as the Find button.
+            if (e.Key is System.Windows.Input.Key.Enter && find.IsEnabled)
+            { DoSearch(); e.Handled = true; }
+        };
+
+        PickWhere();
+        Render();
+        if ((query ?? "").Trim().Length > 0) DoSearch();
+
+        dlg = new GarvoraDialog
+        {
+            Title = "🏬 " + t.Title,
+            Content = App.Ui.Ux.Column(8, App.Ui.Ux.Split(search, find), whereHost, body),
+            ShowSecondary = false,
+            PrimaryText = t.Close,
+            PrimaryTestId = "pos-network-return-close",
+        };
+        // picked is set only by a refund mode button, so closing the dialog any other way opens
+        // nothing.
+        if (!await GarvoraDialogs.ShowAsync(this, dlg.TestId("pos-network-return-modal"))
+            || picked is not { } chosen) return;
+        model.OpenNetworkRefund(chosen.Item1, chosen.Item2, Shell.NetworkRecordContour(chosen.Item1.LocationId));
+        model.LoadAsync();
+        _shell.Open(new ReceiptsView(_shell, model), "receipts",
+            App.Ui.SheetPlacement.Right, 600);
+    }
+
+    private static T Spaced<T>(T e, double bottom, double top = 0) where T : FrameworkElement
+    {
+        // Only the vertical margins are set; left and right become zero.
+        e.Margin = new Thickness(0, top, 0, bottom);
+        return e;
+    }
+
+    /// <summary>Дата ISO в местном времени «дд.ММ.гггг ЧЧ:мм»; нечитаемая -- пустая строка.</summary>
+    private static string When(string iso)
+    {
+        // RoundtripKind keeps the offset from the text; an unparsable value yields an empty string
+        // rather than an exception.
+        if (!DateTimeOffset.TryParse(iso, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var at))
+            return "";
+        return at.ToLocalTime().ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+    }
+
+    // ===================== АВТОСОХРАНЕНИЕ СЧЁТА =
+
+    private PosBillAutoSaveTexts AutoSaveTexts => PosBillAutoSaveTexts.For(Session.Locale);
+
+    /// <summary>Сохраняет открытый счёт и, когда он открыт заново, выполняет действие;
+    /// повторное касание во время сохранения пропускается с тостом.</summary>
+    private async Task SaveBillThenAsync(Action run)
+    {
+        // Guard against re-entry; the flag is set before the first await, so a second tap during
+        // the save is turned away.
+        if (_savingBill)
+        {
+            Session.Log.Info("bill", "автосохранение счёта уже идёт — повторное касание пропущено");
+            Session.ShowFlash(AutoSaveTexts.Saving);
+            return;
+        }
+        _savingBill = true;
+        CloseTicketSheet();
+        var tx = AutoSaveTexts;
+        Session.ShowFlash(tx.Saving);
+        try
+        {
+            var save = await _taking.Host.SaveBillAsync(Session.Life);
+            Session.Log.Info("bill",
+                $"автосохранение счёта: {save.Kind}{(save.Bill != null ? " " + save.Bill.OrderId : "")}");
+            switch (save.Kind)
+            {
+                case BillSaveKind.Failed:
+                    var err = Ctl.Taking.Value.Error;
+                    Session.ShowFlash(string.IsNullOrWhiteSpace(err) ? tx.SaveFailed : tx.SaveFailed + " · " + err);
+                    return;
+                case BillSaveKind.Queued:
+                    Session.ShowFlash(tx.Queued);
+                    return;
+                case BillSaveKind.SentToKitchen:
+                    Session.ShowFlash(OrdersStrings.FlashSentToKitchen);
+                    return;
+                default:
+                    // Every other kind is treated as saved with a bill; the view state is re-read
+                    // after the wait, so run sees the reopened bill.
+                    await WaitBillOpenAsync(save.Bill.OrderId);
+                    _ui = Ctl.Taking.Value;
+                    run();
+                    return;
+            }
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            Session.Log.Error("bill", "автосохранение счёта", ex);
+            Session.ShowFlash(tx.SaveFailed);
+        }
+        finally { _savingBill = false; }
+    }
+
+    /// <summary>Ждёт до 5 с, пока сохранённый счёт не откроется с позициями.</summary>
+    private async Task WaitBillOpenAsync(string orderId)
+    {
+        // Polls 50 times at 100 ms, about 5 s in all; on timeout it returns quietly and the caller
+        // still runs the action.
+        for (var i = 0; i < 50; i++)
+        {
+            var ui = Ctl.Taking.Value;
+            // Stops early if taking is no longer active or another order is open; the order id is
+            // compared ignoring case.
+            if (!ui.Active || !string.Equals(ui.TargetOrder?.OrderId, orderId, StringComparison.OrdinalIgnoreCase))
+                return;
+            // Sent lines always count as open, while draft lines count only outside draft mode.
+            if (ui.SentLines.Count > 0 || (!ui.DraftMode && ui.Lines.Count > 0)) return;
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>Причина отказа команды словами; включённая команда -- null.</summary>
+    private string? CommandWhy(PosCommandState c)
+    {
+        if (c.Enabled) return null;
+        // A hint from the command's own handler takes precedence over the generic reason.
+        var hint = HandlerHint(c.Id);
+        if (hint != null) return hint;
+        var why = PosCommandWhy.Of(c.Id, CommandContext());
+        return why switch
+        {
+            PosCommandWhyKind.ShiftClosed => PosAppStrings.PosShiftClosedChip,
+            PosCommandWhyKind.WriteoffBlocked => PosAppStrings.WriteoffBlockedOrder,
+            PosCommandWhyKind.NoQrProviders => QrPayTexts.ForLocale(Session.Locale).NoProviders,
+            _ => AutoSaveTexts.Why(why),
+        };
+    }
+
+    private UIElement Explain(PosCommandState c, Button b)
+    {
+        var why = CommandWhy(c);
+        if (why == null) return b;
+        return PosCommandExplain.Wrap(b, why, () => Session.ShowFlash(why));
+    }
+
+    // ===================== ПЕЧАТЬ СЧЁТА: журнал и телеметрия сбоев =
+
+    private async void Observe(Task task, string what)
+    {
+        // async void, so every failure must be handled here; cancellation is ignored without a
+        // flash.
+        try { await task; }
+        catch (OperationCanceledException) { }
+        catch (Exception ex)
+        {
+            BillProblem(what, ex.Message, ex);
+            Session.ShowFlash(PosAppStrings.BillPrintFailed(ex.Message));
+        }
+    }
+
+    private void BillStep(string message) => Session.Log.Info("bill", message);
+
+    private void BillProblem(string step, string reason, Exception? error = null)
+    {
+        // Without an exception the problem is a warning; with one it is logged as an error.
+        if (error == null) Session.Log.Warn("bill", step + ": " + reason, (Exception?)null);
+        else Session.Log.Error("bill", step, error);
+        // Telemetry must not turn a print failure into a crash; any failure other than out of
+        // memory is only logged.
+        try
+        {
+            var telemetry = (Window.GetWindow(this) as PosWindow)?.Telemetry;
+            var tags = new Dictionary<string, string> { ["area"] = "bill-print", ["step"] = step };
+            if (error != null)
+                telemetry?.Capture(error, "pos.bill-print", true, "error", tags);
+            else
+                telemetry?.CaptureMessage("Bill print: " + step + ": " + reason, "warning", tags, "pos.bill-print");
+        }
+        catch (Exception ex) when (ex is not OutOfMemoryException)
+        {
+            Session.Log.Warn("bill", "телеметрия сбоя печати не записана", ex);
+        }
+    }
+
+    // ===================== ПОДАРОК КО ДНЮ РОЖДЕНИЯ =
+
+    private PosBirthdayTexts BdayTexts => PosBirthdayTexts.ForLocale(Session.Locale);
+
+    private PosBirthdayGiftModel Bday => _bdayModel ??= new PosBirthdayGiftModel(
+        Session.StaffApi.PostAsync, QueueRender, null);
+
+    /// <summary>
+    /// Falls back to the session location when the ticket has none.
+    /// </summary>
+    private string? BdayLocationId => _ui.Location?.Id ?? Session.CurrentLocation?.Id;
+
+    private string BdayItemName(string id)
+    {
+        var item = ScanGatesBuilder.MenuItemOf(_ui.Categories, id);
+        // An id missing from the menu is shown as is.
+        return item == null ? id : item.Name;
+    }
+
+    /// <summary>Смена чека или пустая корзина сбрасывают применённый подарок, иначе он
+    /// сверяется с неотменёнными позициями.</summary>
+    private void BirthdayTrack()
+    {
+        var key = _ui.TargetOrder?.OrderId;
+        if (_bdayModel?.Applied != null)
+        {
+            // The gift is reset when the order changes from a known one or the cart empties; the
+            // first sighting of a key never resets it.
+            if ((_bdayOrderKey != null && key != _bdayOrderKey) || _ui.Lines.Count == 0)
+                _bdayModel.Reset();
+            else if (BdayLocationId is { } loc)
+                _bdayModel.Sync(loc, _ui.ManualDiscount, _ui.Lines.Where(l => !PosLineMore.Cancelled(l)));
+        }
+        // The key is recorded on every call, even with no gift applied, so a later change can be
+        // detected.
+        _bdayOrderKey = key;
+    }
+
+    private UIElement? BirthdayChip()
+    {
+        var texts = BdayTexts;
+        var view = Bday.View(BdayLocationId, _ui.Customer?.Phone, true);
+        var label = PosBirthdayGift.ChipLabel(texts, view, BdayItemName);
+        if (label == null) return null;
+        // The chip looks selected only while the gift is available or applied.
+        var on = view.Kind is BirthdayChipKind.Available or BirthdayChipKind.Applied;
+        var chip = App.Ui.Ux.Chip("🎂 " + label, on, App.Ui.Ux.Id("pos-birthday-chip"),
+            () => { _ = BirthdayTapAsync(view); });
+        // Disabled while the model is busy, so taps cannot overlap.
+        chip.IsEnabled = !Bday.Busy && view.Kind != BirthdayChipKind.Unavailable;
+        chip.ToolTip = label;
+        AutomationProperties.SetName(chip, label);
+        // Item status is the kind name in lower case.
+        AutomationProperties.SetItemStatus(chip, view.Kind.ToString().ToLowerInvariant());
+        return chip;
+    }
+
+    private async Task BirthdayTapAsync(BirthdayChipView view)
+    {
+        // Unavailable and any other kind do nothing on tap.
+        switch (view.Kind)
+        {
+            case BirthdayChipKind.Retry:
+                Bday.Refresh();
+                break;
+            case BirthdayChipKind.Available:
+                await GiveBirthdayGiftAsync(view.Reward, view.Delta);
+                break;
+            case BirthdayChipKind.Applied:
+                await RemoveBirthdayGiftAsync(view.Applied);
+                break;
+            case BirthdayChipKind.Used:
+                await ShowBirthdayUsedAsync(view);
+                break;
+        }
+    }
+}

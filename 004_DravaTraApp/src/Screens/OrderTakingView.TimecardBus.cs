@@ -1,0 +1,738 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Automation;
+using Garvora.Core.Time;
+using DravaTra.App.Session;
+using DravaTra.App.Ui;
+using DravaTra.Catalog;
+using DravaTra.Money.StoreCredit;
+using DravaTra.OrderFormat;
+using DravaTra.OrderLifecycle;
+using DravaTra.Outbox;
+using DravaTra.RemoteSupport;
+using DravaTra.Service.AdScreen;
+using DravaTra.Service.PrintQueue;
+using DravaTra.Service.QuickMenu;
+using DravaTra.Service.School;
+using DravaTra.Service.WebLinks;
+using DravaTra.ShiftTasks;
+using DravaTra.Taking;
+using DravaTra.TimeClock;
+using Garvora.Scan;
+using Garvora.UI.Controls;
+using Garvora.UI.Input;
+
+namespace DravaTra.App.Screens;
+
+/// <summary>
+/// Order bus command groups of OrderTakingView (store-credit return, School-Pay, serial capture,
+/// print queue / quick links / ad screen, staff time clock) and the Quick menu and sticky-size dialogs.
+/// </summary>
+public sealed partial class OrderTakingView
+{
+    private PosStoreCreditTexts CreditTexts =>
+        PosStoreCreditTexts.ForLocale(Session.Locale);
+
+    private bool ReturnCreditEnabled()
+    {
+        // The view's own location wins; the session location is the fallback. With neither,
+        // return-for-credit is off.
+        var loc = _ui.Location
+            ?? Session.CurrentLocation;
+        return loc is not null
+            && Session.TakingSettings.StoreCreditRefundOf(loc.Id);
+    }
+
+    private PosCommandHandler ReturnCreditCommands() => new(
+        facts: c => c.With("returnCredit.on", true)
+            .With("returnCredit.enabled", ReturnCreditEnabled()),
+        label: id => id == "returnCredit" ? "🎁 " + CreditTexts.Command : null,
+        run: id =>
+        {
+            // Ids this handler does not own return false.
+            if (id != "returnCredit") return false;
+            CloseTicketSheet();
+            // The credit intent is set before Receipts opens, so the screen opens already in
+            // credit mode.
+            _shell.Models.Receipts.CreditIntent = true;
+            _shell.OpenReceipts();
+            return true;
+        },
+        hint: id => id == "returnCredit" && !ReturnCreditEnabled()
+            ? CreditTexts.CommandOff : null);
+
+    /// <summary>The School-Pay model, built and attached to the shell on first use.</summary>
+    private PosSchoolPayModel SchoolPay
+    {
+        get
+        {
+            // Built once per view. SchoolPayView.Attach runs only on this first build.
+            if (_schoolPay is not null) return _schoolPay;
+            var models = _shell.Models;
+            _schoolPay = new PosSchoolPayModel(Session, models.Shift, models.Card, models.Operator);
+            SchoolPayView.Attach(_shell, _schoolPay);
+            return _schoolPay;
+        }
+    }
+
+    private PosCommandHandler SchoolCommands() => new(
+        facts: static c => c,
+        label: id => id == "schoolPay"
+            ? "🎓 " + PosSchoolPayTexts.ForLocale(Session.Locale).MenuAction
+            : null,
+        run: id =>
+        {
+            if (id != "schoolPay") return false;
+            CloseTicketSheet();
+            SchoolPay.Open();
+            return true;
+        },
+        hint: null);
+
+    private PosSerialTexts SerialTexts =>
+        PosSerialTexts.ForLocale(Session.Locale);
+
+    /// <summary>
+    /// Watches the item cards: subscribed lazily on the first facts read and dropped when the
+    /// view unloads.
+    /// </summary>
+    private void WatchItemCards()
+    {
+        // The flag keeps repeated facts reads from stacking Changed handlers. StopItemCards clears
+        // it, so the next facts read after a reload subscribes again.
+        if (_itemCardsWatch) return;
+        _itemCardsWatch = true;
+        Ctl.ItemCardsRev.Changed += OnCommandInputs;
+        Unloaded += StopItemCards;
+    }
+
+    private void StopItemCards(object sender, System.Windows.RoutedEventArgs e)
+    {
+        // Removes itself from Unloaded so that each load and unload cycle adds at most one of
+        // these handlers.
+        Unloaded -= StopItemCards;
+        Ctl.ItemCardsRev.Changed -= OnCommandInputs;
+        _itemCardsWatch = false;
+    }
+
+    private PosCommandHandler SerialCommands() => new(
+        facts: c =>
+        {
+            WatchItemCards();
+            return c.With("serial.screen", true)
+                .With("serial.target", Ctl.SerialTargetLine(SelectedLine()?.LineId) is not null)
+                .With("serial.locked", !Ctl.SerialCanEdit);
+        },
+        label: id => id == "serialCapture" ? "#️⃣ " + SerialTexts.Command : null,
+        run: id =>
+        {
+            if (id != "serialCapture") return false;
+            CloseTicketSheet();
+            // The target line is looked up again at run time rather than taken from the facts,
+            // because the selection may have changed since then.
+            var target = Ctl.SerialTargetLine(SelectedLine()?.LineId);
+            if (target is not null) SerialCaptureView.OpenAsync(this, Session, Ctl, target);
+            else Session.ShowFlash(SerialTexts.BlockedNone);
+            // Returns true even when no line qualifies, because the command was still handled by
+            // showing the flash.
+            return true;
+        },
+        hint: id => id != "serialCapture" ? null
+            : PosSerialCommands.WhyOff(CommandContext()) switch
+            {
+                PosSerialCommands.Why.NoLine => SerialTexts.BlockedNone,
+                PosSerialCommands.Why.Settled => SerialTexts.BlockedLocked,
+                _ => null,
+            });
+
+    private PosCommandHandler ServiceCommands()
+    {
+        // Called every time the handler is built. The _serviceHooked guard keeps the
+        // Loaded/Unloaded hooks from being added twice.
+        HookServiceEvents();
+        return new(
+            facts: ServiceFacts, label: ServiceLabel, run: ServiceRun, hint: ServiceHint);
+    }
+
+    /// <summary>
+    /// The print-failure watch lives on Loaded/Unloaded, not behind a facts check.
+    /// </summary>
+    private void HookServiceEvents()
+    {
+        if (_serviceHooked) return;
+        _serviceHooked = true;
+        // Subscribes on each Loaded and unsubscribes on each Unloaded, so the watch exists only
+        // while the view is in the tree.
+        Loaded += (_, _) => Session.PrintFailures.Changed += OnPrintFailuresChanged;
+        Unloaded += (_, _) => Session.PrintFailures.Changed -= OnPrintFailuresChanged;
+        // Loaded has already fired when the hook is added to a live view, so this subscribes now;
+        // otherwise print failures would not re-render until the next load. The Unloaded handler
+        // balances it either way.
+        if (IsLoaded) Session.PrintFailures.Changed += OnPrintFailuresChanged;
+    }
+
+    /// <summary>
+    /// Queues the render on this view's dispatcher at Background priority instead of rendering
+    /// inline inside the event.
+    /// </summary>
+    private void OnPrintFailuresChanged() =>
+        Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(QueueRender));
+
+    private PosCommandContext ServiceFacts(PosCommandContext c)
+    {
+        // Polling is driven by facts reads and throttled by MaybePollPrintQueue, so this call is
+        // cheap and does not block.
+        MaybePollPrintQueue();
+        // While the bridge is unknown the waiting count is reported as 0, so an old count is not
+        // shown.
+        return c.With("pq.on", true).With("pq.bridgeLinked", BridgeKnown)
+            .WithCount("pq.waiting", BridgeKnown ? _pqWaiting : 0)
+            .WithCount("pq.failed", Session.PrintFailures.Count)
+            .With("wl.on", true)
+            .With("ad.on", true).With("ad.forbidden", _adForbidden);
+    }
+
+    private string? ServiceLabel(string id) => id switch
+    {
+        "printQueueOpen" => "📠 " + PrintQueueTexts.ForLocale(Session.Locale).Title,
+        "webLinks" => "🔗 " + WebLinksTexts.ForLocale(Session.Locale).Cmd,
+        "adScreen" => "🎛️ " + AdScreenTexts.ForLocale(Session.Locale).Command,
+        _ => null,
+    };
+
+    private string? ServiceHint(string id) => id switch
+    {
+        "printQueueOpen" => PrintQueueTexts.ForLocale(Session.Locale).NeedBridge,
+        "adScreen" => AdScreenTexts.ForLocale(Session.Locale).Offline,
+        _ => null,
+    };
+
+    private bool ServiceRun(string id)
+    {
+        switch (id)
+        {
+            case "printQueueOpen":
+                CloseTicketSheet();
+                OpenPrintQueueAsync();
+                return true;
+            case "webLinks":
+                CloseTicketSheet();
+                OpenWebLinksAsync();
+                return true;
+            case "adScreen":
+                CloseTicketSheet();
+                OpenAdScreenAsync();
+                return true;
+            default: return false;
+        }
+    }
+
+    private Task<Garvora.Print.Bridge.BridgeLink?> PrintBridgeLinkAsync(bool probe, CancellationToken ct) =>
+        Session.Bridge.DeviceLinkAsync(ct, probe);
+
+    private BridgeJobsClient PrintJobs(bool probe) =>
+        new(new BridgeLinkJobsTransport(ct => PrintBridgeLinkAsync(probe, ct)));
+
+    private void MaybePollPrintQueue()
+    {
+        // Skips the poll while one is in flight or if the last one started less than
+        // PrintQueuePoll ago. The interval is measured from the start of the last poll, not its
+        // end.
+        if (_pqPolling || DateTime.UtcNow - _pqPolledAt < PrintQueuePoll) return;
+        _pqPolling = true;
+        _pqPolledAt = DateTime.UtcNow;
+        PollPrintQueueAsync();
+    }
+
+    private async Task PollPrintQueueAsync()
+    {
+        try
+        {
+            var read = await PrintJobs(false).ListAsync(Session.Life);
+            // An unreachable bridge counts as an empty queue.
+            var v = read.Reachable ? read.Jobs.Count : 0;
+            // Renders only when the count changes.
+            if (v == _pqWaiting) return;
+            _pqWaiting = v;
+            QueueRender();
+        }
+        catch (OperationCanceledException) { }
+        finally
+        {
+            // Cleared in finally so that a cancelled or failed poll does not stop all later polls.
+            _pqPolling = false;
+        }
+    }
+
+    /// <summary>
+    /// Opens the URL through the shell; false when the system can't open it.
+    /// </summary>
+    private static bool OpenInBrowser(string url)
+    {
+        try
+        {
+            // UseShellExecute must be true for a URL to open in the default browser; with false,
+            // Process.Start treats the URL as a file to run.
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            return true;
+        }
+        catch (Exception w) when (w is Win32Exception or InvalidOperationException or PlatformNotSupportedException)
+        {
+            return false;
+        }
+    }
+
+    /// <summary>List previews: scroll inside, capped at the given height.</summary>
+    private static System.Windows.UIElement Scrolled(
+        System.Windows.UIElement content, double maxHeight = 520) => new System.Windows.Controls.ScrollViewer
+    {
+        Content = content,
+        MaxHeight = maxHeight,
+        VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto,
+        HorizontalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Disabled,
+    };
+
+    /// <summary>
+    /// Confirm card for saving a ticket line as a Quick menu tile: name, tab and quantity.
+    /// </summary>
+    private async Task QuickTileSaveAsync(Garvora.Orders.Taking.TicketLine line)
+    {
+        var t = QtTexts;
+        var tabs = PosQuickTileSave.Tabs(_ui.View.QuickMenuTabs);
+        var tab = QuickTabDefault;
+        var busy = false;
+        GarvoraDialog? dialog = null;
+        var error = new System.Windows.Controls.ContentControl { IsTabStop = false, Focusable = false };
+        // Saving is blocked while busy, while the shell is in the background, and in station mode.
+        bool CanSave() => !busy && !_shell.IsBackground && !Session.StationMode.Value;
+
+        var body = Ux.Column(10);
+        var intro = Ux.Caption(PosQuickTileSaveTexts.Fill(t.Intro, "name", line.Name));
+        intro.TextWrapping = TextWrapping.Wrap;
+        AutomationProperties.SetAutomationId(intro, Ux.Id("pos-quick-tile-save-intro"));
+        body.Children.Add(intro);
+        var summary = PosQuickTileSave.Summary(line);
+        if (summary.Length > 0)                        // the block the tile will order
+        {
+            var block = Ux.Text(summary, "Garvora.Text.Body", null, true, true);
+            AutomationProperties.SetAutomationId(block, Ux.Id("pos-quick-tile-save-summary"));
+            body.Children.Add(block);
+        }
+        var name = Ux.Input(Ux.Id("pos-quick-tile-save-name"), t.NameLabel, "", maxLength: 40);
+        body.Children.Add(Ux.Labeled(t.NameLabel, name));
+        body.Children.Add(Ux.Caption(t.NameHint));
+        var tabRow = new System.Windows.Controls.WrapPanel();
+        var tabFull = new System.Windows.Controls.ContentControl { IsTabStop = false, Focusable = false };
+        body.Children.Add(Ux.Section(t.TabLabel));
+        var tabBand = new System.Windows.Controls.UserControl
+        {
+            Content = tabRow, IsTabStop = false, Focusable = false,
+        };
+        AutomationProperties.SetAutomationId(tabBand, Ux.Id("pos-quick-tile-save-tabs"));
+        body.Children.Add(tabBand);
+        body.Children.Add(tabFull);
+        // The starting quantity is clamped and formatted with the invariant culture, so the
+        // two-digit, digits-only field gets plain digits.
+        var qty = Ux.Input(Ux.Id("pos-quick-tile-save-qty"), t.QtyLabel,
+            DravaTra.Catalog.PosQuickTiles.ClampQty(line.Quantity).ToString(System.Globalization.CultureInfo.InvariantCulture),
+            digitsOnly: true, maxLength: 2);
+        body.Children.Add(Ux.Labeled(t.QtyLabel, qty));
+        body.Children.Add(Ux.Caption(t.QtyHint));
+        if (PosQuickTileSave.HasMarks(line))
+        {
+            var marks = Ux.Caption(t.MarksNote);
+            marks.TextWrapping = TextWrapping.Wrap;
+            AutomationProperties.SetAutomationId(marks, Ux.Id("pos-quick-tile-save-marks"));
+            body.Children.Add(marks);
+        }
+        body.Children.Add(error);
+
+        async Task Refresh()
+        {
+            // Does nothing once the dialog has closed.
+            if (!dialog!.IsOpen) return;
+            var draft = _ui.Model.View;
+            QuickMenuTabsUi.Fill(tabRow, tabs, i => tab = i, busy, tab);
+            await QuickMenuTabsUi.FillFullWatchedAsync(tabFull, tabRow, i => tab = i, busy, tab,
+                static () => { });
+            PosTabKeys.WatchTabBar(tabRow, tabFull.ChildrenOf<FrameworkElement>());
+            dialog.PrimaryEnabled = CanSave()
+                && PosQuickTileSave.Validate(name.Text, draft.QuickTiles, tabs, tab) is null;
+        }
+
+        bool SaveNow()
+        {
+            // A save is refused when the primary button is already disabled, even if it is reached
+            // another way.
+            if (!dialog!.PrimaryEnabled) return false;
+            // Validates against the model's current tiles rather than the draft read at the last
+            // refresh.
+            var at = PosQuickTileSave.Error(
+                PosQuickTileSave.Validate(name.Text, _ui.Model.View.QuickTiles, tabs, tab), t);
+            if (at == null)
+            {
+                ((GarvoraDialogHost)dialog).ModalKey += (object? _, System.Windows.Input.KeyEventArgs e) =>
+                {
+                    // Enter acts here only while an error explanation is shown and focus is
+                    // outside it. It then moves focus into the explanation and marks the key
+                    // handled.
+                    if (e.Key != System.Windows.Input.Key.Enter || error.Content is not FrameworkElement peek)
+                        return;
+                    var kb = System.Windows.Input.Keyboard.FocusedElement as System.Windows.DependencyObject;
+                    if (kb is null || peek.IsAncestorOf(kb)) return;
+                    peek.Focus();
+                    Garvora.UI.Accessibility.GarvoraFocusPolicy.Focus(peek);
+                    e.Handled = true;
+                };
+                Explain(error, at, t.Title, () => { _shell.IsBackground = false; });
+                // Setting the shell to background makes CanSave false. The Explain callback clears
+                // it again when the explanation closes.
+                _shell.IsBackground = true;
+                return false;
+            }
+            error.Content = null;
+            dialog.CloseDeferred(true);
+            return true;
+        }
+        dialog = new GarvoraDialog
+        {
+            Title = "★ " + t.Title,
+            Content = new System.Windows.Controls.ScrollViewer      // cap + internal scroll
+            {
+                Content = body,
+                VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto,
+                MaxHeight = 560,
+            },
+            PrimaryText = t.Save,
+            SecondaryText = t.Cancel,
+            ShowSecondary = true,
+            PrimaryTestId = Ux.Id("pos-quick-tile-save-confirm"),
+            SecondaryTestId = Ux.Id("pos-quick-tile-save-cancel"),
+            BeforePrimary = SaveNow,
+        };
+        _ = Refresh();
+        await GarvoraDialogs.ShowAsync(this, dialog
+            .TestId("pos-quick-tile-save-modal"));
+    }
+
+    /// <summary>
+    /// Quick menu editor: the tab band, the active tab's tiles, search and the full list;
+    /// a row adds its tile to the active tab or removes it; Done closes.
+    /// </summary>
+    private async Task QuickMenuEditAsync()
+    {
+        var t = QmTexts;
+        var qt = QtTexts;
+        var tabs = PosQuickTileSave.Tabs(_ui.View.QuickMenuTabs);
+        var tiles = _ui.View.QuickTiles;
+        var active = QuickTabDefault;
+        var version = 0;
+        var saved = 0;
+        var query = "";
+        var tabRow = new System.Windows.Controls.WrapPanel();
+        System.Windows.Controls.StackPanel tilesBox = Ux.Column(6),
+            list = Ux.Column(8);
+        var hint = new System.Windows.Controls.ContentControl { IsTabStop = false, Focusable = false };
+
+        async Task Render()
+        {
+            // Each render takes a new generation number, so an earlier render that finishes its
+            // await late drops its result instead of painting.
+            var gen = ++version;
+            var tFull = _ui.View.BrowseTabsFull;
+            if (tFull is not null) await _ui.View.EnsureDefinitionReadyAsync(tFull, Session.Life);
+            // A newer render won while this one waited: painting it would mix two generations.
+            if (gen != version) return;
+            QuickMenuTabsUi.Fill(tabRow, tabs, i => { active = i; _ = Render(); },
+                headingSafeName: true);
+            tilesBox.Children.Clear();
+            list.Children.Clear();
+            // A missing key or a null entry gives an empty tab.
+            var mine = (tiles.TryGetValue(PosQuickTileSave.Key(active), out var own) ? own : null) ?? [];
+            void Row(System.Windows.Controls.Panel rows, string id, bool inTab)
+            {
+                // One row control for both directions: a tile already in the active tab is
+                // removed, and any other tile is added to that tab.
+                var rm = Ux.Action(tiles.GetLabel(id),
+                    Ux.Id($"pos-qm-rm-{id}"),
+                    () => _ = MenuToggle(id, save: !inTab),
+                    ButtonKind.Ghost, primary: true);
+                rows.Children.Add(rm);
+            }
+            foreach (var l in mine) Row(tilesBox, l.Id, true);
+            var shown = 0;
+            foreach (var g in PosQuickMenuList.Build(tiles, tabs, active, query))
+            {
+                var heading = new System.Windows.Controls.TextBlock
+                {
+                    Text = g.Sub is null ? g.Label : g.Label + "  ·  " + g.Sub,
+                }.Heading();
+                AutomationProperties.SetAutomationId(heading,
+                    Ux.Id("pos-qm-heading-" + (g.Id ?? "db-sparkles")));
+                list.Children.Add(heading);
+                var rows = Ux.Column(3);
+                // A row counts as in the tab only when the active tab already holds that id.
+                foreach (var id in g.TileIds) Row(rows, id, mine.Any(l => l.Id == id));
+                list.Children.Add(rows);
+                shown += g.TileIds.Count;
+            }
+            // The empty message appears only when no group produced any rows.
+            hint.Content = shown == 0
+                ? Ux.Caption(PosQuickMenuList.EmptyMessage(query, qt))
+                : null;
+        }
+
+        async Task MenuToggle(string id, bool save)
+        {
+            if (save)
+            {
+                _ = tiles.Add(PosQuickTileSave.Key(active), id);
+                // Only additions are counted, so a session that only removes tiles never calls
+                // OnQuickMenuSavedAsync.
+                saved++;
+            }
+            else _ = tiles.Remove(id);
+            await Render();
+        }
+
+        async Task AfterClose()
+        {
+            if (saved > 0) await _ui.OnQuickMenuSavedAsync();   // appended tiles now appear
+        }
+
+        var search = Ux.Input(Ux.Id("pos-qm-search"), t.SearchPlaceholder, "");
+        // Each keystroke starts a render. The generation check drops the ones that finish out of
+        // order.
+        search.TextChanged += (_, _) => { query = search.Text; _ = Render(); };
+        var tabBand = new System.Windows.Controls.UserControl
+        {
+            Content = tabRow, IsTabStop = false, Focusable = false,
+        };
+        AutomationProperties.SetAutomationId(tabBand, Ux.Id("pos-qm-tabs"));
+        var tilesBand = new System.Windows.Controls.UserControl
+        {
+            Content = tilesBox, IsTabStop = false, Focusable = false,
+        };
+        AutomationProperties.SetAutomationId(tilesBand, Ux.Id("pos-qm-quick-tiles"));
+        var listBand = new System.Windows.Controls.UserControl
+        {
+            Content = new System.Windows.Controls.ScrollViewer
+            {
+                Content = list,
+                VerticalScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility.Auto,
+                MaxHeight = 380,
+            },
+            IsTabStop = false, Focusable = false,
+        };
+        AutomationProperties.SetAutomationId(listBand, Ux.Id("pos-qm-list"));
+        // The first render starts before the dialog opens and is not awaited.
+        _ = Render();                            // tile grid reflects the current tab
+        var dialog = new GarvoraDialog
+        {
+            Title = "★ " + t.QmEditTitle,
+            Content = Ux.Column(10, tabBand, hint, tilesBand, search, listBand),
+            PrimaryText = t.ApDone,
+            ShowSecondary = false,
+            PrimaryTestId = Ux.Id("pos-qm-done"),
+        };
+        await GarvoraDialogs.ShowAsync(this, dialog
+            .TestId("pos-quick-menu-modal"));
+        // Runs only after the dialog has closed.
+        await AfterClose();
+    }
+
+    /// <summary>
+    /// Sticky size: the sizes that stay armed for the next lines, one chip per choice plus any
+    /// typed-in size. Apply arms the picked set.
+    /// </summary>
+    private async Task StickyVariantAsync()
+    {
+        var t = StickyTexts;
+        var choices = Ctl.StickyChoices();
+        var picked = Ctl.Sticky.Value;
+        var extra = new System.Collections.Generic.List<PosStickyChoice>();
+        GarvoraDialog? dialog = null;
+        var chips = new System.Windows.Controls.WrapPanel();
+        var chipsBox = new System.Windows.Controls.UserControl
+        { Content = chips, IsTabStop = false, Focusable = false };
+        AutomationProperties.SetAutomationId(chipsBox, Ux.Id("pos-sticky-variant-choices"));
+        var none = Ux.Muted(t.None);
+        none.TextWrapping = TextWrapping.Wrap;
+        AutomationProperties.SetAutomationId(none, Ux.Id("pos-sticky-variant-none"));
+        void Render()
+        {
+            chips.Children.Clear();
+            foreach (var s in choices.Concat(extra))
+            {
+                var chip = Ux.ChoiceChips(new System.Windows.Controls.ItemsControl
+                {
+                    ItemsSource = new[]
+                    {
+                        new PosChoiceItem(s.Name, Ux.Id("pos-sticky-variant-chip-" + s.Name), true),
+                    },
+                });
+                chip.Margin = new System.Windows.Thickness(0, 3, 5, 3);
+                ChoiceChips.PickerKeys.Install(chip.ItemsSource);
+                // At the limit, the accessible name reads the offer text instead of the size name.
+                AutomationProperties.SetName(chip, s.AtLimit ? s.Offer : s.Name);
+                Ux.AnchorAuto(chips, chip, null, () => s.Name);
+                chips.Children.Add(chip);
+            }
+            // The placeholder stays visible until the first typed size is added, whatever the
+            // listed choices are.
+            none.Visibility = extra.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        var custom = Ux.Input(Ux.Id("pos-sticky-variant-custom"), t.Custom, "", maxLength: 40);
+        void Add()
+        {
+            // Invalid or already listed labels leave the armed choice untouched.
+            if (PosLabelRules.Normalize(custom.Text) is not { } typed) return;
+            // An exact match with a listed or already added name is ignored.
+            if (choices.Any(s => s.Name == typed) || extra.Any(s => s.Name == typed)) return;
+            // A typed name naming an existing choice picks that choice.
+            var bare = Mention.Suffix(typed);
+            var hit = choices.Concat(extra).SingleOrDefault(s => s.Name == bare);
+            if (hit is not null)
+            {
+                PosStickyVariant.ScaleSwitch(picked, hit.Name);
+                custom.Text = "";
+                Render();
+                custom.Focus();
+                return;
+            }
+            // Added under the bare name with no offer.
+            extra.Add(new PosStickyChoice(bare, Offer: null));
+            custom.Text = "";
+            Render();
+            custom.Focus();
+        }
+        // Enter-on-Custom adds.
+        custom.KeyDown += (_, e) =>
+        {
+            if (e.Key != System.Windows.Input.Key.Enter) return;
+            // Handled here so Enter goes no further than Add.
+            e.Handled = true;
+            Add();
+        };
+
+        var intro = Ux.Muted(t.Body);
+        intro.TextWrapping = TextWrapping.Wrap;
+        var body = Ux.Column(10,
+            intro,
+            chipsBox,
+            none,
+            Ux.Labeled(t.Custom, Ux.Split(custom,
+                Ux.Button(t.CustomAdd, Ux.Id("pos-sticky-variant-custom-add"), Add, ButtonKind.Normal, true))));
+        dialog = new GarvoraDialog
+        {
+            Title = "📏 " + t.Title,
+            Content = body,
+            PrimaryText = t.Apply,
+            SecondaryText = t.Cancel,
+            ShowSecondary = true,
+            PrimaryTestId = Ux.Id("pos-sticky-variant-apply"),
+            SecondaryTestId = Ux.Id("pos-sticky-variant-cancel"),
+        };
+        Render();
+        var apply = await GarvoraDialogs.ShowAsync(this, dialog
+            .TestId("pos-sticky-variant-modal"));
+        // Cancel, or an empty set, leaves the armed sizes as they were.
+        if (apply && picked.Count > 0) Ctl.ArmSticky(picked);
+        // Runs whether the dialog was applied or cancelled.
+        QueueRender();                           // stand-by copy picks up the new well
+    }
+
+    private PosTimeClockTexts ClockTexts =>
+        PosTimeClockTexts.ForLocale(Session.Locale);
+
+    private PosShiftTasksTexts TasksTexts =>
+        PosShiftTasksTexts.ForLocale(Session.Locale);
+
+    private PosCommandHandler ShiftCommands() => new(
+        facts: ShiftFacts, label: ShiftLabel, run: ShiftRun, hint: null);
+
+    /// <summary>A named staff member signed in on this till (not station mode).</summary>
+    private bool PersonalLogin =>
+        Session.Me.Value is { IsPersonName: true } && !Session.StationMode.Value;
+
+    private PosClockRoute? ClockRoute(bool forBreak) =>
+        PosTimeClock.Route(Session.CanHallAdmin, PersonalLogin, Session.Me.Value?.Role, forBreak);
+
+    /// <summary>
+    /// The hall fact uses the clock route and the self fact uses the break route, so the two can
+    /// differ for the same user.
+    /// </summary>
+    private PosCommandContext ShiftFacts(PosCommandContext c) =>
+        c.With("clock.hall", ClockRoute(false) == PosClockRoute.Hall)
+            .With("clock.self", ClockRoute(true) == PosClockRoute.Self);
+
+    private string? ShiftLabel(string id) => id switch
+    {
+        "staffTimeClock" => "🕐 " + ClockTexts.Clock,
+        "staffBreak" => "☕ " + ClockTexts.Break,
+        _ => null,
+    };
+
+    private bool ShiftRun(string id)
+    {
+        switch (id)
+        {
+            case "staffTimeClock":
+                CloseTicketSheet();
+                // With no route available the clock opens on the self route.
+                OpenTimeClock(ClockRoute(false) ?? PosClockRoute.Self);
+                return true;
+            case "staffBreak":
+                CloseTicketSheet();
+                // A break always goes through the self route.
+                OpenTimeClock(PosClockRoute.Self);
+                return true;
+            default: return false;
+        }
+    }
+
+    /// <summary>
+    /// Uses the location's time zone when one is set, otherwise the machine's local zone.
+    /// </summary>
+    private TimeZoneInfo PointZone =>
+        Garvora.Orders.Shift.ShiftLogic.ZoneOf(_ui.Location?.PointRules?.Timezone, TimeZoneInfo.Local);
+
+    private bool ClockPinRequired =>
+        PosTimeClock.PinRequired(Session.Me.Value?.Role, Session.Operator.Value.Operator?.Role);
+
+    /// <summary>
+    /// Created once. The zone and the PIN rule are passed as delegates, so they are read each time
+    /// the flow needs them, not fixed at creation.
+    /// </summary>
+    private PosTimeClockFlow TimeClockFlow => _timeClock ??= new PosTimeClockFlow(
+        new PosTimeClockClient(DravaTra.Money.MoneyApi.Of(Session.StaffApi), Session.StaffApi.GetAsync, null, null),
+        ClockPeopleAsync,
+        Session.CloudReachable,
+        () => PointZone,
+        () => ClockPinRequired,
+        null);
+
+    /// <summary>Self route: only the signed-in person; otherwise every employee with an id.</summary>
+    private async Task<IReadOnlyList<ClockPerson>> ClockPeopleAsync(CancellationToken ct)
+    {
+        // The route comes from the flow's UI, which is set when the clock is opened.
+        if (TimeClockFlow.Ui.Route == PosClockRoute.Self)
+        {
+            var me = Session.Me.Value;
+            // With no one signed in, the list is empty.
+            return me is null ? [] : [new ClockPerson(me.Sub, me.Name, me.Role)];
+        }
+        // The continuation may resume off the UI thread; the code after it does not touch the UI.
+        var staff = await Session.Staff.EmployeesAsync(Session.Life).ConfigureAwait(false);
+        return staff
+            .Where(e => !string.IsNullOrWhiteSpace(e.Sub))
+            .Select(e => new ClockPerson(e.Sub, e.Name ?? "", e.Role))
+            .ToList();
+    }
+
+    private void OpenTimeClock(PosClockRoute route) =>
+        TimeClockView.Open(_shell, TimeClockFlow, ClockTexts, route,
+            route == PosClockRoute.Hall && !ClockPinRequired);
+}

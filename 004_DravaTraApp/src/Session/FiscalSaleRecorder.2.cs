@@ -1,0 +1,57 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+using Garvora.Hardware.Fiscal;
+using Garvora.Orders.Pay;
+
+namespace DravaTra.App.Session;
+
+/// <summary>
+/// Decorates <see cref="IHardwareCommands"/> to remember the payload of a <see cref="FiscalCommand.Sale"/>.
+/// The payload is remembered before it is sent. It is forgotten again unless the device answers
+/// with an explicit <c>"ok": false</c>. Failures propagate unchanged, and the sale's own response
+/// is never altered.
+/// </summary>
+public sealed partial class FiscalSaleRecorder
+{
+    private sealed class Recording : IHardwareCommands
+    {
+        private readonly FiscalSaleRecorder owner;
+        private readonly IHardwareCommands inner;
+
+        public Recording(FiscalSaleRecorder owner, IHardwareCommands inner)
+        {
+            this.owner = owner;
+            this.inner = inner;
+        }
+
+        public async Task<JsonNode> SendAsync(string locationId, string command, JsonObject payload, TimeSpan timeout, CancellationToken ct = default)
+        {
+            bool isSale = command == FiscalCommand.Sale.Cloud;
+            if (isSale)
+            {
+                // Remembered before sending, so the payload stays recorded if the send throws or
+                // is cancelled, because Forget below is then never reached.
+                owner.Remember(locationId, payload);
+            }
+
+            JsonNode response = await inner.SendAsync(locationId, command, payload, timeout, ct).ConfigureAwait(false);
+
+            if (isSale)
+            {
+                // Only a JSON object whose "ok" is the boolean false counts as failure. A missing,
+                // null, string or non-object "ok" releases the payload.
+                bool reportedFailure = response is JsonObject result
+                    && result["ok"] is JsonValue ok
+                    && ok.TryGetValue(out bool succeeded)
+                    && !succeeded;
+                if (!reportedFailure)
+                {
+                    owner.Forget(payload);
+                }
+            }
+
+            return response;
+        }
+    }
+}
