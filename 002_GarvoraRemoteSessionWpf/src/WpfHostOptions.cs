@@ -3,11 +3,11 @@ using System;
 namespace Garvora.RemoteSession.Wpf;
 
 /// <summary>
-/// Host callbacks; each must be set when the options are created.
+/// Host callbacks, set when the options are created; one left unset takes the host's fallback.
 /// </summary>
 public sealed class WpfHostOptions
 {
-    public required Func<string> Screen { get; init; }
-    public required Func<bool> AtRoot { get; init; }
-    public required Func<bool> Back { get; init; }
+    public Func<string?>? Screen { get; init; }
+    public Func<bool>? AtRoot { get; init; }
+    public Func<bool>? Back { get; init; }
 }

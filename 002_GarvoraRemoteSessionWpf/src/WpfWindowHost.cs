@@ -104,7 +104,7 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
     private bool IsHidden() => !_window.IsVisible || _window.WindowState == WindowState.Minimized
                             || _sessionLocked || _blank;
 
-    public (int W, int H)? WindowSize()
+    public (int Width, int Height)? WindowSize()
     {
         if (IsHidden() || MainRoot() is not { ActualWidth: > 0, ActualHeight: > 0 } root)
             return null;
@@ -507,6 +507,26 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
         d is Visual or System.Windows.Media.Media3D.Visual3D
             ? VisualTreeHelper.GetParent(d) ?? LogicalTreeHelper.GetParent(d)
             : LogicalTreeHelper.GetParent(d);
+
+    /// Nearest visual descendant of type T within depth levels below d (breadth first; d itself not counted)
+    private static T? FindDescendant<T>(DependencyObject d, int depth) where T : DependencyObject
+    {
+        var level = new List<DependencyObject> { d };
+        for (var i = 0; i < depth && level.Count > 0; i++)
+        {
+            var next = new List<DependencyObject>();
+            foreach (var p in level.Where(x => x is Visual or System.Windows.Media.Media3D.Visual3D))
+                for (var c = 0; c < VisualTreeHelper.GetChildrenCount(p); c++)
+                {
+                    var child = VisualTreeHelper.GetChild(p, c);
+                    if (child is T hit)
+                        return hit;
+                    next.Add(child);
+                }
+            level = next;
+        }
+        return null;
+    }
 
     /// <summary>
     /// ElementNotEnabledException from automation providers becomes unsupported.

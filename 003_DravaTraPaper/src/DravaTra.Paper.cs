@@ -9,8 +9,8 @@ public sealed record SnapshotPayment(
     long? DueMinor,
     string Method,
     string CollectedBy,
-    long? ChangeFromMinor,
-    long? ChangeMinor);
+    long? ChangeFromMinor = null,
+    long? ChangeMinor = null);
 
 /// <summary>
 /// Lat and Lng are nullable, so an address may come without coordinates.

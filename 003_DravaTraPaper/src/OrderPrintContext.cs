@@ -5,7 +5,7 @@ namespace DravaTra.Paper;
 /// <summary>
 /// What a print snapshot is rendered against: the reference instant, the
 /// location block, the currency, the rendering snapshot it is based on, an
-/// optional menu lookup of name and section by item, and the revision printed.
+/// optional menu lookup of name and unit by item, and the revision printed.
 /// </summary>
 public sealed record OrderPrintContext(
     string At,
@@ -14,5 +14,5 @@ public sealed record OrderPrintContext(
     string TimeZone,
     string Currency,
     string BasedOn,
-    IReadOnlyDictionary<string, (string Name, string Section)>? Menu = null,
+    IReadOnlyDictionary<string, (string Name, string? Unit)>? Menu = null,
     long? PrintedRevision = null);

@@ -124,7 +124,7 @@ public static partial class OrderPrintSnapshots {
       .Select(p => NameOf(p.Value)).OfType<string>().ToList();
 
   static LinesOut BuildLines(JsonObject order, OrderPrintContext ctx, string cur, Action<string> warn) {
-    IReadOnlyDictionary<string, (string Name, string Unit)> menu = ctx.Menu;
+    IReadOnlyDictionary<string, (string Name, string? Unit)> menu = ctx.Menu;
     List<SnapshotLine> lines = [], cancelled = [];
     // Name by item id from the menu; null when unknown.
     string nameOf(JsonNode id) => Js.RawString(id) is not { } k || menu == null || !menu.TryGetValue(k, out var rec) ? null

@@ -1,6 +1,6 @@
 namespace Garvora.RemoteSession;
 
-public enum RemoteStateKind { Idle, Starting, Offering, Hosting, Ended, Failed }
+public enum RemoteStateKind { Idle, Starting, Offering, Hosting, Ended, Failed, ControlDenied }
 
 // 注入边界：宿主工厂与宿主句柄。
 public interface IRemoteHostFactory

@@ -12,7 +12,7 @@ namespace Garvora.RemoteSession;
 /// No screen capture, no WPF types, and <see cref="Decline"/> is best-effort:
 /// its failure changes nothing, and the session, extend and host never wait on it (3.4).
 /// </summary>
-public sealed class RemoteSupportController
+public class RemoteSupportController
 {
     /// <summary>The client poll cadence of a relayed wait (3.1).</summary>
     public const long WaitPollMs = 2000;
@@ -61,6 +61,9 @@ public sealed class RemoteSupportController
     /// Raised after every change of State or Incoming.
     /// </summary>
     public event Action? Changed;
+
+    /// <summary>Raises <see cref="Changed"/> for state a derived facade keeps.</summary>
+    protected void OnChanged() => Changed?.Invoke();
 
     public RemoteSupportController(
         IRemoteCoordinatorApi coordinator,

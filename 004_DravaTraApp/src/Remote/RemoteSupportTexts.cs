@@ -15,7 +15,7 @@ public static class RemoteSupportTexts
         return string.IsNullOrWhiteSpace(s.Firm) ? who : $"{who} · {s.Firm}";
     }
 
-    public static string RequesterLabel(Coordinator.IncomingRequest r)
+    public static string RequesterLabel(Garvora.RemoteSession.Coordinator.IncomingRequest r)
     {
         var who = r.OperatorName;
         // A "garvora" requester gets the branded label even without a name.

@@ -15,35 +15,6 @@ namespace DravaTra.App.Screens;
 // terminal call AND the WAL write runs HERE, on the Ui thread, guarded by the
 // modal's own states, so two overlapping UI calls never interleave.
 
-/// <summary>A pre-authorisation modal's inputs (badge, screen).</summary>
-public sealed record BarPreauthViewData(
-    /// <summary>Payment round trips — the probe/pay/cancel calls.</summary>
-    IPaymentsRuntime Bridge,
-    /// <summary>The aimed terminal, or null when none is registered.</summary>
-    HoldTerminalRef? Terminal,
-    /// <summary>The open folio id.</summary>
-    string FolioId,
-    /// <summary>Live reader — re-read after an await (saves move the folio).</summary>
-    Func<PosFolio?> Folio,
-    /// <summary>Writes the folio's hold and returns its result.</summary>
-    Func<string, PosFolioHold, Task<Garvora.Core.Models.SignalResult>> Save,
-    /// <summary>The pending-hold WAL port.</summary>
-    PosJournalPort? Journal,
-    /// <summary>The station's outbox location (WAL partition).</summary>
-    string LocationId,
-    /// <summary>The host's money renderer (minor → display).</summary>
-    Func<long, string> MoneyMinor,
-    /// <summary>The station currency code (for the amount label).</summary>
-    string Currency,
-    /// <summary>Toasts a notice string.</summary>
-    Action<string> Notify,
-    /// <summary>The localised bar-preauth wording set.</summary>
-    BarPreauthTexts Texts,
-    JournalAck By,
-    // "Closed cheque" action — present only when the host supplies it.
-    /// <summary>The "Closed cheque" action (label + run).</summary>
-    (string Label, Action Run)? Settle = null);
-
 /// <summary>
 /// The bar pre-authorisation sheet: places, resumes or releases a card hold
 /// on the folio's bill. Every terminal call AND the WAL write runs HERE, on
@@ -349,7 +320,7 @@ public sealed class BarPreauthView : UserControl, IPosSheet
         }
 
         if (Busy)
-            body.Children.Add(new UI.Controls.LoadingBox());
+            body.Children.Add(new Garvora.UI.Controls.LoadingBox());
         _body.Content = Ux.Group("pos-bar-preauth-body", body, t.Title);
         RenderFooter();
     }

@@ -3,6 +3,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using Garvora.Core.Models;
 using Garvora.Orders.Hall;
+using DravaTra.App.Session;
 using DravaTra.App.Ui;
 using DravaTra.OrderKitchen;
 using DravaTra.Taking;

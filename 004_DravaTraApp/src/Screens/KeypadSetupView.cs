@@ -185,7 +185,7 @@ internal sealed class KeypadSetupView : UserControl, IPosSheet
     /// A dish can appear in several categories. Deduplicating by ordinal id keeps the first
     /// occurrence.
     /// </summary>
-    private IEnumerable<Orders.Hall.CdnMenuItem> Items()
+    private IEnumerable<Garvora.Orders.Hall.CdnMenuItem> Items()
     {
         var seen = new HashSet<string>(System.StringComparer.Ordinal);
         foreach (var c in _taking.KeypadCategories)

@@ -4,15 +4,13 @@ using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
 using DravaTra.Money;
-using Garvora.Orders.Integrations;
+using DravaTra.Money.NetworkReturn;
 using DravaTra.Paper;
 using DravaTra.App.Session;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
 using DravaTra.Controller;
-using DravaTra.Dashboard;
-using DravaTra.DoorOrders;
 using DravaTra.Host;
 using DravaTra.OrderLifecycle;
 using DravaTra.Scan;
@@ -20,11 +18,9 @@ using DravaTra.Service;
 using DravaTra.Service.KitchenPause;
 using DravaTra.Service.LastCaller;
 using DravaTra.Taking;
-using DravaTra.Watch;
 using DravaTra.Wire;
 using Garvora.Orders.Live;
 using Garvora.Orders.Taking;
-using Garvora.Core.App;
 using Garvora.Core.Models;
 using Garvora.Core.Session;
 using Garvora.Core.Support;
@@ -424,7 +420,7 @@ public sealed partial class OrderTakingView : UserControl
         // nothing.
         if (!await GarvoraDialogs.ShowAsync(this, dlg.TestId("pos-network-return-modal"))
             || picked is not { } chosen) return;
-        model.OpenNetworkRefund(chosen.Item1, chosen.Item2, Shell.NetworkRecordContour(chosen.Item1.LocationId));
+        model.OpenNetworkRefund(chosen.Item1, chosen.Item2, _shell.NetworkRecordContour(chosen.Item1.LocationId));
         model.LoadAsync();
         _shell.Open(new ReceiptsView(_shell, model), "receipts",
             App.Ui.SheetPlacement.Right, 600);

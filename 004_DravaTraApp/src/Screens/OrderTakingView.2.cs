@@ -200,8 +200,8 @@ namespace DravaTra.App.Screens
                 Content = label,
                 PrimaryText = Strings.PosAppStrings.DesignModeCoResetYes,
                 SecondaryText = Strings.PosAppStrings.DesignModeCancel,
-                PrimaryTestId = Pos.App.Ui.Ux.Id("pos-catorder-reset-confirm"),
-                SecondaryTestId = Pos.App.Ui.Ux.Id("pos-catorder-reset-cancel")
+                PrimaryTestId = DravaTra.App.Ui.Ux.Id("pos-catorder-reset-confirm"),
+                SecondaryTestId = DravaTra.App.Ui.Ux.Id("pos-catorder-reset-cancel")
             }.TestId("pos-catorder-reset-dialog")) || _ui.Location?.Id != loc) return;
 
             _catPicked = null;
@@ -248,14 +248,14 @@ namespace DravaTra.App.Screens
                     CategoryOrderSaveKind.Local => Strings.PosAppStrings.DesignModeSavedLocal,
                     _ => null
                 };
-            var note = Pos.App.Ui.Ux.Caption("✥ " + Strings.PosAppStrings.DesignModeCoEntry + ": " + entry + (saved is null ? "" : " · " + saved));
+            var note = DravaTra.App.Ui.Ux.Caption("✥ " + Strings.PosAppStrings.DesignModeCoEntry + ": " + entry + (saved is null ? "" : " · " + saved));
             note.SetResourceReference(System.Windows.Controls.TextBlock.ForegroundProperty, "Pos.InfoText");
             note.TextWrapping = System.Windows.TextWrapping.NoWrap;
             note.TextTrimming = System.Windows.TextTrimming.CharacterEllipsis;
             // NoWrap with an ellipsis can cut the line, so the tooltip carries the full text.
             note.ToolTip = note.Text;
             note.Margin = new System.Windows.Thickness(0, 2, 0, 0);
-            return Pos.App.Ui.Ux.Group("pos-arrange-category-hint", note, entry);
+            return DravaTra.App.Ui.Ux.Group("pos-arrange-category-hint", note, entry);
         }
 
         private System.Windows.Controls.Button CategoryResetButton()
@@ -263,11 +263,11 @@ namespace DravaTra.App.Screens
             var loc = _ui.Location?.Id;
             var relabel = !CatPublishes && loc is not null
                           && (CatPoint(_ui, loc).Count > 0 || CatPlace(_ui).Count > 0);
-            var reset = Pos.App.Ui.Ux.Button(
+            var reset = DravaTra.App.Ui.Ux.Button(
                 "↺ " + (relabel ? Strings.PosAppStrings.DesignModeCsAsPoint : Strings.PosAppStrings.DesignModeCoResetMenu),
-                Pos.App.Ui.Ux.Id("pos-catorder-reset"),
+                DravaTra.App.Ui.Ux.Id("pos-catorder-reset"),
                 () => _ = ResetCategoryOrderAsync(),
-                Pos.App.Ui.ButtonKind.Normal,
+                DravaTra.App.Ui.ButtonKind.Normal,
                 enabled: !_catSaving && CategoryOwnLayer());
             reset.Margin = new System.Windows.Thickness(8, 0, 8, 0);
             return reset;
@@ -298,7 +298,7 @@ namespace DravaTra.App.Screens
                 grip.BorderThickness = new System.Windows.Thickness(3);
                 System.Windows.Automation.AutomationProperties.SetItemStatus(grip, "picked");
             }
-            System.Windows.Automation.AutomationProperties.SetAutomationId(grip, Pos.App.Ui.Ux.Id("pos-category-grip-" + id));
+            System.Windows.Automation.AutomationProperties.SetAutomationId(grip, DravaTra.App.Ui.Ux.Id("pos-category-grip-" + id));
             System.Windows.Automation.AutomationProperties.SetName(grip, Strings.PosAppStrings.DesignModeActPlace + ": " + name);
             // A drag raises this Click too (the release lands on the grip); the
             // flag keeps the drop's pick across it.
@@ -339,7 +339,7 @@ namespace DravaTra.App.Screens
         {
             // The grip owns the touch so the scroll container does not take a drag as a scroll.
             Garvora.UI.Theme.TouchScrolling.SetOwnsTouch(b, true);
-            Pos.App.Ui.PosTouch.SetHoldOff(b, true);
+            DravaTra.App.Ui.PosTouch.SetHoldOff(b, true);
 
             b.PreviewMouseLeftButtonDown += (_, e) =>
                 _catDragFrom = (id, e.GetPosition(b));
@@ -461,23 +461,23 @@ namespace DravaTra.App.Screens
             // controls redraw with the new selection.
             Fill();
 
-            var hint = Pos.App.Ui.Ux.Caption(t.PauseHint);
+            var hint = DravaTra.App.Ui.Ux.Caption(t.PauseHint);
             hint.TextWrapping = System.Windows.TextWrapping.Wrap;
-            var panel = Pos.App.Ui.Ux.Column(8, hint);
+            var panel = DravaTra.App.Ui.Ux.Column(8, hint);
             // The scope picker shows only for a given monitor at a location with more than one; so
             // "all" can become false only when a monitor is given, which makes the monitor.Id read
             // below non-null.
-            if (monitor is not null && monitors > 1) panel.Children.Add(Pos.App.Ui.Ux.Labeled(t.Scope, scope));
-            panel.Children.Add(Pos.App.Ui.Ux.Labeled(t.Duration, dur));
-            panel.Children.Add(Pos.App.Ui.Ux.Labeled(t.Reason, why));
+            if (monitor is not null && monitors > 1) panel.Children.Add(DravaTra.App.Ui.Ux.Labeled(t.Scope, scope));
+            panel.Children.Add(DravaTra.App.Ui.Ux.Labeled(t.Duration, dur));
+            panel.Children.Add(DravaTra.App.Ui.Ux.Labeled(t.Reason, why));
             if (!await Garvora.UI.Controls.GarvoraDialogs.ShowAsync(this, new Garvora.UI.Controls.GarvoraDialog
             {
                 Title = (monitor?.Name ?? t.LocationLabel) + " · " + t.Pause,
                 Content = panel,
                 PrimaryText = t.PauseConfirm,
                 SecondaryText = t.Cancel,
-                PrimaryTestId = Pos.App.Ui.Ux.Id("pos-ad-screen-pause-confirm"),
-                SecondaryTestId = Pos.App.Ui.Ux.Id("pos-ad-screen-pause-cancel")
+                PrimaryTestId = DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-confirm"),
+                SecondaryTestId = DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-cancel")
             }.TestId("pos-ad-screen-pause-dialog"))) return null;
             // The end time is worked out at confirmation, not when the dialog opened, so the time
             // spent in the dialog is not lost.
@@ -488,21 +488,21 @@ namespace DravaTra.App.Screens
 
             void Fill()
             {
-                scope.Content = Pos.App.Ui.Ux.Segmented(Pos.App.Ui.Ux.Id("pos-ad-screen-pause-scope"), t.Scope,
+                scope.Content = DravaTra.App.Ui.Ux.Segmented(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-scope"), t.Scope,
                     [(t.ScopeAll, all, () => { all = true; Fill(); }),
                      (monitor?.Name ?? t.LocationLabel, !all, () => { all = false; Fill(); })]);
                 dur.Content = DurationPicker(t, duration, d => { duration = d; Fill(); }, "pos-ad-screen-pause-duration");
                 // The reason is stored on each edit without calling Fill, so typing does not
                 // rebuild the keyboard control.
-                why.Content = Pos.App.Ui.Ux.Keyboard(Pos.App.Ui.Ux.Id("pos-ad-screen-pause-reason"),
-                    t.ReasonLabel, reason, value => reason = value, Pos.App.Ui.Ux.Id("pos-ad-screen-pause-op"));
+                why.Content = DravaTra.App.Ui.Ux.Keyboard(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-reason"),
+                    t.ReasonLabel, reason, value => reason = value, DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-op"));
             }
         }
 
         private static System.Windows.Controls.UserControl DurationPicker(
             DravaTra.Service.AdScreen.AdScreenTexts t, DravaTra.Service.AdScreen.AdDuration value,
             Action<DravaTra.Service.AdScreen.AdDuration> pick, string testId) =>
-            Pos.App.Ui.Ux.Segmented(Pos.App.Ui.Ux.Id(testId), t.Duration, [
+            DravaTra.App.Ui.Ux.Segmented(DravaTra.App.Ui.Ux.Id(testId), t.Duration, [
                 (t.DurManual, value == DravaTra.Service.AdScreen.AdDuration.Manual, () => pick(DravaTra.Service.AdScreen.AdDuration.Manual)),
                 (t.DurHour, value == DravaTra.Service.AdScreen.AdDuration.Hour, () => pick(DravaTra.Service.AdScreen.AdDuration.Hour)),
                 (t.DurDay, value == DravaTra.Service.AdScreen.AdDuration.Day, () => pick(DravaTra.Service.AdScreen.AdDuration.Day))]);

@@ -9,7 +9,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Garvora.Orders.Hall;
 using DravaTra.App.Session;
-using DravaTra.App.Shell;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
 using DravaTra.Controller;

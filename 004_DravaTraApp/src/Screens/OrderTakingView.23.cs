@@ -419,4 +419,102 @@ public sealed partial class OrderTakingView : UserControl
         if (row is null) return panels;
         return new PosMenuToolbarPanel { SearchMin = 160 * _tileK, Children = { panels, row } };
     }
+
+    private readonly List<object> _styleKeys = new();
+    // What the resources above were resolved for. The apply runs on
+    // every taking change; rebuilding the brushes each time is wasted churn.
+    (PosScreenTheme? Theme, bool Dark, bool Contrast)? _styleApplied;
+
+    // Screen theme: alias the brand brushes and the accent ramp in this
+    // control's resources. The resources depend only on the theme, dark
+    // mode and high contrast, so re-applying with the same signature is a
+    // no-op.
+    private void ApplyScreenStyle()
+    {
+        var theme = _ui.View.ActiveTheme;
+        var dark = GarvoraTheme.IsDark;
+        bool contrast = SystemParameters.HighContrast;
+        var signature = (theme, dark, contrast);
+        // The same theme, dark mode and contrast signature leaves the resources as they are.
+        if (_styleApplied is { } applied
+            && applied.Theme == signature.theme && applied.Dark == signature.dark
+            && applied.Contrast == signature.contrast) return;
+        _styleApplied = signature;
+        // Keys from the previous theme are removed first, so a switch to no theme or high contrast
+        // falls back to the app-wide brushes.
+        foreach (var key in _styleKeys) Resources.Remove(key);
+        _styleKeys.Clear();
+        // High contrast keeps the system colours; a screen theme never overrides them.
+        if (theme is null || contrast) return;
+        var p = theme.PaletteFor(dark);
+        if (p is not null)
+        {
+            Alias("Garvora.Brand.Surface", p.Surface);
+            Alias("Garvora.Brand.Bg", p.Panel);
+            Alias("Garvora.Brand.SurfaceAlt", p.StripBg);
+            Alias("Garvora.Brand.Border", p.Border);
+            Alias("Garvora.Brand.TextPrimary", p.Text);
+            Alias("Garvora.Brand.TextMuted", p.Muted);
+        }
+        uint surface = p?.Surface
+            ?? (TryFindResource("Garvora.Brand.Surface.Color") is Color c ? RgbOf(c) : dark ? 0x1F2937U : 0xFFFFFFU);
+        // The theme accent is adjusted against the surface it sits on, so text in the accent stays
+        // readable.
+        uint accent = PosScreenTheme.ReadableAccent(theme.Accent, surface);
+        Alias("Garvora.Brand.Brand", accent);
+        // Mixing 0.85 toward the surface leaves 15% of the accent: a soft fill for selected rows.
+        Alias("Garvora.Brand.AccentSoft", PosScreenTheme.Mix(accent, surface, 0.85)); // 15% accent over the surface
+        // The ramp: accent, three lighter steps mixed toward white by 25%, 50% and 70%, then two
+        // darker steps mixed toward black by 20% and 40%.
+        var ramp = new AccentRamp(accent, PosScreenTheme.Mix(accent, 0xFFFFFF, 0.25), PosScreenTheme.Mix(accent, 0xFFFFFF, 0.5),
+            PosScreenTheme.Mix(accent, 0xFFFFFF, 0.7), accent,
+            PosScreenTheme.Mix(accent, 0, 0.2), PosScreenTheme.Mix(accent, 0, 0.4));
+        var fluentMap = FluentAccentMap.For(ramp, dark);
+        foreach (var (key, value, opacity) in fluentMap)
+        {
+            var brush = new SolidColorBrush(ToColor(value)) { Opacity = opacity };
+            Set(key, brush);
+        }
+        // Foreground on the accent fill: pick the ink that reads against
+        // the brand fill rather than a mode-dependent resource.
+        var onAccent = new SolidColorBrush(ToColor(PosScreenTheme.OnAccent(dark ? ramp.Light2 : ramp.Dark1)));
+        foreach (var key in new[] { "AccentButtonForeground", "AccentButtonForegroundPointerOver", "AccentButtonForegroundPressed", "TextOnAccentFillColorPrimaryBrush" })
+            Set(key, onAccent);
+        foreach (var (key, brushKey, value) in new (object key, object brushKey, uint value)[]
+        {
+            (SystemColors.AccentColorKey, SystemColors.AccentColorBrushKey, ramp.Accent), (SystemColors.AccentColorLight1Key, SystemColors.AccentColorLight1BrushKey, ramp.Light1),
+            (SystemColors.AccentColorLight2Key, SystemColors.AccentColorLight2BrushKey, ramp.Light2), (SystemColors.AccentColorLight3Key, SystemColors.AccentColorLight3BrushKey, ramp.Light3),
+            (SystemColors.AccentColorDark1Key, SystemColors.AccentColorDark1BrushKey, ramp.Dark1), (SystemColors.AccentColorDark2Key, SystemColors.AccentColorDark2BrushKey, ramp.Dark2),
+            (SystemColors.AccentColorDark3Key, SystemColors.AccentColorDark3BrushKey, ramp.Dark3),
+        })
+        {
+            Set(key, ToColor(value)); Set(brushKey, new SolidColorBrush(ToColor(value)));
+        }
+    }
+
+    private void Alias(string key, uint rgb)
+    {
+        Set(key + ".Color", ToColor(rgb));
+        Set(key + ".Brush", new SolidColorBrush(ToColor(rgb)));
+    }
+
+    // Only keys this screen added (never the global default
+    // dictionary's).
+    private void Set(object key, object value)
+    {
+        // Frozen brushes and colours are shareable and cheaper for WPF to use.
+        if (value is Freezable f && f.CanFreeze) f.Freeze();
+        Resources[key] = value;
+        // Every key set here is recorded, so the next apply removes only this screen's own
+        // entries.
+        _styleKeys.Add(key);
+    }
+
+    /// <summary>
+    /// Takes the low 24 bits as RGB, e.g. 0x2563EB gives R 0x25, G 0x63, B 0xEB; any alpha byte is
+    /// ignored and the colour is opaque.
+    /// </summary>
+    private static Color ToColor(uint rgb) => Color.FromRgb((byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb);
+
+    private static uint RgbOf(Color c) => ((uint)c.R << 16) | ((uint)c.G << 8) | c.B;
 }

@@ -19,7 +19,6 @@ using Garvora.Orders.Hall;
 using Garvora.Orders.State;
 using Garvora.Core.Models;
 using CdnMenuItem = Garvora.Orders.Hall.CdnMenuItem;
-using Garvora.Core.Logging;
 using DravaTra;
 using Garvora.UI.Controls;
 using WpfPanel = System.Windows.Controls.Panel;

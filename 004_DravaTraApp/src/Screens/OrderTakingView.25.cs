@@ -136,8 +136,6 @@ public sealed partial class OrderTakingView : UserControl
     private void OnUiTheme(object? sender, EventArgs e) =>
         Dispatcher.BeginInvoke(ApplyScreenStyle);
 
-    private static void ApplyScreenStyle() { }
-
     private static PosViewSettings WithDesignGeometry(PosViewSettings view) =>
         PosDesignGeometryRules.WithDesign(view);
 

@@ -11,7 +11,6 @@ using DravaTra.App.Session;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
-using DravaTra.Design;
 using DravaTra.Design.Model;
 using DravaTra.Design.Look;
 using DravaTra.Icons;

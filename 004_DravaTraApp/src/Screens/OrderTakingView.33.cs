@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Garvora.Core.Json;
 using Garvora.Core.Support;
-using DravaTra.App.Changes;
 using DravaTra.App.Session;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
@@ -18,7 +17,6 @@ using DravaTra.OrderLifecycle;
 using DravaTra.Service.Appointments;
 using DravaTra.Taking.LineStaff;
 using Garvora.UI.Controls;
-using Garvora.UI.Theming;
 
 namespace DravaTra.App.Screens;
 
@@ -166,7 +164,7 @@ public sealed partial class OrderTakingView : UserControl
 
         var draft = new DravaTra.Money.Comp.StaffMealDraft(kind, pickedSub, pickedName, note.Text);
         var reasonLabel = kind == "guest" ? t.ReasonGuest : t.ReasonStaff;
-        Garvora.Orders.Taking.ReceiptApproval? by = null;
+        DravaTra.Money.ReceiptApproval? by = null;
         // Approval is requested only when the draft, the manager flag and the permissions demand
         // it.
         if (DravaTra.Money.Comp.PosStaffMeal.NeedsApproval(draft, manager, perm))

@@ -16,12 +16,8 @@ using Garvora.UI.Dialogs;
 using Garvora.UI.Theme;
 using Controller;
 using Money;
-using Orders;
-using Printing;
 using Session;
-using Shifts;
 using Sync;
-using Timed;
 
 public sealed partial class OrderTakingView : UserControl
 {

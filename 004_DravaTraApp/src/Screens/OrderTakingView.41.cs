@@ -3,14 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Garvora.Auth;
-using Garvora.Core.Numerics;
 using Garvora.Device;
-using DravaTra.Service.Checkout;
 using DravaTra.Service.LabelPrint;
 using Garvora.Print.Label;
 using Garvora.UI.Input;
 
-using DravaTra.App.Auth;
 using DravaTra.App.Ui;
 
 namespace DravaTra.App.Screens;

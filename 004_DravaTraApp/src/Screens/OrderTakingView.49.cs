@@ -289,7 +289,7 @@ public sealed partial class OrderTakingView {
     }
   }
 
-  private sealed class OrderTypeChoice {
+  private sealed class OrderTypeChoiceState {
     public string mc;
 
     public List<PosChoiceItem> items;

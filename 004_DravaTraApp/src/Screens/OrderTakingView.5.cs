@@ -45,9 +45,9 @@ public sealed partial class OrderTakingView : UserControl
             Folio: () => Hotel.FoliosAt(loc.Id).FirstOrDefault(x => x.Id == folio.Id),
             Terminal: terminal,
             Bridge: Hotel.Bridge, Journal: Hotel.Journal,
-            OperatorSub: OperatorSub,
-            Show: m => Ux.Price(m / 100.0, currency),
-            Flash: msg => Dispatcher.BeginInvoke(() => Session.ShowFlash(msg)),
+            By: OperatorSub,
+            MoneyMinor: m => Ux.Price(m / 100.0, currency),
+            Notify: msg => Dispatcher.BeginInvoke(() => Session.ShowFlash(msg)),
             Save: (id, holdRec) => Hotel.SaveHoldAsync(loc, id, holdRec, OperatorSub, Session.Life))
         {
             Settle = FolioSettleOf(loc, folio) is var (settleLabel, stayPay)
@@ -60,7 +60,7 @@ public sealed partial class OrderTakingView : UserControl
                 })
                 : null
         };
-        view = new BarPreauthView(data, onClose: () => _shell.Close(view!));
+        view = new BarPreauthView(data, close: () => _shell.Close(view!));
         // This detaches the reload handler when the sheet closes, so the Hotel.Changed
         // subscription does not outlive the view.
         view.Closed += () => Hotel.Changed -= reload;

@@ -12,22 +12,15 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Garvora.Core.Models;
 using Garvora.Core.Support;
-using Garvora.Orders.Auth;
 using Garvora.Orders.Hall;
 using Garvora.Orders.Logic;
 using Garvora.Orders.Taking;
-using Garvora.Orders.Ui.Hall;
-using Garvora.Orders.Ui.Shared;
-using Garvora.Orders.Ui.Shared.Taking;
 using DravaTra.App.Session;
-using DravaTra.App.Shell;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
-using DravaTra.App.Actions;
 using DravaTra.Catalog;
 using DravaTra.Controller;
 using DravaTra.Data;
-using DravaTra.Device;
 using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Print;
@@ -107,7 +100,7 @@ public sealed partial class OrderTakingView : UserControl
     // Pick a line, then a discount for it: a percent or an amount, with an optional reason.
     private void ShowLineDiscount()
     {
-        PosSaleTexts st = Strings;
+        PosSaleTexts st = SaleTexts;
         string kind = DefaultLineKind();
         double gross = PosLineMore.GrossCents(kind, Session.Settings.Data);
         string existingRaw = Ctl.Draft().SerializeBody();
@@ -310,7 +303,7 @@ public sealed partial class OrderTakingView : UserControl
         dlg.IsPrimaryEnabled = false;
     }
 
-    private string DefaultLineKind() => Strings.ProductCategoryLabel(null);
+    private string DefaultLineKind() => SaleTexts.ProductCategoryLabel(null);
 
     // The lines drawn from the draft as built-in sale lines (title, unit price, optional VAT rate, `lineId`).
     private IReadOnlyList<TicketLine> DraftTicketLines()

@@ -366,7 +366,7 @@ public sealed partial class OrderTakingView : UserControl
         private SC.alc closure;
         public string orderNumber;
         public string receiptId;
-        public Garvora.Orders.Taking.ReceiptApproval approval;
+        public DravaTra.Money.ReceiptApproval approval;
         private PaymentAdjustPorts ports;
         private global::System.Runtime.CompilerServices.TaskAwaiter<PaymentAdjustStage> runAwaiter;
         private global::System.Runtime.CompilerServices.TaskAwaiter<bool> resumeAwaiter;

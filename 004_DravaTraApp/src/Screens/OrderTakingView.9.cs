@@ -466,9 +466,9 @@ public sealed partial class OrderTakingView : UserControl
     }
 
     /// <summary>승인자를 기록에 남기는 승인 — 승인자 식별이 없으면 만들지 않는다.</summary>
-    static Garvora.Orders.Taking.ReceiptApproval? TrainingApprovalOf(PosTrainingBy? by) =>
+    static DravaTra.Money.ReceiptApproval? TrainingApprovalOf(PosTrainingBy? by) =>
         !string.IsNullOrEmpty(by?.Sub)
-            ? new Garvora.Orders.Taking.ReceiptApproval { BySub = by.Sub, ByName = by.Name, Kind = "restriction", Detail = "training" }
+            ? new DravaTra.Money.ReceiptApproval { BySub = by.Sub, ByName = by.Name, Kind = "restriction", Detail = "training" }
             : null;
 
     /// <summary>

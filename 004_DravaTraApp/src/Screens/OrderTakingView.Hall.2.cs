@@ -3,37 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Garvora.Auth.UI.Controls;
-using Garvora.Core.Catalog;
-using Garvora.Device.Display;
-using Garvora.Device.Print;
 using Garvora.Orders.Hall;
-using DravaTra.App.Host;
-using DravaTra.App.Popouts;
-using DravaTra.App.Scan;
 using DravaTra.App.Session;
-using DravaTra.App.Status;
-using Garvora.UI.Feel;
 using DravaTra.App.Ui;
-using DravaTra.Boot;
-using DravaTra.Brand;
 using DravaTra.Catalog;
 using DravaTra.Controller;
-using DravaTra.Core.Locations;
-using DravaTra.Core.Money;
 using DravaTra.Design.Look;
 using DravaTra.Host;
-using DravaTra.Lan;
 using DravaTra.OrderLifecycle;
 using DravaTra.Print;
-using DravaTra.QrRefund;
-using DravaTra.Service.Sync;
-using DravaTra.State;
-using Garvora.Sync.Messaging;
-using Garvora.Sync.Messaging.Supervision;
 using Garvora.UI;
 using Garvora.UI.Controls;
-using Garvora.UI.Motion;
 using Garvora.UI.Services;
 using System.Windows;
 using System.Windows.Automation;
@@ -263,7 +243,7 @@ public sealed partial class OrderTakingView
         ctx => ctx, CustomButtonLabel, id =>
         {
             // Returning false leaves non-custom ids to the screen's own handling.
-            if (!Design.Model.PosCustomButtons.IsId(id)) return false;
+            if (!DravaTra.Design.Model.PosCustomButtons.IsId(id)) return false;
             RunCustomButton(id);
             return true;
         },
@@ -276,7 +256,7 @@ public sealed partial class OrderTakingView
     {
         // With no design, or an id absent from the design's actions, the tap does nothing.
         if (DesignNow?.Actions.GetValueOrDefault(id) is not { } action) return;
-        var names = new Design.Texts.PosDesignModeNamesTexts(Session.Text);
+        var names = new DravaTra.Design.Texts.PosDesignModeNamesTexts(Session.Text);
         switch (action.Kind)
         {
             case PosButtonActionKind.Dish:
@@ -301,7 +281,7 @@ public sealed partial class OrderTakingView
     }
 
     /// <summary>Opens the hall web link a custom button refers to, through the same allow-list check as the hall links.</summary>
-    private async System.Threading.Tasks.Task OpenCustomLinkAsync(string linkId, Design.Texts.PosDesignModeNamesTexts names)
+    private async System.Threading.Tasks.Task OpenCustomLinkAsync(string linkId, DravaTra.Design.Texts.PosDesignModeNamesTexts names)
     {
         string? loc = _ui.Location?.Id ?? Session.CurrentLocation?.Id;
         if (loc is null) return;
@@ -337,7 +317,7 @@ public sealed partial class OrderTakingView
         // direct state lookup, and finally a disabled state. Unknown ids therefore render disabled
         // rather than being dropped.
         return [.. ids.Select(id => states.GetValueOrDefault(id)
-            ?? (d.Actions.TryGetValue(id, out Design.Look.PosCustomButtonAction? action)
+            ?? (d.Actions.TryGetValue(id, out DravaTra.Design.Look.PosCustomButtonAction? action)
                 // a custom button's enabled state comes from its record
                 ? new PosCommandState(id, action.Enabled)
                 : PosScreenCommands.State(id, ctx) ?? new PosCommandState(id, false)))];
@@ -351,20 +331,20 @@ public sealed partial class OrderTakingView
         ? d.PadSplit([.. PosScreenCommands.Zone(Scr, "functionPad", ctx).Select(c => c.Id)], PadGrid) : null;
 
     /// <summary>The look input: the theme's touch flag, the screen's dips per mm, its size class and the theme's large flag.</summary>
-    private Design.Look.PosLookInput LookInput => new(_shell.Window.AppTheme.Touch, Session.ScreenDipPerMm, Session.ScreenSize.Class, _shell.Window.AppTheme.Large);
+    private DravaTra.Design.Look.PosLookInput LookInput => new(_shell.Window.AppTheme.Touch, Session.ScreenDipPerMm, Session.ScreenSize.Class, _shell.Window.AppTheme.Large);
 
     /// <summary>The face a command button takes under the design: a custom button's own face, else the command's
     /// look with its label text (glyph split off); null without a design or for an unknown custom button id.</summary>
-    private Design.Look.PosCommandFace? FaceOf(string id, string zone)
+    private DravaTra.Design.Look.PosCommandFace? FaceOf(string id, string zone)
     {
         if (DesignNow is not { } d) return null;
         // Custom ids are checked first. They have no command label to split.
-        if (Design.Model.PosCustomButtons.IsId(id))
+        if (DravaTra.Design.Model.PosCustomButtons.IsId(id))
             // custom buttons: the button's own face under the same look input; null for an unknown id (staged against a deleted record)
-            return d.Actions.TryGetValue(id, out Design.Look.PosCustomButtonAction? action)
-                ? Design.Look.PosCustomButtonActions.Face(d.Design, action, zone, LookInput)
+            return d.Actions.TryGetValue(id, out DravaTra.Design.Look.PosCustomButtonAction? action)
+                ? DravaTra.Design.Look.PosCustomButtonActions.Face(d.Design, action, zone, LookInput)
                 : null;
         (_, string text) = PosDesignHost.SplitGlyph(CommandLabel(id));
-        return Design.Look.PosCommandLook.Face(d.Design, id, zone, text, LookInput);
+        return DravaTra.Design.Look.PosCommandLook.Face(d.Design, id, zone, text, LookInput);
     }
 }

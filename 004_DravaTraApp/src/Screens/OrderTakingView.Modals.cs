@@ -127,7 +127,7 @@ public sealed partial class OrderTakingView
 	private sealed class GuestPayChoice
 	{
 		/// <summary>
-		/// Work to run after the dialog closes. GuestPayRow sets it before RequestClose.
+		/// Work to run after the dialog closes. GuestPayChoiceRow sets it before RequestClose.
 		/// </summary>
 		public Func<Task>? after;
 		public OrderTakingView view = null!;
@@ -142,7 +142,7 @@ public sealed partial class OrderTakingView
 	}
 
 	/// <summary>Строка гостя: предчек или оплата; неотправленный заказ только предупреждает.</summary>
-	private sealed class GuestPayRow
+	private sealed class GuestPayChoiceRow
 	{
 		public int no;
 		public bool unsent;

@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Garvora.Orders.Core;
 using Garvora.Orders.Hall;
 using Garvora.Orders.State;
 using DravaTra.Catalog;
 using DravaTra.Controller;
-using DravaTra.Media;
 using DravaTra.Orders.Tracking;
 using DravaTra.Service;
 using Garvora.Core.Models;

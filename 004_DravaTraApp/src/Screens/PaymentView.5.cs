@@ -13,9 +13,10 @@ using DravaTra.Host;
 using DravaTra.Icons;
 using DravaTra.Money;
 using DravaTra.Taking;
-using Strings = DravaTra.App.Strings.PosAppStrings;
 
 namespace DravaTra.App.Screens;
+
+using Strings = DravaTra.App.Strings.PosAppStrings;
 
 public sealed partial class PaymentView : UserControl, IPosSheet
 {

@@ -40,7 +40,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         Detach(_gcCode);
         Detach(_gcAmount);
         Button lookup = Ux.Button(PosAppStrings.StoredValueGcLookupBtn, "payment-giftcard-lookup", LookupGiftCard,
-            Pos.App.Ui.ButtonKind.Normal, _gcCode.Text.Trim().Length > 0 && !Session.Models.GiftCards.State.Value.Busy);
+            DravaTra.App.Ui.ButtonKind.Normal, _gcCode.Text.Trim().Length > 0 && !Session.Models.GiftCards.State.Value.Busy);
         // The button is built once per render, but typing only triggers RenderLive. This keeps the
         // enabled state tracking the code text and the model's busy flag.
         _live.Live(() => lookup.IsEnabled = _gcCode.Text.Trim().Length > 0 && !Session.Models.GiftCards.State.Value.Busy);
@@ -69,7 +69,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             amountBox.Margin = new Thickness(0, 8, 0, 0);
             s.Children.Add(amountBox);
             Button apply = Ux.Wide(Ux.Button(PosAppStrings.StoredValueGcConfirm, "payment-giftcard-apply", () => ApplyGiftCard(),
-                Pos.App.Ui.ButtonKind.Critical, !st.Busy && _gcAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_gcAmount.Text) > 0));
+                DravaTra.App.Ui.ButtonKind.Critical, !st.Busy && _gcAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_gcAmount.Text) > 0));
             apply.Margin = new Thickness(0, 8, 0, 0);
             s.Children.Add(apply);
             _live.Live(() => apply.IsEnabled = !st.Busy && _gcAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_gcAmount.Text) > 0);
@@ -95,7 +95,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         Detach(_corpCode);
         Detach(_corpAmount);
         Button lookup = Ux.Button(PosAppStrings.StoredValueCorpLookupBtn, "payment-corporate-lookup", LookupCorporate,
-            Pos.App.Ui.ButtonKind.Normal, _corpCode.Text.Trim().Length > 0 && !Session.Models.Corporate.State.Value.Busy);
+            DravaTra.App.Ui.ButtonKind.Normal, _corpCode.Text.Trim().Length > 0 && !Session.Models.Corporate.State.Value.Busy);
         _live.Live(() => lookup.IsEnabled = _corpCode.Text.Trim().Length > 0 && !Session.Models.Corporate.State.Value.Busy);
         lookup.Margin = new Thickness(8, 0, 0, 0);
         lookup.VerticalAlignment = VerticalAlignment.Center;
@@ -119,7 +119,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             amountBox.Margin = new Thickness(0, 8, 0, 0);
             s.Children.Add(amountBox);
             Button apply = Ux.Wide(Ux.Button(PosAppStrings.StoredValueCorpConfirm, "payment-corporate-apply", () => ApplyCorporate(),
-                Pos.App.Ui.ButtonKind.Critical, !st.Busy && _corpAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_corpAmount.Text) > 0));
+                DravaTra.App.Ui.ButtonKind.Critical, !st.Busy && _corpAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_corpAmount.Text) > 0));
             apply.Margin = new Thickness(0, 8, 0, 0);
             s.Children.Add(apply);
             _live.Live(() => apply.IsEnabled = !st.Busy && _corpAmount.Text.Trim().Length > 0 && tip() + PaymentValidate(_corpAmount.Text) > 0);
@@ -161,7 +161,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             s.Children.Add(nameBox);
             s.Children.Add(Slot(() => R.Get("pos.payment.debt.rolo"), () => DebtRoloStatus(st)));
             Button create = Ux.Wide(Ux.Button(PosAppStrings.StoredValueDebtCreateGuest, "payment-debt-create", () => DebtCreateGuest(st),
-                Pos.App.Ui.ButtonKind.Normal, true));
+                DravaTra.App.Ui.ButtonKind.Normal, true));
             create.Margin = new Thickness(0, 8, 0, 0);
             s.Children.Add(create);
             // While records load there is no primary action. Otherwise Enter tries to create the
@@ -169,7 +169,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             _primaryOf = () => st.Loading ? null : () => DebtCreateGuest(st);
             return s;
         }
-        Button change = Ux.Button(PosAppStrings.StoredValueDebtChangeGuest, "payment-debt-change", () => ChangeDebtCustomer(), Pos.App.Ui.ButtonKind.Normal, true);
+        Button change = Ux.Button(PosAppStrings.StoredValueDebtChangeGuest, "payment-debt-change", () => ChangeDebtCustomer(), DravaTra.App.Ui.ButtonKind.Normal, true);
         DockPanel custRow = Ux.Split(
             Ux.Column(0, Ux.Text(guest.Name ?? PosAppStrings.StoredValueDebtNoName, "Garvora.Text.Body", bold: true), Ux.Caption("+" + guest.Phone)),
             change);
@@ -192,7 +192,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         // flag.
         string confirmLabel = st.Busy ? "⏳ " + PosAppStrings.StoredValueDebtConfirm : PosAppStrings.StoredValueDebtConfirm;
         Button confirm = Ux.Wide(Ux.Button(confirmLabel, "payment-debt-confirm", () => SubmitDebt(),
-            Pos.App.Ui.ButtonKind.Critical, enabled && st.Confirm is null));
+            DravaTra.App.Ui.ButtonKind.Critical, enabled && st.Confirm is null));
         confirm.Margin = new Thickness(0, 12, 0, 0);
         s.Children.Add(confirm);
         _live.Live(() => confirm.IsEnabled = enabled && st.Confirm is null);
@@ -200,8 +200,8 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         _primaryOf = () => st.Busy || st.Confirm is not null ? null : () => SubmitDebt();
         if (st.Confirm is { } desc)
         {
-            Button overrideBtn = Ux.Button(PosAppStrings.StoredValueDebtConfirm, "payment-debt-override", () => SubmitDebt(force: true), Pos.App.Ui.ButtonKind.Danger);
-            Button keep = Ux.Button(PosAppStrings.PosCancel, null, () => ClearDebtConfirm(st), Pos.App.Ui.ButtonKind.Quiet);
+            Button overrideBtn = Ux.Button(PosAppStrings.StoredValueDebtConfirm, "payment-debt-override", () => SubmitDebt(force: true), DravaTra.App.Ui.ButtonKind.Danger);
+            Button keep = Ux.Button(PosAppStrings.PosCancel, null, () => ClearDebtConfirm(st), DravaTra.App.Ui.ButtonKind.Quiet);
             Border ask = MoneyUx.AskBox(Ux.Column(8,
                 Ux.Text(PosAppStrings.StoredValueDebtTitle, "Garvora.Text.Body", bold: true),
                 Ux.Text(desc, "Garvora.Text.Body"),
@@ -221,7 +221,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
     private static FrameworkElement ErrorLine(string text, string testId)
     {
         // Icon + tone line, grouped under the test id with the plain text.
-        TextBlock line = MoneyUx.ToneLine("⚠ " + text, Pos.App.Ui.BannerTone.Error, "Pos.Text.Caption");
+        TextBlock line = MoneyUx.ToneLine("⚠ " + text, DravaTra.App.Ui.BannerTone.Error, "Pos.Text.Caption");
         line.Margin = new Thickness(0, 6, 0, 0);
         return Ux.Group(testId, line, text);
     }

@@ -126,7 +126,7 @@ public sealed class PaymentView : UserControl, IPosSheet
         });
     }
 
-    private void OnDetail(Orders.State.DetailUi _) => Dispatcher.BeginInvoke(Render);
+    private void OnDetail(Garvora.Orders.State.DetailUi _) => Dispatcher.BeginInvoke(Render);
     private void OnShift(CashShiftUiState s) =>
         Dispatcher.BeginInvoke(() =>
         {

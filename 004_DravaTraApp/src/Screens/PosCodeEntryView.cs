@@ -8,7 +8,6 @@ using DravaTra.App.Ui;
 using DravaTra.Catalog;
 using DravaTra.Scan;
 using Garvora.Scan;
-using Garvora.Scan.Classify;
 using Garvora.Scan.Hid;
 
 namespace DravaTra.App.Screens;

@@ -22,7 +22,6 @@ using DravaTra.Money.PaymentAdjust;
 using DravaTra.Money.StoreCredit;
 using DravaTra.App.Design.Windows.Money;
 using Garvora.Scan;
-using Garvora.Scan.Classify;
 using DravaTra.Scan;
 using DravaTra.App.Session;
 using DravaTra.App.Strings;

@@ -1,11 +1,12 @@
 using System.IO;
 using System.Media;
+using System.Windows;
+using System.Windows.Controls;
 using Garvora.Core.Support;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Scan;
 using Garvora.Scan;
-using Garvora.Scan.Camera;
 using Garvora.Scan.Windows.Camera;
 
 namespace DravaTra.App.Screens;

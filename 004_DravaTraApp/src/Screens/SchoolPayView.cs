@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using DravaTra.App.Session;
 using DravaTra.App.Ui;
 using DravaTra.Service.School;
-using Garvora.UI.Chrome;
 using Garvora.UI.Input;
 using Ux = DravaTra.App.Ui.Ux;
 using Key = System.Windows.Input.Key;

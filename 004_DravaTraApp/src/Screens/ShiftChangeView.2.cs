@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Controls;
 using Garvora.Auth;
 using Garvora.Auth.Screens;
 using Garvora.Auth.UI;

@@ -1,3 +1,4 @@
+using System.Windows.Controls;
 using Garvora.Auth;
 using Garvora.Auth.Screens;
 using Garvora.Auth.UI;

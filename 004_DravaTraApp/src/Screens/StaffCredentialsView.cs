@@ -8,7 +8,6 @@ using DravaTra.Paper;
 using DravaTra.Money;
 using DravaTra.App.Ui;
 using Garvora.Scan;
-using Garvora.Scan.Classify;
 using Garvora.Scan.Hid;
 using Garvora.UI;
 using StringsP = DravaTra.App.Strings.PosAppStrings;

@@ -8,7 +8,6 @@ using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Sync;
 using Garvora.Sync;
-using Garvora.UI.Foundation.Controls;
 
 namespace DravaTra.App.Screens;
 

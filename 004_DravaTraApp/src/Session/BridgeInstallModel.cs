@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
-using Garvora.Core;
 using Garvora.Core.Config;
 using Garvora.Core.Models;
 using Garvora.Core.Support;

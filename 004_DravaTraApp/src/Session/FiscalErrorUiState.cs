@@ -1,4 +1,3 @@
-using DravaTra.App.Support;
 
 namespace DravaTra.App.Session;
 

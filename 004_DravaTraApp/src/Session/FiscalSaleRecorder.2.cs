@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
-using Garvora.Hardware.Fiscal;
 using Garvora.Orders.Pay;
 
 namespace DravaTra.App.Session;

@@ -4,6 +4,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Garvora.Device;
 using Garvora.Device.Bridge;
 using Garvora.Orders.Pay;
 using Garvora.Orders.Bill;

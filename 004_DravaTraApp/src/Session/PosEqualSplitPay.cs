@@ -8,7 +8,6 @@ using DravaTra.Controller;
 using DravaTra.Money;
 using DravaTra.Paper;
 using DravaTra.Taking;
-using DravaTra.Text;
 
 namespace DravaTra.App.Session;
 

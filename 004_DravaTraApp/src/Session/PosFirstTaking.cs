@@ -57,7 +57,7 @@ public static class PosFirstTaking
     /// depends on (<paramref name="t"/>, <paramref name="codes"/>) only — a callback that paints
     /// later still lands this strip under the place the taking shows now.
     /// </summary>
-    public static TakingUi WithLateTables(TakingUi t, IReadOnlyList<Orders.Hall.TableCode> codes)
+    public static TakingUi WithLateTables(TakingUi t, IReadOnlyList<Garvora.Orders.Hall.TableCode> codes)
     {
         if (!t.Active || t.Location?.Id is not { } loc)
         {

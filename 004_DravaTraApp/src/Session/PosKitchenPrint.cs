@@ -4,7 +4,6 @@ using Garvora.Core.Models;
 using Garvora.Core.Signal;
 using Garvora.Orders.Bill;
 using Garvora.Orders.KitchenPaper;
-using Garvora.Orders.Logic.Coursing;
 using Garvora.Orders.Pay;
 using DravaTra.App;
 

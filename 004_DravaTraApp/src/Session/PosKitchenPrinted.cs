@@ -1,4 +1,3 @@
-using Garvora.Core.Bus;
 
 namespace DravaTra.App.Session;
 

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using Garvora.Auth;
-using Garvora.Auth.Login;
 using DravaTra.Catalog;
 
 namespace DravaTra.App.Session;

@@ -1,5 +1,5 @@
 using System.Text.Json.Nodes;
-using ReceiptApproval = Garvora.Orders.Taking.ReceiptApproval;
+using ReceiptApproval = DravaTra.Money.ReceiptApproval;
 using DravaTra.Card;
 using DravaTra.Controller;
 using DravaTra.Host;
@@ -191,9 +191,9 @@ public sealed class PosLayawayModel : ICardChargeOwner
     }
 }
 
-/// <summary>Итог взноса для сессии: <c>Signalled</c> — `deposit-recorded` (сервер),
+/// <summary>Итог взноса для сессии: <c>Ok</c> — `deposit-recorded` (сервер),
 /// `Created` — заказ только что создан этим взносом.</summary>
-public sealed record LayawayDepositDone(bool Signalled, bool Created,
+public sealed record LayawayDepositDone(bool Ok, bool Created,
     LayawayDepositResult? Result, long AmountMinor);
 
 /// <summary>Итог toolbar-продажи абонемента (Phase 113/150): Code — код на чек, Last4 — последние

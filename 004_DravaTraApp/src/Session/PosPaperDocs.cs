@@ -359,9 +359,9 @@ internal static class PosPaperDocs
         // The aggregate always carries orderId. A typed copy may lack it, so it is restored from
         // the summary.
         if (file is not null && node["orderId"] is null) node["orderId"] = o.OrderId;
-        var names = new Dictionary<string, (string Name, string? Group)>(StringComparer.Ordinal);
+        var names = new Dictionary<string, (string Name, string? Unit)>(StringComparer.Ordinal);
         // Ids come from the copy's items, or else from the summary. Empty and repeated ids are
-        // skipped. Items without a menu name are left out of the map, and the group is always
+        // skipped. Items without a menu name are left out of the map, and the unit is always
         // null.
         foreach (var id in (file?.Items.Select(i => i.ItemId) ?? o.ItemIds.Select(i => i.Id))
                      .Where(x => !string.IsNullOrEmpty(x)).Distinct())

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Garvora.Core.Bridge;
 using Garvora.Core.Cache;
 using Garvora.Core.Platform;
 using Garvora.Device.App;
@@ -10,11 +9,6 @@ using Garvora.Platform;
 using DravaTra.Card;
 using DravaTra.Catalog;
 using DravaTra.Display;
-using DravaTra.Ownership;
-using DravaTra.Shifts;
-using DravaTra.Timing;
-using DravaTra.UI.Scan;
-using DravaTra.UI.Theme;
 using Garvora.ScreenLock.Wpf;
 using PosFeedbackSound = DravaTra.Catalog.PosFeedbackSound;
 

@@ -57,14 +57,14 @@ public static class PosPrintDocsModels
                 PrecheckRoute? route = await PosBillPrinters.RouteAsync(s, target, ct).ConfigureAwait(false);
                 // A new printer is built per test print. It reads the feed state at print time,
                 // and the job id is "pdt_" plus the current Unix milliseconds.
-                return await new PrecheckPrinter(s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Core.Net.WsState.Open)
+                return await new PrecheckPrinter(s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Garvora.Core.Net.WsState.Open)
                     .PrintAsync(loc, doc, "pdt_" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), s.PrecheckText(), ct, intent, route)
                     .ConfigureAwait(false);
             },
             TestPrintByRole = async (loc, doc, target, role, ct) =>
             {
                 PrecheckRoute? route = await PosBillPrinters.RouteAsync(s, target, ct).ConfigureAwait(false);
-                return await new PrecheckPrinter(s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Core.Net.WsState.Open)
+                return await new PrecheckPrinter(s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Garvora.Core.Net.WsState.Open)
                     .PrintAsync(loc, doc, "pdt_" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), s.PrecheckText(), ct, null, route, role)
                     .ConfigureAwait(false);
             },
@@ -72,7 +72,7 @@ public static class PosPrintDocsModels
             // with the session's local devices as the fiscal printer's device source.
             Kkts = (loc, ct) => PosBillPrinters.KktsAsync(s, loc, ct),
             TestPrintFiscal = (loc, doc, kind, kkt, ct) => new PrecheckPrinter(
-                    s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Core.Net.WsState.Open,
+                    s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Garvora.Core.Net.WsState.Open,
                     null, c => PosBillPrinters.LocalDevicesAsync(s, c))
                 .PrintFiscalAsync(
                     loc, doc, "pdt_" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), kind,

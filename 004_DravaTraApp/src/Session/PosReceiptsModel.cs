@@ -503,6 +503,148 @@ namespace DravaTra.App.Session
             S = S with { RefundTarget = null, Error = null, Message = null };
         }
 
+        /// <summary>Подтвердить возврат строками чека.</summary>
+        /// <param name="qtyByIdx">Ручной выбор: индекс строки чека → количество к возврату.</param>
+        /// <param name="full">Возврат целиком на весь остаток.</param>
+        /// <param name="reason">Причина.</param>
+        /// <param name="method">Как вернули: наличными или на карту.</param>
+        /// <param name="restock">Восстановить остаток на точке? Нет — списать как брак.
+        /// <c>null</c> — вопрос не задавался.</param>
+        /// <param name="email">Адрес для подарочного кредита (возврат на депозит); пусто — без письма.</param>
+        public async Task ConfirmRefundAsync(IReadOnlyDictionary<int, double>? qtyByIdx, bool full,
+            string? reason, ReceiptPayMethod method, bool? restock, string? email = null)
+        {
+            var target = S.RefundTarget;
+            var loc = LocationId;
+            if (target == null || loc == null || S.Busy) return;
+            var shift = _shift.State.Value.Current;
+            if (shift is not { IsOpen: true })
+            {
+                S = S with { Error = PosAppStrings.PosShiftRequired };
+                return;
+            }
+            // An empty or null selection is rejected even for gift cards and memberships, whose plan
+            // replaces the selection below.
+            if (qtyByIdx is not { Count: > 0 })
+            {
+                S = S with { Error = PosAppStrings.PosRefundNothing };
+                return;
+            }
+            // Сертификат/абонемент — свой шаг: план возврата из остатка.
+            var exchange = S.RefundMode == RefundMode.Exchange;
+            // A null result means the step already reported a block or an error, or the operator
+            // declined; no state needs undoing here.
+            var prep = await PrepareStoredValueRefundAsync(target, loc, exchange);
+            if (prep == null) return;                         // блокирован / пусто / отменено
+            // For stored value the server-derived plan overrides both the manual line selection and
+            // the full flag.
+            if (prep.Plan is { } svPlan)
+            {
+                qtyByIdx = svPlan.Items;
+                full = svPlan.Full;
+            }
+
+            // Подарочный кредит: проверка, e-mail и подтверждение суммы — до проведения.
+            DravaTra.Money.StoreCredit.StoreCreditRequest? credit = null;
+            if (method is ReceiptPayMethod.Giftcard)
+            {
+                credit = await PrepareStoreCreditAsync(target, qtyByIdx, full, email);
+                if (credit == null) return;
+            }
+
+            // Без права на возврат — подтверждение менеджера.
+            ReceiptApproval? approval = null;
+            // Approval is requested only when CanVoid is explicitly false; when there are no
+            // permissions, no approval is asked for.
+            if (_session.Operator.Value.Permissions is { CanVoid: false })
+            {
+                approval = await _operator.RequestApprovalAsync(
+                    ApprovalKind.Refund, $"#{target.Number}");
+                if (approval == null) return;
+            }
+            // Busy is set only after the approval dialog, so a cancelled approval leaves the screen
+            // unchanged.
+            S = S with { Busy = true, Error = null, Message = null, Warning = null };
+            try
+            {
+                // Сертификат/абонемент закрывается до проведения возврата.
+                var closed = await CloseStoredValueAsync(target, loc, prep);
+                // On false, CloseStoredValueAsync has already cleared Busy and set the error text.
+                if (!closed) return;
+                var trimmedReason = string.IsNullOrWhiteSpace(reason) ? null : reason!.Trim();
+                // The partial-refund state is taken from the list as loaded before this refund is
+                // posted.
+                var partlyRefunded = ReceiptsMath.RefundStateOf(target, RefundBasis(target)) != default;
+                // Only an explicit "no" to restocking is passed as false; both "yes" and "not asked"
+                // are passed as null.
+                var outcome = await _session.Controller.RefundReceiptAsync(loc, shift.Id, target.Id, qtyByIdx, full, trimmedReason, method,
+                    _operator.BuildAudit(approval), restock is false ? false : null, _session.Life, target, partlyRefunded,
+                    credit);
+                var refund = outcome.Refund;
+                var fiscal = outcome.Fiscal;
+                if (method == ReceiptPayMethod.Cash) _ = _shift.RefreshAsync();
+                // The order log is written only if the order is still in the monitor's list; a full
+                // refund also marks the order payment as refunded. The log write is not awaited.
+                if (target.OrderId is { } oid
+                    && _session.Monitor.Orders.Orders.FirstOrDefault(o => string.Equals(o.OrderId, oid, StringComparison.OrdinalIgnoreCase)) is Garvora.Core.Models.OrderSummary sum)
+                    _ = _session.Controller.AppendPosLogAsync(_session.Monitor.OrderFolder(sum.LocationId), sum.OrderId,
+                        new JsonObject { ["action"] = "refund", ["receiptId"] = refund.Id,
+                            ["amount"] = Math.Abs(refund.Total) },
+                        full ? new JsonObject { ["paymentStatus"] = "refunded" } : null, _session.Life);
+                // The fiscal text is appended only when the refund produced a fiscal result.
+                var flashTail = fiscal != null ? " · " + _session.Controller.FiscalFlashMessage(fiscal) : "";
+                IReadOnlyList<Receipt> receipts;
+                try
+                {
+                    // The refund is already posted here, so a failed reload keeps the old list instead
+                    // of reporting an error.
+                    receipts = await _session.Controller.LoadReceiptsAsync(loc, _session.Life);
+                }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    receipts = S.Receipts ?? Array.Empty<Receipt>();
+                }
+                S = S with {
+                    Busy = false, Receipts = receipts,
+                    Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life),
+                    RefundTarget = null,
+                    Message = (exchange ? PosAppStrings.PosExchangeStartNew
+                        : prep.Done ?? PosAppStrings.PosRefundDone) + flashTail,
+                    Warning = outcome.Incomplete ? PosAppStrings.WinRefundIncomplete : null,
+                };
+                // Обмен: сразу новая продажа на вкладке.
+                if (exchange && Taking is { } taking)
+                {
+                    taking.StartExchange(refund.Id);
+                    // The whole screen state is reset once the exchange sale has started on the sale
+                    // tab.
+                    S = new ReceiptsUiState();
+                    ExchangeStarted?.Invoke();
+                }
+                if (credit != null) StoreCreditDone(outcome);
+            }
+            // Реестр не ответил: возврат ждёт повтора — подтянуть реестр ждущих возвратов.
+            catch (RefundUncertainException ex)
+            {
+                _session.Log.Warn("receipts", "возврат: реестр не ответил", ex);
+                // The refund target is closed because the refund now lives in the pending list and is
+                // retried from there.
+                S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain,
+                    Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life) };
+            }
+            catch (RefundExceedsException ex)
+            {
+                _session.Log.Warn("receipts", "возврат сверх остатка", ex);
+                // RefundTarget stays open so the operator can lower the quantities and try again.
+                S = S with { Busy = false, Error = PosAppStrings.PosRefundExceeds };
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                _session.Log.Error("receipts", "возврат", ex);
+                S = S with { Busy = false, Error = PosAppStrings.PosSaveError };
+            }
+        }
+
         /// <summary>Возврат на карту через терминал: подтверждение кассира,
         /// команда фискальному мосту; неизвестный исход — ручное подтверждение.</summary>
         private async Task<bool> TerminalRefundAsync(Receipt target, string loc, string transactionId,

@@ -14,7 +14,6 @@ using Garvora.Auth.Storage;
 using Garvora.Print.Bridge;
 using Garvora.Core.Session;
 using Garvora.Core.Support;
-using Garvora.Core.Paths;
 using Garvora.Core.Platform;
 using Garvora.Core.Storage;
 using Garvora.Core.Update;
@@ -22,7 +21,6 @@ using Garvora.Orders.Bill;
 using Garvora.Orders.Data;
 using Garvora.Orders.Hall;
 using Garvora.Orders.KitchenPaper;
-using Garvora.Orders.Locations;
 using Garvora.Orders.Pay;
 using Garvora.Orders.Signals;
 using Garvora.Orders.State;
@@ -35,11 +33,8 @@ using DravaTra.Design.Write;
 using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Offline;
-using DravaTra.Offline.Actions;
 using DravaTra.Sync;
-using DravaTra.Sync.Conflicts;
 using DravaTra.Service.PrintQueue;
-using DravaTra.Sync.Payloads;
 using DravaTra.Taking;
 using Garvora.Platform.Storage;
 using Garvora.Sync;
@@ -57,36 +52,21 @@ using Garvora.UI.Strings;
 using DravaTra.App.Ui;
 using DravaTra.App.Strings;
 using Garvora.Core.Net.Probes;
-using Garvora.Device.Monitor;
-using DravaTra.Setup;
-using DravaTra.Session;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Windows;
 using DravaTra.Hall;
-using DravaTra.App.Security;
-using DravaTra.Project;
-using DravaTra.Sync.Local;
 using DravaTra.Data.Transfer;
-using DravaTra.Hall.Transfer;
 using DravaTra.OrderLifecycle;
-using DravaTra.Taking.Station;
 using DravaTra.UpdateStatus;
-using DravaTra.Taking.Status;
 using DravaTra.Taking.OrderOps;
 using DravaTra.App;
-using Garvora.Auth.Profiles;
-using DravaTra.Operator;
 using Garvora.Platform.Paths;
-using DravaTra.Bootstrap;
 using DravaTra.Host.Commands.Receipts;
 using DravaTra.Host.Shifts;
 using System.Diagnostics;
 using System.Text.Json;
-using DravaTra.Host.Phone;
-using DravaTra.Host.Fiscal;
-using DravaTra.Errors;
 
 namespace DravaTra.App.Session;
 
@@ -112,6 +92,254 @@ public sealed class PosSession : IAsyncDisposable
     private bool _safeView;
     private PosDesignOutbox? _designOutbox;
     private long _kdsRefreshAt;
+
+    /// <summary>
+    /// Builds the whole till session in one pass; later steps close over fields set earlier, so the
+    /// order of assignments matters (Sync must exist before Shifts, Autonomy before Lan, services
+    /// before Controller). The stores opened before the window (installation id, local copy,
+    /// scope registry, shift ledger) are claimed here and owned by the session from then on.
+    /// </summary>
+    public PosSession(AuthServices auth, AppDataLayout layout, PosPrefs prefs, PosBridge bridge, ICoreLog log,
+        PosSessionStores stores)
+    {
+        var clock = Stopwatch.StartNew();
+        stores.Claim();
+        _life = new CancellationTokenSource();
+        _drainProgress = new DrainProgress();
+        StationMode = new(false);
+        Me = new(null);
+        WorkingSet = new(null);
+        Operator = new(new OperatorUiState(null, null));
+        SyncStatus = new(new SyncStatus());
+        SyncItems = new(Array.Empty<SyncQueueItem>());
+        Flash = new(null);
+        LocationChoice = new(null);
+        FiscalSales = new FiscalSaleRecorder();
+        Auth = auth;
+        _log = log;
+        _dataRoot = layout.Root;
+        Prefs = prefs;
+        Bridge = bridge;
+        // Which route a bridge call took is logged; Dispose unsubscribes the same handler.
+        _routeUsed = route => log.Info("bridge", route);
+        bridge.RouteUsed += _routeUsed;
+        Text = new PosText(k => PosAppStrings.Table[k]);
+        DeviceId = stores.InstallationId;
+        DataRoot = layout.Root;
+        _copy = stores.Copy;
+        // The copy port asks StationMode lazily through a delegate, so switching StationMode later
+        // changes which identity the local copy binds to without rebuilding it.
+        _copyPort = LocalCopyRuntime.Port(_copy, new PosSessionView(auth.Sessions, () => StationMode.Value), log);
+        Storage = new CopyingStorage(auth.Storage, _copyPort);
+        // Only the "cash-shift" and "receipts" RPC names resolve to a URL; any other name maps to
+        // null.
+        ShiftRpc = new RpcHttpTransport(
+            name => name switch
+            {
+                "cash-shift" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/cash-shift",
+                "receipts" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/receipts",
+                _ => null,
+            },
+            async () => await auth.Sessions.CurrentIdTokenAsync(CancellationToken.None),
+            new OpsReceiptHttp(new SessionReceiptAuth(auth.Sessions), null, null),
+            ShiftJournal.Ids,
+            null,
+            null);
+        // The sync identity view always reports true for its flag, unlike the copy port which
+        // follows StationMode.
+        Sync = new SyncRuntime("pos", layout, Storage, new PosSessionView(auth.Sessions, () => true), Program.Version,
+            null, null, null, null, null,
+            [("rpc:", ShiftRpc)],
+            null, 6000, null);
+        // Shifts and receipts read Sync.Engine through a delegate because the engine may be absent
+        // or replaced after startup.
+        Shifts = new ShiftJournal(() => Sync.Engine, ShiftRpc.TakeResponse, 4000, null);
+        ReceiptCommands = new ReceiptsJournal(() => Sync.Engine, ShiftRpc.TakeResponse, 4000, null);
+        Network = new PosNetworkMonitor(null);
+        WifiSignal = new WifiSignalMonitor(null, null);
+        StaffApi = new StaffApi(auth.Http,
+            async ct => (await auth.Sessions.BrandAsync(ct)).ApiBase,
+            ct => auth.Sessions.CurrentIdTokenAsync(ct));
+        Money = MoneyApi.Of(StaffApi);
+        var live = OrdersLive = new OrdersLiveList(new SessionOrdersListAuth(auth.Sessions), new SwrOrdersStore(auth.Cache), ReadAggregateDirectAsync, auth.Http, log);
+        // With no LAN runtime the aggregate comes straight from the live list; with one, the LAN
+        // fetch is tried and given the live fetch to fall back on.
+        Orders = new OrdersRepository(Storage, auth.Sessions,
+            ct => Lan is null ? live.FetchAggregateTextAsync(ct) : Lan.FetchAggregateAsync(live.FetchAggregateTextAsync, ct),
+            live.PeekAggregateTextAgedAsync);
+        Locations = new LocationsRepository(Storage, auth.Sessions, auth.StaffScope);
+        // Register is set here and replaced by SetRegisterName, so the register name stays in step
+        // with prefs.
+        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, Sync.Signals, null)
+        {
+            Register = PosRegister.Of(DeviceId, StationName),
+        };
+        Staff = new StaffRepository(Storage, auth.Sessions);
+        // The socket exists only when cloud WebSocket is enabled at construction; every later use
+        // checks ws for null.
+        GarvoraWebSocketClient? ws = auth.Sessions.CloudWsEnabled
+            ? new GarvoraWebSocketClient(auth.Sessions, () => auth.Sessions.WsUrl, null, null, log)
+            : null;
+        // Hardware stays null without a socket, and both printers and the fiscal channel then
+        // receive a null relay.
+        if (ws is not null)
+        {
+            var relay = new WsHardwareRelay((text, ct) => ws.SendTextAsync(text, ct), null);
+            ws.RawMessageReceived += relay.OnFrame;
+            Hardware = relay;
+        }
+        Monitor = new OrdersMonitorController(Orders, Locations, new MenuNamesRepository(Storage, auth.Sessions), Actions,
+            new OrdersText(k => OrdersStrings.Table[k]),
+            new OrdersMonitorOptions(false, true, true, true, false),
+            ws is not null ? new WebSocketLiveFeed(ws) : null,
+            (refresh, ct) => auth.Sessions.WriterTrustAsync(refresh, ct),
+            () => auth.Sessions.CloudWsEnabled,
+            null, null, log);
+        Autonomy = PosAutonomy.Create(auth, DeviceId, log);
+        // The journal signs commands with the station signer only when a journal exists; setting
+        // it after Autonomy is created is required since the signer comes from Autonomy.
+        if (Sync.Journal is { } journal) journal.StationSigner = Autonomy.Signer();
+        _storageForecast = new StorageForecast(Path.Combine(layout.Root, "storage-forecast.json"));
+        // These delegates are read later by Autonomy, so _storageOutlook and drain progress are
+        // seen as they are at call time, not at construction.
+        Autonomy.Online = () => Network.IsOnline();
+        Autonomy.Storage = () => _storageOutlook;
+        Autonomy.Drain = () => _drainProgress.View(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), Network.IsOnline());
+        // Coming back online triggers an immediate renew instead of waiting for the auto-renew
+        // cycle.
+        Network.Online.Changed += online =>
+        {
+            if (online) Autonomy.KickRenew();
+        };
+        Autonomy.StartAutoRenew();
+        // Lan is created after Autonomy because its last argument reads Autonomy.Active.
+        Lan = new PosLan(auth, layout, Sync, Monitor, log, () => Autonomy.Active);
+        Orders.DocReader = Lan.ReadOrderDocAsync;
+        Hall = HallPanelController.For(Monitor,
+            new HallPanelData(
+                new TablesRepository(Storage, auth.Sessions, null),
+                new FloorPlanRepository(Storage, auth.Sessions, null),
+                new ReservationsRepository(Storage, auth.Sessions, Sync.Signals, null),
+                new TableStatusRepository(Storage, auth.Sessions, null)),
+            m => log.Info("hall", m));
+        var cacheDir = Path.Combine(layout.Root, "cache");
+        _cacheRoot = cacheDir;
+        Scopes = new CacheScopeGuard(stores.ScopeRegistry, cacheDir, () => CacheScopeLimits.Default);
+        _viewSettingsRepo = new PosViewSettingsRepository(Storage, auth.Sessions);
+        TakingSettings = new TakingLocationSettings(
+            async ct => await auth.Sessions.CurrentOwnerIdAsync(ct),
+            async (key, ct) => await ReadSettingsTextAsync(key, ct),
+            e => log.Warn("taking", "настройки точки", e),
+            null);
+        Tables = new TablesRepository(Storage, auth.Sessions, null);
+        // A ledger that fails to open leaves ShiftLedger null; the session still starts and
+        // payments simply skip ledger recording.
+        ShiftLedger = stores.ShiftLedger;
+        if (stores.ShiftLedgerError is { } ledgerError) log.Error("shift", "журнал смен не открылся", ledgerError);
+        // Ledger errors on a payment are logged and swallowed so a ledger failure never breaks the
+        // payment signal.
+        Sync.Signals.OnPayment = (orderId, payload) =>
+        {
+            try { ShiftLedger?.RecordPayment(orderId, payload); }
+            catch (ShiftLedgerException e) { log.Error("shift", "оплата не записалась в журнал смен", e); }
+        };
+        var services = new PosControllerServices
+        {
+            Orders = new OrdersMonitorPosHost(Monitor),
+            Post = Money,
+            Put = new MoneyPost(StaffApi.PutAsync),
+            OwnerId = async ct => await auth.Sessions.CurrentOwnerIdAsync(ct),
+            Staff = () => Me.Value,
+            Menu = new MenuRepositorySource(new MenuRepository(Storage, auth.Sessions, auth.Cache, null)),
+            Products = new ProductsRepositorySource(new ProductsRepository(Storage, auth.Sessions, null)),
+            Fiscal = new PosFiscalChannel(bridge.FiscalSaleAsync, bridge.FiscalStatusAsync, Hardware),
+            ViewSettings = new ViewSettingsRepositorySource(_viewSettingsRepo),
+        };
+        // A KDS draft goes to LAN peers and, when present, the cloud socket; it counts as online
+        // if either path is open.
+        services.KdsDraft = new PosKdsDraftChannel
+        {
+            Send = async (draft, ct) =>
+            {
+                Lan.Runtime?.PublishKdsDraft(draft);
+                if (ws is not null) await ws.SendTextAsync(PosKdsLiveDraft.Frame(draft), ct);
+            },
+            Online = () => ws?.State == WsState.Open || (Lan.Runtime?.HasPeers ?? false),
+            LoadConfig = ct => LoadKdsDraftConfigAsync(auth, ct),
+        };
+        services.FormFactor = PosDeviceClass.Detect();
+        services.PaymentUnreconciled = PosJournalPorts.PaymentUncertainOf(() => Sync.Engine);
+        services.ShiftJournal = () => new ShiftJournalCommands(Shifts);
+        services.ReceiptsJournal = () => Sync.Engine is not null ? ReceiptCommands : null;
+        services.RefundSagas = RefundSagaStore.CreateDefault(layout.Root);
+        services.SaleSagas = SaleSagaStore.CreateDefault(layout.Root);
+        services.PaymentQueued = PosJournalPorts.PaymentQueuedOf(() => Sync.Engine);
+        services.ShiftLedger = ShiftLedger;
+        services.IsOnline = CloudReachable;
+        services.Copy = _copyPort;
+        services.ReceiptsDb = (loc, ct) => OpenReceiptsDbAsync(auth, cacheDir, loc, ct);
+        services.Guests = new GuestDirectory(
+            ct => Task.FromResult(auth.Sessions.CloudWsEnabled),
+            async ct => await auth.Sessions.CurrentOwnerIdAsync(ct),
+            (bucket, key, ct) => auth.Sessions.Storage().GetBytesAsync(bucket, key, ct),
+            Money,
+            cacheDir);
+        // Permissions already loaded are returned as is; only a null cache triggers a fresh load.
+        services.Permissions = async ct => _permissions ?? await LoadPermissionsAsync(ct);
+        // Offline references take a prefix from the device id and a sequence kept in prefs, so
+        // numbers continue across restarts.
+        services.OfflineRefs = new OfflineRefIssuer(OfflineNumbering.DevicePrefix(DeviceId), new PrefsOfflineSeq(prefs));
+        services.VoidPolicyOf = TakingSettings.PolicyOf;
+        services.StationId = DeviceId;
+        services.StationName = StationName;
+        services.ReturnReasonsOf = TakingSettings.ReasonsOf;
+        // The home location falls back to the saved shift location when no location resolves.
+        services.HomeLocationId = () => CurrentLocation?.Id ?? Prefs.ShiftLocationId;
+        _services = services;
+        Controller = new PosOrderController(services, new PosControllerOptions
+        {
+            Locale = Locale,
+            Text = Text,
+            OnError = (e, m) => log.Warn("pos", m, e),
+        });
+        // A socket state change re-pushes the KDS draft so a reconnect catches up.
+        if (ws is not null) ws.StateChanged += _ => Controller.KickKdsDraft();
+        StaffCredentials = new StaffCredentialsFlow(
+            pin => Controller.VerifyPinAsync(pin, Life),
+            badge => Controller.VerifyBadgeAsync(badge, Life),
+            (t, p, tk) => Controller.SetStaffPinAsync(t, p, tk, Life),
+            (t, b, tk) => Controller.SetStaffBadgeAsync(t, b, tk, Life),
+            () => Staff.EmployeesAsync(Life));
+        // Order changes may change the location list, so LAN is rebound to the current location
+        // each time.
+        Monitor.OrdersChanged += _ =>
+        {
+            LocationsChanged?.Invoke();
+            BindLan();
+        };
+        Controller.Taking.Changed += t =>
+        {
+            TakingLocationId = t.Location?.Id;
+            // Settings are warmed without awaiting; the taking-change handler does not wait for
+            // them.
+            if (t.Location?.Id is { } locationId) TakingSettings.WarmAsync(locationId, CancellationToken.None);
+            BindLan();
+        };
+        // The journal summary and the LAN journal push are coalesced, so a burst of status
+        // changes runs each at most once per gap.
+        _syncReader = new PosSyncSummaryReader();
+        _syncSummary = new SyncCoalescer(ReadSyncSummaryAsync, e => log.Warn("sync", "сводка журнала", e));
+        _lanJournal = new SyncCoalescer(() => Lan.OnJournalChangedAsync(), e => log.Warn("lan", "журнал для соседей", e));
+        SyncHealth = new(PosSyncSummaryReader.Unread(Sync.Status, SyncHealthContext()));
+        if (Sync.Journal is { } j) j.StatusChanged += OnJournalStatus;
+        StationApi = new PosStationApi(_ => Task.FromResult(bridge.LocalPort.Value));
+        Companions = new PosStationHub(StationApi, log: log);
+        PrintDocs = new PosPrintDocsStore(Storage, () => auth.Sessions.Brand.DataBucket,
+            async ct => await auth.Sessions.CurrentOwnerIdAsync(ct), layout.Root, DeviceId, SendCloudFrame,
+            () => CurrentLocation?.Id, m => log.Info("print-docs", m));
+        Diag = new PosDiag(this, log);
+        CtorProfile = $"total={clock.ElapsedMilliseconds}ms";
+    }
 
     public static bool SafeViewAtLaunch { get; set; }
     public bool SafeView => _safeView;

@@ -220,7 +220,7 @@ public sealed class PosShiftModel(PosSession session)
         {
             var doc = CashSlips.Movement(
                 locName, mv, MovementLabels(), Currency(), cashier,
-                Orders.Bill.BillTime.Paper(DateTimeOffset.UtcNow));
+                Garvora.Orders.Bill.BillTime.Paper(DateTimeOffset.UtcNow));
             NoteSlip(await vd.SlipPrinter.PrintAsync(loc, doc, CashSlips.NewOpId(), vd.PrecheckText(), vd.Life));
         }
     }
@@ -260,7 +260,7 @@ public sealed class PosShiftModel(PosSession session)
             static iso => DateTimeOffset.TryParse(iso,
                 System.Globalization.CultureInfo.InvariantCulture,
                 System.Globalization.DateTimeStyles.RoundtripKind, out var dt)
-                ? Orders.Bill.BillTime.Paper(dt)
+                ? Garvora.Orders.Bill.BillTime.Paper(dt)
                 : "");
         NoteSlip(await vd.SlipPrinter.PrintAsync(loc, doc, CashSlips.NewOpId(), vd.PrecheckText(), vd.Life));
     }
@@ -313,10 +313,10 @@ public sealed class PosShiftModel(PosSession session)
     /// <summary>
     /// Any outcome other than Queued or Failed is reported as printed.
     /// </summary>
-    private void NoteSlip(Orders.Bill.PrecheckOutcome o) => vd.ShowFlash(o switch
+    private void NoteSlip(Garvora.Orders.Bill.PrecheckOutcome o) => vd.ShowFlash(o switch
     {
-        Orders.Bill.PrecheckOutcome.Queued => PosAppStrings.CashShiftPrintQueued,
-        Orders.Bill.PrecheckOutcome.Failed f => PosAppStrings.BillPrintFailed(f.Reason),
+        Garvora.Orders.Bill.PrecheckOutcome.Queued => PosAppStrings.CashShiftPrintQueued,
+        Garvora.Orders.Bill.PrecheckOutcome.Failed f => PosAppStrings.BillPrintFailed(f.Reason),
         _ => PosAppStrings.CashShiftPrintedOk,
     });
 

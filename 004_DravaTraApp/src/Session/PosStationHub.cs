@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Garvora.Auth;
 using Garvora.Core.Support;
-using Garvora.Core.Types;
 
 namespace DravaTra.App.Session
 {

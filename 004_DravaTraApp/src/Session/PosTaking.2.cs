@@ -10,7 +10,6 @@ using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Taking;
 using Garvora.Orders.Taking;
-using Garvora.Platform.Events;
 using DravaTra.Controller;
 using DravaTra.Scan;
 using Garvora.Scan;

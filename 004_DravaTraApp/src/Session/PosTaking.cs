@@ -97,7 +97,7 @@ public sealed class PosTaking : IPosTaking
         }
         // A busy ticket blocks opening the scanned bill.
         if (b.Busy) return Err(OrdersStrings.BillScanTicketBusy);
-        Core.Models.OrderSummary? found = b.Found;
+        Garvora.Core.Models.OrderSummary? found = b.Found;
         if (found is null) return Err(OrdersStrings.BillScanNotFound);
         OpenOrder(found);
         return Ok(OrdersStrings.BillScanOpened(Label(found)));

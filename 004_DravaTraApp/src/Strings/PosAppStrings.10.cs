@@ -2507,6 +2507,7 @@ public static partial class PosAppStrings
         /// under WinBridgeRole, from Fiscal to Other.
         /// </summary>
         public const string WinBridgeLocalTitle = nameof(WinBridgeLocalTitle);
+        public const string WinBridgeLocalFound = nameof(WinBridgeLocalFound);
         public const string WinBridgeLocalMissing = nameof(WinBridgeLocalMissing);
         public const string WinBridgeLocalConnected = nameof(WinBridgeLocalConnected);
         public const string WinBridgeDevicesEmpty = nameof(WinBridgeDevicesEmpty);

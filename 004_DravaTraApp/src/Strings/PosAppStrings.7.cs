@@ -339,6 +339,7 @@ public static partial class PosAppStrings
 
     // ---- local Bridge and devices (Windows) ----
     public static string WinBridgeLocalTitle => Table.Get("WinBridgeLocalTitle");
+    public static string WinBridgeLocalFound(object port) => Table.Format("WinBridgeLocalFound", ("port", port));
     public static string WinBridgeLocalMissing => Table.Get("WinBridgeLocalMissing");
     public static string WinBridgeLocalConnected => Table.Get("WinBridgeLocalConnected");
     public static string WinBridgeDevicesEmpty => Table.Get("WinBridgeDevicesEmpty");

@@ -1967,6 +1967,7 @@ public static partial class PosAppStrings
         "DiagWhyCancelled",
         "DiagWhyUnknown",
         "WinBridgeLocalTitle",
+        "WinBridgeLocalFound",
         "WinBridgeLocalMissing",
         "WinBridgeLocalConnected",
         "WinBridgeDevicesEmpty",

@@ -4,10 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Garvora.Orders.Logic;
-using Garvora.Orders.Model;
-using DravaTra.App.Model;
 using Garvora.UI.Controls;
-using Garvora.UI.Tokens;
 
 namespace DravaTra.App.Ui;
 

@@ -270,7 +270,7 @@ public static class Rs
     /// A null value never matches. Matching uses the default string equality, so it is
     /// case-sensitive and ordinal.
     /// </summary>
-    public static bool In(this IReadOnlyList<string> list, string? v) => v is not null && list.Contains(v);
+    public static bool In(IReadOnlyList<string> list, string? v) => v is not null && list.Contains(v);
 }
 
 /// Host identity (rs.join hello.host).

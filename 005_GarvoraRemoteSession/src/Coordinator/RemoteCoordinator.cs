@@ -248,5 +248,5 @@ public static class SessionEndpoints
 		_ => Task.FromResult(s.WsUrl),
 		ct => s.CurrentIdTokenAsync(ct),
 		async ct => (await s.BrandAsync(ct).ConfigureAwait(false)).AdminWebBase,
-		() => s.CurrentCircuit == Garvora.Core.Config.BrandCircuit.Local);
+		() => s.CurrentCircuit == Garvora.Core.Config.BrandCircuit.Yc);
 }

@@ -30,4 +30,7 @@ public sealed class RemoteHttpException : Exception
     /// wait before retrying the call.
     /// </summary>
     public int? RetryAfterSec { get; }
+
+    public RemoteHttpException(string code, int status, int? retryAfterSec)
+        : base($"remote {code} (HTTP {status})") => (Code, Status, RetryAfterSec) = (code, status, retryAfterSec);
 }

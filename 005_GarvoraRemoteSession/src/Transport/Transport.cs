@@ -318,8 +318,8 @@ public sealed class RsChannel
             if (next == null) break;
             // Commit is called only after a send succeeds. A failed send stops the pump without
             // rescheduling and leaves recovery to the loss path.
-            if (!await TrySendAsync(ws, next.Value.text).ConfigureAwait(false)) return;
-            Queue.Commit(next.Value.text, next.Value.priority);
+            if (!await TrySendAsync(ws, next.Value.Text).ConfigureAwait(false)) return;
+            Queue.Commit(next.Value.Text, next.Value.Control);
         }
         // Peek can return null while items remain, so the pump re-polls every PumpMs. The forced
         // flush in Close never re-arms.

@@ -1,28 +1,27 @@
+using System.Windows;
 using System.Windows.Automation.Peers;
+using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using DravaTra.App.Design.Blocks;
 using DravaTra.App.Design.Fit;
 using DravaTra.App.Design.Inspector;
-using DravaTra.App.Design.Layout;
 using DravaTra.App.Design.Library;
 using DravaTra.App.Design.ListMode;
 using DravaTra.App.Design.ServiceWindows;
 using DravaTra.App.Design.Shell;
 using DravaTra.App.Screens;
-using DravaTra.App.Sheets;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Design.Look;
 using DravaTra.Design.Model;
-using DravaTra.Design.Schema;
 using DravaTra.Design.Session;
 using DravaTra.Design.Texts;
 using Brushes = System.Windows.Media.Brushes;
 using Canvas = System.Windows.Controls.Canvas;
 using KeyEventHandler = System.Windows.Input.KeyEventHandler;
 using TouchEventArgs = System.Windows.Input.TouchEventArgs;
-using TouchEventHandler = System.Windows.Input.TouchEventHandler;
 
 namespace DravaTra.App.Design.Commands;
 

@@ -1,6 +1,5 @@
 using System;
 using Garvora.Core.Support;
-using Garvora.RemoteSession.Display;
 
 namespace DravaTra.App.Design.CustomerScreen;
 

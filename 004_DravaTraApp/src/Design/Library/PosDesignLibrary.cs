@@ -1,10 +1,8 @@
 using System.Text.Json.Nodes;
-using DravaTra.App.Core.Models;
 using DravaTra.App.Design.Commands;
 using DravaTra.App.Design.Fit;
 using DravaTra.App.Design.ListMode;
 using DravaTra.App.Design.Shell;
-using DravaTra.App.Design.Visual;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Design.Model;

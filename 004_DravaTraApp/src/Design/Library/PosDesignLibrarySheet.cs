@@ -5,7 +5,6 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using DravaTra.App.Core.Models;
 using DravaTra.App.Design.Commands;
 using DravaTra.App.Design.Fit;
 using DravaTra.App.Design.ListMode;

@@ -7,7 +7,6 @@ using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Design.Model;
 using DravaTra.Design.Session;
-using DravaTra.Handles;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows;

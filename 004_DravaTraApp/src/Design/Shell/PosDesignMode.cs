@@ -110,7 +110,7 @@ public sealed class PosDesignMode
     {
         _shell = shell;
         S.Network.Online.Changed += on => { if (on) _ = FlushAsync(); };
-        S.Monitor.FeedStateChanged += st => { if (st == Core.Net.WsState.Connected) _ = FlushAsync(); };
+        S.Monitor.FeedStateChanged += st => { if (st == Garvora.Core.Net.WsState.Connected) _ = FlushAsync(); };
         S.DesignOutbox.Changed += OnPendingChanged;
         _ = FlushAsync();
     }

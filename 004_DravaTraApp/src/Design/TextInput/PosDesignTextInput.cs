@@ -15,9 +15,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Strings = DravaTra.App.Strings.PosAppStrings;
 
 namespace DravaTra.App.Design.TextInput;
+
+using Strings = DravaTra.App.Strings.PosAppStrings;
 
 /// <summary>빌더 + 기본 POS의 디자인 텍스트 필드 가상 키보드 매개.</summary>
 internal static class PosDesignTextInput

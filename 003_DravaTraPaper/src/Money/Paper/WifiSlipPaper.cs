@@ -1,0 +1,3 @@
+namespace DravaTra.Money.Paper;
+
+public static class WifiSlipPaper { }

@@ -1,0 +1,33 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace Garvora.Auth.Net;
+
+/// <summary>
+/// The signed-in client's HTTP sender: one request with an optional bearer token and extra
+/// headers, answered with the raw status, body and headers. Non-2xx statuses are replies, not
+/// exceptions; only a failed send throws.
+/// </summary>
+public sealed class AuthHttp(HttpClient client)
+{
+    public AuthHttp() : this(new HttpClient { Timeout = TimeSpan.FromSeconds(30) }) { }
+
+    public async Task<AuthReply> SendAsync(HttpMethod method, string url, byte[]? content, string? contentType,
+        string? bearer, IReadOnlyDictionary<string, string>? headers, CancellationToken ct = default)
+    {
+        using var req = new HttpRequestMessage(method, url);
+        if (content is not null)
+        {
+            req.Content = new ByteArrayContent(content);
+            if (contentType is not null) req.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+        }
+        if (!string.IsNullOrEmpty(bearer)) req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
+        foreach (var (name, value) in headers ?? new Dictionary<string, string>())
+            req.Headers.TryAddWithoutValidation(name, value);
+        using var res = await client.SendAsync(req, ct).ConfigureAwait(false);
+        var body = await res.Content.ReadAsByteArrayAsync(ct).ConfigureAwait(false);
+        var all = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var h in res.Headers.Concat(res.Content.Headers)) all[h.Key] = string.Join(", ", h.Value);
+        return new AuthReply((int)res.StatusCode, body, all);
+    }
+}

@@ -1,0 +1,28 @@
+namespace Garvora.Core.Models;
+
+/// <summary>The full order file (lines, fees, tax, payment) as stored in the orders bucket.</summary>
+public sealed class OrderFile : WireModel
+{
+    public string OrderId { get; init; } = "";
+    public string? Currency { get; init; }
+    public List<OrderItem> Items { get; init; } = [];
+    public double? DiscountAmount { get; init; }
+    public double? CouponDiscount { get; init; }
+    public double TipAmount { get; init; }
+    public string? PaymentMethod { get; init; }
+    public string? QrCode { get; init; }
+    public string? QrCodeName { get; init; }
+    public OrderServiceFee? ServiceFee { get; init; }
+    public OrderTaxStamp? Tax { get; init; }
+    public OrderDeliveryInfo? Delivery { get; init; }
+    public OrderPackagingFee? PackagingFee { get; init; }
+}
+
+/// <summary>Service charge of an order: a percentage of the discounted subtotal, or a fixed amount.</summary>
+public sealed record OrderServiceFee(double? Percent, double? Amount);
+
+/// <summary>The add-on tax stamped on the order when it was placed: name, rate (%) and whether prices include it.</summary>
+public sealed record OrderTaxStamp(string? Name, double Rate, bool Included);
+
+/// <summary>Delivery of an order: the fee charged and the address.</summary>
+public sealed record OrderDeliveryInfo(double? Fee, string? Address);

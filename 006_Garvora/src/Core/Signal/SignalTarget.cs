@@ -1,0 +1,10 @@
+namespace Garvora.Core.Signal;
+
+/// <summary>What a signal command is addressed to.</summary>
+public abstract record SignalTarget
+{
+    private SignalTarget() { }
+
+    /// <summary>An order: its id and the action (<c>create</c>, <c>update</c>, ...).</summary>
+    public sealed record Order(string OrderId, string Action) : SignalTarget;
+}

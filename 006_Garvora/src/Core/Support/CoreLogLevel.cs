@@ -1,0 +1,9 @@
+namespace Garvora.Core.Support;
+
+/// <summary>Уровень строки журнала.</summary>
+public enum CoreLogLevel
+{
+    Info,
+    Warn,
+    Error,
+}

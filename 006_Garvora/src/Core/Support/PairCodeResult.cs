@@ -1,0 +1,8 @@
+namespace Garvora.Core.Support;
+
+/// <summary>Итог выпуска кода привязки моста.</summary>
+public enum PairCodeResult
+{
+    Minted,
+    Unexpected,
+}

@@ -1,0 +1,29 @@
+using System.Text.Json.Nodes;
+using Garvora.Core.Models;
+using Garvora.Core.Signal;
+
+namespace Garvora.Sync;
+
+/// <summary>
+/// Order signals written through the journal (route <c>signal:order</c>), so they survive being
+/// offline. Payments among them are also handed to <see cref="OnPayment"/> (the shift ledger), and
+/// every journaled signal to <see cref="OnJournaled"/>.
+/// </summary>
+public sealed class SyncSignals(Func<CommandJournal?> journal) : ISignalCommandSink
+{
+    public Action<string, JsonObject>? OnPayment { get; set; }
+
+    public Action<CommandRecord>? OnJournaled { get; set; }
+
+    public async Task<SignalResult> SubmitAsync(SignalCommand command, CancellationToken ct = default)
+    {
+        if (journal() is not { } j) return new SignalResult(false, "failed", null, "no_journal");
+        var (orderId, action) = command.Target is SignalTarget.Order o ? (o.OrderId, o.Action) : ("", "");
+        var body = new JsonObject { ["locationId"] = command.LocationId, ["orderId"] = orderId, ["action"] = action, ["payload"] = command.Payload.DeepClone() };
+        var financial = action is "pay" or "payment" or "refund";
+        var rec = await j.AppendAsync("order." + action, "signal:order", body.ToJsonString(), orderId, financial, null, ct).ConfigureAwait(false);
+        if (financial) OnPayment?.Invoke(orderId, command.Payload);
+        OnJournaled?.Invoke(rec);
+        return new SignalResult(true, "pending", rec.OperationId, null, DateTimeOffset.FromUnixTimeMilliseconds(rec.CreatedAtMs));
+    }
+}

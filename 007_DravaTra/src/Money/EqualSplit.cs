@@ -1,0 +1,6 @@
+namespace DravaTra.Money;
+
+public abstract record EqualSplit
+{
+    public sealed record Share : EqualSplit;
+}

@@ -1,0 +1,3 @@
+namespace DravaTra.Money.NetworkReturn;
+
+public enum NetworkLookupError { }

@@ -1,0 +1,3 @@
+namespace DravaTra.Money.PayLink;
+
+public static class PosPayLink { }

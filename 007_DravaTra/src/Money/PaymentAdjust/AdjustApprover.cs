@@ -1,0 +1,3 @@
+namespace DravaTra.Money.PaymentAdjust;
+
+public sealed class AdjustApprover { }

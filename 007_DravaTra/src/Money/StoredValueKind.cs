@@ -1,0 +1,6 @@
+namespace DravaTra.Money;
+
+public abstract record StoredValueKind
+{
+    public sealed record Membership : StoredValueKind;
+}

@@ -1,0 +1,3 @@
+namespace DravaTra.Money;
+
+public static class StoredValueRefund { }
