@@ -1,5 +1,7 @@
 // Stand-in for the cloud's sign-in service, used by tests only: POST /auth/sign-in with one known
 // account and POST /auth/refresh, on 127.0.0.1 with a free port. Tokens live ExpiresIn seconds.
+// With Owner set, ID tokens are unsigned JWTs naming that owner, and GET /storage/{bucket}/{key}
+// serves Files ("bucket/key" → text) to a bearer.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -30,6 +32,8 @@ public sealed class AuthCloudStandIn : IDisposable
     public string ApiBase { get; }
     public int ExpiresIn { get; set; }
     public int Refreshes { get; private set; }
+    public string? Owner { get; set; }
+    public System.Collections.Concurrent.ConcurrentDictionary<string, string> Files { get; } = new();
 
     /// <summary>Makes the next refresh fail as if the session was revoked.</summary>
     public void Revoke() => _refresh = null;
@@ -41,6 +45,15 @@ public sealed class AuthCloudStandIn : IDisposable
             HttpListenerContext ctx;
             try { ctx = await _http.GetContextAsync(); }
             catch (Exception) { return; }
+            if (ctx.Request.HttpMethod == "GET" && ctx.Request.Url!.AbsolutePath.StartsWith("/storage/"))
+            {
+                var name = Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath["/storage/".Length..]);
+                var found = Files.TryGetValue(name, out var file) && ctx.Request.Headers["Authorization"]?.StartsWith("Bearer ") == true;
+                ctx.Response.StatusCode = found ? 200 : 404;
+                await ctx.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(found ? file! : "{}"));
+                ctx.Response.Close();
+                continue;
+            }
             var body = JsonNode.Parse(ctx.Request.InputStream) as JsonObject ?? new JsonObject();
             string? S(string n) => body[n]?.GetValue<string>();
             var (status, reply) = ctx.Request.Url!.AbsolutePath switch
@@ -68,7 +81,10 @@ public sealed class AuthCloudStandIn : IDisposable
     private JsonObject Issue()
     {
         _refresh = "rt-" + ++_issued;
-        return new JsonObject { ["idToken"] = "id-" + _issued, ["refreshToken"] = _refresh, ["expiresIn"] = ExpiresIn, ["accountId"] = "acc-1" };
+        var id = Owner is null ? "id-" + _issued
+            : "h." + Convert.ToBase64String(Encoding.UTF8.GetBytes(new JsonObject { ["sub"] = "staff-1", ["custom:ownerId"] = Owner }.ToJsonString()))
+                .TrimEnd('=').Replace('+', '-').Replace('/', '_') + ".s";
+        return new JsonObject { ["idToken"] = id, ["refreshToken"] = _refresh, ["expiresIn"] = ExpiresIn, ["accountId"] = "acc-1" };
     }
 
     public void Dispose() => _http.Close();

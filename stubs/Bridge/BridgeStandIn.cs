@@ -1,5 +1,6 @@
 // Stand-in for the local bridge agent, used by tests only: GET /health (id and locations),
-// POST /print (the job lands in PrinterQueue) and POST /drawer/open, on 127.0.0.1 with a free port.
+// POST /print (the job lands in PrinterQueue; FailPrints makes the next jobs fail as an offline printer) and
+// POST /drawer/open, on 127.0.0.1 with a free port.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -27,6 +28,8 @@ public sealed class BridgeStandIn : IDisposable
 
     public int Port { get; }
     public ConcurrentQueue<JsonObject> PrinterQueue { get; } = new();
+    /// <summary>How many of the next print jobs fail with 503 <c>printer_offline</c>.</summary>
+    public int FailPrints { get; set; }
     public ConcurrentQueue<string> DrawerKicks { get; } = new();
 
     private async Task LoopAsync()
@@ -55,6 +58,11 @@ public sealed class BridgeStandIn : IDisposable
 
     private (int, JsonObject) Print(JsonObject job)
     {
+        if (FailPrints > 0)
+        {
+            FailPrints--;
+            return (503, new JsonObject { ["error"] = "printer_offline" });
+        }
         PrinterQueue.Enqueue(job);
         return (200, new JsonObject { ["ok"] = true, ["jobId"] = "job-" + PrinterQueue.Count });
     }

@@ -11,7 +11,7 @@ using Microsoft.Extensions.Logging;
 namespace DravaTra.Stubs.CloudApi;
 
 /// <summary>The cloud API on 127.0.0.1 with a free port.</summary>
-public sealed class CloudApiServer : IAsyncDisposable
+public sealed partial class CloudApiServer : IAsyncDisposable
 {
     private readonly WebApplication _app;
 
@@ -50,6 +50,7 @@ public sealed class CloudApiServer : IAsyncDisposable
             ["bridge"] = OfferBridge ? new JsonObject { ["uploadUrl"] = "https://upload.invalid/" + id, ["ticket"] = "t1" } : null,
         }));
         _app.MapPost("/remote/diag/{id}/bridge", ctx => Json(ctx, new JsonObject { ["ok"] = true }));
+        MapOrders();
     }
 
     public static async Task<CloudApiServer> StartAsync()

@@ -18,4 +18,19 @@ public sealed record BrandInfo
 
     /// <summary>Base URL of the back-office web app; also the Origin of browser-like sockets.</summary>
     public required string AdminWebBase { get; init; }
+
+    /// <summary>The brand's own web domain (<c>https://{Domain}/apps/bridge</c>, phone pair links).</summary>
+    public string Domain { get; init; } = "";
+
+    /// <summary>Base URL of the download CDN (bridge installer manifest and files).</summary>
+    public string CdnBase { get; init; } = "";
+
+    /// <summary>Base URL of menu photos (<c>{ImagesBase}/{prefix}/menu-photos/{itemId}/medium.webp</c>).</summary>
+    public string ImagesBase { get; init; } = "";
+
+    /// <summary>Object-storage bucket of the account's data and settings files.</summary>
+    public string DataBucket { get; init; } = "";
+
+    /// <summary>Object-storage bucket of the order files and their actions.</summary>
+    public string OrdersBucket { get; init; } = "";
 }

@@ -41,6 +41,14 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
     public Task<SignInTokens> SignInWithPasswordAsync(string email, string password, CancellationToken ct = default) =>
         TokenCallAsync("/auth/sign-in", new JsonObject { ["email"] = email.Trim(), ["password"] = password, ["client"] = clientId }, ct);
 
+    /// <summary>
+    /// Where the browser starts a social sign-in (<c>{ApiBase}/auth/social/start</c>); the cloud sends
+    /// it back to <paramref name="redirectUri"/>, which <see cref="CompleteSocialAsync"/> completes.
+    /// </summary>
+    public string SocialStartUrl(string redirectUri, string? language) =>
+        brand().ApiBase.TrimEnd('/') + "/auth/social/start?client=" + Uri.EscapeDataString(clientId)
+        + "&redirect_uri=" + Uri.EscapeDataString(redirectUri) + (language is { Length: > 0 } l ? "&lang=" + Uri.EscapeDataString(l) : "");
+
     /// <summary>Completes a social sign-in from the browser's return URL (<c>scheme://auth/callback?code=…&amp;state=…</c>).</summary>
     public Task<SignInTokens> CompleteSocialAsync(string callbackUrl, CancellationToken ct = default)
     {

@@ -1,7 +1,8 @@
 namespace DravaTra.Bridge;
 
-/// <summary>The bridge install's progress for the screen: step, download percent, failure and its detail.</summary>
-public sealed record BridgeInstallState(BridgeInstallStep Step, int? Percent, BridgeInstallFailure? Failure = null, string? Detail = null)
+/// <summary>The bridge install's progress for the screen: step, download percent, why it failed and the location it pairs to.</summary>
+public sealed record BridgeInstallState(BridgeInstallStep Step, int? Percent, BridgeInstallFailure Failure = BridgeInstallFailure.Install,
+    string? LocationName = null)
 {
     public static BridgeInstallState Idle { get; } = new(BridgeInstallStep.Offer, null);
 

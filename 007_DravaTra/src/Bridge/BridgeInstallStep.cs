@@ -7,8 +7,8 @@ public enum BridgeInstallStep
     StoreOpened, WaitPairing, Finish, Done, Failed,
 }
 
-/// <summary>Why installing the bridge failed.</summary>
-public enum BridgeInstallFailure { Network, Verify, NoStart, Pairing, Discovery, DirectoryFull }
+/// <summary>Why installing the bridge failed (<see cref="Install"/>: the installer itself, no finer reason).</summary>
+public enum BridgeInstallFailure { Install, Network, Verify, NoStart, Pairing, Discovery, DirectoryFull }
 
 /// <summary>How an installer run ended.</summary>
 public enum BridgeInstallerResult { Installed, StorePending, Unreachable, Invalid, Failed }

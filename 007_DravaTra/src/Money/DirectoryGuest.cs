@@ -1,3 +1,4 @@
 namespace DravaTra.Money;
 
-public sealed class DirectoryGuest { }
+/// <summary>A guest of the account's guest directory (CRM): phone and name.</summary>
+public sealed record DirectoryGuest(string Phone, string? Name);

@@ -1,3 +1,8 @@
 namespace DravaTra.Money;
 
-public enum MovementDocKind { }
+/// <summary>The document a cash movement refers to: the supplier's invoice or the bank deposit slip.</summary>
+public enum MovementDocKind
+{
+    Supplier,
+    Deposit,
+}

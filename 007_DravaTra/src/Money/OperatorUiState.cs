@@ -1,3 +1,4 @@
 namespace DravaTra.Money;
 
-public sealed class OperatorUiState { }
+/// <summary>The till's operator and the permissions their role (with personal overrides) grants; both null when nobody is signed in by PIN.</summary>
+public sealed record OperatorUiState(PinOperator? Operator, RolePermissions? Permissions);

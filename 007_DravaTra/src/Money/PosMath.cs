@@ -1,3 +1,8 @@
 namespace DravaTra.Money;
 
-public static class PosMath { }
+/// <summary>Bounds of amounts typed at the till.</summary>
+public static class PosMath
+{
+    /// <summary>The largest amount the numpad accepts.</summary>
+    public const double AmountMax = 9_999_999.99;
+}

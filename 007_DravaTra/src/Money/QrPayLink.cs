@@ -1,3 +1,4 @@
 namespace DravaTra.Money;
 
-public sealed class QrPayLink { }
+/// <summary>An online payment link for an order, shown as a QR.</summary>
+public sealed record QrPayLink(string Url);

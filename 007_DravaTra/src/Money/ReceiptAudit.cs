@@ -1,3 +1,8 @@
 namespace DravaTra.Money;
 
-public sealed class ReceiptAudit { }
+/// <summary>Who stands behind a receipt: the operator on the till and, for a gated action, the approval.</summary>
+public sealed class ReceiptAudit
+{
+    public ReceiptOperator? Operator { get; init; }
+    public ReceiptApproval? Approval { get; init; }
+}

@@ -1,3 +1,8 @@
 namespace DravaTra.Money;
 
-public enum ReceiptContactKind { }
+/// <summary>Where an electronic receipt copy goes.</summary>
+public enum ReceiptContactKind
+{
+    Email,
+    Phone,
+}

@@ -1,3 +1,12 @@
 namespace DravaTra.Money;
 
-public enum ReceiptPeriod { }
+/// <summary>The period chips of the receipts filter; <see cref="Custom"/> uses the From/To dates.</summary>
+public enum ReceiptPeriod
+{
+    All,
+    Today,
+    Yesterday,
+    Week,
+    Month,
+    Custom,
+}

@@ -1,3 +1,4 @@
 namespace DravaTra.Money;
 
-public sealed class ReceiptSummary { }
+/// <summary>A row of a receipts page: the receipt without its lines and, for a sale, its refund state.</summary>
+public sealed record ReceiptSummary(Receipt Receipt, RefundState? Refund);

@@ -1,3 +1,9 @@
 namespace DravaTra.Money;
 
-public enum RefundState { }
+/// <summary>How much of a sale its refunds have returned.</summary>
+public enum RefundState
+{
+    None,
+    Partial,
+    Complete,
+}

@@ -1,3 +1,4 @@
 namespace DravaTra.Money;
 
-public sealed class SupplierCard { }
+/// <summary>A supplier as the payables search returns it.</summary>
+public sealed record SupplierCard(string Id, string Name);

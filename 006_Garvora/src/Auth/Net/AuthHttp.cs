@@ -1,5 +1,8 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
 
 namespace Garvora.Auth.Net;
 
@@ -30,4 +33,22 @@ public sealed class AuthHttp(HttpClient client)
         foreach (var h in res.Headers.Concat(res.Content.Headers)) all[h.Key] = string.Join(", ", h.Value);
         return new AuthReply((int)res.StatusCode, body, all);
     }
+
+    /// <summary>POSTs <paramref name="body"/> as JSON with an optional bearer token and extra headers.</summary>
+    public Task<AuthReply> PostJsonAsync(string url, JsonNode body, string? token, CancellationToken ct = default,
+        IReadOnlyDictionary<string, string>? headers = null) =>
+        SendAsync(HttpMethod.Post, url, Encoding.UTF8.GetBytes(body.ToJsonString()), "application/json", token, headers, ct);
+
+    /// <summary>
+    /// True when the error means the cloud could not be reached (no connection, DNS, socket, I/O or
+    /// a timeout), not that it answered with a refusal.
+    /// </summary>
+    public static bool IsNetwork(Exception error) => error switch
+    {
+        FileNotFoundException or DirectoryNotFoundException => false,
+        HttpRequestException { StatusCode: null } or SocketException or IOException or TimeoutException => true,
+        TaskCanceledException t => t.InnerException is TimeoutException,
+        AggregateException a => a.InnerExceptions.Any(IsNetwork),
+        _ => error.InnerException is { } inner && IsNetwork(inner),
+    };
 }

@@ -27,14 +27,17 @@ public sealed class SignInFlow(AuthServicesSignInBackend backend, SignInOptions 
         options.Password ? RunAsync(async () =>
         {
             await backend.Auth.Gateway.SignInWithPasswordAsync(email, password, ct).ConfigureAwait(false);
-            return new SignedInEvent(UI.Windowing.SignInVia.Password, null);
+            return new SignedInEvent(Garvora.UI.Windowing.SignInVia.Password, null);
         }) : Task.FromResult(false);
+
+    /// <summary>The browser address that starts a social sign-in in <see cref="Language"/>.</summary>
+    public string SocialStartUrl() => backend.Auth.Gateway.SocialStartUrl(backend.Auth.Social.RedirectUri, Language);
 
     public Task<bool> CompleteSocialAsync(string callbackUrl, CancellationToken ct = default) =>
         RunAsync(async () =>
         {
             await backend.Auth.Gateway.CompleteSocialAsync(callbackUrl, ct).ConfigureAwait(false);
-            return new SignedInEvent(UI.Windowing.SignInVia.Social, null);
+            return new SignedInEvent(Garvora.UI.Windowing.SignInVia.Social, null);
         });
 
     /// <summary>Shows a device code and polls at its interval until approved (true), refused or expired.</summary>
@@ -50,7 +53,7 @@ public sealed class SignInFlow(AuthServicesSignInBackend backend, SignInOptions 
                 {
                     await Task.Delay(TimeSpan.FromSeconds(start.IntervalSeconds), ct).ConfigureAwait(false);
                     if (await backend.Auth.Gateway.PollDeviceCodeAsync(start.DeviceCode, ct).ConfigureAwait(false) is { } done)
-                        return new SignedInEvent(UI.Windowing.SignInVia.Device, DeviceCodeIdentity.From(done.Device));
+                        return new SignedInEvent(Garvora.UI.Windowing.SignInVia.Device, DeviceCodeIdentity.From(done.Device));
                 }
                 throw new SignInException(410, "expired_token");
             }

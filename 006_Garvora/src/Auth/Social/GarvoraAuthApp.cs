@@ -8,7 +8,8 @@ namespace Garvora.Auth.Social;
 
 /// <summary>
 /// Builds an app's <see cref="AuthServices"/>: secrets sealed under its data folder and the brand
-/// record shipped next to the executable (<c>brand.json</c>: apiBase, wsUrl, adminWebBase, circuit).
+/// record shipped next to the executable (<c>brand.json</c>: apiBase, wsUrl, adminWebBase, circuit,
+/// domain, cdnBase, imagesBase, dataBucket, ordersBucket).
 /// </summary>
 public static class GarvoraAuthApp
 {
@@ -16,7 +17,8 @@ public static class GarvoraAuthApp
     {
         var root = WindowsAppPaths.For(app).Root;
         var brand = LoadBrand(Path.Combine(AppContext.BaseDirectory, "brand.json"), log);
-        return new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(root, "auth"), "Garvora." + app), () => brand, social);
+        return new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(root, "auth"), "Garvora." + app), () => brand, social,
+            dataDir: root);
     }
 
     private static BrandInfo LoadBrand(string path, ICoreLog log)
@@ -29,6 +31,8 @@ public static class GarvoraAuthApp
             return new BrandInfo
             {
                 ApiBase = S("apiBase"), WsUrl = S("wsUrl"), AdminWebBase = S("adminWebBase"),
+                Domain = S("domain"), CdnBase = S("cdnBase"), ImagesBase = S("imagesBase"),
+                DataBucket = S("dataBucket"), OrdersBucket = S("ordersBucket"),
                 Circuit = Enum.TryParse<BrandCircuit>(S("circuit"), true, out var c) ? c : default,
             };
         }

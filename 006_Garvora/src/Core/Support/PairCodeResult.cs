@@ -5,4 +5,6 @@ public enum PairCodeResult
 {
     Minted,
     Unexpected,
+    /// <summary>Облако отказало в правах: код выпускает владелец.</summary>
+    Forbidden,
 }

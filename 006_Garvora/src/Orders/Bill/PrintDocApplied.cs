@@ -19,6 +19,10 @@ public sealed record PrintDocApplied(string Kind)
     public IReadOnlyDictionary<string, bool> Blocks { get; init; } = new Dictionary<string, bool>();
     /// <summary>The document's own footer code text (placeholders in braces); null keeps the branding's.</summary>
     public string? FooterCodeText { get; init; }
+    /// <summary>The document's own printer; null prints where the caller routes it (by role or the register's choice).</summary>
+    public PrinterTarget? Printer { get; init; }
+    /// <summary>The fiscal register the document prints on as non-fiscal text; null when it does not print there.</summary>
+    public DravaTra.Print.FiscalPrintTarget? Fiscal { get; init; }
 
     public static PrintDocApplied None(string kind) => new(kind);
 

@@ -20,6 +20,8 @@ public sealed class FloorElement
     public string? Label { get; init; }
     /// <summary>The table code the place is bound to.</summary>
     public string? CodeId { get; init; }
+    /// <summary>An <c>area</c> element that is outdoors (a terrace).</summary>
+    public bool Outdoor { get; init; }
 
     /// <summary>The kind with old names mapped to current ones, lower-case; "" when missing.</summary>
     public string ResolvedKind => (Kind ?? "").Trim().ToLowerInvariant() switch

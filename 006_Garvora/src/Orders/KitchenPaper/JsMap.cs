@@ -50,7 +50,7 @@ public sealed class JsMap<T> : IEnumerable<KeyValuePair<string, T>>
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-    // A canonical array index: digits without a leading zero (except "0 itself"), below 2^32 − 1.
+    // A canonical array index: digits without a leading zero ("0" itself excepted), below 2^32 − 1.
     private static bool IsIndex(string k) =>
         k.Length is > 0 and <= 10 && k.All(char.IsAsciiDigit) && (k == "0" || k[0] != '0')
         && uint.TryParse(k, NumberStyles.None, CultureInfo.InvariantCulture, out var n) && n < uint.MaxValue;

@@ -14,6 +14,8 @@ public sealed class KitchenDocument(string kind, int width, string? codepage, in
     public string? Codepage { get; } = codepage;
     public int Copies { get; } = copies;
     public IReadOnlyList<Row> Rows { get; } = rows;
+    /// <summary>Rotation in degrees the printer applies (0: none).</summary>
+    public int Rotate { get; init; }
 
     /// <summary>The document as the bridge's print body carries it.</summary>
     public JsonObject ToJson()
@@ -30,6 +32,7 @@ public sealed class KitchenDocument(string kind, int width, string? codepage, in
         }
         var doc = new JsonObject { ["kind"] = Kind, ["width"] = Width, ["copies"] = Copies, ["rows"] = rows };
         if (Codepage is not null) doc["codepage"] = Codepage;
+        if (Rotate != 0) doc["rotate"] = Rotate;
         return doc;
     }
 }

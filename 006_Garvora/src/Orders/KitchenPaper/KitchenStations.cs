@@ -113,8 +113,7 @@ public static class KitchenStations
     private static string? Str(JsonObject o, string key) =>
         o[key] is JsonValue v && v.TryGetValue(out string? s) && !string.IsNullOrWhiteSpace(s) ? s : null;
 
-    private static double? Num(JsonObject o, string key) =>
-        o[key] is JsonValue v && v.TryGetValue(out double d) ? d : null;
+    private static double? Num(JsonObject o, string key) => OrdersJson.Num(o[key]);
 
     private static List<string> Strs(JsonObject o, string key) =>
         (o[key] as JsonArray)?.OfType<JsonValue>().Select(v => v.TryGetValue(out string? s) ? s : null)

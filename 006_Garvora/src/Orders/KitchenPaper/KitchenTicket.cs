@@ -47,7 +47,7 @@ public static class KitchenTicket
         }
         Footer(rows, data, print);
         return new KitchenDocument(data.Headline == "changes" ? "kitchen.order-copy" : "kitchen.ticket",
-            data.Width, data.Codepage, data.Paper?.Copies ?? 1, rows);
+            data.Width, data.Codepage, data.Paper?.Copies ?? 1, rows) { Rotate = data.Paper?.Rotate ?? 0 };
     }
 
     /// <summary>A repeat of everything the station has cooking (active, printable lines), marked as a reprint; null when there is nothing.</summary>
@@ -58,7 +58,7 @@ public static class KitchenTicket
         var rows = Header(data, data.Labels.Reprint);
         Body(rows, data, print);
         Footer(rows, data, print);
-        return new KitchenDocument("kitchen.reprint", data.Width, data.Codepage, data.Paper?.Copies ?? 1, rows);
+        return new KitchenDocument("kitchen.reprint", data.Width, data.Codepage, data.Paper?.Copies ?? 1, rows) { Rotate = data.Paper?.Rotate ?? 0 };
     }
 
     /// <summary>The op id of the <paramref name="n"/>-th reprint of an order at a station; repeating it does not print twice.</summary>

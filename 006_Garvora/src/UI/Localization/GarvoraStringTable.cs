@@ -12,7 +12,8 @@ namespace Garvora.UI.Localization;
 /// Catalogue format: one manifest resource per language, named <c>{baseName}.{code}.json</c>
 /// (for example <c>DravaTra.App.Strings.PosAppStrings.ru.json</c>), each a flat JSON object
 /// mapping key to text. An MSBuild <c>EmbeddedResource</c> with a <c>LogicalName</c> of that
-/// form is all it takes. Texts hold named placeholders (<c>{name}</c>) for <see cref="Format"/>
+/// form and <c>WithCulture="false"</c> (so MSBuild keeps the language files in the assembly instead
+/// of moving them to satellite assemblies) is all it takes. Texts hold named placeholders (<c>{name}</c>) for <see cref="Format"/>
 /// and numbered ones (<c>{0}</c>) for <see cref="FormatPositional"/>.
 /// </para>
 /// A key missing in a language falls back to English (<see cref="GarvoraLanguage.Fallback"/>), and
@@ -60,7 +61,7 @@ public sealed class GarvoraStringTable
         Fill(Get(key), args.Select((a, i) => (i.ToString(CultureInfo.InvariantCulture), a)).ToArray());
 
     /// <summary>Replaces <c>{name}</c> tokens; an unknown token stays as written.</summary>
-    internal static string Fill(string text, (string Name, object Value)[] args)
+    public static string Fill(string text, params (string Name, object Value)[] args)
     {
         if (args.Length == 0 || !text.Contains('{')) return text;
         var culture = GarvoraLanguage.Culture;

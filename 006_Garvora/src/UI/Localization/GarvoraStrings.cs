@@ -10,7 +10,7 @@ public static class GarvoraStrings
     private static GarvoraStringTable[] _tables = [];
 
     /// <summary>Garvora's own catalogue (<c>Garvora.UI.Strings.GarvoraUi.{code}.json</c> in this assembly).</summary>
-    internal static readonly GarvoraStringTable Own =
+    public static readonly GarvoraStringTable Own =
         new(typeof(GarvoraStrings).Assembly, "Garvora.UI.Strings.GarvoraUi", "garvora");
 
     /// <summary>Adds a table, replacing an earlier one of the same product.</summary>

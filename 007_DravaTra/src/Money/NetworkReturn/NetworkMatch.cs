@@ -1,3 +1,8 @@
 namespace DravaTra.Money.NetworkReturn;
 
-public sealed class NetworkMatch { }
+/// <summary>A sale found at another location, with the refunds already made against it there.</summary>
+public sealed record NetworkMatch(string LocationId, Receipt Receipt, IReadOnlyList<Receipt> Refunds)
+{
+    /// <summary>What the refunds have paid back so far, positive.</summary>
+    public double Refunded => Math.Round(Refunds.Sum(r => Math.Abs(r.Total)), 2, MidpointRounding.AwayFromZero);
+}

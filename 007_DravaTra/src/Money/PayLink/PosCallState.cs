@@ -1,3 +1,8 @@
 namespace DravaTra.Money.PayLink;
 
-public enum PosCallState { }
+/// <summary>An order on the call board: still being prepared, or ready to be called.</summary>
+public enum PosCallState
+{
+    Preparing,
+    Ready,
+}

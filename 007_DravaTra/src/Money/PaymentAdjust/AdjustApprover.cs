@@ -1,3 +1,4 @@
 namespace DravaTra.Money.PaymentAdjust;
 
-public sealed class AdjustApprover { }
+/// <summary>The manager who approved an adjust on the PIN pad, and whether they may.</summary>
+public sealed record AdjustApprover(string Sub, bool CanAdjustPayment);

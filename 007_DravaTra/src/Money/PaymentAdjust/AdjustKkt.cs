@@ -1,3 +1,4 @@
 namespace DravaTra.Money.PaymentAdjust;
 
-public sealed class AdjustKkt { }
+/// <summary>The fiscal register as the adjust needs it: its shift state ("open", "closed", null unknown), whether it answered, and whether it prints correction documents.</summary>
+public sealed record AdjustKkt(string? ShiftState, bool Reachable, bool CanCorrect);

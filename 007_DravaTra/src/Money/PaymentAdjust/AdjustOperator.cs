@@ -1,3 +1,4 @@
 namespace DravaTra.Money.PaymentAdjust;
 
-public sealed class AdjustOperator { }
+/// <summary>The operator at the till and whether they may change a payment without a PIN.</summary>
+public sealed record AdjustOperator(bool CanAdjustPayment, string? Sub);

@@ -1,3 +1,11 @@
 namespace DravaTra.Money.PaymentAdjust;
 
-public static class PosPaymentAdjustCommands { }
+/// <summary>The "adjust payment" command's label and hint.</summary>
+public static class PosPaymentAdjustCommands
+{
+    public const string Adjust = "paymentAdjust";
+
+    public static string? Label(string id, PosPaymentAdjustTexts t) => id == Adjust ? "🔄 " + t.Title : null;
+
+    public static string? Hint(string id, PosPaymentAdjustTexts t) => id == Adjust ? t.CommandHint : null;
+}

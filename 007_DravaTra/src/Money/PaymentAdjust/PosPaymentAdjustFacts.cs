@@ -1,3 +1,5 @@
 namespace DravaTra.Money.PaymentAdjust;
 
-public sealed class PosPaymentAdjustFacts { }
+/// <summary>The facts an adjust verdict rests on: the order, the settings, the country, the operator and the register probe (RU only).</summary>
+public sealed record PosPaymentAdjustFacts(AdjustOrder Order, PosPaymentAdjustSettings Settings, string Country,
+    AdjustOperator Operator, AdjustKktProbe? Probe);

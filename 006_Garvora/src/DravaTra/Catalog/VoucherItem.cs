@@ -1,0 +1,4 @@
+namespace DravaTra.Catalog;
+
+/// <summary>Строка чека сертификата: название, количество и сумма строки.</summary>
+public sealed record VoucherItem(string Name, double Quantity, double Total);

@@ -1,0 +1,48 @@
+using System.Text.Json;
+using Garvora.Auth.Session;
+using Garvora.Core.Json;
+using Garvora.Core.Models;
+using Garvora.Core.Storage;
+
+namespace Garvora.Orders.Data;
+
+/// <summary>
+/// The account's people (<c>users/{owner}/staff/employees.json</c> in the data bucket): read from the cloud, the
+/// local copy standing in when the cloud cannot be reached; a read is reused for a minute.
+/// </summary>
+public sealed class StaffRepository(IS3Storing storage, SessionManager sessions)
+{
+    private const long ReuseMs = 60_000;
+    private readonly Lock _gate = new();
+    private (string Owner, long At, IReadOnlyList<EmployeeEntry> List)? _last;
+
+    public async Task<IReadOnlyList<EmployeeEntry>> EmployeesAsync(CancellationToken ct)
+    {
+        var owner = await sessions.CurrentOwnerIdAsync(ct).ConfigureAwait(false);
+        lock (_gate)
+            if (_last is { } last && last.Owner == owner && Environment.TickCount64 - last.At < ReuseMs) return last.List;
+        var bucket = sessions.Brand.DataBucket;
+        var key = "users/" + owner + "/staff/employees.json";
+        string? text;
+        try { text = await storage.DownloadTextAsync(bucket, key, ct).ConfigureAwait(false); }
+        catch (Exception ex) when ((ex is HttpRequestException or IOException or TimeoutException)
+                                   && storage.CachedCopy(bucket, key)?.Body is not null)
+        {
+            text = storage.CachedCopy(bucket, key)!.Body;
+        }
+        IReadOnlyList<EmployeeEntry> list;
+        try { list = GarvoraJson.Deserialize<EmployeesIndex>(text)?.Employees ?? []; }
+        catch (JsonException) { list = []; }
+        lock (_gate) _last = (owner, Environment.TickCount64, list);
+        return list;
+    }
+
+    /// <summary>
+    /// Who is signed in: the staff list's name before the token's, "—" when neither has one; without a role in
+    /// the token the account's own owner is <c>owner</c>.
+    /// </summary>
+    public static StaffIdentity Resolve(string sub, string ownerId, EmployeeEntry? entry, string? claimedName, string? role) =>
+        new(sub,
+            !string.IsNullOrWhiteSpace(entry?.Name) ? entry.Name.Trim() : !string.IsNullOrWhiteSpace(claimedName) ? claimedName.Trim() : "—",
+            !string.IsNullOrWhiteSpace(role) ? role : sub == ownerId ? "owner" : null);
+}

@@ -1,0 +1,49 @@
+using System.Text.Json.Nodes;
+using Garvora.Orders.Pay;
+
+namespace Garvora.Orders.Signals;
+
+/// <summary>
+/// The order controller's fiscal register: a sale goes to the location's bridge (<c>/fiscal/sale</c>) and, when no
+/// bridge answers, through the cloud relay (<c>fiscal.sale</c>); the status likewise (<c>fiscal.status</c>).
+/// </summary>
+public sealed class PosFiscalChannel(
+    Func<string, JsonObject, CancellationToken, Task<LanSaleOutcome?>> sale,
+    Func<string, CancellationToken, Task<JsonNode?>> status,
+    IHardwareCommands? relay)
+{
+    public static readonly TimeSpan SaleTimeout = TimeSpan.FromSeconds(45);
+    public static readonly TimeSpan StatusTimeout = TimeSpan.FromSeconds(15);
+
+    /// <summary>Done, failed with the register's reason, or skipped when the location has no register at all.</summary>
+    public async Task<FiscalOutcome> SaleAsync(string locationId, JsonObject payload, CancellationToken ct)
+    {
+        var lan = await sale(locationId, payload, ct).ConfigureAwait(false);
+        switch (lan)
+        {
+            case LanSaleOutcome.Success: return new FiscalOutcome(true, false, null);
+            case LanSaleOutcome.Failed f: return new FiscalOutcome(false, false, f.Reason ?? "refused");
+        }
+        if (relay is null) return lan is null ? new FiscalOutcome(false, true, null) : new FiscalOutcome(false, false, "no bridge");
+        try
+        {
+            var reply = await relay.SendAsync(locationId, "fiscal.sale", payload, SaleTimeout, ct).ConfigureAwait(false) as JsonObject;
+            var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
+            if (error is "no_fiscal" or "no_device") return new FiscalOutcome(false, true, null);
+            return error is null ? new FiscalOutcome(true, false, null) : new FiscalOutcome(false, false, error);
+        }
+        catch (Exception ex) when (ex is HardwareCommandException or IOException or TimeoutException)
+        {
+            return new FiscalOutcome(false, false, ex.Message);
+        }
+    }
+
+    /// <summary>The register's status from the bridge, else from the relay; null when neither answers.</summary>
+    public async Task<JsonNode?> StatusAsync(string locationId, CancellationToken ct)
+    {
+        if (await status(locationId, ct).ConfigureAwait(false) is { } here) return here;
+        if (relay is null) return null;
+        try { return await relay.SendAsync(locationId, "fiscal.status", new JsonObject(), StatusTimeout, ct).ConfigureAwait(false); }
+        catch (Exception ex) when (ex is HardwareCommandException or IOException or TimeoutException) { return null; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace DravaTra.Catalog;
+
+/// <summary>
+/// A pinned quick tile: an item with preset options and quantity, under its own label (and the label's translations
+/// by language).
+/// </summary>
+public sealed record PosQuickTile(
+    string ItemId,
+    string? Label,
+    int Quantity,
+    IReadOnlyDictionary<string, string> Variants,
+    IReadOnlyList<string> Addons,
+    IReadOnlyDictionary<string, IReadOnlyList<string>> Modifiers,
+    IReadOnlyDictionary<string, string> Labels)
+{
+    /// <summary>The tile's choices as the options sheet's preset.</summary>
+    public PosItemOptionsPreset Preset => new(Variants, Addons, Modifiers, Quantity);
+}

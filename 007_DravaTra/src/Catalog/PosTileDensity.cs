@@ -1,0 +1,9 @@
+namespace DravaTra.Catalog;
+
+/// <summary>The spacing of catalogue tiles.</summary>
+public enum PosTileDensity
+{
+    Normal,
+    Compact,
+    Retro,
+}

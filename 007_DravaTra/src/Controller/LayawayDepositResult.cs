@@ -1,0 +1,7 @@
+namespace DravaTra.Controller;
+
+/// <summary>
+/// A layaway deposit: refused by the server (with its error), whether the order's signal went out, and whether the cash
+/// movement that goes with a cash deposit failed.
+/// </summary>
+public sealed record LayawayDepositResult(bool Refused, bool Signalled, bool MovementFailed, string? Error = null);

@@ -1,0 +1,37 @@
+namespace DravaTra.Icons;
+
+/// <summary>The named icons of the till's own icon set.</summary>
+public enum PosIconName
+{
+    Archive,
+    Card,
+    Cash,
+    Close,
+    Copy,
+    Corporate,
+    CreditCard,
+    Debt,
+    DeliveryOrder,
+    Design,
+    Device,
+    Display,
+    Edit,
+    External,
+    FiscalDevice,
+    GiftCard,
+    Keyboard,
+    Lock,
+    MonetizationOn,
+    OpenDrawer,
+    Palette,
+    Receipt,
+    Restaurant,
+    Save,
+    Shield,
+    Shift,
+    SplitPayment,
+    StickyNote2,
+    Stock,
+    Sync,
+    Tip,
+}

@@ -1,3 +1,0 @@
-namespace DravaTra.Money;
-
-public sealed class StaffCredentialsFlow { }
