@@ -26,7 +26,6 @@ using WpfPanel = System.Windows.Controls.Panel;
 namespace DravaTra.App.Screens;
 
 using static System.Windows.Controls.DockPanel;
-using static Garvora.Orders.Hall.HallOrderTypes;
 using Host = DravaTra.Host.TakingScreen;
 using Tex = DravaTra.Taking.PosTakingTexts;
 

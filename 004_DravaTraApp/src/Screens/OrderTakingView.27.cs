@@ -20,7 +20,6 @@ using Garvora.Orders.Taking;
 using Garvora.Scan;
 using Garvora.UI.Localization;
 using Garvora.UI.Theme;
-using Cron = Garvora.Orders.Logic.OrderLogic;
 namespace DravaTra.App.Screens;
 
 /// <summary>Active ticket – pick products, optional note, finish or charge.</summary>

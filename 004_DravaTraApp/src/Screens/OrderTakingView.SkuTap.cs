@@ -9,8 +9,6 @@ using DravaTra.Orders.Tracking;
 using DravaTra.Service;
 using Garvora.Core.Models;
 using CdnMenuItem = Garvora.Orders.Hall.CdnMenuItem;
-using CdnMenuSourceKind = Garvora.Orders.State.CdnMenuSourceKind;
-using static Garvora.Orders.Hall.HallOrderTypes;
 
 namespace DravaTra.App.Screens;
 

@@ -1,6 +1,7 @@
 using DravaTra.Money;
 using DravaTra.OrderLifecycle;
 using DravaTra.Taking;
+using Garvora.UI.Dialogs;
 
 namespace DravaTra.Catalog;
 
@@ -51,6 +52,42 @@ public static class PosWebLayouts
     {
         var glyph = Controller.PosTicketBlocks.IconOnly(label);
         return badge > 0 && glyph != label ? glyph + " " + badge.ToString(System.Globalization.CultureInfo.InvariantCulture) : glyph;
+    }
+
+    /// <summary>
+    /// Lays the header's items in lines <paramref name="limit"/> wide: each takes its natural width (at least its
+    /// minimum, at most the line), a line breaks before an item that would overrun it, and each line's spare width goes
+    /// in equal parts to its growing items.
+    /// </summary>
+    public static IReadOnlyList<PosFlowPlace> HeaderFlow(IReadOnlyList<PosFlowItem> items, double limit, double gap)
+    {
+        var widths = items.Select(i => Math.Min(Math.Max(i.Width, i.MinWidth), Math.Max(0, limit))).ToList();
+        var lineOf = new int[items.Count];
+        int line = 0;
+        double x = 0;
+        for (var i = 0; i < items.Count; i++)
+        {
+            if (x > 0 && x + widths[i] > limit + 0.5) { line++; x = 0; }
+            lineOf[i] = line;
+            x += widths[i] + gap;
+        }
+        var places = new PosFlowPlace[items.Count];
+        for (var l = 0; l <= line; l++)
+        {
+            var members = Enumerable.Range(0, items.Count).Where(i => lineOf[i] == l).ToList();
+            if (members.Count == 0) continue;
+            var used = members.Sum(i => widths[i]) + gap * (members.Count - 1);
+            var growers = members.Count(i => items[i].Grow);
+            var extra = growers > 0 ? Math.Max(0, limit - used) / growers : 0;
+            double at = 0;
+            foreach (var i in members)
+            {
+                var w = widths[i] + (items[i].Grow ? extra : 0);
+                places[i] = new PosFlowPlace(l, at, w);
+                at += w + gap;
+            }
+        }
+        return places;
     }
 
     /// <summary>

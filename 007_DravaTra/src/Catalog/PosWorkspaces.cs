@@ -17,8 +17,8 @@ public static class PosWorkspaces
     }
 
     /// <summary>
-    /// The workspace in force, in this order: the cashier's pick, the launch assignment, the device's route, the form's
-    /// route, the default, the first shared board. A board that is another known device's own profile is never picked
+    /// The workspace in force, in this order: the cashier's pick, the launch assignment, the device's own profile, the
+    /// device's route, the form's route, the default, the first shared board. A board that is another known device's own profile is never picked
     /// by the shared rules nor offered for switching.
     /// </summary>
     public static PosActiveWorkspace Resolve(PosWorkspaceSet? set, PosWorkspaceContext ctx)
@@ -39,6 +39,7 @@ public static class PosWorkspaces
         var form = ctx.Form is { } f ? PosFormFactors.Id(f) : null;
         return Pick(ctx.Chosen, PosActiveWorkspace.Via.Device)
             ?? Pick(ctx.Launch, PosActiveWorkspace.Via.Launch)
+            ?? Pick(ctx.DeviceId is { } own ? set.Workspaces.FirstOrDefault(w => w.DeviceId == own)?.Id : null, PosActiveWorkspace.Via.Device, "profile:" + ctx.DeviceId)
             ?? Pick(ctx.DeviceId is { } d ? set.ByDevice.GetValueOrDefault(d) : null, PosActiveWorkspace.Via.Routing, "device:" + ctx.DeviceId)
             ?? Pick(form is null ? null : set.ByForm.GetValueOrDefault(form), PosActiveWorkspace.Via.Form, "form:" + form)
             ?? Pick(set.DefaultId, PosActiveWorkspace.Via.Default)

@@ -214,7 +214,7 @@ public sealed partial class PosOrderController
             ["rush"] = t.KitchenRush,
             ["customer"] = t.Customer is { } c ? new JsonObject { ["phone"] = c.Phone, ["name"] = c.Name } : null,
             ["discount"] = t.ManualDiscount is { } r ? RuleJson(r) : null,
-            ["staffSub"] = _services.Staff?.Invoke()?.Sub,
+            ["staffSub"] = _operator?.Sub ?? _services.Staff?.Invoke()?.Sub,
             ["items"] = new JsonArray([.. lines.Select(LineJson)]),
         };
         string path;
@@ -313,7 +313,7 @@ public sealed partial class PosOrderController
             ["tipAmount"] = tipAmount == 0 ? null : tipAmount,
             ["paymentMethod"] = paymentMethod,
             ["reference"] = reference,
-            ["staffSub"] = _services.Staff?.Invoke()?.Sub,
+            ["staffSub"] = _operator?.Sub ?? _services.Staff?.Invoke()?.Sub,
             ["stationId"] = _services.StationId,
             ["at"] = DateTimeOffset.UtcNow.ToString("o", CultureInfo.InvariantCulture),
         });

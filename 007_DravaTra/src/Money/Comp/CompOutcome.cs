@@ -31,8 +31,11 @@ public enum CompOutcome
     Failed,
 }
 
-/// <summary>The outcome of a comp change, with the server's detail when it refused.</summary>
-public sealed record CompResult(CompOutcome Outcome, string? Detail = null)
+/// <summary>
+/// The outcome of a comp change, with the server's detail when it refused and, for
+/// <see cref="CompOutcome.Blocked"/>, what blocks the order.
+/// </summary>
+public sealed record CompResult(CompOutcome Outcome, string? Detail = null, StaffMealBlock? Block = null)
 {
     public bool Ok => Outcome is CompOutcome.Done or CompOutcome.Uncomped;
 }
