@@ -240,6 +240,11 @@ public sealed class CommandJournal
     {
         await _gate.WaitAsync(ct).ConfigureAwait(false);
         try { return work(); }
+        catch (SqliteException e) when (e.SqliteErrorCode is 5 or 6)
+        {
+            // SQLITE_BUSY / SQLITE_LOCKED: another writer holds the database file right now.
+            throw new DravaTra.Sync.JournalWriteException("the command journal is busy", e);
+        }
         finally { _gate.Release(); }
     }
 }

@@ -5,7 +5,7 @@ using Garvora.Core.Signal;
 namespace Garvora.Sync;
 
 /// <summary>
-/// Order signals written through the journal (route <c>signal:order</c>), so they survive being
+/// Order signals (route <c>signal:order</c>) and other records' signals (<c>signal:{kind}</c>) written through the journal, so they survive being
 /// offline. Payments among them are also handed to <see cref="OnPayment"/> (the shift ledger), and
 /// every journaled signal to <see cref="OnJournaled"/>.
 /// </summary>
@@ -18,6 +18,13 @@ public sealed class SyncSignals(Func<CommandJournal?> journal) : ISignalCommandS
     public async Task<SignalResult> SubmitAsync(SignalCommand command, CancellationToken ct = default)
     {
         if (journal() is not { } j) return new SignalResult(false, "failed", null, "no_journal");
+        if (command.Target is SignalTarget.Entity e)
+        {
+            var entity = new JsonObject { ["locationId"] = command.LocationId, ["id"] = e.EntityId, ["action"] = e.Action, ["payload"] = command.Payload.DeepClone() };
+            var written = await j.AppendAsync(e.Kind + "." + e.Action, "signal:" + e.Kind, entity.ToJsonString(), e.EntityId, false, null, ct).ConfigureAwait(false);
+            OnJournaled?.Invoke(written);
+            return new SignalResult(true, "pending", written.OperationId, null, DateTimeOffset.FromUnixTimeMilliseconds(written.CreatedAtMs));
+        }
         var (orderId, action) = command.Target is SignalTarget.Order o ? (o.OrderId, o.Action) : ("", "");
         var body = new JsonObject { ["locationId"] = command.LocationId, ["orderId"] = orderId, ["action"] = action, ["payload"] = command.Payload.DeepClone() };
         var financial = action is "pay" or "payment" or "refund";

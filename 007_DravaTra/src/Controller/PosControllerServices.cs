@@ -1,6 +1,11 @@
 using DravaTra.Catalog;
 using DravaTra.Money;
+using Garvora.Auth.Orders;
+using Garvora.Auth.Storage;
 using Garvora.Core.Models;
+using Garvora.Orders.Data;
+using Garvora.Orders.Signals;
+using Garvora.Sync.SettingsSync;
 
 namespace DravaTra.Controller;
 
@@ -11,6 +16,9 @@ namespace DravaTra.Controller;
 /// </summary>
 public sealed class PosControllerServices
 {
+    /// <summary>The register's live orders feed.</summary>
+    public OrdersMonitorPosHost? Orders { get; set; }
+
     /// <summary>JSON POSTs to the money API (<c>{ApiBase}/…</c>): orders, rounds, discounts, risk events.</summary>
     public MoneyPost? Post { get; set; }
 
@@ -38,4 +46,39 @@ public sealed class PosControllerServices
 
     /// <summary>The location the register works at when no ticket names one.</summary>
     public Func<string?>? HomeLocationId { get; set; }
+
+    /// <summary>The locations' published menus: the kept copy at once, then the fresh one.</summary>
+    public MenuRepositorySource? Menu { get; set; }
+
+    /// <summary>The account's product catalogue (barcodes, SKUs).</summary>
+    public ProductsRepositorySource? Products { get; set; }
+
+    /// <summary>The fiscal register of a location (bridge, else cloud relay).</summary>
+    public PosFiscalChannel? Fiscal { get; set; }
+
+    /// <summary>Where the live KDS draft of the ticket goes.</summary>
+    public PosKdsDraftChannel? KdsDraft { get; set; }
+
+    /// <summary>The locations' view settings: the local copy and the cloud's.</summary>
+    public IPosViewSettingsSource? ViewSettings { get; set; }
+
+    /// <summary>Refunds and sales that must finish after a restart.</summary>
+    public SagaStore? RefundSagas { get; set; }
+    public SagaStore? SaleSagas { get; set; }
+
+    /// <summary>The role permissions of the account (loaded once, then kept).</summary>
+    public Func<CancellationToken, Task<PosPermissionsConfig?>>? Permissions { get; set; }
+
+    /// <summary>The shift commands through the sync journal.</summary>
+    public Func<ShiftJournalCommands>? ShiftJournal { get; set; }
+
+    /// <summary>The receipt commands through the sync journal; null while the journal is not running.</summary>
+    public Func<ReceiptsJournal?>? ReceiptsJournal { get; set; }
+
+    /// <summary>Whether an order's payment is still unsure (sent, not confirmed) or still queued in the journal.</summary>
+    public Func<string, CancellationToken, Task<bool>>? PaymentUnreconciled { get; set; }
+    public Func<string, CancellationToken, Task<bool>>? PaymentQueued { get; set; }
+
+    /// <summary>Opens a location's receipts database (null when there is none).</summary>
+    public Func<string, CancellationToken, Task<IReceiptsDb?>>? ReceiptsDb { get; set; }
 }

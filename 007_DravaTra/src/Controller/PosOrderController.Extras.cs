@@ -16,6 +16,18 @@ public sealed partial class PosOrderController : IAsyncDisposable
     /// <summary>The operator who signed in with a PIN or badge; orders and risk events carry them.</summary>
     public void SetActiveOperator(PinOperator? op) => _operator = op;
 
+    // ── open bills ──
+
+    /// <summary>The location's open bills in the live feed (not closed, cancelled or paid out), newest first; all locations for null.</summary>
+    public IReadOnlyList<Garvora.Core.Models.OrderSummary> OpenBills(string? locationId) =>
+        _services.Orders is not { } feed ? []
+        : [.. feed.Orders.Where(o => (locationId is null || o.LocationId == locationId)
+                && o.Status is not ("completed" or "cancelled" or "canceled" or "closed" or "refunded"))
+            .OrderByDescending(o => o.CreatedAt ?? "", StringComparer.Ordinal)];
+
+    /// <summary>The storage folder of a location's orders.</summary>
+    public string? OrderFolderOf(string locationId) => _services.Orders?.FolderOf(locationId);
+
     // ── choice memory ──
 
     /// <summary>The register's memory of the cashier's choices (order type, quantity) for the day; null until built.</summary>

@@ -19,10 +19,52 @@ public sealed partial class PosOrderController
     /// for the same): the menu stays when the location is the same; lines, order, table, guests, discounts and customer
     /// are cleared.
     /// </summary>
-    public void StartNewOrder(string? locationId = null, string? location = null) => Update(t =>
+    public void StartNewOrder(string? locationId = null, string? location = null)
     {
-        var id = locationId ?? location ?? t.Location?.Id ?? _services.HomeLocationId?.Invoke();
-        if (id is null) return t;
+        var id = locationId ?? location ?? Taking.Value.Location?.Id ?? _services.HomeLocationId?.Invoke();
+        if (id is null) return;
+        var fresh = Taking.Value.Location?.Id != id || Taking.Value.Categories.Count == 0;
+        Update(t => NewTicket(t, id));
+        if (fresh) _ = LoadMenuAsync(id);
+    }
+
+    /// <summary>Loads the ticket's menu again (after a failed load).</summary>
+    public void RetryMenu()
+    {
+        if (Taking.Value.Location?.Id is { } id) _ = LoadMenuAsync(id);
+    }
+
+    /// <summary>
+    /// Loads a location's menu: the kept copy shows at once (stamped with when it was kept), then the fresh one replaces
+    /// it. The ticket shows the load failed only when no menu at all could be had.
+    /// </summary>
+    private async Task LoadMenuAsync(string locationId)
+    {
+        if (_services.Menu is not { } menus) return;
+        Update(t => t.Location?.Id == locationId ? t with { Loading = true, MenuLoadFailed = false } : t);
+        void Show(Garvora.Orders.Hall.CdnMenu menu, long? keptAt) => Update(t => t.Location?.Id != locationId ? t : t with
+        {
+            Categories = menu.Categories,
+            CategoryNodes = menu.Categories.Any(c => c.ParentId is not null) ? menu.Categories : [],
+            MenuCachedAtMs = keptAt,
+        });
+        try
+        {
+            if (await menus.PeekAsync(locationId, _life.Token).ConfigureAwait(false) is { } kept)
+                Show(kept, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            if (await menus.FetchAsync(locationId, _life.Token).ConfigureAwait(false) is { } fresh) Show(fresh, null);
+            Update(t => t.Location?.Id == locationId ? t with { Loading = false, MenuLoadFailed = t.Categories.Count == 0 } : t);
+        }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            Report(e, "menu");
+            Update(t => t.Location?.Id == locationId ? t with { Loading = false, MenuLoadFailed = t.Categories.Count == 0 } : t);
+        }
+        catch (OperationCanceledException) { }
+    }
+
+    private TakingUi NewTicket(TakingUi t, string id)
+    {
         var same = t.Location?.Id == id;
         var loc = same ? t.Location! : new LocationInfo { Id = id };
         return new TakingUi
@@ -40,7 +82,7 @@ public sealed partial class PosOrderController
             CancelReasons = t.CancelReasons,
             OrderType = DefaultOrderType(loc),
         };
-    });
+    }
 
     /// <summary>
     /// Adds an item with its options: <paramref name="variants"/> (group → variant), <paramref name="addons"/>,

@@ -31,6 +31,7 @@ public sealed partial class PosOrderController
         _options = options;
         _locale = options.Locale;
         Taking = new StateCell<TakingUi>(new TakingUi { Locale = _locale });
+        Taking.Changed += OnTakingForKds;
     }
 
     /// <summary>The taking screen's state; the screen renders every new value.</summary>

@@ -65,4 +65,10 @@ public static class Debts
 
     public static DebtLimitGate Gate(bool exceeded, bool canApprove) =>
         !exceeded ? DebtLimitGate.None : canApprove ? DebtLimitGate.Approvable : DebtLimitGate.NeedsManager;
+
+    /// <summary>Whether <paramref name="amount"/> can repay a debt of <paramref name="balance"/> (compared in minor units).</summary>
+    public static DravaTra.Card.RepayCheck RepayCheckOf(double amount, double balance) =>
+        !(amount > 0) ? DravaTra.Card.RepayCheck.NoAmount
+        : Math.Round(amount * 100, MidpointRounding.AwayFromZero) > Math.Round(balance * 100, MidpointRounding.AwayFromZero)
+            ? DravaTra.Card.RepayCheck.TooMuch : DravaTra.Card.RepayCheck.Ok;
 }

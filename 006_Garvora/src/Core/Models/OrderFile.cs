@@ -4,6 +4,8 @@ namespace Garvora.Core.Models;
 public sealed class OrderFile : WireModel
 {
     public string OrderId { get; init; } = "";
+    /// <summary>The file's revision: it grows with every change, so a stale copy can be told apart.</summary>
+    public long OrderRevision { get; init; }
     public string? Currency { get; init; }
     public List<OrderItem> Items { get; init; } = [];
     public double? DiscountAmount { get; init; }

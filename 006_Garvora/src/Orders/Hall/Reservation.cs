@@ -18,4 +18,6 @@ public sealed class Reservation
     public string? TableLabel { get; init; }
     /// <summary>The staff member booked (appointments).</summary>
     public string? ResourceId { get; init; }
+    /// <summary>The menu item of the service booked (appointments).</summary>
+    public string? ServiceId { get; init; }
 }

@@ -22,6 +22,8 @@ public sealed record TicketLine
     public IReadOnlyList<string>? OptionNames { get; init; }
     public IReadOnlyList<string>? ComboSelections { get; init; }
     public string? Note { get; init; }
+    /// <summary>The serial number or IMEI captured for the piece sold on this line.</summary>
+    public string? SerialNumber { get; init; }
     public int? GuestNo { get; init; }
     public int? Course { get; init; }
     /// <summary>The course as the coursing settings number it (1 = first).</summary>

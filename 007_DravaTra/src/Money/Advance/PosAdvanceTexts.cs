@@ -50,9 +50,9 @@ public sealed record PosAdvanceTexts
 
     public static PosAdvanceTexts ForLocale(string? locale) => MoneyTexts.IsRu(locale) ? Ru : En;
 
-    /// <summary>Puts the error text into a template's <c>{error}</c>; an empty error leaves nothing there.</summary>
+    /// <summary>Puts the error text into a template's <c>{error}</c>; an empty error reads "—".</summary>
     public static string Fill(string template, string? error) =>
-        MoneyTexts.Fill(template, "error", error ?? "").Replace(" ()", "", StringComparison.Ordinal).Replace(": ", string.IsNullOrEmpty(error) ? "" : ": ", StringComparison.Ordinal).TrimEnd(' ', ':');
+        MoneyTexts.Fill(template, "error", string.IsNullOrWhiteSpace(error) ? "—" : error.Trim());
 
     /// <summary>The explanation of a block.</summary>
     public string Why(AdvanceBlock block) => block switch
