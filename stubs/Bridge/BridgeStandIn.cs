@@ -1,6 +1,6 @@
 // Stand-in for the local bridge agent, used by tests only: GET /health (id and locations),
 // POST /print (the job lands in PrinterQueue; FailPrints makes the next jobs fail as an offline printer) and
-// POST /drawer/open, on 127.0.0.1 with a free port.
+// POST /drawer/open, on 127.0.0.1 with a free port. The card terminal and scale routes are in BridgeStandIn.Devices.cs.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 
 namespace DravaTra.Stubs.Bridge;
 
-public sealed class BridgeStandIn : IDisposable
+public sealed partial class BridgeStandIn : IDisposable
 {
     private readonly HttpListener _http = new();
     private readonly string[] _locations;
@@ -46,7 +46,7 @@ public sealed class BridgeStandIn : IDisposable
                 ("GET", "/health") => (200, new JsonObject { ["deviceId"] = "bridge-1", ["locations"] = new JsonArray(_locations.Select(l => (JsonNode)l!).ToArray()) }),
                 ("POST", "/print") when body is not null => Print(body),
                 ("POST", "/drawer/open") when body?["locationId"] is not null => Kick(body),
-                _ => (404, new JsonObject { ["error"] = "not_found" }),
+                _ => Device(ctx.Request.HttpMethod, path, body),
             };
             var bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
             ctx.Response.StatusCode = status;

@@ -51,6 +51,8 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         }));
         _app.MapPost("/remote/diag/{id}/bridge", ctx => Json(ctx, new JsonObject { ["ok"] = true }));
         MapOrders();
+        MapFeatures();
+        MapCheckout();
     }
 
     public static async Task<CloudApiServer> StartAsync()

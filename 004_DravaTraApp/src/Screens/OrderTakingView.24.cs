@@ -27,7 +27,6 @@ namespace DravaTra.App.Screens;
 
 using static System.Windows.Controls.DockPanel;
 using Host = DravaTra.Host.TakingScreen;
-using Tex = DravaTra.Taking.PosTakingTexts;
 
 public sealed partial class OrderTakingView
 {

@@ -238,8 +238,8 @@ public sealed partial class OrderTakingView
     private async System.Threading.Tasks.Task OpenPrintQueueAsync()
     {
         DravaTra.Service.PrintQueue.PrintQueueTexts t = DravaTra.Service.PrintQueue.PrintQueueTexts.ForLocale(Session.Locale);
-        IReadOnlyList<DravaTra.Service.PrintQueue.PosQueuedPrintJob> jobs = PrintJobs(archived: true);
-        DravaTra.Service.PrintQueue.PosPrintFailureLog log = Session.PrintFailures;
+        IReadOnlyList<DravaTra.Service.PrintQueue.BridgePrintJob> jobs = PrintJobs(archived: true);
+        DravaTra.Service.PrintQueue.PrintFailureLog log = Session.PrintFailures;
         var selected = new HashSet<string>(StringComparer.Ordinal);
         StackPanel bridgeBox = Ux.Column(4), failBox = Ux.Column(4);
         // Messages land in their own output row, so the section width rides on one

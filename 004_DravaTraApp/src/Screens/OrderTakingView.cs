@@ -225,7 +225,7 @@ public sealed partial class OrderTakingView : UserControl
     private TextBox _tabName;
     private bool _syncingTab;
     private string _staleHiddenKey;
-    private PosSharedSavePlan _sharedPlan;
+    private PosSharedSave.Plan _sharedPlan;
     private PosItemStopWriter _stopWriter;
     private (PosScreenView, double, bool, PosScreenView)? _scrFit;
     private (bool, bool, string)? _rowsFit;

@@ -9,8 +9,6 @@ using DravaTra.App.Strings;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
 using DravaTra.Taking;
-using FloorBoard = DravaTra.App.Screens.FloorControlView;
-using FloorPlace = DravaTra.App.Screens.FloorControlView.Place;
 
 namespace DravaTra.App.Screens;
 
@@ -130,7 +128,7 @@ public sealed class TablePickView : UserControl, IPosSheet
             s => new FloorPlace(
                 PosTableChips.Label(s.Table, s.Busy, _host.Price) + " · " + StatusLabel(s.View.Status)
                     + (s.Badge is { } b ? " · " + b : ""),
-                s.View, Selected: s.Selected, Plate: OrderPlate(s)));
+                s.View, Selected: s.Selected, OrderLabel: OrderPlate(s)));
         if (shown.Empty)
         {
             var empty = Ux.Caption(_tx.EmptyHall);
@@ -146,8 +144,8 @@ public sealed class TablePickView : UserControl, IPosSheet
             _floorView,
             el => Tap(m, el),
             _ => { },
-            MaxHeight: ViewportBudget(m.Halls.Count > 1, FloorAreas.IsMultiArea(shown.Hall), m.Unplaced.Count > 0) - (shown.Empty ? 44 : 0),
-            onOrder: el => TapOrder(m, el));
+            maxViewportHeight: ViewportBudget(m.Halls.Count > 1, FloorAreas.IsMultiArea(shown.Hall), m.Unplaced.Count > 0) - (shown.Empty ? 44 : 0),
+            onOrderTap: el => TapOrder(m, el));
         var plan0 = Ux.Group("pos-table-floor-plan", board, shown.Hall.Name);
         plan0.Margin = new Thickness(0, 6, 0, 6);
         col.Children.Add(plan0);

@@ -17,7 +17,7 @@ public sealed record GiftCardLoadResultView(string Kind, string Last4, long Bala
 
 /// <summary>Пополнить / активировать подарочную — два пути: наличными и картой. Карточный путь идёт через
 /// <see cref="PosCardModel"/>: сначала оплата, потом проводка.</summary>
-public sealed class PosGiftCardLoadModel : ICardChargeOwner
+public sealed partial class PosGiftCardLoadModel : ICardChargeOwner
 {
     private readonly PosSession session;
     private readonly PosShiftModel shift;

@@ -513,7 +513,7 @@ public sealed class PosSession : IAsyncDisposable
                 return jobs;
             },
             CancelJob = async (_, opId, ct) =>
-                await KitchenJobs.CancelAsync(opId, ct).ConfigureAwait(false) is BridgeJobCancel.Canceled,
+                await KitchenJobs.CancelAsync(opId, ct).ConfigureAwait(false) is BridgeJobCancel.Cancelled,
             Menu = loc =>
             {
                 var categories = Controller.Taking.Value.Location?.Id == loc

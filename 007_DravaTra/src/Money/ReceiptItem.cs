@@ -9,4 +9,8 @@ public sealed record ReceiptItem(int Idx, string Name, double Qty, double UnitPr
     public string? ItemId { get; init; }
     /// <summary>Variants and add-ons as printed under the name.</summary>
     public string? Options { get; init; }
+    /// <summary>"service" for a service line (an appointment); anything else is goods.</summary>
+    public string? Kind { get; init; }
+    /// <summary>Who performed the line (the master of a service), when the receipt names one.</summary>
+    public Garvora.Core.Models.StaffIdentity? Staff { get; init; }
 }

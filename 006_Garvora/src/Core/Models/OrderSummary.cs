@@ -25,6 +25,8 @@ public sealed class OrderSummary : WireModel
     public string? SessionStart { get; init; }
     public string? ScheduledFor { get; init; }
     public bool HandedOver { get; init; }
+    /// <summary>The last day (<c>yyyy-MM-dd</c>) a layaway holds the order's goods; null for an order that is no layaway.</summary>
+    public string? LayawayUntil { get; init; }
     public IReadOnlyList<OrderItemRef> ItemIds { get; init; } = [];
 }
 

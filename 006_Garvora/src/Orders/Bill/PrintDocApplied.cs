@@ -23,6 +23,10 @@ public sealed record PrintDocApplied(string Kind)
     public PrinterTarget? Printer { get; init; }
     /// <summary>The fiscal register the document prints on as non-fiscal text; null when it does not print there.</summary>
     public DravaTra.Print.FiscalPrintTarget? Fiscal { get; init; }
+    /// <summary>The paper's first language: <c>location</c> (the location's paper language) or <c>ui</c>; null leaves the bill's.</summary>
+    public string? LangPrimary { get; init; }
+    /// <summary>The paper's second language: <c>guest</c> or <c>none</c>; null leaves the bill's.</summary>
+    public string? LangSecond { get; init; }
 
     public static PrintDocApplied None(string kind) => new(kind);
 

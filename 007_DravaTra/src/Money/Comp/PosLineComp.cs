@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Garvora.Orders.Taking;
 
@@ -75,6 +76,6 @@ public static class PosLineComp
     }
 
     private static double Num(JsonNode? node) =>
-        node is JsonValue v && (v.TryGetValue(out double d) || v.TryGetValue(out string? s)
-            && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) ? d : 0;
+        node is JsonValue v && double.TryParse(v.GetValueKind() == JsonValueKind.String ? v.GetValue<string>() : v.ToJsonString(),
+            NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
 }

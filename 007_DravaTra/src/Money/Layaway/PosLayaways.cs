@@ -16,13 +16,8 @@ public static class PosLayaways
 
     /// <summary>The open orders held as layaways (they carry a deadline), the nearest deadline first.</summary>
     public static IReadOnlyList<LayawayListRow> ActiveList(IEnumerable<OrderSummary> open) =>
-        [.. open.Select(o => (o, until: UntilOf(o))).Where(x => !string.IsNullOrEmpty(x.until))
-            .Select(x => new LayawayListRow(x.o, x.until!))
+        [.. open.Where(o => !string.IsNullOrEmpty(o.LayawayUntil)).Select(o => new LayawayListRow(o, o.LayawayUntil!))
             .OrderBy(r => r.Until, StringComparer.Ordinal).ThenBy(r => r.Order.OrderNumber)];
-
-    private static string? UntilOf(OrderSummary o) =>
-        o.UnknownFields is { } extra && extra.TryGetValue("layawayUntil", out var v) && v.ValueKind == System.Text.Json.JsonValueKind.String
-            ? v.GetString() : null;
 
     /// <summary>The local day of <paramref name="now"/> in the zone (the machine's when null).</summary>
     public static string LocalDay(DateTimeOffset now, TimeZoneInfo? zone) =>

@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Draft;
+
+public static class S
+{
+}

@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Keyboard;
+
+public enum PosDesignFieldKind
+{
+}

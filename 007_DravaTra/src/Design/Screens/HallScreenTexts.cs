@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Screens;
+
+public sealed class HallScreenTexts
+{
+}

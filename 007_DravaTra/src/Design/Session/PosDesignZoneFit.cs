@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Session;
+
+public sealed class PosDesignZoneFit
+{
+}

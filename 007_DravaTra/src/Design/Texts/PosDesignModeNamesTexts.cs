@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Texts;
+
+public sealed class PosDesignModeNamesTexts
+{
+}

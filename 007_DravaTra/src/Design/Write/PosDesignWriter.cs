@@ -1,0 +1,5 @@
+namespace DravaTra.Design.Write;
+
+public sealed class PosDesignWriter
+{
+}

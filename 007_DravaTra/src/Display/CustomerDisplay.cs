@@ -1,0 +1,6 @@
+namespace DravaTra.Display;
+
+public abstract record CustomerDisplay
+{
+    public sealed record Labels : CustomerDisplay;
+}

@@ -1,0 +1,5 @@
+namespace DravaTra.Display;
+
+public sealed class CustomerScreenIdleShown
+{
+}

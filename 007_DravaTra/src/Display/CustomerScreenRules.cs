@@ -1,0 +1,5 @@
+namespace DravaTra.Display;
+
+public static class CustomerScreenRules
+{
+}
