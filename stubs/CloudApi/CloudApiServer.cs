@@ -53,6 +53,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapOrders();
         MapFeatures();
         MapCheckout();
+        MapOperations();
     }
 
     public static async Task<CloudApiServer> StartAsync()

@@ -33,8 +33,8 @@ public sealed class CheckoutHost : IDisposable
     private PosMixedTender? _lastMix;
     private TerminalInfo? _terminal;
     private bool _probing;
-    private readonly List<(string CardId, double Amount)> _gift = [];
-    private (CorporatePreview Account, double Amount)? _corporate;
+    private readonly List<(AppliedGiftCard Card, double Amount)> _gift = [];
+    private (AppliedCorporate Account, double Amount)? _corporate;
     private (PayChoice Choice, double Amount)? _cardPending;
 
     public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options)
@@ -269,7 +269,7 @@ public sealed class CheckoutHost : IDisposable
             ["currency"] = p.Currency, ["tip"] = choice.Tip, ["cashReceived"] = choice.CashReceived, ["shiftId"] = choice.ShiftId,
             ["cashierSub"] = choice.CashierSub ?? actor?.Sub, ["card"] = card, ["split"] = split,
             ["actor"] = actor is null ? null : new JsonObject { ["sub"] = actor.Sub, ["name"] = actor.Name, ["role"] = actor.Role, ["ticket"] = actor.Ticket },
-            ["giftCards"] = _gift.Count == 0 ? null : new JsonArray([.. _gift.Select(g => (JsonNode)new JsonObject { ["cardId"] = g.CardId, ["amount"] = g.Amount })]),
+            ["giftCards"] = _gift.Count == 0 ? null : new JsonArray([.. _gift.Select(g => (JsonNode)new JsonObject { ["cardId"] = g.Card.CardId, ["amount"] = g.Amount })]),
             ["corporate"] = _corporate is { } c ? new JsonObject { ["accountId"] = c.Account.AccountId, ["amount"] = c.Amount } : null,
             ["extras"] = Extras(choice.Extras),
             ["clientPaymentId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
@@ -395,11 +395,11 @@ public sealed class CheckoutHost : IDisposable
             if (Str(r?["cardId"]) is not { } id) throw new InvalidOperationException(Text("StoredValueGcNotFound", "Gift card not found."));
             var balance = r?["balanceMinor"] is JsonValue b && b.TryGetValue<long>(out var bm) ? bm : 0;
             var preview = new GiftCardPreview(id, Str(r?["last4"]), balance, Str(r?["expiresAt"]));
-            Set(s => s with { GiftCard = new GiftCardUiState { Preview = preview, Suggested = Math.Min(Left(tip), BillMoney.FromMinor(balance, p.Currency)) } });
+            Set(s => s with { GiftCard = s.GiftCard with { Busy = false, Preview = preview, Suggested = Math.Min(Left(tip), BillMoney.FromMinor(balance, p.Currency)) } });
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {
-            Set(s => s with { GiftCard = new GiftCardUiState { Error = e.Message } });
+            Set(s => s with { GiftCard = s.GiftCard with { Busy = false, Error = e.Message, Preview = null } });
         }
     }
 
@@ -417,8 +417,9 @@ public sealed class CheckoutHost : IDisposable
                 ["cardId"] = card.CardId, ["amount"] = take, ["currency"] = p.Currency, ["orderId"] = p.Order.OrderId,
                 ["opId"] = "gc-" + Guid.NewGuid().ToString("N"),
             }, Life);
-            _gift.Add((card.CardId, take));
-            Set(s => s with { GiftCard = new GiftCardUiState() });
+            var minor = BillMoney.ToMinor(take, p.Currency);
+            _gift.Add((new AppliedGiftCard(card.CardId, card.Last4, minor, Math.Max(0, card.BalanceMinor - minor)), take));
+            Set(s => s with { GiftCard = new GiftCardUiState { Applied = [.. _gift.Select(g => g.Card)] } });
             if (Left(tip) <= 0) await PayAsync(p, new PayChoice(tip, "giftcard", null, _ports.Actor?.Sub), 0, null, null);
         }
         catch (Exception e) when (e is not OperationCanceledException)
@@ -431,7 +432,7 @@ public sealed class CheckoutHost : IDisposable
     public bool CorporateAvailable() => State.Value.Paying is { Offline: false } && _ctl.HostOnline;
 
     /// <summary>The corporate account charged on this bill; null when none.</summary>
-    public CorporatePreview? CorporateApplied() => _corporate?.Account;
+    public AppliedCorporate? CorporateApplied() => _corporate?.Account;
 
     /// <summary>Looks up a corporate account by its code; the amount suggested is what is left, capped by what it may spend.</summary>
     public async Task CorporateLookupAsync(string code, double tip)
@@ -459,7 +460,7 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value is not { Paying: { } p, Corporate.Preview: { } account } || _corporate is not null) return;
         var take = Math.Min(Math.Round(amount, 2), Math.Min(Left(tip), BillMoney.FromMinor(account.SpendableMinor, p.Currency)));
         if (take <= 0) return;
-        _corporate = (account, take);
+        _corporate = (new AppliedCorporate(account.AccountId, account.EmployeeName, account.ClientName, BillMoney.ToMinor(take, p.Currency)), take);
         Set(s => s with { Corporate = new CorporateUiState() });
         if (Left(tip) <= 0) await PayAsync(p, new PayChoice(tip, "corporate", null, _ports.Actor?.Sub), 0, null, null);
     }

@@ -32,3 +32,6 @@ public sealed record CheckoutUi
     public bool ResultTraining { get; init; }
     public PaidPaper? ResultPaper { get; init; }
 }
+
+/// <summary>The corporate account charged on the bill: the account, the employee and client, and the amount in minor units.</summary>
+public sealed record AppliedCorporate(string AccountId, string EmployeeName, string? ClientName, long RedeemedMinor);

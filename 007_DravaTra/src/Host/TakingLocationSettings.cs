@@ -18,10 +18,18 @@ public sealed record TakingReason(string Code, IReadOnlyDictionary<string, strin
         Names.GetValueOrDefault(GarvoraLanguage.Key(locale)) ?? Names.GetValueOrDefault("en") ?? Names.Values.FirstOrDefault() ?? Code;
 }
 
+/// <summary>A location's loyalty program as the register applies it: on or off, and the days a receipt can still be claimed.</summary>
+public sealed record TakingLoyaltySettings(bool Enabled, int Days)
+{
+    public const int DefaultDays = 7;
+
+    public static TakingLoyaltySettings Off { get; } = new(false, DefaultDays);
+}
+
 /// <summary>
 /// The location's taking and checkout settings, read from its profile file in the data bucket
 /// (<see cref="KeyOf"/>) and kept per location: the void policy and reasons, the pay options, fiscal-first, the blind
-/// shift close and cash count, free prices, network returns, pay links, payment changes and store credit. Until a
+/// shift close and cash count, free prices, network returns, pay links, payment changes, store credit and loyalty. Until a
 /// location is loaded (<see cref="WarmAsync"/>) every accessor gives the defaults; a failed load keeps the last copy.
 /// </summary>
 public sealed class TakingLocationSettings(
@@ -157,6 +165,11 @@ public sealed class TakingLocationSettings(
 
     /// <summary>The payment-change settings, normalised.</summary>
     public PosPaymentAdjustSettings PaymentAdjustOf(string? locationId) => PosPaymentAdjust.Normalize(Section(locationId, "paymentAdjust"));
+
+    /// <summary>The loyalty program (<c>loyalty</c>): whether receipts earn, and for how many days after the sale a guest may still claim one.</summary>
+    public TakingLoyaltySettings LoyaltyOf(string? locationId) => Section(locationId, "loyalty") is JsonObject l
+        ? new TakingLoyaltySettings(Bool(l["enabled"]) ?? false, (int)Math.Clamp(Num(l["claimDays"] ?? l["days"]) ?? TakingLoyaltySettings.DefaultDays, 0, 365))
+        : TakingLoyaltySettings.Off;
 
     /// <summary>Refunds may go to the guest's store credit (<c>storeCreditRefund</c>).</summary>
     public bool StoreCreditRefundOf(string? locationId) => Bool(Section(locationId, "storeCreditRefund")) ?? false;

@@ -8,6 +8,8 @@ public sealed record GiftCardUiState
     public GiftCardPreview? Preview { get; init; }
     /// <summary>What to redeem: the due amount capped by the card's balance.</summary>
     public double? Suggested { get; init; }
+    /// <summary>The cards already redeemed on the bill.</summary>
+    public IReadOnlyList<AppliedGiftCard> Applied { get; init; } = [];
 }
 
 /// <summary>A gift card as the lookup shows it; the balance in minor units.</summary>

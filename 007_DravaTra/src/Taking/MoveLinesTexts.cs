@@ -29,16 +29,17 @@ public sealed record MoveLinesTexts(string Done, string Stale, string Duplicate,
     /// <summary>The message of an outcome: null when done, empty when there is nothing to say (cancelled), else the reason.</summary>
     public string? OutcomeError(MoveLinesOutcome outcome, string noAccess) => outcome switch
     {
-        MoveLinesOutcome.Done => null,
+        MoveLinesOutcome.Moved => null,
         MoveLinesOutcome.Cancelled => "",
         MoveLinesOutcome.Stale => Stale,
         MoveLinesOutcome.Duplicate => Duplicate,
         MoveLinesOutcome.Offline => Offline,
-        MoveLinesOutcome.NoAccess => noAccess,
+        MoveLinesOutcome.Forbidden => noAccess,
         MoveLinesOutcome.Refused r => Refusals.GetValueOrDefault(r.Code) ?? Generic,
+        MoveLinesOutcome.Failed { Error: { Length: > 0 } error } => error,
         _ => Generic,
     };
 
     /// <summary>The sheet closes once done, or when the bill changed and must be opened again.</summary>
-    public static bool ClosesSheet(MoveLinesOutcome outcome) => outcome is MoveLinesOutcome.Done or MoveLinesOutcome.Stale or MoveLinesOutcome.Duplicate;
+    public static bool ClosesSheet(MoveLinesOutcome outcome) => outcome is MoveLinesOutcome.Moved or MoveLinesOutcome.Stale or MoveLinesOutcome.Duplicate;
 }

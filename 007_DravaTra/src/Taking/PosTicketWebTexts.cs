@@ -1,3 +1,4 @@
+using System.Globalization;
 using Garvora.UI.Localization;
 
 namespace DravaTra.Taking;
@@ -22,6 +23,7 @@ public sealed record PosTicketWebTexts
     public string GuestLangLocationOnly { get; init; } = "Only the location's language is set up.";
     public string Subtotal { get; init; } = "Subtotal";
     public string Total { get; init; } = "Total";
+    public string Precheck { get; init; } = "Pre-check";
     public string Notes { get; init; } = "Note";
     public string Coupon { get; init; } = "Coupon";
     public string StatusPreparing { get; init; } = "Preparing";
@@ -36,9 +38,14 @@ public sealed record PosTicketWebTexts
     public string DetailTab { get; init; } = "Tab";
     public string DetailCustomer { get; init; } = "Customer";
 
-    /// <summary>A language's own name for the guest-language chip; the code when unknown.</summary>
-    public string LangName(string code) =>
-        GarvoraLanguages.All.FirstOrDefault(l => l.Code == GarvoraLanguage.Key(code))?.Name ?? code;
+    /// <summary>A language's own name for the guest-language chip: the UI's name for it, else the culture's native name, else the code.</summary>
+    public static string LangName(string? code)
+    {
+        if (string.IsNullOrWhiteSpace(code)) return "";
+        if (GarvoraLanguages.All.FirstOrDefault(l => l.Code == GarvoraLanguage.Key(code)) is { } known) return known.Name;
+        try { return CultureInfo.GetCultureInfo(code).NativeName is { Length: > 0 } n ? char.ToUpper(n[0], CultureInfo.InvariantCulture) + n[1..] : code; }
+        catch (CultureNotFoundException) { return code; }
+    }
 
     public static PosTicketWebTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 
@@ -50,7 +57,7 @@ public sealed record PosTicketWebTexts
         PickTable = "Выбрать стол", DetailsShow = "Показать детали", DetailsHide = "Скрыть детали",
         CompositionShow = "Показать состав", CompositionHide = "Скрыть состав", EmptyTicket = "Чек пуст",
         EmptyTicketHint = "Нажмите на блюдо в меню, чтобы добавить его.", GuestModalTitle = "Гости", GuestModalConfirm = "Готово",
-        GuestLangTitle = "Язык гостя", GuestLangLocationOnly = "Настроен только язык точки.", Subtotal = "Подытог", Total = "Итого",
+        GuestLangTitle = "Язык гостя", GuestLangLocationOnly = "Настроен только язык точки.", Subtotal = "Подытог", Total = "Итого", Precheck = "Пречек",
         Notes = "Комментарий", Coupon = "Купон", StatusPreparing = "Готовится", StatusReady = "Готово", StatusServed = "Подано",
         StatusCancelled = "Отменено", DetailOrder = "Заказ", DetailStatus = "Статус", DetailTable = "Стол", DetailGuests = "Гости",
         DetailOpened = "Открыт", DetailTab = "Имя счёта", DetailCustomer = "Клиент",

@@ -104,7 +104,7 @@ public sealed class TakingMoveLines
                     ["opId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
                 };
                 var reply = await post.PostAsync("orders/move-lines", body, ct);
-                outcome = reply?["error"] is JsonValue code && code.TryGetValue<string>(out var c) ? CodeOutcome(c) : new MoveLinesOutcome.Done();
+                outcome = reply?["error"] is JsonValue code && code.TryGetValue<string>(out var c) ? CodeOutcome(c) : new MoveLinesOutcome.Moved();
             }
             catch (Exception e) when (e is not OperationCanceledException)
             {
@@ -127,13 +127,13 @@ public sealed class TakingMoveLines
     {
         "stale" or "revision" => new MoveLinesOutcome.Stale(),
         "duplicate" => new MoveLinesOutcome.Duplicate(),
-        "forbidden" or "no_access" => new MoveLinesOutcome.NoAccess(),
+        "forbidden" or "no_access" => new MoveLinesOutcome.Forbidden(),
         _ => new MoveLinesOutcome.Refused(code),
     };
 
     private static MoveLinesOutcome OutcomeOf(Exception e) => e switch
     {
-        StaffApiException { Status: 403 } => new MoveLinesOutcome.NoAccess(),
+        StaffApiException { Status: 403 } => new MoveLinesOutcome.Forbidden(),
         StaffApiException { Status: 409 } => new MoveLinesOutcome.Stale(),
         StaffApiException { ErrorCode: { Length: > 0 } code } => CodeOutcome(code),
         HttpRequestException => new MoveLinesOutcome.Offline(),

@@ -162,4 +162,37 @@ public sealed class TakingRulesTests
         Assert.Contains(cloud.Calls, c => c.Call == "POST /approvals/remote" && c.Body.Contains("regular guest") && c.Body.Contains("\"unsaved\":true"));
         Assert.Equal("1:05", RemoteApprovalFlow.LeftLabel(DateTimeOffset.UnixEpoch.AddSeconds(65), DateTimeOffset.UnixEpoch));
     }
+    [Fact]
+    public async Task Location_settings_are_read_once_and_a_failed_read_keeps_the_defaults()
+    {
+        var reads = 0;
+        var errors = new List<Exception>();
+        var settings = new TakingLocationSettings(_ => Task.FromResult("own1"), (key, _) =>
+        {
+            reads++;
+            return key.Contains("/bad/") ? throw new IOException("offline") : Task.FromResult("""
+                {"voidPolicy":{"requireReason":true,"needsApproval":true},
+                 "reasons":["Mistake",{"code":"late","names":{"ru":"Долго ждали","en":"Waited too long"}}],
+                 "payOptions":{"rounding":{"step":0.1,"downOnly":true},"tenders":[{"id":"v","name":"Voucher"},{"id":"x"}]},
+                 "fiscalFirst":true,"loyalty":{"enabled":true,"claimDays":3}}
+                """);
+        }, errors.Add, null);
+
+        Assert.Equal(VoidPolicy.None, settings.PolicyOf("loc1"));
+        await Task.WhenAll(settings.WarmAsync("loc1", CancellationToken.None), settings.WarmAsync("loc1", CancellationToken.None));
+        await settings.WarmAsync("loc1", CancellationToken.None);
+        Assert.Equal(1, reads);
+        Assert.Equal(new VoidPolicy(true, false, true), settings.PolicyOf("loc1"));
+        Assert.Equal(["Mistake", "Долго ждали"], settings.ReasonsOf("loc1").Select(r => r.NameIn("ru")));
+        var pay = settings.PayOptionsOf("loc1");
+        Assert.Equal((0.1, true, "Voucher"), (pay.Rounding!.Step, pay.Rounding.DownOnly, Assert.Single(pay.Tenders).Name));
+        Assert.True(settings.FiscalFirstActive("loc1", "ru"));
+        Assert.False(settings.FiscalFirstActive("loc1", "GE"));
+        Assert.Equal(3, settings.LoyaltyOf("loc1").Days);
+
+        await settings.WarmAsync("bad", CancellationToken.None);
+        Assert.False(settings.IsLoaded("bad"));
+        Assert.IsType<IOException>(Assert.Single(errors));
+        Assert.Equal(TakingLoyaltySettings.Off, settings.LoyaltyOf("bad"));
+    }
 }

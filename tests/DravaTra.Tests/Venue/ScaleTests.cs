@@ -1,4 +1,7 @@
+using System.Text.Json.Nodes;
 using DravaTra.Scale;
+using DravaTra.Stubs.Bridge;
+using Garvora.Device.Bridge;
 
 namespace DravaTra.Tests.Venue;
 
@@ -22,6 +25,26 @@ public sealed class ScaleTests
         s.ManualTouched = true;
         Assert.Null(s.AutoDue(5000));
         Assert.Equal(0, s.Grams(5000));
+    }
+
+    [Fact]
+    public async Task The_bridge_scale_is_polled_until_a_weight_comes_and_settles()
+    {
+        using var bridge = new BridgeStandIn("loc-1");
+        using var http = LanHttp.Client(timeout: TimeSpan.FromSeconds(2));
+        var session = new PosWeighSession();
+        async Task PollAsync(long now)
+        {
+            using var resp = await http.GetAsync($"http://127.0.0.1:{bridge.Port}/scale/weight");
+            session.OnRead(ScaleRead.FromHttp((int)resp.StatusCode, await resp.Content.ReadAsStringAsync()), now);
+        }
+
+        await PollAsync(0);
+        Assert.Equal(ScaleLink.NoScale, session.Link(0));
+        bridge.Scale = new JsonObject { ["grams"] = 380, ["stable"] = true };
+        await PollAsync(200);
+        await PollAsync(800);
+        Assert.Equal((ScaleLink.Connected, 0.38), (session.Link(800), session.ConfirmKg(800)));
     }
 
     [Fact]

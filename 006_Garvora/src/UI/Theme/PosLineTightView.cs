@@ -1,10 +1,10 @@
 namespace Garvora.UI.Theme;
 
-/// <summary>How a ticket line is drawn: the full card, the tight row with its quantity keys (selected), the tight rail, or locked (sent).</summary>
+/// <summary>How a ticket line is drawn in the tight ticket: full keys, keys only, locked (sent) or a weighed line.</summary>
 public enum PosLineTightView
 {
     Full,
     Keys,
-    Weight,
     Locked,
+    Weight,
 }

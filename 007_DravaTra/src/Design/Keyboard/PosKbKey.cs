@@ -1,5 +1,4 @@
 namespace DravaTra.Design.Keyboard;
 
-public sealed class PosKbKey
-{
-}
+/// <summary>A key: its id, kind, the character it types (and with Shift; null: the upper case of it) and its width in grid columns.</summary>
+public sealed record PosKbKey(string Id, PosKbKeyKind Kind, string Char = "", string? ShiftChar = null, int Width = 2);

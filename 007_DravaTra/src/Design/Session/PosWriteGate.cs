@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using DravaTra.Design.Write;
 
 namespace DravaTra.Design.Session;
 

@@ -1,5 +1,4 @@
 namespace DravaTra.Design.Texts;
 
-public sealed class BirthdayReward
-{
-}
+/// <summary>A birthday reward: a gift item (<see cref="ItemId"/>) or a percent off the ticket (<see cref="Percent"/>).</summary>
+public sealed record BirthdayReward(string Kind, string? ItemId, double? Percent);

@@ -1,5 +1,6 @@
+using DravaTra.Design.Session;
+
 namespace DravaTra.Design.Write;
 
-public sealed class PosWriteRefusal
-{
-}
+/// <summary>A write the gate held: where it would have gone and which call asked for it.</summary>
+public sealed record PosWriteRefusal(PosWritePoint Point, string Caller);
