@@ -21,16 +21,13 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls.Primitives;
-using HSQR = DravaTra.Design.Screens.HallScreenQrTexts;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using Garvora.Device.Security;
 using Garvora.Orders.Taking;
 using DravaTra.App.Strings;
-using DravaTra.Design.Screens;
 using Garvora.Scan;
 using Garvora.UI;
-using HT = DravaTra.Design.Screens.HallScreenTexts;
 
 namespace DravaTra.App.Screens;
 

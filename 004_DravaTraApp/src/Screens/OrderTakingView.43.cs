@@ -241,7 +241,7 @@ public sealed partial class OrderTakingView : UserControl
     /// <summary>
     /// Диалог выпуска PayLink для заказа.
     /// </summary>
-    private sealed partial class PayLinkDialog
+    private partial class PayLinkDialog
     {
         public TextBlock errorText;
         public UserControl error;

@@ -123,7 +123,7 @@ public sealed partial class OrderTakingView
         }
     }
 
-    private sealed class PaymentAdjustSend
+    private class PaymentAdjustSend
     {
         public PaymentAdjustDebt? debt;
         public PaymentAdjustAttempt attempt = null!;
@@ -258,7 +258,7 @@ public sealed partial class OrderTakingView
         }
     }
 
-    private sealed partial class alm
+    private partial class alm
     {
         public HashSet<string> selected = null!;
         public PrintQueueTexts t = null!;

@@ -250,7 +250,7 @@ public sealed partial class OrderTakingView : System.Windows.Controls.UserContro
 
     /// <summary>The quick-menu editor: its tabs, tiles and search, with tab changes saved after a
     /// short delay.</summary>
-    private sealed partial class QuickMenuEditor
+    private partial class QuickMenuEditor
     {
         public int version;
         public int saved;

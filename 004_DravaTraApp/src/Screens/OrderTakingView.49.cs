@@ -21,7 +21,6 @@ using DravaTra.Money.NetworkReturn;
 using DravaTra.Taking;
 using Garvora.UI.Controls;
 using LastCaller = DravaTra.Service.LastCaller;
-using static DravaTra.Design.Look.PosControlBarTuning;
 
 namespace DravaTra.App.Screens;
 

@@ -487,7 +487,7 @@ namespace DravaTra.App.Screens
         #endregion
 
         #region Modals — promo code
-        private sealed partial class PromoCodeState
+        private partial class PromoCodeState
         {
             public bool checking;
             public string code;

@@ -41,7 +41,7 @@ public sealed partial class OrderTakingView : UserControl
 
     // Reads the staff list and the location's reservations, repainting before and after; a failed
     // reservations read is logged and flagged, a failed staff read leaves the list empty.
-    private async Task LoadReservationsAsync(Location loc)
+    private async Task LoadReservationsAsync(LocationInfo loc)
     {
         bool failed = false;
         IReadOnlyList<Garvora.Orders.Hall.Reservation>? list = null;

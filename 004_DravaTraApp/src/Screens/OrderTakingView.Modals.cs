@@ -197,7 +197,7 @@ public sealed partial class OrderTakingView
 	}
 
 	/// <summary>Способ внесения аванса.</summary>
-	private sealed class AdvanceMethodPicker
+	private class AdvanceMethodPicker
 	{
 		public ContentControl chips = null!;
 		public PosAdvanceTexts t = null!;

@@ -111,13 +111,13 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         }
         if (_method == "mixed")
         {
-            root.Children.Add(MixedSection(() => MixedDue(p), cur, enabled: !payBlocked));
+            root.Children.Add(MixedSection(() => MixedDue(p), cur, canPay: !payBlocked));
             return root;
         }
 
         bool ConfirmEnabled() => !payBlocked;
 
-        var confirm = Ux.Wide(Ux.Button(ConfirmOf(p), "payment-confirm", Submit, ButtonKind.Critical, ConfirmEnabled()), 0);
+        var confirm = Ux.Wide(Ux.Button(PayConfirmLabel(p, cur), "payment-confirm", Submit, ButtonKind.Critical, ConfirmEnabled()), 0);
         confirm.ToolTip = PosHotkeys.Titled(PosAppStrings.PosMarkAsPaid, PosHotkey.MarkAsPaid);
         var footer = new StackPanel();
         // Only cash takes a received amount.
@@ -125,7 +125,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         footer.Children.Add(Slot(() => CardTerminalStatusLine(p), () => Solo(PosAppStrings.PosTerminalAwaiting)));
         footer.Children.Add(confirm);
         // The button caption is kept current without rebuilding the panel.
-        _live.Live(() => confirm.Content = ConfirmOf(p));
+        _live.Live(() => confirm.Content = PayConfirmLabel(p, cur));
         _footer = footer;
         // The confirm hotkey gets Submit only while the confirm command can run, and null
         // otherwise.

@@ -60,12 +60,12 @@ public sealed partial class PaymentView : UserControl, IPosSheet
     }
 
     // One terminal-result line: a glyph + copy, optionally tone-colored, grouped under an optional AutomationId.
-    static FrameworkElement ResultLine(string icon, string text, BannerTone? tone, string? testId)
+    static FrameworkElement ResultLine(string icon, string text, BannerTone? tone = null, string? id = null)
     {
         var box = Ux.Text(icon + "  " + text, "Garvora.Text.Body", null, false, bold: true);
         if (tone is { } tn) MoneyUx.Toned(box, tn);
         box.Margin = new Thickness(0, 4, 0, 0);
-        return Ux.Group(testId, box, text);
+        return Ux.Group(id, box, text);
     }
 
     // The money surface's design for the order's location; None when there is no location.

@@ -150,8 +150,8 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             Detach(_debtSearch); Detach(_debtPhone); Detach(_debtName);
             s.Children.Add(Ux.Labeled(PosAppStrings.StoredValueDebtSearchPlaceholder, _debtSearch));
             if (st.Loading) s.Children.Add(MoneyUx.Busy());
-            else s.Children.Add(Slot(() => R.Get($"pos.payment.debt.match:{DebtorMatchesKey(DebtMatches(balances))}"),
-                () => DebtMatchList(DebtMatches(balances))));
+            else s.Children.Add(Slot(() => R.Get($"pos.payment.debt.match:{DebtMatchesKey(st, balances)}"),
+                () => DebtMatchesView(st, balances, cur)));
             FrameworkElement newG = Ux.Section(PosAppStrings.StoredValueDebtNewGuest);
             newG.Margin = new Thickness(0, 12, 0, 0);
             s.Children.Add(newG);

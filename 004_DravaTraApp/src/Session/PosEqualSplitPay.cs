@@ -1,5 +1,6 @@
 using System.Threading;
 using Garvora.Core.Models;
+using Garvora.Core.Support;
 using Garvora.Device;
 using Garvora.Orders.Logic;
 using DravaTra.App.Strings;

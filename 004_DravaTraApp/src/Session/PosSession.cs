@@ -1505,7 +1505,7 @@ public sealed class PosSession : IAsyncDisposable
     private Task PublishSyncAsync()
     {
         PublishSyncStatus();
-        return _syncSummary.RequestAsync(force: true);
+        return _syncSummary.RequestAsync(urgent: true);
     }
 
     /// <summary>Пересчитать статус и сводку синхронизации.</summary>

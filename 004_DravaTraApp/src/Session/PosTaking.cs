@@ -9,6 +9,7 @@ using DravaTra.Money;
 using DravaTra.Scan;
 using DravaTra.Taking;
 using Garvora.Scan;
+using Garvora.Core.Support;
 using Garvora.Device;
 
 namespace DravaTra.App.Session;

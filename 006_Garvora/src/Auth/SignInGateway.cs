@@ -6,8 +6,12 @@ using Garvora.Platform;
 
 namespace Garvora.Auth;
 
-/// <summary>Tokens of a signed-in person: the ID token, the refresh token and when the ID token expires (Unix ms).</summary>
-public sealed record SignInTokens(string IdToken, string RefreshToken, long ExpiresAtMs, string? AccountId);
+/// <summary>
+/// Tokens of a signed-in person: the ID token, the refresh token and when the ID token expires (Unix ms); the access
+/// token when the cloud issues one, and whether the session was approved through a QR (device code) sign-in.
+/// </summary>
+public sealed record SignInTokens(string IdToken, string RefreshToken, long ExpiresAtMs, string? AccountId,
+    string? AccessToken = null, bool ByQr = false);
 
 /// <summary>A sign-in call the cloud refused: its HTTP status and error code.</summary>
 public sealed class SignInException(int status, string code) : Exception($"sign-in refused: {status} {code}")
@@ -76,7 +80,7 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
         var reply = await SendAsync("/auth/device-code/token", new JsonObject { ["deviceCode"] = deviceCode }, null, ct).ConfigureAwait(false);
         if (reply.Status is 428 || reply.Status == 400 && ErrorOf(reply) == "authorization_pending") return null;
         var o = Ok(reply);
-        return (Keep(o), o["device"] as JsonObject);
+        return (Keep(o, byQr: true), o["device"] as JsonObject);
     }
 
     /// <summary>A valid ID token, refreshed first when it expires within a minute.</summary>
@@ -98,7 +102,7 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
             var o = Ok(reply);
             if (o["refreshToken"] is null) o["refreshToken"] = t.RefreshToken;
             if (o["accountId"] is null && t.AccountId is not null) o["accountId"] = t.AccountId;
-            return Keep(o).IdToken;
+            return Keep(o, t.ByQr).IdToken;
         }
         finally { _refresh.Release(); }
     }
@@ -136,10 +140,11 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
         catch (JsonException) { return null; }
     }
 
-    private SignInTokens Keep(JsonObject o)
+    private SignInTokens Keep(JsonObject o, bool byQr = false)
     {
         var t = new SignInTokens(Str(o, "idToken"), Str(o, "refreshToken"),
-            _now() + (o["expiresIn"]?.GetValue<long>() ?? 3600) * 1000, o["accountId"]?.GetValue<string>());
+            _now() + (o["expiresIn"]?.GetValue<long>() ?? 3600) * 1000, o["accountId"]?.GetValue<string>(),
+            o["accessToken"]?.GetValue<string>(), byQr);
         _tokens = t;
         secrets.Write(Secret, JsonSerializer.Serialize(t));
         Changed?.Invoke();

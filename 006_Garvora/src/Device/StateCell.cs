@@ -23,6 +23,14 @@ public sealed class StateCell<T>(T value)
         }
     }
 
+    /// <summary>Replaces the value with <paramref name="change"/> of the current one (watchers hear a different result).</summary>
+    public void Update(Func<T, T> change)
+    {
+        lock (_gate) Value = change(_value);
+    }
+
+    private readonly object _gate = new();
+
     /// <summary>Sets the value and notifies watchers whether or not it differs.</summary>
     public void Raise(T value)
     {

@@ -1,5 +1,7 @@
 using Garvora.Core.Platform;
 using Garvora.Core.Support;
+using Garvora.UI.Localization;
+using Garvora.UI.Strings;
 using Microsoft.Data.Sqlite;
 
 namespace Garvora.Sync;
@@ -7,6 +9,9 @@ namespace Garvora.Sync;
 /// <summary>Opens the local copy of cloud files for the session.</summary>
 public static class LocalCopyRuntime
 {
+    /// <summary>The session's port to <paramref name="copy"/>: reads and writes in the scope of the person the view names.</summary>
+    public static SessionLocalCopy Port(LocalCopy copy, PosSessionView view, ICoreLog? log) => new(copy, view, log);
+
     /// <summary>
     /// The local copy under the layout's root. A file that SQLite cannot open (damaged, or not a
     /// database) is moved aside as <c>local-copy.db.broken-{time}</c> and a fresh copy started, so

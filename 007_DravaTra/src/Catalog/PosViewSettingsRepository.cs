@@ -35,6 +35,14 @@ public sealed class PosViewSettingsRepository(IS3Storing storage, SessionManager
         return (await storage.DownloadTextAsync(bucket, key, ct).ConfigureAwait(false), null);
     }
 
+    /// <summary>The location's file as the local copy keeps it, without the network; null when none is kept or nobody is known.</summary>
+    public string? PeekText(string locationId)
+    {
+        var token = sessions.LastKnownIdToken;
+        var owner = Garvora.Core.Session.SessionClaims.OwnerId(token) ?? Garvora.Core.Net.Jwt.Claim(token, "sub");
+        return owner is { Length: > 0 } ? storage.PeekText(sessions.Brand.DataBucket, LocationPath(owner, locationId)) : null;
+    }
+
     /// <summary>The settings a file's text describes (not yet resolved for a device); null when the text is not a JSON object.</summary>
     public Task<PosViewSettings?> ComposeLiveAsync(string fileText, CancellationToken ct)
     {

@@ -1,6 +1,7 @@
 using System.Text.Json.Nodes;
 using DravaTra.Money.PaymentAdjust;
 using Garvora.Core.Support;
+using Garvora.Orders.Pay;
 using Garvora.Sync.SettingsSync;
 
 namespace DravaTra.Controller;
@@ -28,8 +29,8 @@ public sealed class CheckoutOptions
     /// <summary>The base of menu photo links (<c>{ImagesBase}/{prefix}/menu-photos/{itemId}/medium.webp</c>).</summary>
     public string? ImagesBase { get; init; }
 
-    /// <summary>The location's cash rounding step (0.05, 0.1, 1 …); null or 0 rounds nothing.</summary>
-    public Func<string, double?>? CashRoundingOf { get; init; }
+    /// <summary>The location's cash rounding rule (step 0.05, 0.1, 1 … and whether only down); null rounds nothing.</summary>
+    public Func<string, CashRoundingRule?>? CashRoundingOf { get; init; }
 
     /// <summary>Whether the location prints the fiscal receipt before the order is paid (fiscal-first).</summary>
     public Func<string, CancellationToken, Task<bool>>? FiscalFirstOf { get; init; }

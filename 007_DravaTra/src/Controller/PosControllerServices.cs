@@ -1,5 +1,7 @@
 using DravaTra.Catalog;
+using DravaTra.Host;
 using DravaTra.Money;
+using DravaTra.Offline;
 using Garvora.Auth.Orders;
 using Garvora.Auth.Storage;
 using Garvora.Core.Models;
@@ -78,6 +80,18 @@ public sealed class PosControllerServices
     /// <summary>Whether an order's payment is still unsure (sent, not confirmed) or still queued in the journal.</summary>
     public Func<string, CancellationToken, Task<bool>>? PaymentUnreconciled { get; set; }
     public Func<string, CancellationToken, Task<bool>>? PaymentQueued { get; set; }
+
+    /// <summary>The local copy of cloud files in the signed-in person's scope (reads without the network).</summary>
+    public ILocalCopyPort? Copy { get; set; }
+
+    /// <summary>Numbers for documents made offline; they continue across restarts.</summary>
+    public OfflineRefIssuer? OfflineRefs { get; set; }
+
+    /// <summary>A location's void policy (reason, waste choice, approval).</summary>
+    public Func<string?, VoidPolicy>? VoidPolicyOf { get; set; }
+
+    /// <summary>A location's own reasons for returns.</summary>
+    public Func<string?, IReadOnlyList<TakingReason>>? ReturnReasonsOf { get; set; }
 
     /// <summary>Opens a location's receipts database (null when there is none).</summary>
     public Func<string, CancellationToken, Task<IReceiptsDb?>>? ReceiptsDb { get; set; }

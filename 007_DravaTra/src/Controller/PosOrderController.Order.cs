@@ -216,6 +216,7 @@ public sealed partial class PosOrderController
             ["discount"] = t.ManualDiscount is { } r ? RuleJson(r) : null,
             ["staffSub"] = _operator?.Sub ?? _services.Staff?.Invoke()?.Sub,
             ["items"] = new JsonArray([.. lines.Select(LineJson)]),
+            ["exchangeForReceiptId"] = t.ExchangeForReceiptId,
         };
         string path;
         if (t.TargetOrder is { } target)

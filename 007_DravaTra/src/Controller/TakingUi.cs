@@ -94,11 +94,17 @@ public sealed record TakingUi
     public HandoffDetails? Handoff { get; init; }
     public string? FolioId { get; init; }
 
+    /// <summary>The refund receipt this ticket exchanges goods for; null for a plain sale.</summary>
+    public string? ExchangeForReceiptId { get; init; }
+
     // ── discounts, fees ──
     public PosCheckDiscountRule? ManualDiscount { get; init; }
     public PosAppliedCoupon? Coupon { get; init; }
     public ScheduledDiscountInfo? ScheduledDiscount { get; init; }
     public PosTicketTip? TicketTip { get; init; }
+
+    /// <summary>Combo offers the cashier dismissed on this ticket (their signatures); they are not offered again.</summary>
+    public IReadOnlySet<string> DismissedComboSuggestions { get; init; } = new HashSet<string>();
 
     // ── delivery ──
     public bool IsDeliveryTicket { get; init; }

@@ -157,19 +157,18 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value.Paying is not { } p) return null;
         var paid = PaidSoFar;
         double? rounding = null;
-        if (method == "cash" && _opt.CashRoundingOf?.Invoke(p.Order.LocationId) is { } step and > 0)
+        if (method == "cash" && _opt.CashRoundingOf?.Invoke(p.Order.LocationId) is { Step: > 0 and var step } rule)
         {
             var left = Math.Max(0, p.Due + tip - paid);
-            var rounded = CashRoundingDownOnly() ? Math.Floor(left / step + 1e-9) * step : Math.Round(left / step, MidpointRounding.AwayFromZero) * step;
+            var rounded = rule.DownOnly ? Math.Floor(left / step + 1e-9) * step : Math.Round(left / step, MidpointRounding.AwayFromZero) * step;
             rounding = Math.Round(rounded - left, 2, MidpointRounding.AwayFromZero);
         }
         return new PayQuote(_ctl.Taking.Value.CheckDiscountAmount, 0, null, paid, rounding);
     }
 
-    /// <summary>The location rounds cash only down (<c>cashRoundingDownOnly</c> on the location).</summary>
+    /// <summary>The location's cash rounding rule rounds only down.</summary>
     public bool CashRoundingDownOnly() =>
-        State.Value.Paying is { } p && _ports.Location(p.Order.LocationId)?.UnknownFields?.TryGetValue("cashRoundingDownOnly", out var v) == true
-        && v.ValueKind == System.Text.Json.JsonValueKind.True;
+        State.Value.Paying is { } p && _opt.CashRoundingOf?.Invoke(p.Order.LocationId) is { DownOnly: true };
 
     // ── card terminal ──
 

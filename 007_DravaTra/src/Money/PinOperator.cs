@@ -24,4 +24,10 @@ public sealed record OperatorAccess(IReadOnlyList<string> Locations)
 
     public bool Permits(string? locationId) =>
         Locations.Count == 0 || locationId is not null && Locations.Contains(locationId, StringComparer.Ordinal);
+
+    /// <summary>The employee may work only at the listed locations.</summary>
+    public bool Restricted => Locations.Count > 0;
+
+    /// <summary>The items whose location id (<paramref name="idOf"/>) the employee may work at, in their order.</summary>
+    public IReadOnlyList<T> Filter<T>(IEnumerable<T> items, Func<T, string?> idOf) => items.Where(i => Permits(idOf(i))).ToList();
 }

@@ -47,7 +47,7 @@ public sealed class CheckoutJobTests
         ctl.StartNewOrder(locationId: "loc1");
         ctl.Taking.Value = ctl.Taking.Value with { Categories = [new CdnCategory { Id = "drinks", Name = "Drinks", Items = [Tea] }] };
         var shell = new Shell();
-        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en", ReadyToCreateOrder = ready, CashRoundingOf = _ => 0.5 });
+        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en", ReadyToCreateOrder = ready, CashRoundingOf = _ => new Garvora.Orders.Pay.CashRoundingRule(0.5, false) });
         host.Start();
         return (ctl, host, shell);
     }

@@ -15,6 +15,9 @@ public sealed class AuthHttp(HttpClient client)
 {
     public AuthHttp() : this(new HttpClient { Timeout = TimeSpan.FromSeconds(30) }) { }
 
+    /// <summary>The client the requests go through (shared with the session's other cloud APIs).</summary>
+    public HttpClient Client => client;
+
     public async Task<AuthReply> SendAsync(HttpMethod method, string url, byte[]? content, string? contentType,
         string? bearer, IReadOnlyDictionary<string, string>? headers, CancellationToken ct = default)
     {

@@ -99,6 +99,20 @@ public sealed class SessionManager
     }
 
     /// <summary>
+    /// The access token of the signed-in person (the token some circuits' handoffs carry), renewed with the ID token;
+    /// the ID token stands in when the cloud issued no access token.
+    /// </summary>
+    public async Task<string> CurrentAccessTokenAsync(CancellationToken ct = default)
+    {
+        var idToken = await CurrentIdTokenAsync(ct).ConfigureAwait(false);
+        return _gateway.Tokens?.AccessToken is { Length: > 0 } access ? access : idToken;
+    }
+
+    /// <summary>The current session's tokens when it was approved through a QR (device code) sign-in; null otherwise or signed out.</summary>
+    public Task<SignInTokens?> CurrentQrSessionAsync(CancellationToken ct = default) =>
+        Task.FromResult(_gateway.Tokens is { ByQr: true } t ? t : null);
+
+    /// <summary>
     /// The owner account the person works for (<c>custom:ownerId</c>, else the person's own sub);
     /// while dormant, read from the kept token without the cloud.
     /// </summary>

@@ -16,13 +16,27 @@ public sealed class LocationsRepository(IS3Storing storage, SessionManager sessi
 {
     public const string File = "locations.json";
 
+    private volatile bool _lastFailed;
+
     public async Task<IReadOnlyList<LocationInfo>> FetchAsync(CancellationToken ct = default)
     {
-        var all = await OwnerFiles.ReadAsync(storage, sessions, File, Parse, [], ct).ConfigureAwait(false);
+        IReadOnlyList<LocationInfo> all;
+        try { all = await OwnerFiles.ReadAsync(storage, sessions, File, Parse, [], ct).ConfigureAwait(false); }
+        catch (Exception) when (!ct.IsCancellationRequested) { _lastFailed = true; throw; }
+        _lastFailed = false;
         var token = sessions.LastKnownIdToken;
         scope.Observe(Jwt.Claim(token, "sub"), Jwt.Claim(token, "custom:role") ?? "owner", DeclaredLocations(Jwt.Claim(token, "custom:locations")));
         return all.Where(l => scope.Last?.Permits(l.Id) != false).ToList();
     }
+
+    /// <summary>
+    /// Why a list of <paramref name="count"/> locations is empty: not empty; the last fetch failed; or the person has
+    /// no locations.
+    /// </summary>
+    public Garvora.Core.Staff.StaffLocationsEmpty EmptyReason(int count) =>
+        count > 0 ? Garvora.Core.Staff.StaffLocationsEmpty.None
+        : _lastFailed ? Garvora.Core.Staff.StaffLocationsEmpty.ListFailed
+        : Garvora.Core.Staff.StaffLocationsEmpty.NoLocations;
 
     /// <summary>The file: an array of locations or <c>{"locations":[…]}</c>; entries without an id are dropped.</summary>
     public static IReadOnlyList<LocationInfo> Parse(string text)

@@ -36,12 +36,21 @@ public sealed class OrdersRepository(
 
     public async Task<OrderFile> FetchOrderDetailsAsync(string folder, string orderId, CancellationToken ct = default)
     {
+        var text = await FetchTextAsync(folder, orderId, ct).ConfigureAwait(false);
+        return GarvoraJson.Deserialize<OrderFile>(text) ?? throw new InvalidDataException("order " + orderId + ": empty file");
+    }
+
+    /// <summary>The order's file read fresh as raw JSON (the kitchen paper reads fields the model does not carry).</summary>
+    public async Task<JsonObject?> FetchOrderCanonAsync(string folder, string orderId, CancellationToken ct = default) =>
+        JsonNode.Parse(await FetchTextAsync(folder, orderId, ct).ConfigureAwait(false)) as JsonObject;
+
+    private async Task<string> FetchTextAsync(string folder, string orderId, CancellationToken ct)
+    {
         var key = KeyOf(folder, orderId);
         Func<CancellationToken, Task<string>> cloud = c => storage.DownloadTextAsync(sessions.Brand.DataBucket, key, c);
         var text = DocReader is { } lan ? await lan(orderId, cloud, ct).ConfigureAwait(false) : await cloud(ct).ConfigureAwait(false);
-        var file = GarvoraJson.Deserialize<OrderFile>(text) ?? throw new InvalidDataException("order " + orderId + ": empty file");
         _docs[key] = text;
-        return file;
+        return text;
     }
 
     /// <summary>The order's file as last read here or kept in the local copy; null when neither has it.</summary>

@@ -8,6 +8,7 @@ public sealed class EmployeeEntry
     [JsonPropertyName("employee")] public string Employee { get; init; } = "";
     [JsonPropertyName("sub")] public string? Sub { get; init; }
     [JsonPropertyName("name")] public string? Name { get; init; }
+    [JsonPropertyName("role")] public string? Role { get; init; }
 }
 
 /// <summary>The file <c>users/{owner}/staff/employees.json</c>.</summary>

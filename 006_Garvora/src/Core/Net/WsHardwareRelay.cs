@@ -15,7 +15,14 @@ public sealed class WsHardwareRelay(Func<string, CancellationToken, Task<bool>> 
     private readonly ConcurrentDictionary<string, TaskCompletionSource<JsonNode>> _waiting = new(StringComparer.Ordinal);
     private readonly Func<string> _newId = newId ?? (() => Guid.NewGuid().ToString("N"));
 
-    public async Task<JsonNode> SendAsync(string locationId, string command, JsonObject payload, TimeSpan timeout, CancellationToken ct = default)
+    public Task<JsonNode> SendAsync(string locationId, string command, JsonObject payload, TimeSpan timeout, CancellationToken ct = default) =>
+        SendAsync(locationId, null, command, payload, timeout, ct);
+
+    /// <summary>The frame carries <c>bridgeId</c>, so the cloud hands it to that bridge of the location.</summary>
+    public Task<JsonNode> SendToBridgeAsync(string locationId, string bridgeId, string command, JsonObject payload, TimeSpan timeout,
+        CancellationToken ct = default) => SendAsync(locationId, bridgeId, command, payload, timeout, ct);
+
+    private async Task<JsonNode> SendAsync(string locationId, string? bridgeId, string command, JsonObject payload, TimeSpan timeout, CancellationToken ct)
     {
         var id = _newId();
         var tcs = new TaskCompletionSource<JsonNode>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -26,6 +33,7 @@ public sealed class WsHardwareRelay(Func<string, CancellationToken, Task<bool>> 
             {
                 ["type"] = "hardware", ["id"] = id, ["locationId"] = locationId, ["command"] = command, ["payload"] = payload,
             };
+            if (bridgeId is not null) frame["bridgeId"] = bridgeId;
             if (!await send(frame.ToJsonString(), ct).ConfigureAwait(false))
                 throw new IOException("cloud socket is not connected");
             return await tcs.Task.WaitAsync(timeout, ct).ConfigureAwait(false);

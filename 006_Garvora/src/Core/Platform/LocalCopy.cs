@@ -48,6 +48,29 @@ public sealed class LocalCopy : IDisposable
         }
     }
 
+    /// <summary>
+    /// The kept file of <paramref name="name"/> in <paramref name="scope"/> without the network; null when none is kept or
+    /// the name does not belong to <paramref name="domain"/>.
+    /// </summary>
+    public Garvora.Platform.Paths.CopySnapshot? Peek(string scope, string domain, string name) =>
+        Garvora.Platform.Paths.CopyDomains.Classify(name)?.Domain == domain && Get(scope, name) is { } f
+            ? new Garvora.Platform.Paths.CopySnapshot(f.Body, f.FetchedAtMs)
+            : null;
+
+    /// <summary>The scopes kept, each with the newest fetch time of its files (Unix ms).</summary>
+    public IReadOnlyList<(string Scope, long NewestMs)> Scopes()
+    {
+        lock (_lock)
+        {
+            using var cmd = _db.CreateCommand();
+            cmd.CommandText = "SELECT scope, MAX(fetched_at) FROM files GROUP BY scope;";
+            using var r = cmd.ExecuteReader();
+            var list = new List<(string, long)>();
+            while (r.Read()) list.Add((r.GetString(0), r.GetInt64(1)));
+            return list;
+        }
+    }
+
     /// <summary>Drops one file, or the whole scope when <paramref name="name"/> is null.</summary>
     public int Remove(string scope, string? name = null)
     {

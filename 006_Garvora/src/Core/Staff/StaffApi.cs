@@ -12,6 +12,10 @@ namespace Garvora.Core.Staff;
 /// </summary>
 public sealed class StaffApi(HttpClient http, Func<CancellationToken, Task<string>> apiBase, Func<CancellationToken, Task<string>> idToken)
 {
+    /// <summary>Through the session's signed-in HTTP sender.</summary>
+    public StaffApi(Garvora.Auth.Net.AuthHttp http, Func<CancellationToken, Task<string>> apiBase, Func<CancellationToken, Task<string>> idToken)
+        : this(http.Client, apiBase, idToken) { }
+
     public Task<JsonNode?> GetAsync(string path, CancellationToken ct = default) => SendAsync(HttpMethod.Get, path, null, ct);
 
     public Task<JsonNode?> PostAsync(string path, JsonNode? body, CancellationToken ct = default) => SendAsync(HttpMethod.Post, path, body, ct);

@@ -11,4 +11,7 @@ public interface IS3Storing
 
     /// <summary>The last copy of the file this storage keeps locally, with its fetch time; null when it keeps none.</summary>
     Garvora.Core.Platform.LocalCopyFile? CachedCopy(string bucket, string key) => null;
+
+    /// <summary>The text of the locally kept copy of the file, without the network; null when none is kept.</summary>
+    string? PeekText(string bucket, string key) => CachedCopy(bucket, key)?.Body;
 }

@@ -2,6 +2,8 @@ using System.Text.Json;
 using Garvora.Auth.Session;
 using Garvora.Core.Json;
 using Garvora.Core.Models;
+using Garvora.Core.Net;
+using Garvora.Core.Session;
 using Garvora.Core.Storage;
 
 namespace Garvora.Orders.Data;
@@ -45,4 +47,24 @@ public sealed class StaffRepository(IS3Storing storage, SessionManager sessions)
         new(sub,
             !string.IsNullOrWhiteSpace(entry?.Name) ? entry.Name.Trim() : !string.IsNullOrWhiteSpace(claimedName) ? claimedName.Trim() : "—",
             !string.IsNullOrWhiteSpace(role) ? role : sub == ownerId ? "owner" : null);
+
+    /// <summary>
+    /// The signed-in person from the current ID token and the staff list: the name from the list, else the token's
+    /// name, else the part of the e-mail before <c>@</c>; the name counts as a person's when the list has it or it
+    /// is not the e-mail part.
+    /// </summary>
+    public async Task<StaffIdentity> IdentityAsync(CancellationToken ct)
+    {
+        var token = await sessions.CurrentIdTokenAsync(ct).ConfigureAwait(false);
+        var sub = Jwt.Claim(token, "sub") is { Length: > 0 } s ? s : throw new InvalidOperationException("ID token without sub");
+        var entry = (await EmployeesAsync(ct).ConfigureAwait(false)).FirstOrDefault(e => e.Sub == sub);
+        var email = Jwt.Claim(token, "email");
+        var at = email?.IndexOf('@') ?? -1;
+        var local = at > 0 ? email![..at] : null;
+        var id = Resolve(sub, SessionClaims.OwnerId(token) ?? sub, entry,
+            Jwt.Claim(token, "name") is { Length: > 0 } n ? n : local,
+            Jwt.Claim(token, "custom:role") is { Length: > 0 } r ? r : null);
+        var mail = local is not null && string.Equals(id.Name, local, StringComparison.OrdinalIgnoreCase);
+        return id with { IsPersonName = !string.IsNullOrWhiteSpace(entry?.Name) || (id.Name != "—" && !mail) };
+    }
 }

@@ -47,6 +47,8 @@ public sealed class PosDesignSession : IDisposable
 
     public bool CanUndo => _ops.Count > 0;
 
+    public bool CanRedo => _redo.Count > 0;
+
     /// <summary>The part a device edits: its form's own part when the workspace's layout has one, else <c>base</c>.</summary>
     public static string PartFor(JsonObject? workspace, string formFactor) =>
         workspace?["layout"]?["forms"]?[formFactor] is JsonObject ? formFactor : "base";

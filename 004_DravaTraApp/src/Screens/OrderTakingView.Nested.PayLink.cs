@@ -1,0 +1,33 @@
+using DravaTra.Money.PayLink;
+using Garvora.UI.Controls;
+
+namespace DravaTra.App.Screens;
+
+public sealed partial class OrderTakingView
+{
+    /// <summary>
+    /// The PayLink dialog's state and its error, channel and shown-link rules; <see cref="aku"/>
+    /// draws it.
+    /// </summary>
+    private abstract partial class PayLinkDialog
+    {
+        /// <summary>Redraws the form, or the issued link with its actions.</summary>
+        internal abstract void Paint();
+    }
+
+    /// <summary>The PayLink dialog as drawn: the form, the issued link, and send, check and cancel.</summary>
+    private sealed partial class aku : PayLinkDialog
+    {
+        internal override void Paint() => Render();
+
+        private OrderTakingView lwh => owner;
+
+        private GarvoraDialog dlg => dialog;
+
+        private void lwi(string? text) => SetError(text);
+
+        private void lwj(string c) => Channel(c);
+
+        private PayLinkView? lwk() => ShownLink();
+    }
+}

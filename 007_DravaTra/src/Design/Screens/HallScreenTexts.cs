@@ -1,5 +1,0 @@
-namespace DravaTra.Design.Screens;
-
-public sealed class HallScreenTexts
-{
-}
