@@ -54,6 +54,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapFeatures();
         MapCheckout();
         MapOperations();
+        MapLoyalty();
     }
 
     public static async Task<CloudApiServer> StartAsync()

@@ -180,7 +180,7 @@ public static class CompanionsSheet
             {
                 var name = string.IsNullOrWhiteSpace(p.Name) ? t.UnnamedPhone : p.Name;
                 // A missing confirm code shows a dash.
-                var code = Ux.Text(t.CodeOf((p.ConfirmCode ?? "—")), size: "Garvora.Text.Title", bold: true);
+                var code = Ux.Text(t.CodeOf((p.ConfirmCode ?? "—")), style: "Garvora.Text.Title", bold: true);
                 list.Children.Add(Ux.Group("pos-station-pending-" + p.PairId,
                     Ux.Column(6,
                         Ux.Text($"{name} · {(p.App == "pos" ? t.AppPos : t.AppWaiter)}", "Garvora.Text.Body", null, true, true),

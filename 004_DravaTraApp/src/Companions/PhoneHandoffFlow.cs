@@ -41,10 +41,10 @@ namespace DravaTra.App.Companions
 			// A login whose UserCode is null or empty counts as no login at all, so nothing is
 			// looked up and the rules see a plain pair.
 			PairDeviceLogin? login = pair.DeviceLogin is { UserCode.Length: > 0 } ? pair.DeviceLogin : null;
-			HandoffSession session = online() ? HandoffSession.Online : HandoffSession.Offline;
+			HandoffSession session = online() ? HandoffSession.Human : HandoffSession.Offline;
 			HandoffCard? card = null;
 			string? lookupError = null;
-			if (login != null && session == HandoffSession.Online)
+			if (login != null && session == HandoffSession.Human)
 			{
 				try
 				{
@@ -53,7 +53,7 @@ namespace DravaTra.App.Companions
 				catch (PhoneLoginException ex)
 				{
 					// Only network_error falls back to the offline route. Any other code reaches
-					// the rules as lookupError while the session stays Online.
+					// the rules as lookupError while the session stays Human.
 					if (ex.Code == NetworkError)
 					{
 						// Упал посреди запроса — маршрут как в «офлайн».
@@ -202,7 +202,7 @@ namespace DravaTra.App.Companions
 			{
 				// This rejection is built locally and no request is sent. A null or empty App
 				// passes as pos.
-				return Task.FromResult(new StationReply(403, "rejected", "staff_session_required"));
+				return Task.FromResult(new StationReply(403, "rejected", "staff_session_required", null, null));
 			}
 			JsonObject wire = new();
 			foreach ((string name, Object? value) in fields)

@@ -120,7 +120,7 @@ public static class PhoneHandoffRules
         if (session is HandoffSession.Offline) return new(HandoffAction.ConfirmPairOnly, Skipped, "offline");
         // This is checked before the generic lookup error, so this server code leads to the admin
         // QR rather than to Failed.
-        if (session is HandoffSession.Phone or HandoffSession.LinkedTerminal || lookupError == "link_session_not_allowed") return new(HandoffAction.ShowAdminQr, Skipped, "link_session_not_allowed");
+        if (session is HandoffSession.Device or HandoffSession.Code || lookupError == "link_session_not_allowed") return new(HandoffAction.ShowAdminQr, Skipped, "link_session_not_allowed");
         // Example: the lookup error "network_error" gives the reason "lookup_network_error".
         if (!string.IsNullOrEmpty(lookupError)) return new(HandoffAction.ConfirmPairOnly, Failed, "lookup_" + lookupError);
         // A null card also lands here.
@@ -130,7 +130,7 @@ public static class PhoneHandoffRules
         if (card.AppId != login.AppId || card.Platform != login.Platform || card.DeviceName != (pairName ?? ""))
             return new(HandoffAction.ConfirmPairOnly, Skipped, "card_mismatch");
         // Ask hands the choice to the cashier without consulting the server's verdict.
-        if (d2 == HandoffD2.Ask) return new(HandoffAction.AskCashier);
+        if (d2 == HandoffD2.Ask) return new(HandoffAction.AskCashier, null);
         if (d2 == HandoffD2.Self)
         {
             if (!card.SelfOk) return new(HandoffAction.ShowAdminQr, Skipped, "self_not_allowed");

@@ -104,7 +104,7 @@ public static class PhoneHandoffSheet
         // Only in these phases does picking an app issue a new QR; in Issuing, Checking, Ready and
         // Working the segment clicks do nothing.
         bool idle = v.Phase == HandoffPhase.Unavailable || v.Phase == HandoffPhase.Showing || v.Phase == HandoffPhase.Done
-            || v.Phase == HandoffPhase.Declined || v.Phase == HandoffPhase.Error;
+            || v.Phase == HandoffPhase.Declined || v.Phase == HandoffPhase.Failed;
         Add(Ux.Segmented("pos-phone-handoff-app", t.HandoffApp,
             (t.AppPos, v.App == "pos", () => { if (idle) model.NewQrAsync("pos"); }),
             (t.AppWaiter, v.App == "waiter", () => { if (idle) model.NewQrAsync("waiter"); })));
@@ -187,12 +187,12 @@ public static class PhoneHandoffSheet
         }
         else
         {
-            bool withLogin = decision?.Action is HandoffAction.LinkDevice or HandoffAction.AskCashier;
+            bool withLogin = decision?.Action is HandoffAction.ApproveDevice or HandoffAction.AskCashier;
             col.Children.Add(Ux.Button(withLogin ? t.ConfirmPhoneAndLogin : t.ConfirmPhone, "pos-phone-handoff-approve",
                 () => model.ConfirmAsync(), ButtonKind.Primary, working));
         }
         // The reason is shown only for actions other than LinkDevice and AskCashier.
-        if (decision?.Reason is { } reason && decision.Action is not (HandoffAction.LinkDevice or HandoffAction.AskCashier))
+        if (decision?.Reason is { } reason && decision.Action is not (HandoffAction.ApproveDevice or HandoffAction.AskCashier))
             col.Children.Add(Ux.Group("pos-phone-handoff-reason",
                 Ux.Text(reason, "Garvora.Text.Caption", label: false, selectable: true), null));
 

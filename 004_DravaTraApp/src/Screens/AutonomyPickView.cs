@@ -176,7 +176,7 @@ public sealed class AutonomyPickView : UserControl, IPosSheet
                         Ux.Id("autonomy-pick-person"),
                         () => _model.Pick(operatorItem),
                         enabled: operatorItem.PinReady),
-                    gap: 4));
+                    bottom: 4));
             }
 
             return;
@@ -234,10 +234,10 @@ public sealed class AutonomyPickView : UserControl, IPosSheet
         _body.Children.Add(Ux.Wide(
             Ux.Button(PosAppStrings.AutonomyUnlock, Ux.Id("autonomy-pin-submit"), _model.Submit,
                 ButtonKind.Primary, enabled: ui.Pin.Length == 4),
-            gap: 8));
+            bottom: 8));
         _body.Children.Add(Ux.Wide(
             Ux.Button(PosAppStrings.AutonomyBack, null, () => _model.Pick(null)),
-            gap: 0));
+            bottom: 0));
     }
 }
 

@@ -75,7 +75,7 @@ public sealed class AutonomySetupView : UserControl, IPosSheet
         var location = session.CurrentLocation;
         _body.Children.Add(Ux.Wide(Ux.Text(
             location is null ? PosAppStrings.AutonomyNoLocation : PosAppStrings.AutonomyLocation(location.DisplayName),
-            "Garvora.Text.Body", emphasize: true)));
+            "Garvora.Text.Body", bold: true)));
 
         _body.Children.Add(Ux.Section(PosAppStrings.AutonomyReadinessTitle));
         var rows = new StackPanel();
@@ -128,6 +128,6 @@ public sealed class AutonomySetupView : UserControl, IPosSheet
         // Блокировка доступна, только когда на станции открыт сеанс.
         if (station?.Session is not null)
             _body.Children.Add(Ux.Wide(Ux.Button(
-                PosAppStrings.AutonomyLockTill, enabled: true, onClick: _model.Lock)));
+                PosAppStrings.AutonomyLockTill, testId: null, enabled: true, onClick: _model.Lock)));
     }
 }

@@ -188,7 +188,7 @@ public sealed class CardChargeView : UserControl, IPosSheet
                 text.Margin = new Thickness(0, 0, 0, 8);
                 // Lines with a known test id are wrapped in a group named with the full line text.
                 _body.Children.Add(LineId(line.TestId) is { } lineId
-                                       ? Ux.Group(lineId, text, accessibleName: line.Text)
+                                       ? Ux.Group(lineId, text, name: line.Text)
                                        : text);
             }
         }

@@ -580,7 +580,7 @@ public sealed partial class CashShiftView
 
         private TextBox RestInput()
         {
-            var rest = Input(_ids.Rest, "", Draft.Rest, numeric: true, maxLength: 12);
+            var rest = Input(_ids.Rest, "", Draft.Rest, decimalInput: true, maxLength: 12);
             rest.TextChanged += (_, _) =>
             {
                 if (_writing) return;

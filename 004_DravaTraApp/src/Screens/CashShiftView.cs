@@ -50,13 +50,13 @@ public sealed partial class CashShiftView : UserControl, IPosSheet
             CashShiftEntry.Drop => CashMovementType.Drop,
             _ => CashMovementType.PayIn
         };
-        _float = AmountField(Input(Id("shift-opening-float-input"), PosAppStrings.PosOpeningFloat, numeric: true));
+        _float = AmountField(Input(Id("shift-opening-float-input"), PosAppStrings.PosOpeningFloat, decimalInput: true));
         _openNote = Input(null, PosAppStrings.PosNoteOptional);
-        _moveAmount = AmountField(Input(Id("shift-move-amount-input"), PosAppStrings.PosAmount, numeric: true));
+        _moveAmount = AmountField(Input(Id("shift-move-amount-input"), PosAppStrings.PosAmount, decimalInput: true));
         _moveReason = Input(Id("shift-move-reason-input"), PosAppStrings.PosReasonOptional);
         _supplier = Input(Id("shift-move-supplier-input"), PosAppStrings.CashShiftSupplier, maxLength: 120);
         _supplierDoc = Input(Id("shift-move-supplier-doc-input"), PosAppStrings.CashShiftSupplierDoc, maxLength: 60);
-        _counted = AmountField(Input(Id("shift-counted-cash-input"), PosAppStrings.PosCountedCash, numeric: true));
+        _counted = AmountField(Input(Id("shift-counted-cash-input"), PosAppStrings.PosCountedCash, decimalInput: true));
         _closeNote = Input(null, PosAppStrings.PosNoteOptional);
 
         // Two independent counting grids — the opening float and the closing count — each

@@ -42,7 +42,7 @@ public sealed class DishCardView : UserControl, IPosSheet
                 : PosAppStrings.ServiceMenuPeriodOffSchedule, "Garvora.Text.Caption"));
         if (!string.IsNullOrWhiteSpace(item.Description))
         {
-            var desc = Ux.Text(item.Description!, "Garvora.Text.Body", null, muted: true);
+            var desc = Ux.Text(item.Description!, "Garvora.Text.Muted");
             desc.Margin = new Thickness(0, 6, 0, 0);
             body.Children.Add(desc);
         }
@@ -77,7 +77,7 @@ public sealed class DishCardView : UserControl, IPosSheet
         {
             body.Children.Add(Heading(PosAppStrings.PosTakingDishNutrition));
             var nutritionText = string.Join(" · ", nutrition);
-            body.Children.Add(Ux.Group("pos-dish-nutrition", Ux.Text(nutritionText, "Garvora.Text.Body", null, muted: true), nutritionText));
+            body.Children.Add(Ux.Group("pos-dish-nutrition", Ux.Text(nutritionText, "Garvora.Text.Muted"), nutritionText));
         }
         // Blank disclaimers are skipped; the shown text and the group's name both use the trimmed
         // value.
@@ -92,7 +92,7 @@ public sealed class DishCardView : UserControl, IPosSheet
         if (item.CookingTime is double cookSeconds && cookSeconds > 0)
         {
             var cooking = Ux.Text(PosAppStrings.PosTakingDishCookingTime(QtyFormat.FormatQty(cookSeconds)),
-                "Garvora.Text.Body", null, muted: true);
+                "Garvora.Text.Muted");
             cooking.Margin = new Thickness(0, 8, 0, 0);
             body.Children.Add(cooking);
         }
@@ -117,7 +117,7 @@ public sealed class DishCardView : UserControl, IPosSheet
             body.Children.Add(Heading(PosAppStrings.PosTakingDishIncludes));
             foreach (var ci in combo)
                 body.Children.Add(Ux.Text("• " + (ci.Quantity > 1 ? QtyFormat.FormatQty(ci.Quantity) + " × " : "") + ci.Name,
-                    "Garvora.Text.Body", null, muted: true));
+                    "Garvora.Text.Muted"));
         }
         // Enabled only when the dish can be added, matching OnEnter.
         var addButton = Ux.Button(PosAppStrings.PosTakingDishAdd, Ux.Id("pos-dish-add"), add, ButtonKind.Primary, !_disabled);

@@ -32,7 +32,7 @@ public sealed class FiscalOpsView : UserControl, IPosSheet
     {
         _shell = shell;
         _model = new PosFiscalOpsModel(shell.Session, shell.Models.Operator, ConfirmAsync);
-        _amount = MoneyUx.AmountField(Ux.Input(Ux.Id("fiscal-ops-cash-amount"), P("cashAmountLabel"), "", numeric: true));
+        _amount = MoneyUx.AmountField(Ux.Input(Ux.Id("fiscal-ops-cash-amount"), P("cashAmountLabel"), "", decimalInput: true));
         _cashText = Ux.Input(Ux.Id("fiscal-ops-cash-text"), PosFiscalGuide.Label("cashTextLabel", shell.Session.Locale), "", maxLength: 30);
         Content = PosSheet.Frame(T.Title, _body, () => shell.Close(this), "fiscal-ops-sheet");
 

@@ -128,8 +128,9 @@ public sealed class OnlineOrdersView : UserControl, IPosSheet
       StackPanel failed = Ux.Column(0,
         Ux.Text(PosAppStrings.PosOnlineRefreshFailed, "Garvora.Text.Body", bold: true),
         Ux.Caption(o.Error));
-      Button retry = Ux.Button(PosAppStrings.PosOnlineRetry,
-        onClick: () => _shell.Session.Monitor.RefreshAsync(), kind: ButtonKind.Normal);
+      Button retry = Ux.Button(PosAppStrings.PosOnlineRetry, testId: null,
+        onClick:
+ () => _shell.Session.Monitor.RefreshAsync(), kind: ButtonKind.Normal);
       head.Children.Add(Ux.Group("online-orders-refresh-failed",
         ScreenTone.Soft(Ux.Split(failed, retry), "Pos.DangerSoft",
           new Thickness(12, 6, 12, 6), new Thickness(0, 8, 0, 0),

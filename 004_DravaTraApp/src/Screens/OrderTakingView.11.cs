@@ -301,7 +301,7 @@ public sealed partial class OrderTakingView : UserControl
         (NetworkMatch, RefundMode)? picked = null;
         GarvoraDialog? dlg = null;
         var search = App.Ui.Ux.Input(App.Ui.Ux.Id("pos-network-return-search"),
-            t.SearchLabel, (query ?? "").Trim(), maxLength: 128);
+            t.Intro, (query ?? "").Trim(), maxLength: 128);
         var whereHost = new ContentControl { IsTabStop = false, Focusable = false };
         var body = new ContentControl { IsTabStop = false, Focusable = false };
         Button? find = null;
@@ -309,11 +309,11 @@ public sealed partial class OrderTakingView : UserControl
         void PickWhere()
         {
             whereHost.Content = App.Ui.Ux.Column(4,
-                App.Ui.Ux.Heading(2, t.WhereTitle, id: App.Ui.Ux.Id("pos-network-return-where-title")),
+                App.Ui.Ux.Heading(2, t.WhereLabel, id: App.Ui.Ux.Id("pos-network-return-where-title")),
                 App.Ui.Ux.Column(4, locations.Select(l => In(App.Ui.Ux.Button(l.Name,
                         App.Ui.Ux.Id($"pos-network-return-where-{l.LocationId}"),
                         () => { where = l; result = null; error = null; DoSearch(); },
-                        App.Ui.ButtonKind.Secondary), 0)).ToArray()));
+                        App.Ui.ButtonKind.Normal), 0)).ToArray()));
         }
 
         void Render()
@@ -327,11 +327,11 @@ public sealed partial class OrderTakingView : UserControl
             body.Content = loading ? Loading()
                 : result is NetworkMatch.NetworkRefundMatch m ? MatchBody(m)
                 : error != null ? Notice(error == NetworkLookupError.Forbidden
-                    ? t.NotAllowed : t.SearchFailed, App.Ui.BannerTone.Warning,
+                    ? t.ErrNoScope : t.ErrUnavailable, App.Ui.BannerTone.Warning,
                     App.Ui.Ux.Id("pos-network-return-error"))
                 : result is NetworkMatch.NotFound ? Notice(t.NotFound(where!.Name),
                     App.Ui.BannerTone.Neutral, App.Ui.Ux.Id("pos-network-return-not-found"))
-                : Notice(t.Hint, App.Ui.BannerTone.Info,
+                : Notice(t.Intro, App.Ui.BannerTone.Info,
                     App.Ui.Ux.Id("pos-network-return-hint"));
         }
 
@@ -394,7 +394,7 @@ public sealed partial class OrderTakingView : UserControl
         }
 
         find = App.Ui.Ux.Button(t.Search, "pos-network-return-find", DoSearch,
-            App.Ui.ButtonKind.Primary, isEnabled: true);
+            App.Ui.ButtonKind.Primary, enabled: true);
         // Editing the query drops the old result and error, so Find becomes enabled again.
         search.TextChanged += (_, _) => { result = null; error = null; Render(); };
         search.KeyDown += (_, e) =>

@@ -82,8 +82,8 @@ namespace DravaTra.App.Screens;
                     {
                         // Other is tested before parsing. A key that is neither Other nor a number
                         // does nothing.
-                        if (pick.Key == "other") _ = QtyOtherAsync(host);
-                        else if (int.TryParse(pick.Key, out var q)) QtyMultiplierTakePreset(q, host);
+                        if (pick.Value == "other") _ = QtyOtherAsync(host);
+                        else if (int.TryParse(pick.Value, out var q)) QtyMultiplierTakePreset(q, host);
                     });
             }
             else
@@ -118,8 +118,8 @@ namespace DravaTra.App.Screens;
                     {
                         // The Other pick is matched on OtherKey, so a sticky choice whose key
                         // equals OtherKey would open the custom entry.
-                        if (pick.Key == OtherKey) _ = TakeStickyCustomAsync(host);
-                        else TakeSticky(new[] { new PosStickyChoice(pick.Key, pick.Label) }, host);
+                        if (pick.Value == OtherKey) _ = TakeStickyCustomAsync(host);
+                        else TakeSticky(new[] { new PosStickyChoice(pick.Value, pick.Label) }, host);
                     });
             }
             if (split is FrameworkElement fe) fe.Margin = new Thickness(0, 0, 6, 6);
@@ -619,8 +619,8 @@ namespace DravaTra.App.Screens;
                         {
                             after = async () =>
                             {
-                                await PrintGuestRoundsAsync(order, order.TableLabel,
-                                    order.TicketNo, Session.CurrentLocationId,
+                                await PrintGuestRoundsAsync(order, order.QrCodeName ?? order.QrCode,
+                                    order.OrderNumber, Session.CurrentLocation?.Id,
                                     serial: false, guestNos: new[] { guestNo },
                                     preApplied: !unsent, precheck: true);
                                 // Card when the tenant's catalog enables card payment, otherwise

@@ -58,7 +58,8 @@ public sealed partial class OrderTakingView : UserControl
         }
         col.Children.Add(presets);
         TextBox input = Ux.Input(Ux.Id("pos-qty-multiplier-input"), st.QtyCustom,
-            initial: "", numeric: true, select: false, maxLength: 2);
+            "", digits: true, maxLength: 2);
+
         ContentControl invalid = new();
         col.Children.Add(Ux.Labeled(st.QtyCustom, input));
         col.Children.Add(invalid);
@@ -258,9 +259,9 @@ public sealed partial class OrderTakingView : UserControl
         void Rebuild(bool reopen)
         {
             StackPanel col = Ux.Column(6);
-            TextBox box = Ux.Input(Ux.Id("pos-coupon-code"), ct.FieldLabel, initial: code, numeric: false,
+            TextBox box = Ux.Input(Ux.Id("pos-coupon-code"), ct.FieldLabel, code,
                 enabled: result == null && !checking, maxLength: 64);
-            Button apply = Ux.Button(ct.ApplyButton, Ux.Id("pos-coupon-apply"), () => _ = Apply(), ButtonKind.AccentFilled);
+            Button apply = Ux.Button(ct.ApplyButton, Ux.Id("pos-coupon-apply"), () => _ = Apply(), ButtonKind.Primary);
             // Apply needs a non-blank code and no check in flight.
             apply.IsEnabled = !checking && result == null && code.Trim().Length > 0;
             col.Children.Add(Ux.Labeled(ct.FieldLabel, box));
@@ -383,7 +384,7 @@ public sealed partial class OrderTakingView : UserControl
     {
         PosSaleTexts st = SaleTexts;
         TextBox input = Ux.Input(Ux.Id("pos-line-qty-input"), PosAppStrings.PosQuantity,
-            initial: QtyFormat.FormatQty(line.Quantity), numeric: true, select: false, maxLength: 3);
+            QtyFormat.FormatQty(line.Quantity), decimalInput: true, maxLength: 3);
         ContentControl invalid = new();
         var col = Ux.Column(6, input, invalid);
         GarvoraDialog dlg = new GarvoraDialog

@@ -375,7 +375,7 @@ public sealed partial class OrderTakingView : UserControl
             {
                 _upsellOpen = !_upsellOpen;
                 RenderTicket();
-            }, _upsellOpen ? ButtonKind.Tonal : ButtonKind.Flat, true);
+            }, _upsellOpen ? ButtonKind.Tonal : ButtonKind.Quiet, true);
             upsell.ToolTip = upsellTt.Title;
             upsell.MinHeight = ArrangeEdge;
             row.Add(upsell, 0);
@@ -392,7 +392,7 @@ public sealed partial class OrderTakingView : UserControl
                 {
                     _headerMore = !_headerMore;
                     RenderTicket();
-                }, _headerMore ? ButtonKind.Tonal : ButtonKind.Flat, true);
+                }, _headerMore ? ButtonKind.Tonal : ButtonKind.Quiet, true);
             // The name and tooltip describe what the next press does, so they flip with
             // _headerMore.
             var moreName = _headerMore ? tw.DetailsHide : tw.DetailsShow;

@@ -41,7 +41,7 @@ public sealed partial class OrderTakingView
             holder.Content = Ux.Group(prefix + "-reason", chips, t.Reason);
         }
         Render();
-        var comment = Ux.TextBox("", t.CommentPlaceholder, Ux.Id(prefix + "-comment"));
+        var comment = Ux.TextBox("", t.ReasonText, Ux.Id(prefix + "-comment"));
         comment.TextChanged += (_, _) => changed();
         // The getter reads the captured code when it is called, so a confirm sees the latest pick.
         return (holder, () => code, comment);
@@ -56,9 +56,9 @@ public sealed partial class OrderTakingView
         var loc = Location!;
         var refusal = new ContentControl();
         // The prefill is written in invariant form so that ParseAmount reads the same value back.
-        var amount = Ux.TextBox(prefill is double a ? PosFreePrice.InvariantAmount(a) : "", t.AmountPlaceholder, Ux.Id(prefix + "-amount"));
-        var qty = Ux.TextBox("1", t.QuantityHint, Ux.Id(prefix + "-qty"), 80);
-        var name = Ux.TextBox("", t.NamePlaceholder, Ux.Id(prefix + "-name"));
+        var amount = Ux.TextBox(prefill is double a ? PosFreePrice.InvariantAmount(a) : "", t.Amount, Ux.Id(prefix + "-amount"));
+        var qty = Ux.TextBox("1", t.Qty, Ux.Id(prefix + "-qty"), 80);
+        var name = Ux.TextBox("", t.Name, Ux.Id(prefix + "-name"));
         // Changing the reason or the comment clears an earlier refusal banner.
         var reasons = ReasonPicker(s, t, null, prefix, () => refusal.Content = null);
         GarvoraDialog? dlg = null;
@@ -82,8 +82,8 @@ public sealed partial class OrderTakingView
         qty.TextChanged += (_, _) => Revalidate();
         dlg = new GarvoraDialog
         {
-            Title = barcode is null ? t.OpenTitle : t.UnknownTitle,
-            PrimaryText = t.AddToCart,
+            Title = barcode is null ? t.OpenAmount : t.UnknownTitle,
+            PrimaryText = t.Add,
             PrimaryTestId = Ux.Id(prefix + "-confirm"),
             BeforePrimary = () =>
             {
@@ -99,10 +99,10 @@ public sealed partial class OrderTakingView
                     ? Ux.Caption(category == "alcohol" ? t.ConfirmAlcoholHint : category == "cigarette" ? t.ConfirmCigaretteHint : t.ConfirmAgeHint)
                     : Ux.Caption($"{t.UnknownReceipt}\n{barcode}"),
                 Ux.Labeled(t.OpenAmount, amount),
-                Ux.Labeled(t.QuantityLabel, qty),
-                Ux.Labeled(t.NameLabel, name),
+                Ux.Labeled(t.Qty, qty),
+                Ux.Labeled(t.Name, name),
                 reasons.Item1,
-                Ux.Labeled(t.CommentLabel, reasons.Item3),
+                Ux.Labeled(t.ReasonText, reasons.Item3),
                 refusal),
         };
         _ = GarvoraDialogs.ShowAsync(this, dlg);
@@ -151,16 +151,16 @@ public sealed partial class OrderTakingView
         dlg = new GarvoraDialog
         {
             Title = t.PriceOverride,
-            PrimaryText = t.Save,
+            PrimaryText = t.Apply,
             PrimaryTestId = Ux.Id("pos-price-override-confirm"),
-            SecondaryActions = new[] { (t.PriceOverrideReset, "", (Action)ResetClick) },
+            SecondaryActions = new[] { (t.ResetPrice, "", (Action)ResetClick) },
             BeforePrimary = () => { var v = V(null); if (v.Ok || v.NeedsPin) return true; refusal.Content = FreePriceRefusalBanner(v.Refusal, s, "pos-price-override"); return false; },
             Content = Ux.Column(
                 Ux.Caption($"{t.PriceOverrideHint}\n{line.Name.Value}"),
-                Ux.Labeled(t.PriceAs, price),
+                Ux.Labeled(t.NewPrice, price),
                 delta,
                 reasons.Item1,
-                Ux.Labeled(t.CommentLabel, reasons.Item3),
+                Ux.Labeled(t.ReasonText, reasons.Item3),
                 refusal),
         };
         _ = GarvoraDialogs.ShowAsync(this, dlg);

@@ -494,8 +494,11 @@ namespace DravaTra.App.Screens
                 dur.Content = DurationPicker(t, duration, d => { duration = d; Fill(); }, "pos-ad-screen-pause-duration");
                 // The reason is stored on each edit without calling Fill, so typing does not
                 // rebuild the keyboard control.
-                why.Content = DravaTra.App.Ui.Ux.Keyboard(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-reason"),
-                    t.ReasonLabel, reason, value => reason = value, DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-op"));
+                var reasonBox = DravaTra.App.Ui.Ux.Input(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-reason"), t.ReasonLabel, reason);
+                reasonBox.TextChanged += (_, _) => reason = reasonBox.Text;
+                why.Content = DravaTra.App.Ui.Ux.Group(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-op"),
+                    DravaTra.App.Ui.Ux.Labeled(t.ReasonLabel, reasonBox), t.ReasonLabel);
+
             }
         }
 

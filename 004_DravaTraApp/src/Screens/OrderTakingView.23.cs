@@ -265,7 +265,7 @@ public sealed partial class OrderTakingView : UserControl
         Refresh(ticketQty);
         OnQtyChange(item.Id, Refresh);
 
-        var button = CardButton(Split(left, right), Id("menu-item-" + item.Id), item.Name, OnTileClick, null)
+        var button = CardButton(Split(left, right), Id("menu-item-" + item.Id), item.Name, () => { OnTileClick(); TapItem(item); }, null)
             .WithMargin(0, 2, 0, 2);
         button.Padding = new Thickness(12, 4, 4, 4);
         button.WithResource(MinHeightProperty, "Pos.Size.Target");

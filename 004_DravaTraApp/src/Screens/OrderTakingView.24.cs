@@ -41,7 +41,7 @@ public sealed partial class OrderTakingView
         // A stopped favourite keeps its tile but shows the stop badge and is disabled.
         var stopped = !f.Available || Host.IsDisabled(item, _ui);
         var content = new StackPanel();
-        content.Children.Add(Ux.Text("★ " + f.Title, "Pos.Text.Body", strong: true, wrap: true));
+        content.Children.Add(Ux.Text("★ " + f.Title, "Pos.Text.Body", bold: true, wrap: true));
         if (f.Subtitle.Length > 0) content.Children.Add(Ux.Caption(f.Subtitle));
         if (Look.ShowPrices)
         {
@@ -166,7 +166,7 @@ public sealed partial class OrderTakingView
             : PosAppStrings.PreorderBanner(who, time);
         var stack = new StackPanel();
         stack.Children.Add(
-            Toned(Ux.Text(head, "Garvora.Text.Body", strong: true, wrap: true),
+            Toned(Ux.Text(head, "Garvora.Text.Body", bold: true, wrap: true),
                 "Pos.WarningText"));
         var buttons = new List<System.Windows.Controls.Button>();
         // Save is offered only for a new order (no target) that already has lines.
@@ -233,7 +233,7 @@ public sealed partial class OrderTakingView
             : PosAppStrings.ServiceStaleMany(bills.Count, hours);
         var stack = new StackPanel();
         stack.Children.Add(Toned(Ux.Text(
-            head, "Garvora.Text.Body", strong: true, wrap: true), "Pos.WarningText"));
+            head, "Garvora.Text.Body", bold: true, wrap: true), "Pos.WarningText"));
         if (bills.Count > 1)
             stack.Children.Add(Ux.Caption(
                 PosAppStrings.ServiceStaleOldest(label, bill.Hours)));

@@ -56,7 +56,7 @@ public sealed partial class OrderTakingView : UserControl
                 _sentExpanded = !_sentExpanded;
                 RenderTicket();
             },
-            height: 1);
+            borderWidth: 1);
         toggle.MinHeight = ArrangeEdge;
         section.Children.Add(toggle);
         if (_sentExpanded)
@@ -378,7 +378,7 @@ public sealed partial class OrderTakingView : UserControl
             Ux.Id("pos-tip-ticket-custom"), () => Ctl.SetTicketTip(PosTicketBlocks.ToggleCustom(_ui.TicketTip!)));
         customChip.Margin = new Thickness(0, 0, 6, 6);
         chips.Children.Add(customChip);
-        var section = Ux.Column(gap: 0, headRow, chips);
+        var section = Ux.Column(0, headRow, chips);
         if (tip.Custom) // the field lives exactly as long as the toggle
         {
             // The same text box is kept across renders instead of being rebuilt each time.

@@ -297,7 +297,7 @@ public sealed partial class OrderTakingView : UserControl
                 return;
             }
             qrHost.Content = QrCode(link.Url, 240, "pos-qr-pay-img");
-            var copyButton = Ux.Button(t.CopyLink, Ux.Id("pos-qr-pay-copy"), () => Session.Clipboard.SetText(link.Url),
+            var copyButton = Ux.Button(t.CopyLink, Ux.Id("pos-qr-pay-copy"), () => Clipboard.SetText(link.Url),
                 ButtonKind.Normal, true);
             copyButton.HorizontalAlignment = HorizontalAlignment.Center;
             body.Children.Insert(body.Children.IndexOf(qrHost) + 1, copyButton);

@@ -380,7 +380,7 @@ namespace DravaTra.App.Screens
             }
         }
 
-        private sealed partial class LabelPrintScope
+        private partial class LabelPrintScope
         {
             public IReadOnlyList<CdnCategory> categories;
             public Dictionary<string, ShelfPrice> shelfPrices;

@@ -22,7 +22,7 @@ public sealed partial class OrderTakingView : UserControl
     /// <summary>
     /// The label-printing dialog's shared model.
     /// </summary>
-    private sealed partial class LabelDialogState
+    private partial class LabelDialogState
     {
         /// <summary>The category label for a product's category key, else null.</summary>
         public string? CategoryName(string? c) => c switch

@@ -70,7 +70,7 @@ public sealed partial class OrderTakingView : UserControl
         {
             var line = string.Join(" · ",
                 new[] { c.Order.QrCodeName, c.Order.CustomerName }.Where(s => !string.IsNullOrWhiteSpace(s)));
-            var head = Ux.Text(c.Number, "Garvora.Text.Title", isBold: true);
+            var head = Ux.Text(c.Number, "Garvora.Text.Title", bold: true);
             head.MinWidth = 56; // номера короткие — без ширины колонка пляшет по таблетам разной длины
             head.VerticalAlignment = VerticalAlignment.Center;
             var who = Ux.Muted(line);

@@ -31,7 +31,7 @@ public sealed partial class OrderTakingView : UserControl
                 formBox.Children.Add(Ux.Caption(t.Intro));
                 formBox.Children.Add(Ux.Group("pos-pay-link-amount",
                     Ux.Text(PosPayLinkTexts.Fill(t.AmountLine, "amount", Ux.Price(order.TotalAmount, currency)),
-                        "Garvora.Text.Title", fill: true, wrap: true)));
+                        "Garvora.Text.Title", wrap: true)));
                 WrapPanel row = new();
                 foreach (string c in channels)
                 {
@@ -69,7 +69,7 @@ public sealed partial class OrderTakingView : UserControl
                     "sms" => t.SentSms,
                     _ => t.Issued,
                 };
-            TextBlock text = Ux.Text(caption, "Garvora.Text.Body", fill: true, wrap: true);
+            TextBlock text = Ux.Text(caption, "Garvora.Text.Body", wrap: true);
             text.TextWrapping = TextWrapping.Wrap;
             resultBox.Children.Add(Ux.Group("pos-pay-link-result", text, state));
             // Живая ссылка — QR рядом с кодом и кнопкой: гостю сканировать быстрее, чем вводить код руками.
@@ -115,7 +115,7 @@ public sealed partial class OrderTakingView : UserControl
             if (cancelArmed)
             {
                 resultBox.Children.Add(Ux.Group("pos-pay-link-cancel-confirm",
-                    Toned(Ux.Text(t.CancelConfirm, "Garvora.Text.Body", fill: true, wrap: true), "Pos.DangerText"),
+                    Toned(Ux.Text(t.CancelConfirm, "Garvora.Text.Body", wrap: true), "Pos.DangerText"),
                     null));
             }
             resultBox.Children.Add(Ux.Caption(t.Frozen));

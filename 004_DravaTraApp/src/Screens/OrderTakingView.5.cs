@@ -145,7 +145,7 @@ public sealed partial class OrderTakingView : UserControl
             },
             (json, _) => Session.Signals.Write(PosOrderSync.Take, CloudSignals.PayloadOf(PosJson.Stringify(json))),
             (hold, _) => _shell.Models.Card.Preauth.CancelAsync(
-                PosCardModel.Request(hold.TerminalDeviceId), _shell.Models.Card.Credentials, default),
+                PosCardModel.Request(hold.DeviceId), _shell.Models.Card.Credentials, default),
             () => DateTimeOffset.UtcNow,
             shift.Id, currency);
         FolioSettleResult r;

@@ -334,7 +334,7 @@ public sealed partial class OrderTakingView : UserControl
         {
             LanguageOption option = new() { picker = this, value = value };
             option.on = option.value == picked;
-            Button b = Ux.Button(option.on ? label + "  ✓" : label, Ux.Id(testId), option.choose, option.on ? ButtonKind.Positive : ButtonKind.Normal, true);
+            Button b = Ux.Button(option.on ? label + "  ✓" : label, Ux.Id(testId), option.choose, option.on ? ButtonKind.Tonal : ButtonKind.Normal, true);
             b.HorizontalAlignment = HorizontalAlignment.Stretch;
             b.HorizontalContentAlignment = HorizontalAlignment.Left;
             b.MinHeight = ArrangeEdge;

@@ -159,8 +159,8 @@ public sealed partial class OrderTakingView : UserControl
         body.Children.Add(of);
 
         string type = DiscountKindFor(line, kind);
-        TextBox value = Ux.Input("Pos.Text.Input", postfix: null, placeholder: null);
-        TextBox reasonInput = Ux.Input("Pos.Text.Input", postfix: null, placeholder: null);
+        TextBox value = Ux.Input(null, "");
+        TextBox reasonInput = Ux.Input(null, "");
         string sym = Sym();
         ContentControl typeRow = new()
         {
@@ -389,7 +389,7 @@ public sealed partial class OrderTakingView : UserControl
                     Ctl.ChangeLineQty(lid, -1);
                 }
             });
-            TextBlock qv = Ux.Text(QtyFormat.FormatQty(q), "Pos.Text.LineTotal", null, secondary: false);
+            TextBlock qv = Ux.Text(QtyFormat.FormatQty(q), "Pos.Text.LineTotal", null);
             qv.MinWidth = 22.0;
             qv.TextAlignment = TextAlignment.Center;
             qv.VerticalAlignment = VerticalAlignment.Center;

@@ -283,7 +283,7 @@ public sealed partial class OrderTakingView : UserControl
             Error: error != null && errorFor == number.Text ? error : null, Pending: pending,
             Send: _ => number.Text ?? "", Close: () => dlg.CloseDialog(true)),
             Ux.Sp, t, Toned, PosWindowChrome.Tones,
-            new UIElement[] { number, Section(t.NextTitle), Section(t.BoardTitle) });
+            new UIElement[] { number, Ux.Section(t.NextTitle), Ux.Section(t.BoardTitle) });
 
         // Enter sends only when no call is pending and the primary button is enabled, and it is
         // marked handled so the key goes no further.
@@ -295,7 +295,7 @@ public sealed partial class OrderTakingView : UserControl
         // fills in once the board arrives.
         var shown = GarvoraDialogs.ShowAsync(this, dlg.TestId("pos-order-ready-modal"));
 
-        board = await ReadQueueBoardAsync(location.Id);
+        board = await LoadQueueBoardAsync(location.Id);
         boardLoading = false;
         Render();
         await shown;

@@ -8,7 +8,7 @@ namespace DravaTra.App.Screens;
 public sealed partial class OrderTakingView
 {
     // Причины отмены заказа — чипами.
-    private sealed partial class CancelReasonPicker
+    private partial class CancelReasonPicker
     {
         public ContentControl chips;
         public PosLifecycleTexts t;

@@ -193,7 +193,7 @@ public sealed partial class OrderTakingView
                     checkError == null ? null : Ux.Body(checkError, UxTone.Warning),
                     model.Error == null ? null : Ux.Body(model.Error, UxTone.Warning),
                     GiftCardLoadMessages.MoneyError(t, model.Result.Value?.Error) is { } result ? Ux.Body(result, UxTone.Warning) : null,
-                    model.Outcome == null ? null : Ux.Body(model.Outcome, UxTone.Cashier),
+                    model.OutcomeText == null ? null : Ux.Body(model.OutcomeText, UxTone.Cashier),
                     new StackPanel { Children = { Ux.Body(method == "card" ? t.Card : t.Cash) } },
                     model.Banner != null ? Ux.Banner(model.Banner) : model.Progress != null ? Ux.Body(model.Progress) : null,
                 ]),
@@ -202,7 +202,7 @@ public sealed partial class OrderTakingView
             host.Content = Ux.Column([Ux.Body(t.Help), checkButton, number, amount, state]);
             amount.Visibility = checkedCard == null ? Visibility.Collapsed : Visibility.Visible;
             // The primary button is hidden once there is an outcome or while a load is busy.
-            dialog.ShowPrimary = model.Outcome == null && !model.Busy.Value;
+            dialog.ShowPrimary = model.OutcomeText == null && !model.Busy.Value;
             dialog.PrimaryEnabled = !model.Busy.Value && (checkedCard == null ? !checking && GiftCardLoadRule.TryIdentity(number.Text) != null : IsPositiveLoadAmount(amountText));
             dialog.PrimaryIsBusy = model.Busy.Value;
             dialog.PrimaryText = checkedCard == null ? t.Apply : t.Confirm;

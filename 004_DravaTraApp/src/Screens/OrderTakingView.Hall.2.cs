@@ -247,7 +247,7 @@ public sealed partial class OrderTakingView
             RunCustomButton(id);
             return true;
         },
-        CustomButtonHint);
+        CustomButtonUnavailable);
 
     /// <summary>Runs one designer custom button: a dish ref opens it, a category ref selects it, a quick-set ref
     /// stages it, a link ref opens its web link through the same gate as the hall links. A missing ref flashes a

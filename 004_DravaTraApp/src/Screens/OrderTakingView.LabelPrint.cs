@@ -16,7 +16,7 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView
 {
-    private sealed partial class LabelPrintSession
+    private partial class LabelPrintSession
     {
         internal bool IsTracked(LabelProduct p) => shelf.Tracked(p);
 

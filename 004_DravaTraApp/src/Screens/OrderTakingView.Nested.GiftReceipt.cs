@@ -22,7 +22,7 @@ public sealed partial class OrderTakingView
         public double cur;
         public TextBox field = null!;
 
-        private GiftLineScope Line => new() { line = l, current = cur, qtyBox = field, scope = new GiftReceiptScope { drawer = llr } };
+        private GiftLineScope Line => new() { line = l, current = cur, qtyBox = this.field, scope = new GiftReceiptScope { drawer = llr } };
 
         internal void lls() => Line.Toggle();
 

@@ -1,3 +1,4 @@
+using System.Windows.Controls;
 using DravaTra.Money.PayLink;
 using Garvora.UI.Controls;
 
@@ -29,5 +30,8 @@ public sealed partial class OrderTakingView
         private void lwj(string c) => Channel(c);
 
         private PayLinkView? lwk() => ShownLink();
+
+        // Gives the built rows their bottom gap.
+        private static void dxf(Panel p) => SpaceChildren(p);
     }
 }

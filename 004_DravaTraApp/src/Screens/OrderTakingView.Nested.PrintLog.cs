@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+using DravaTra.App.Ui;
 using DravaTra.Service.PrintQueue;
 
 namespace DravaTra.App.Screens;
@@ -15,6 +17,8 @@ public sealed partial class OrderTakingView
 
         /// <summary>Retries the failed prints the ids name.</summary>
         internal abstract Task lzk(IReadOnlyList<string> ids);
+
+        private static void dxp(ContentControl box, string text, BannerTone tone, string testId) => ShowBanner(box, text, tone, testId);
     }
 
     private sealed partial class PrintLogPanel : alm

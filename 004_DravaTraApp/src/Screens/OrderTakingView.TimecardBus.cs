@@ -333,7 +333,7 @@ public sealed partial class OrderTakingView
         // two-digit, digits-only field gets plain digits.
         var qty = Ux.Input(Ux.Id("pos-quick-tile-save-qty"), t.QtyLabel,
             DravaTra.Catalog.PosQuickTiles.ClampQty(line.Quantity).ToString(System.Globalization.CultureInfo.InvariantCulture),
-            digitsOnly: true, maxLength: 2);
+            digits: true, maxLength: 2);
         body.Children.Add(Ux.Labeled(t.QtyLabel, qty));
         body.Children.Add(Ux.Caption(t.QtyHint));
         if (PosQuickTileSave.HasMarks(line))
@@ -454,7 +454,7 @@ public sealed partial class OrderTakingView
                 var rm = Ux.Action(tiles.GetLabel(id),
                     Ux.Id($"pos-qm-rm-{id}"),
                     () => _ = MenuToggle(id, save: !inTab),
-                    ButtonKind.Ghost, primary: true);
+                    ButtonKind.Quiet, primary: true);
                 rows.Children.Add(rm);
             }
             foreach (var l in mine) Row(tilesBox, l.Id, true);

@@ -222,7 +222,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
                     () => _checkout.OnFiscalFirstRetryTerminal(OnPaymentDone, s.Paying!), ButtonKind.Primary, !anyBusy), 8));
             actions.Children.Add(Ux.Wide(Ux.Button(t.Confirm, "pos-fiscal-first-confirm",
                 () => _checkout.OnFiscalFirstConfirmed(OnPaymentDone, shift),
-                showRetry ? ButtonKind.Normal : ButtonKind.PrimaryRaised, !anyBusy), 8));
+                showRetry ? ButtonKind.Normal : ButtonKind.Primary, !anyBusy), 8));
             actions.Children.Add(Ux.Text(t.ConfirmHint, "Garvora.Text.Body", null, false, bold: true));
             if (_host.FiscalFirstOtherAvailable())
             {

@@ -303,7 +303,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             // Shows the "needs received" note until the received amount covers the bill.
             body.Children.Add(Slot(
                 () => FxReceived.Text,
-                () => PayOptionsReady(p) ? null : Ux.Group("pos-foreign-cash-due-ready", Ux.Caption(Session.PosText("posAppPaymentForeignCashNeedsReceived")), null)));
+                () => PayOptionsReady(p) ? null : Ux.Group("pos-foreign-cash-due-ready", Ux.Caption(Session.Text["posAppPaymentForeignCashNeedsReceived", "Enter the foreign cash received first."]), null)));
             body.Children.Add(Slot(() => FxReceived.Text,
                 () => FxFootLine(p, cur) is not { } line ? null : Ux.Group("pos-foreign-cash-foot-line", MoneyUx.ToneLine(line, BannerTone.Neutral), line)));
             col.Children.Add(Ux.Group("pos-foreign-cash-panel", body, null));

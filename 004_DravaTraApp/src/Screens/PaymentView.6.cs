@@ -40,10 +40,10 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         Detach(_gcCode);
         Detach(_gcAmount);
         Button lookup = Ux.Button(PosAppStrings.StoredValueGcLookupBtn, "payment-giftcard-lookup", LookupGiftCard,
-            DravaTra.App.Ui.ButtonKind.Normal, _gcCode.Text.Trim().Length > 0 && !Session.Models.GiftCards.State.Value.Busy);
+            DravaTra.App.Ui.ButtonKind.Normal, _gcCode.Text.Trim().Length > 0 && !_host.State.Value.GiftCard.Busy);
         // The button is built once per render, but typing only triggers RenderLive. This keeps the
         // enabled state tracking the code text and the model's busy flag.
-        _live.Live(() => lookup.IsEnabled = _gcCode.Text.Trim().Length > 0 && !Session.Models.GiftCards.State.Value.Busy);
+        _live.Live(() => lookup.IsEnabled = _gcCode.Text.Trim().Length > 0 && !_host.State.Value.GiftCard.Busy);
         lookup.Margin = new Thickness(8, 0, 0, 0);
         lookup.VerticalAlignment = VerticalAlignment.Center;
         DockPanel row = new() { LastChildFill = true };
@@ -95,8 +95,8 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         Detach(_corpCode);
         Detach(_corpAmount);
         Button lookup = Ux.Button(PosAppStrings.StoredValueCorpLookupBtn, "payment-corporate-lookup", LookupCorporate,
-            DravaTra.App.Ui.ButtonKind.Normal, _corpCode.Text.Trim().Length > 0 && !Session.Models.Corporate.State.Value.Busy);
-        _live.Live(() => lookup.IsEnabled = _corpCode.Text.Trim().Length > 0 && !Session.Models.Corporate.State.Value.Busy);
+            DravaTra.App.Ui.ButtonKind.Normal, _corpCode.Text.Trim().Length > 0 && !_host.State.Value.Corporate.Busy);
+        _live.Live(() => lookup.IsEnabled = _corpCode.Text.Trim().Length > 0 && !_host.State.Value.Corporate.Busy);
         lookup.Margin = new Thickness(8, 0, 0, 0);
         lookup.VerticalAlignment = VerticalAlignment.Center;
         DockPanel row = new() { LastChildFill = true };

@@ -197,7 +197,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         }
 
         var block = new StackPanel { Margin = new Thickness(0.0, 6.0, 0.0, 0.0) };
-        block.Children.Add(MoneyUx.Numeric(Ux.Caption(t.FxEquivalent + ": " + Ux.Price(quote.LocalEquiv, cur))));
+        block.Children.Add(MoneyUx.Numeric(Ux.Caption(t.FxEquivalent + ": " + Ux.Price(quote.ReceivedLocal, cur))));
         // If the foreign cash falls short, the shortfall is shown in the foreign currency.
         // Otherwise the change is shown in the local currency.
         block.Children.Add(quote.ShortForeign > 0d

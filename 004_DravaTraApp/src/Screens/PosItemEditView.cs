@@ -36,7 +36,7 @@ public sealed class PosItemEditView : UserControl, IPosSheet
             Ux.Id("pos-item-edit-name"), PosAppStrings.ServiceItemEditName, form.Name);
         _price = Ux.Input(
             Ux.Id("pos-item-edit-price"), shownPrice,
-            form.Price.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture), numeric: true);
+            form.Price.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture), decimalInput: true);
 
         StackPanel body = new();
         body.Children.Add(Ux.Labeled(PosAppStrings.ServiceItemEditName, _name));

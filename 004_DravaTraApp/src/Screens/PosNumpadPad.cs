@@ -55,7 +55,7 @@ internal sealed class PosNumpadPad : UserControl
         if (close is not null)
         {
             var hide = Ux.Button("✕", Ux.Id("pos-touch-numpad-close"), close,
-                                 ButtonKind.Normal, primary: true);
+                                 ButtonKind.Primary);
             hide.Focusable = false;
             AutomationProperties.SetName(hide, tx.Hide);
             hide.ToolTip = tx.Hide;
@@ -83,7 +83,7 @@ internal sealed class PosNumpadPad : UserControl
             foreach (var k in row)
                 grid.Children.Add(KeyButton(k));
         col.Children.Add(grid);
-        Content = blockId is null ? col : Ux.Group(blockId, col, label: tx.Title);
+        Content = blockId is null ? col : Ux.Group(blockId, col, name: tx.Title);
         Refresh();
     }
 

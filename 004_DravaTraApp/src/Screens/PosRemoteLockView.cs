@@ -42,7 +42,7 @@ public sealed class PosRemoteLockView : UserControl, IPosSheet
         var unlock = Ux.Button(retired ? PosAppStrings.PosReturnButton
                                        : PosAppStrings.PosUnlockButton,
             Ux.Id("pos-remote-lock-unlock"), () => _ = model.UnlockAsync(),
-            ButtonKind.Primary, primary: true);
+            ButtonKind.Primary);
         Content = PosSheet.Frame(retired ? PosAppStrings.PosRetiredTitle
                                          : PosAppStrings.PosRemoteLockTitle,
                                  stack, () => { }, retired ? "pos-register-retired" : "pos-remote-lock",

@@ -931,7 +931,7 @@ public sealed class PosShell : UserControl
         Open(new DeviceMenuView(this), "device-menu", SheetPlacement.Left, 400);
 
     public void OpenCashShift(bool startOnOpenShift = false) =>
-        OpenCashShift(startOnOpenShift ? CashShiftEntry.OpenShift : CashShiftEntry.Main);
+        OpenCashShift(startOnOpenShift ? CashShiftEntry.Open : CashShiftEntry.Main);
 
     public void OpenCashShift(CashShiftEntry entry)
     {

@@ -29,7 +29,7 @@ public sealed class PosWorkspaceSheet : UserControl, IPosSheet
               {
                   shell.Close(this);
                   if (!current) shell.Session.SelectWorkspace(locationId, id);
-              }, current ? ButtonKind.Primary : ButtonKind.Outline, fill: true);
+              }, current ? ButtonKind.Primary : ButtonKind.Normal, fill: true);
             button.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             button.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
             button.SetResourceReference(MinHeightProperty, "Pos.Size.Target");

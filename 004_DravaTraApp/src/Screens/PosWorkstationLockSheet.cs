@@ -114,9 +114,9 @@ public sealed class PosWorkstationLockSheet : UserControl, IPosSheet
             _col.Children.Add(Wrap(Ux.Caption(PosAppStrings.WinWorkstationMaintenanceHint("Ctrl+Shift+F12"))));
             var maintenance = st.Level == PosWorkstationLevel.Maintenance
                 ? Ux.Button(PosAppStrings.WinWorkstationRelock, Ux.Id("pos-workstation-relock"),
-                    () => st.Relock(), ButtonKind.Primary, fillRow: true)
+                    () => st.Relock(), ButtonKind.Primary, fill: true)
                 : Ux.Button(PosAppStrings.WinWorkstationMaintenance, Ux.Id("pos-workstation-maintenance"),
-                    () => _ = _shell.Window.RequestMaintenanceAsync(), fillRow: true);
+                    () => _ = _shell.Window.RequestMaintenanceAsync(), fill: true);
             maintenance.HorizontalAlignment = HorizontalAlignment.Left;
             maintenance.Margin = new Thickness(0, 0, 0, 12);
             _col.Children.Add(maintenance);
@@ -141,7 +141,7 @@ public sealed class PosWorkstationLockSheet : UserControl, IPosSheet
             : PosAppStrings.WinWorkstationOsOn(ScreenOsLock.Wire(guard.OsLock))), "pos-workstation-os-state"));
         _col.Children.Add(Wrap(Ux.Caption(PosAppStrings.WinWorkstationOsHint)));
         var save = Ux.Button(PosAppStrings.WinWorkstationOsSave, Ux.Id("pos-workstation-os-save"),
-            SaveOsScripts, fillRow: true);
+            SaveOsScripts, fill: true);
         save.HorizontalAlignment = HorizontalAlignment.Left;
         _col.Children.Add(save);
         if (_osNote is not null) _col.Children.Add(Wrap(Ux.Caption(_osNote), "pos-workstation-os-note"));
@@ -192,7 +192,7 @@ public sealed class PosWorkstationLockSheet : UserControl, IPosSheet
         if (guard.Autostart == on) return;
         if (!approved
             && !await PosWorkstationApproval.AskAsync(_shell.Models.Operator,
-                on ? PosWorkstationAction.EnableAutostart : PosWorkstationAction.DisableAutostart,
+                on ? PosWorkstationAction.AutostartOn : PosWorkstationAction.AutostartOff,
                 guard.State.Input.Enabled, _shell.Window.Log))
             return;
         var changed = await guard.SetAutostartAsync(on);

@@ -48,7 +48,7 @@ public sealed class RoomChargeView : UserControl, IPosSheet
         _list.Focusable = false;
         _search = Ux.Input(Ux.Id("pos-room-charge-search"), data.Texts.RoomSearch, "");
         _search.TextChanged += delegate { RenderList(); };
-        Content = PosSheet.Frame($"🛏️ {data.Texts.RoomTitle} · {data.Money(data.Amount)}",
+        Content = PosSheet.Frame($"🛏️ {data.Texts.RoomCharge} · {data.Money(data.Amount)}",
             _body, delegate { if (!_busy) close(); }, "pos-room-charge",
             _footer, Ux.Id("pos-room-charge-close"));
         Render();

@@ -34,7 +34,7 @@ public sealed class ScanView : UserControl, IPosSheet
     {
         _shell = shell;
         _onScan = onScan;
-        _manual = Ux.Input(placeholder: PosAppStrings.WinScanManual);
+        _manual = Ux.Input(null, PosAppStrings.WinScanManual);
         var add = Ux.Button(PosAppStrings.WinScanAdd, null, SubmitManual);
         add.Margin = new System.Windows.Thickness(8, 0, 0, 0);
         var manualRow = new System.Windows.Controls.DockPanel { Margin = new System.Windows.Thickness(0, 8, 0, 0) };

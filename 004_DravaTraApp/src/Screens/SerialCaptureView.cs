@@ -137,7 +137,7 @@ internal static class SerialCaptureView
         }
         // An IMEI field takes at most 24 characters and a free serial at most 80. The real format
         // check is PosSerial.Check.
-        var input = Ux.Input(Ux.Id("pos-serial-input"), imei ? t.LabelImei : t.LabelSerial, line.SerialNumber ?? "", max: imei ? 24 : 80);
+        var input = Ux.Input(Ux.Id("pos-serial-input"), imei ? t.LabelImei : t.LabelSerial, line.SerialNumber ?? "", maxLength: imei ? 24 : 80);
         input.IsEnabled = canEdit;
         body.Children.Add(Ux.Labeled(imei ? t.LabelImei : t.LabelSerial, input));
         if (tracking.Required)

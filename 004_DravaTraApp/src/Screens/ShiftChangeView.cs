@@ -32,9 +32,9 @@ public sealed class ShiftChangeView : UserControl, IPosSheet
     private ShiftChangeView(PosShiftChangeModel model)
     {
         _model = model;
-        _start = Ux.Input(Ux.Id("pos-shift-change-start"), PosAppStrings.ServiceShiftChangeStart, max: 5);
-        _end = Ux.Input(Ux.Id("pos-shift-change-end"), PosAppStrings.ServiceShiftChangeEnd, max: 5);
-        _reason = Ux.Input(Ux.Id("pos-shift-change-reason"), PosAppStrings.ServiceShiftChangeReason, max: 500);
+        _start = Ux.Input(Ux.Id("pos-shift-change-start"), PosAppStrings.ServiceShiftChangeStart, maxLength: 5);
+        _end = Ux.Input(Ux.Id("pos-shift-change-end"), PosAppStrings.ServiceShiftChangeEnd, maxLength: 5);
+        _reason = Ux.Input(Ux.Id("pos-shift-change-reason"), PosAppStrings.ServiceShiftChangeReason, maxLength: 500);
         // The guard skips the echo when Refresh writes the model's own value back, which keeps the
         // handlers from looping.
         _start.TextChanged += (_, _) => { if (_start.Text != _model.State.Value.Start) { _model.SetStart(_start.Text ?? ""); } };

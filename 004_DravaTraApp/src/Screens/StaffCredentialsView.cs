@@ -36,7 +36,7 @@ public sealed class StaffCredentialsView : UserControl, IPosSheet, IHidDirectInp
         _flow = flow;
         Content = PosSheet.Frame(StringsP.ServiceManageTitle, _body, flow.Close, "pos-staff-credentials");
 
-        _pin = Ux.Input(Ux.Id("pos-staff-credentials-pin"), StringsP.ServiceManageNewPin, "", pin: true, maxLength: 6);
+        _pin = Ux.Input(Ux.Id("pos-staff-credentials-pin"), StringsP.ServiceManageNewPin, "", digits: true, maxLength: 6);
         _pin.TextChanged += (_, _) => { if (!_syncing) flow.SetPinInput(_pin.Text); };
         _badge = Ux.Input(Ux.Id("pos-staff-credentials-badge"), StringsP.ServiceManageBadgePlaceholder, "", maxLength: 64);
         _badge.TextChanged += (_, _) => { if (!_syncing) flow.SetBadgeInput(_badge.Text); };

@@ -73,8 +73,8 @@ public static class StandaloneSaleViews
     internal static UIElement MethodChips(string method, bool enabled, Action<string> pick)
     {
         // Only "cash" and "card" select a chip. Any other method value leaves both unselected.
-        var cash = MoneyUx.Target<ToggleButton>(Ux.Chip(StringsP.PosPaymentCash, method == "cash", onClick: () => pick("cash")));
-        var card = MoneyUx.Target<ToggleButton>(Ux.Chip(StringsP.PosPaymentCard, method == "card", onClick: () => pick("card")));
+        var cash = MoneyUx.Target<ToggleButton>(Ux.Chip(StringsP.PosPaymentCash, method == "cash", null, onClick: () => pick("cash")));
+        var card = MoneyUx.Target<ToggleButton>(Ux.Chip(StringsP.PosPaymentCard, method == "card", null, onClick: () => pick("card")));
         // Both chips are always enabled or disabled together.
         cash.IsEnabled = card.IsEnabled = enabled;
         cash.Margin = new(0, 0, 8, 0);

@@ -63,7 +63,7 @@ public sealed class TablePickView : UserControl, IPosSheet
             bar.Children.Add(Toggle("☰ " + _tx.List, view == PosTablePickView.List, "pos-table-view-list", PosTablePickView.List));
         }
 
-        var cancel = Ux.Button(PosAppStrings.PosCancel, Ux.Id("pos-table-cancel"), _host.Close, ButtonKind.Normal, grow: true);
+        var cancel = Ux.Button(PosAppStrings.PosCancel, Ux.Id("pos-table-cancel"), _host.Close, ButtonKind.Normal, fill: true);
         cancel.VerticalAlignment = VerticalAlignment.Top;
         col.Children.Add(Ux.Split(bar, cancel));
 

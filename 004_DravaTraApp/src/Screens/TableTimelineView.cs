@@ -190,7 +190,7 @@ public sealed class TableTimelineView : UserControl, IPosSheet
         AutomationProperties.SetName(next, _t.NextDay);
         next.MinWidth = 48;
         var dayLabel = DayLabel(_day);
-        var day = Ux.Group("pos-timeline-day", Ux.Text(dayLabel, "Garvora.Text.Body", strong: true), dayLabel);
+        var day = Ux.Group("pos-timeline-day", Ux.Text(dayLabel, "Garvora.Text.Body", bold: true), dayLabel);
         day.Margin = new Thickness(12, 0, 12, 0);
         day.VerticalAlignment = VerticalAlignment.Center;
         var countText = PosHallTimelineTexts.Fill(_t.Count, "n", tl.ReservationCount.ToString(CultureInfo.InvariantCulture));
@@ -260,7 +260,7 @@ public sealed class TableTimelineView : UserControl, IPosSheet
         // Bars start 4 px into their lane and are 4 px shorter than it, so the last bar ends 6 px
         // above the row bottom.
         var height = row.Lanes * _laneHeight + 6;
-        var name = Ux.Text(tableName, "Garvora.Text.Body", strong: row.BusyNow);
+        var name = Ux.Text(tableName, "Garvora.Text.Body", bold: row.BusyNow);
         name.VerticalAlignment = VerticalAlignment.Center;
         name.TextTrimming = TextTrimming.CharacterEllipsis;
         var meta = new DockPanel { Width = NameWidth, Height = height };
@@ -744,7 +744,7 @@ public sealed class TableTimelineView : UserControl, IPosSheet
                 .FindIndex(i => i.Tag is int m && m == duration));
             var party = (editing?.PartySize ?? 2).ToString(CultureInfo.InvariantCulture);
             _party = Ux.Input(Ux.Id("pos-timeline-form-party"), PosAppStrings.PosHallRsvPartySize, party,
-                integerOnly: true, maxLength: 2);
+                digits: true, maxLength: 2);
             _name = Ux.Input(Ux.Id("pos-timeline-form-name"), PosAppStrings.PosHallRsvGuestName, editing?.Name ?? "");
             // Editing the name clears any shown error.
             _name.TextChanged += (_, _) => _error.Text = "";

@@ -68,7 +68,7 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
         _opName = Ux.Input(Ux.Id("pos-tax-free-set-operator-name"), t.SetOperatorName, maxLength: 60);
         _merchant = Ux.Input(Ux.Id("pos-tax-free-set-merchant"), t.SetMerchantId, maxLength: 60);
         _portal = Ux.Input(Ux.Id("pos-tax-free-set-portal"), t.SetPortalUrl, maxLength: 300);
-        _min = Ux.Input(Ux.Id("pos-tax-free-set-min"), t.SetMinTotal, numbers: true, maxLength: 12);
+        _min = Ux.Input(Ux.Id("pos-tax-free-set-min"), t.SetMinTotal, decimalInput: true, maxLength: 12);
         _operator = new ComboBox { MinHeight = 48, HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch };
         AutomationProperties.SetAutomationId(_operator, Ux.Id("pos-tax-free-set-operator"));
         AutomationProperties.SetName(_operator, t.SetOperator);
@@ -321,7 +321,7 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
             _ => null,
         };
         if (message is not null)
-            _body.Children.Add(Spaced(Ux.Banner(message, BannerTone.Warning, id: Ux.Id("pos-tax-free-block")), 8));
+            _body.Children.Add(Spaced(Ux.Banner(message, BannerTone.Warning, testId: Ux.Id("pos-tax-free-block")), 8));
         // Per-field problems shown once something's been tried (_touched).
         TaxFreeTourist tourist = Tourist();
         var errs = PosTaxFree.Validate(tourist, kind, ui.Country);
@@ -407,7 +407,7 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
     private void RenderError(TaxFreeUi ui)
     {
         if (ui.Error is { } err) _body.Children.Add(Spaced(Ux.Banner(_model.ErrorText(err),
-            BannerTone.Error, id: Ux.Id("pos-tax-free-error")), 8));
+            BannerTone.Error, testId: Ux.Id("pos-tax-free-error")), 8));
     }
 
     /// <summary>

@@ -121,7 +121,7 @@ public sealed class TipAfterView : UserControl, IPosSheet
             var label = $"＋ {PosAppStrings.TipAfterOpen} · №{t.OrderNumber}"
                 + (t.Added > 0 ? " (" + Ux.Price(t.Added, t.Currency) + ")" : "");
             var open = Ux.Button(label, Ux.Id("pos-tip-after-button"), model.OpenSheet,
-                ButtonKind.Primary, isEnabled: !st.Busy);
+                ButtonKind.Primary, enabled: !st.Busy);
             var x = Ux.IconButton("\uE711", PosAppStrings.PosCancel, null, model.Dismiss);
             x.IsEnabled = !st.Busy;
             x.Margin = new Thickness(4, 0, 0, 0);
@@ -213,9 +213,9 @@ public sealed class TipAfterView : UserControl, IPosSheet
         // computed here.
         _footer.Content = PosSheet.Actions(
             Ux.Button(PosAppStrings.PosCancel, null, _model.CloseSheet,
-                ButtonKind.Quiet, isEnabled: !_busy),
+                ButtonKind.Quiet, enabled: !_busy),
             Ux.Button(label, Ux.Id("pos-tip-after-confirm"),
                 () => _model.ConfirmAsync(Amount(), _method), ButtonKind.Critical,
-                isEnabled: CanConfirm(amount)));
+                enabled: CanConfirm(amount)));
     }
 }

@@ -24,7 +24,7 @@ public sealed class TipDeclareView : UserControl, IPosSheet
         _footer = new ContentControl { IsTabStop = false, Focusable = false };
         _amount = MoneyUx.AmountField(Ux.Input(
             Ux.Id("pos-tips-amount"),
-            PosAppStrings.ServiceTipsAmount, "", readOnly: false, numeric: true, maxLength: 0));
+            PosAppStrings.ServiceTipsAmount, "", decimalInput: true, maxLength: 0));
         // Pushes to the model only when the text differs from model state, so Refresh writing the
         // model's text into the box does not echo back through SetText.
         _amount.TextChanged += (_, _) => { if (_amount.Text != _model.State.Value.Text) _model.SetText(_amount.Text ?? ""); };

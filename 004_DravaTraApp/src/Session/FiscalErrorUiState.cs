@@ -18,7 +18,7 @@ public sealed record FiscalErrorUiState
     public required FiscalFailureGuide Guide { get; init; }
 
     /// <summary>Which control is running, and its live progress name.</summary>
-    public FiscalErrorBusy Busy { get; init; } = FiscalErrorBusy.Idle;
+    public FiscalErrorBusy Busy { get; init; } = FiscalErrorBusy.None;
 
     /// <summary>The receipt the Z has already shipped for this failure (7.116).</summary>
     public string? ZDone { get; init; }

@@ -380,9 +380,9 @@ public sealed class PosBarcodeBindModel
         if (_session.Controller.Taking.Value.Location?.Id is { } loc)
             _session.Controller.RecordRisk("barcode_bind", loc, 0,
                 PosBarcodeBind.RiskDetail(bind, code, item.Name, byName));
-        // Bind moves to Done and unbind to NotBound. The ticket and name are stored so a later
+        // Bind moves to Done and unbind to Undone. The ticket and name are stored so a later
         // undo runs under the same ticket.
-        S = ui with { Step = bind ? BarcodeBindStep.Done : BarcodeBindStep.NotBound, Ticket = ticket, ByName = byName, Busy = false, Error = null };
+        S = ui with { Step = bind ? BarcodeBindStep.Done : BarcodeBindStep.Undone, Ticket = ticket, ByName = byName, Busy = false, Error = null };
     }
 
     private string FailureText(BarcodeBindOutcome r) => r switch

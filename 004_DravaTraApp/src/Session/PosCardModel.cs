@@ -6,8 +6,9 @@ using Garvora.Device;
 namespace DravaTra.App.Session;
 
 /// <summary>Оборудование терминала как состояние: сессия пишет сюда, экран показывает.</summary>
-public sealed class PosCardModel
+public sealed partial class PosCardModel
 {
+
     private readonly PosSession _session;
     private ICardChargeOwner? _owner;
 

@@ -70,7 +70,7 @@ public sealed class PosCheckout : IPosCheckout, ICardChargeOwner, ICheckoutPorts
                     return true;
                 s.Log.Info("checkout", "оплата нового чека без открытой смены: заказ не создан, предлагаю открыть смену");
                 s.ShowFlash(Strings.PosAppStrings.PosShiftRequired);
-                shell.OpenCashShift(preferForeground: true);
+                shell.OpenCashShift(startOnOpenShift: true);
                 return false;
             },
         });

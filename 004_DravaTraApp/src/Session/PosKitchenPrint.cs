@@ -166,7 +166,7 @@ public sealed class PosKitchenPrint : IDisposable
     }
 
     var (kind, _) = PosKitchenSignals.Classify(cmd);
-    if (kind == PosKitchenSignalKind.Ignore)
+    if (kind == PosKitchenSignalKind.None)
     {
       return;
     }
@@ -292,7 +292,7 @@ public sealed class PosKitchenPrint : IDisposable
 
     var (kind, reprint) = PosKitchenSignals.Classify(cmd);
     Trace?.Invoke($"signal {order.Action} → {kind} order={order.OrderId}");
-    if (kind is PosKitchenSignalKind.Ignore)
+    if (kind is PosKitchenSignalKind.None)
     {
       return;
     }

@@ -80,7 +80,7 @@ public static class PosPrintDocsModels
                     (PosPrintDocsModel.Def(kind)?.FiscalAllowed ?? false),
                     new FiscalPrintTarget(kkt.DeviceId, kkt.BridgeId, kkt.Name),
                     s.PrecheckText(), FiscalPrintTexts.Of(s.Locale), ct),
-            DevicePrinter = loc => PosBillPrinters.PrecheckTarget(s, loc),
+            DevicePrinter = loc => PosBillPrinters.PrecheckTarget(s, loc, false, null),
             // The session's locale.
             Locale = () => s.Locale,
             Paper = s.PrecheckText,

@@ -51,6 +51,10 @@ namespace DravaTra.App.Session
         /// <summary>Валюта текущей точки.</summary>
         public string Currency => _session.CurrencyOf(LocationId);
 
+        /// <summary>Кто ведёт возврат: оператор по PIN, иначе вошедший сотрудник; null — никто не известен.</summary>
+        public string? OperatorName => _operator.Operator?.Name ?? _session.Me.Value?.Name;
+
+
         public ReceiptFilter Filter { get; set; }
 
         public async Task LoadAsync()

@@ -72,6 +72,7 @@ namespace DravaTra.App.Session;
 
 /// <summary>Сессия POS. Собирает сервисы слоёв и держит общее состояние.</summary>
 public sealed class PosSession : IAsyncDisposable
+
 {
     private readonly ICoreLog _log;
     private readonly Action<string> _routeUsed;
@@ -669,7 +670,7 @@ public sealed class PosSession : IAsyncDisposable
     public IHardwareCommands? Hardware { get; }
     public FiscalSaleRecorder FiscalSales { get; }
 
-    public ReceiptSendStamp ReceiptContact { get; }
+    public ReceiptSendStamp ReceiptContact { get; } = new();
 
     /// <summary>Фискальные операции кассы — местный мост, сеть точки, затем удалённая команда.</summary>
     public PosFiscalOps FiscalOps =>
@@ -679,7 +680,7 @@ public sealed class PosSession : IAsyncDisposable
         Bridge.PrintAsync, Hardware, () => Monitor.FeedState == WsState.Connected,
         devices: _ => PosBillPrinters.LocalDevicesAsync(this, _)), PrintFailures);
 
-    public PrintFailureLog PrintFailures { get; }
+    public PrintFailureLog PrintFailures { get; } = new();
 
     public KktCopier KktCopier => new(Bridge.FiscalPrintDocAsync, Hardware,
         () => Monitor.FeedState == WsState.Connected);
@@ -805,6 +806,9 @@ public sealed class PosSession : IAsyncDisposable
     public string? TakingLocationId { get; set; }
     public event Action? LocationsChanged;
     public string Locale => GarvoraLanguage.Current;
+    /// <summary>Приложение, от имени которого касса обращается к облаку.</summary>
+    public string AppId => PosStationCompanion.App;
+
     public IReadOnlyList<LocationInfo> AllLocations
     {
         get

@@ -208,7 +208,8 @@ public sealed class PosStationApi : IDisposable
     /// ('no_bridge', 'unreachable'); the caller must ask again rather than render
     /// anything as committed.</summary>
     public async Task<StationReply> SendAsync(HttpMethod method, string path,
-        string? json, string? proof, CancellationToken ct)
+        string? json = null, string? proof = null, CancellationToken ct = default)
+
     {
         int? port;
         // A failing port resolver counts as no bridge, but a cancellation the caller asked for

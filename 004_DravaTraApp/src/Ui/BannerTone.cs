@@ -9,4 +9,7 @@ public enum BannerTone
     Warning = 1,
     Error = 2,
     Success = 3,
+    /// <summary>A plain notice in the muted surface colours, neither good nor bad news.</summary>
+    Neutral = 4,
 }
+

@@ -28,7 +28,7 @@ internal static class PosChoiceButtons
         Func<bool> primary, Action<PosChoiceItem> pick)
     {
         var primaryButton = new Button { Content = s.CurrentLabel, IsEnabled = s.Enabled, HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left };
-        primaryButton.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Accent : ButtonKind.Normal));
+        primaryButton.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Primary : ButtonKind.Normal));
         primaryButton.MinHeight = s.MinHeight;
         AutomationProperties.SetAutomationId(primaryButton, s.CurrentTestId);
         AutomationProperties.SetName(primaryButton, t.CurrentName(s.GroupName, s.CurrentLabel));
@@ -39,7 +39,7 @@ internal static class PosChoiceButtons
             ToolTip = t.ArrowTip,
             Padding = new Thickness(0),
         };
-        more.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Accent : ButtonKind.Normal));
+        more.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Primary : ButtonKind.Normal));
         more.MinHeight = s.MinHeight;
         // The arrow never drops below MouseArrowDip. An ArrowMinDip of 20 gives 36, and 44 gives
         // 44.
@@ -75,7 +75,7 @@ internal static class PosChoiceButtons
             ToolTip = t.ArrowTip,
             HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
         };
-        button.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Accent : ButtonKind.Normal));
+        button.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Primary : ButtonKind.Normal));
         button.MinHeight = s.MinHeight;
         // The face carries both the label and the arrow, so the minimum is double. An ArrowMinDip
         // of 20 gives 40, and 10 gives 36.
@@ -107,7 +107,7 @@ internal static class PosChoiceButtons
         };
         // Accent wins over everything else. Otherwise a non-null moreLabel means the current
         // option sits behind the more button, so the button shows as Selected.
-        more.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Accent : (moreLabel != null ? ButtonKind.Selected : ButtonKind.Normal)));
+        more.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(s.Accent ? ButtonKind.Primary : (moreLabel != null ? ButtonKind.Tonal : ButtonKind.Normal)));
         more.MinHeight = s.MinHeight;
         more.MinWidth = Math.Max(s.ArrowMinDip, MouseArrowDip);
         AutomationProperties.SetAutomationId(more, s.MoreTestId);

@@ -36,15 +36,15 @@ internal static class PosUpdateBar
             case UpdateStage.Available:
                 // The one primary of this surface.
                 actions.Children.Add(Gap(Ux.Button(PosAppStrings.UpdateInstall, "pos-update-install", install,
-                    ButtonKind.Primary, stack: true)));
+                    ButtonKind.Primary, fill: true)));
                 actions.Children.Add(Gap(Ux.Button(PosAppStrings.UpdateLater, "pos-update-later",
-                    updates.Later, stack: true)));
+                    updates.Later, fill: true)));
                 break;
             case UpdateStage.Failed:
                 actions.Children.Add(Gap(Ux.Button(PosAppStrings.UpdateRetry, "pos-update-retry", install,
-                    ButtonKind.Primary, stack: true)));
+                    ButtonKind.Primary, fill: true)));
                 actions.Children.Add(Gap(Ux.Button(PosAppStrings.UpdateClose, "pos-update-close",
-                    updates.Dismiss, stack: true)));
+                    updates.Dismiss, fill: true)));
                 break;
             case UpdateStage.GroupPolicy:
                 // The copied command comes from the state captured when the banner was built.
@@ -54,9 +54,9 @@ internal static class PosUpdateBar
                     // The clipboard may be held by another process. Copying is assistive:
                     // the banner text stays visible on failure.
                     catch (COMException) { }
-                }, stack: true)));
+                }, fill: true)));
                 actions.Children.Add(Gap(Ux.Button(PosAppStrings.UpdateClose, "pos-update-close",
-                    updates.Dismiss, stack: true)));
+                    updates.Dismiss, fill: true)));
                 break;
         }
         // The actions are docked right and added first, so the banner, as the last child, fills

@@ -24,7 +24,7 @@ namespace DravaTra.App.Ui;
 /// DravaTra <c>PosTheme</c> tokens; windows are built from these roles so one
 /// responsive layout serves every POS runtime.
 /// </summary>
-public static class Ux
+public static partial class Ux
 {
     /// <summary>Minimum interactive target edge (48dp, contract-controlled).</summary>
     public const double Touch = 48;
@@ -71,7 +71,7 @@ public static class Ux
     /// so density and platform visual scale remain effective across every POS runtime.
     /// </summary>
     public static TextBlock Text(string text, string style = "Garvora.Text.Body", Brush? color = null,
-        bool bold = false, bool wrap = true)
+        bool bold = false, bool wrap = true, bool numeric = false, bool label = false, bool selectable = false)
     {
         var block = new TextBlock { Text = text, TextWrapping = wrap ? TextWrapping.Wrap : TextWrapping.NoWrap, TextTrimming = TextTrimming.CharacterEllipsis };
         // Keys outside the map pass through unchanged as the style key. SheetTitle relies on this
@@ -89,13 +89,14 @@ public static class Ux
         if (color is not null) block.Foreground = color;
         // bold replaces any weight reference from the style map; both point at the same key.
         if (bold) block.SetResourceReference(TextBlock.FontWeightProperty, "Pos.Weight.Bold");
+        TextRoles(block, numeric, label, selectable);
         return block;
     }
 
     public static TextBlock Title(string text) => Text(text, "Garvora.Text.Title");
     public static TextBlock SheetTitle(string text) => Text(text, "Pos.Text.Title");
     public static TextBlock Muted(string text) => Text(text, "Garvora.Text.Muted");
-    public static TextBlock Caption(string text) => Text(text, "Garvora.Text.Caption");
+    public static TextBlock Caption(string text, string? testId = null) => WithId(Text(text, "Garvora.Text.Caption"), testId);
     /// <summary>Small bold section heading used above a group of controls.</summary>
     public static TextBlock Section(string text) => Text(text, "Garvora.Text.Section");
 
@@ -116,7 +117,7 @@ public static class Ux
     /// are unchanged.
     /// </summary>
     public static UiButton Button(string label, string? testId, Action onClick,
-        ButtonKind kind = ButtonKind.Normal, bool enabled = true)
+        ButtonKind kind = ButtonKind.Normal, bool enabled = true, bool compact = false, bool fill = false, bool outlined = false)
     {
         var button = new UiButton { Content = label, IsEnabled = enabled };
         button.SetResourceReference(FrameworkElement.StyleProperty, RoleStyle(kind));
@@ -131,6 +132,7 @@ public static class Ux
         }
         if (testId is not null) AutomationProperties.SetAutomationId(button, testId);
         AutomationProperties.SetName(button, label);
+        ButtonShape(button, compact, fill, outlined);
         // The handler is an anonymous lambda with no kept reference, so it cannot be detached
         // later.
         button.Click += (_, _) => onClick();
@@ -264,6 +266,8 @@ public static class Ux
         BannerTone.Error => ("Pos.DangerText", "Pos.DangerSoft"),
         BannerTone.Warning => ("Pos.WarningText", "Pos.WarningSoft"),
         BannerTone.Success => ("Pos.SuccessText", "Pos.SuccessSoft"),
+        BannerTone.Neutral => ("Pos.TextSecondary", "Pos.BgSurfaceAlt"),
+
         _ => ("Pos.InfoText", "Pos.InfoSoft"),
     };
 
@@ -421,10 +425,10 @@ public static class Ux
     /// optionally constrained to digits (and one optional decimal point).
     /// </summary>
     public static UiTextBox Input(string? testId, string label, string text = "", bool digits = false,
-        bool decimalInput = false, int maxLength = 0, TextEntryKind? kind = null)
+        bool decimalInput = false, int maxLength = 0, TextEntryKind? kind = null, bool enabled = true, double width = double.NaN)
     {
         // A MaxLength of 0 means no length limit on a WPF TextBox.
-        var input = new UiTextBox { Text = text, MaxLength = maxLength };
+        var input = new UiTextBox { Text = text, MaxLength = maxLength, IsEnabled = enabled, Width = width };
         // POS-UI5/UI6: the TouchKeyboard switches its keypad per field scope.
         // The declared scope decides the keypad — numeric fields bring THEIR
         // keypad, email/code fields switch into their own layout. The digit
@@ -484,6 +488,7 @@ public static class Ux
             BannerTone.Success => "Pos.Banner.Success",
             _ => "Pos.Banner.Info",
         });
+        if (tone == BannerTone.Neutral) Neutral(border, block);
         // A wrapper is only added when there is an id; its automation name is the banner text.
         return testId is null ? border : Group(testId, border, text);
     }
@@ -494,7 +499,8 @@ public static class Ux
     /// internal role + English Name for scans/assistive tech).
     /// </summary>
     public static UserControl Segmented(string testId, string name,
-        IReadOnlyList<(string Label, bool Selected, Action Select)> options)
+        params IReadOnlyList<(string Label, bool Selected, Action Select)> options)
+
     {
         var panel = new WrapPanel();
         // Options get no id of their own; only the container carries testId.

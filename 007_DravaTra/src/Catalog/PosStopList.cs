@@ -7,7 +7,8 @@ public static class PosStopList
 {
     /// <summary>One row per item of the menu (an item in two categories once), in menu order.</summary>
     public static IReadOnlyList<PosStopRow> Rows(IReadOnlyList<CdnCategory> menu) =>
-        [.. menu.SelectMany(c => c.Items).DistinctBy(i => i.Id).Select(i => new PosStopRow(i))];
+        [.. menu.SelectMany(c => c.Items.Select(i => new PosStopRow(i, c.Id ?? ""))).DistinctBy(r => r.Item.Id)];
+
 
     /// <summary>
     /// The rows whose name contains <paramref name="query"/> (all for a blank query), split into the stopped ones and the

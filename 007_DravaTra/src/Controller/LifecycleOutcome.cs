@@ -35,4 +35,8 @@ public enum LifecycleOutcome
 }
 
 /// <summary>The outcome of a lifecycle step with the server's or the device's detail, if any.</summary>
-public sealed record LifecycleResult(LifecycleOutcome Outcome, string? Detail = null);
+public sealed record LifecycleResult(LifecycleOutcome Outcome, string? Detail = null)
+{
+    /// <summary>The step went through (on the server, queued, or on the devices).</summary>
+    public bool Ok => Outcome is LifecycleOutcome.Ok or LifecycleOutcome.OkOffline or LifecycleOutcome.Done or LifecycleOutcome.Queued;
+}

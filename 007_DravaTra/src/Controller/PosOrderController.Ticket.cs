@@ -181,8 +181,17 @@ public sealed partial class PosOrderController
         return ok;
     }
 
-    /// <summary>Changes an unsent line's quantity by <paramref name="delta"/>; at zero or below the line goes. Sent or locked lines do not change here.</summary>
-    public void ChangeLineQty(string lineId, double delta) => Update(t =>
+    /// <summary>
+    /// Changes an unsent line's quantity by <paramref name="delta"/>; at zero or below the line goes. Taking from a line
+    /// the kitchen has is a void (through <see cref="VoidGate"/>); adding to it does nothing here.
+    /// </summary>
+    public void ChangeLineQty(string lineId, double delta)
+    {
+        if (delta < 0 && SentLine(lineId) is { } sent) { _ = VoidSentAsync(sent, -delta); return; }
+        ChangeUnsentQty(lineId, delta);
+    }
+
+    private void ChangeUnsentQty(string lineId, double delta) => Update(t =>
     {
         var line = t.Lines.FirstOrDefault(l => l.LineId == lineId);
         if (line is null || line.KitchenLocked || t.Submitting || double.IsNaN(delta)) return t;
@@ -192,8 +201,18 @@ public sealed partial class PosOrderController
             : t with { Lines = Replace(t.Lines, line with { Quantity = q }) };
     });
 
-    /// <summary>Removes an unsent line.</summary>
-    public void RemoveLine(string lineId) => Update(t =>
+    /// <summary>Removes an unsent line; a line the kitchen has is voided whole (through <see cref="VoidGate"/>).</summary>
+    public void RemoveLine(string lineId)
+    {
+        if (SentLine(lineId) is { } sent) { _ = VoidSentAsync(sent, sent.Quantity); return; }
+        RemoveUnsent(lineId);
+    }
+
+    /// <summary>A line of the order the kitchen already has (not of a parked bill).</summary>
+    private TicketLine? SentLine(string lineId) =>
+        Taking.Value is { DraftMode: false } t && t.Lines.All(l => l.LineId != lineId) ? t.SentLines.FirstOrDefault(l => l.LineId == lineId) : null;
+
+    private void RemoveUnsent(string lineId) => Update(t =>
         t.Submitting || t.Lines.All(l => l.LineId != lineId) || t.Lines.First(l => l.LineId == lineId).KitchenLocked
             ? t
             : t with { Lines = [.. t.Lines.Where(l => l.LineId != lineId)] });

@@ -16,4 +16,6 @@ public sealed class RecordReceiptInput
     public double Total { get; init; }
     public string? Currency { get; init; }
     public ReceiptAudit? Audit { get; init; }
+    /// <summary>How the sale was paid (the payment the receipt records).</summary>
+    public DravaTra.Sync.ReceiptPayMethod PayMethod { get; init; }
 }

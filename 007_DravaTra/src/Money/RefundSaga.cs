@@ -15,6 +15,8 @@ public sealed record RefundSaga
     public Receipt? Refund { get; init; }
     /// <summary>The amount asked for, positive.</summary>
     public double Amount { get; init; }
+    /// <summary>How the money goes back (cash moves the drawer).</summary>
+    public DravaTra.Sync.ReceiptPayMethod Method { get; init; }
     public RefundStep Registry { get; init; } = RefundStep.Pending;
     public RefundStep Cash { get; init; } = RefundStep.Pending;
     public RefundStep Fiscal { get; init; } = RefundStep.Pending;

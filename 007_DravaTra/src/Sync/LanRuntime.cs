@@ -309,7 +309,10 @@ public sealed class LanRuntime : IDisposable
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
     }
 
-    /// <summary>A feed of the bridge: <c>GET {bridge}/lan/feeds/{name}</c> → <c>{text, version, included}</c>.</summary>
+    /// <summary>
+    /// A feed of the bridge: <c>GET {bridge}/lan/feeds/{name}</c> → <c>{text, version, included, bridgeName, asOfMs,
+    /// cloudReachable}</c>; without <c>asOfMs</c> the snapshot counts from when it arrived.
+    /// </summary>
     private sealed class FeedView(LanRuntime owner, string bridge, string name) : ILanFeed
     {
         public LanFeedSnapshot? Latest { get { lock (owner._gate) return owner._feeds.GetValueOrDefault(name); } }
@@ -319,7 +322,9 @@ public sealed class LanRuntime : IDisposable
             if (await owner.SendAsync(HttpMethod.Get, bridge + "/lan/feeds/" + Uri.EscapeDataString(name), null, ct).ConfigureAwait(false) is not JsonObject o
                 || (string?)o["text"] is not { } text) return null;
             var snap = new LanFeedSnapshot(text, (long?)o["version"] ?? 0,
-                (o["included"] as JsonArray)?.Select(n => (string?)n).OfType<string>().ToHashSet() ?? []);
+                (o["included"] as JsonArray)?.Select(n => (string?)n).OfType<string>().ToHashSet() ?? [],
+                (string?)o["bridgeName"], (long?)o["asOfMs"] ?? DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                (bool?)o["cloudReachable"] ?? false);
             lock (owner._gate) owner._feeds[name] = snap;
             return snap;
         }

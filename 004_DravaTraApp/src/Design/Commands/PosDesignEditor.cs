@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -284,7 +285,7 @@ public sealed class PosDesignEditor
         if (Rules is not { } r || r.ZoneOf(id) is not { } zone) return;
         if (r.Inspect(id) is not { Label.Enabled: true } actions) { Refusal(r.Inspect(id)?.Label.Refuse); return; }
         var current = Shell.TakingView?.DesignLabel(id) ?? NameOf(id);
-        Shell.Open(new PosDesignLabelSheet(this, id, current, r.CurrentLook(id, zone).Text, icon: actions.CurrentSize == "icon"),
+        Shell.Open(new PosDesignLabelSheet(this, id, current, r.CurrentLook(id, zone).Label, iconOnly: actions.CurrentSize == "icon"),
             "design-label", SheetPlacement.Right, 440);
     }
     internal void OpenPad() =>
@@ -853,7 +854,7 @@ public sealed class PosDesignEditor
     {
         if (Rules is not { } r) return [];
         if (!_overlay.Registry.Zones.TryGetValue("functionPad", out var pad)) return [];
-        var holes = r.Pad().Empty;
+        var holes = r.Pad().Free;
         if (holes <= 0) return [];
         var real = r.Order("functionPad").Select(id => _overlay.Registry.Find(id)?.Box).OfType<PosDesignBox>().ToList();
         if (real.Count == 0) return [];
@@ -889,7 +890,7 @@ public sealed class PosDesignEditor
             {
                 Content = "＋", Opacity = 0.7, Focusable = false, IsTabStop = false,
             };
-            key.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(_emptyKey == cell ? ButtonKind.Selected : ButtonKind.Normal));
+            key.SetResourceReference(FrameworkElement.StyleProperty, Ux.RoleStyle(_emptyKey == cell ? ButtonKind.Tonal : ButtonKind.Normal));
             AutomationProperties.SetAutomationId(key, "pos-dm-pad-key-empty-" + cell.ToString(System.Globalization.CultureInfo.InvariantCulture));
             AutomationProperties.SetName(key, PosAppStrings.DesignModePadEmpty);
             key.Click += (_, _) => { _mode.Select(null); _emptyKey = cell; Render(); };

@@ -64,13 +64,13 @@ public static class PosDesignMoreList
                     var upper = r[top];
                     // Each box keeps at least 1 unit of size, even when the midpoint lies outside
                     // it.
-                    upper.H = Math.Max(1, mid - r[top].Y);
+                    upper = upper with { H = Math.Max(1, mid - r[top].Y) };
                     r[top] = upper;
                     var lower = r[bot];
-                    lower.Y = mid;
+                    lower = lower with { Y = mid };
                     // Bottom is read from the list entry, which is not yet updated, so the lower
                     // box keeps its original bottom edge.
-                    lower.H = Math.Max(1, r[bot].Bottom - mid);
+                    lower = lower with { H = Math.Max(1, r[bot].Bottom - mid) };
                     r[bot] = lower;
                 }
                 else
@@ -78,11 +78,11 @@ public static class PosDesignMoreList
                     double mid = (a.CenterX + b.CenterX) / 2;
                     (int left, int right) = a.CenterX <= b.CenterX ? (i, j) : (j, i);
                     var first = r[left];
-                    first.W = Math.Max(1, mid - r[left].X);
+                    first = first with { W = Math.Max(1, mid - r[left].X) };
                     r[left] = first;
                     var second = r[right];
-                    second.X = mid;
-                    second.W = Math.Max(1, r[right].Right - mid);
+                    second = second with { X = mid };
+                    second = second with { W = Math.Max(1, r[right].Right - mid) };
                     r[right] = second;
                 }
             }

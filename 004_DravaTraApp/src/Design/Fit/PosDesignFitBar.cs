@@ -29,7 +29,7 @@ public static class PosDesignFitBar
     {
         var vs = PosDesignViewState.For(mode);
         // With no view state, the layout falls back to a 1366×768 screen and to screen view.
-        var layout = vs?.Layout ?? PosDesignFit.Of(1366, 768);
+        var layout = vs?.Layout ?? PosDesignFit.Of(1366, 768, null, false, null);
         var view = vs?.View ?? PosDesignViewKind.Screen;
         var min = layout.MinTargetDip;
         // Los dos lados como parte del estado: iluminado el puesto + estado para lector de

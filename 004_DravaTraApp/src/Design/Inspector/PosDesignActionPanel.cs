@@ -273,7 +273,7 @@ public sealed partial class PosDesignActionPanel : PosDesignPanelFrame
             // The mm goes on a second line only while the row is open.
             var b = Act((current ? "✓ " : "") + name + (v.SizeOpen && mm is not null ? "\n" + mm : ""), "pos-dm-size-" + size,
                 step, names, () => { if (!current) ed.Apply(step.Op, a.Id, false); },
-                current ? ButtonKind.Current : ButtonKind.Normal);
+                current ? ButtonKind.Tonal : ButtonKind.Normal);
             // A refusal tooltip set by Act takes precedence over the mm tooltip.
             if (mm is not null && b.ToolTip is null) b.ToolTip = name + " · " + mm;
             AutomationProperties.SetName(b, mm is null ? name : name + ", " + mm);

@@ -191,7 +191,7 @@ public sealed class PosDesignLibrary
 
     /// <summary>This screen's measured layout regime, or the default before the first placement.</summary>
     internal bool Narrow => PosDesignViewState.For(_mode)?.Layout.Mode
-        is PosDesignLayoutMode.Narrow or PosDesignLayoutMode.Paginated;
+        is PosDesignLayoutMode.Narrow or PosDesignLayoutMode.TooSmall;
 
     /// <summary>A phone-band screen (&lt;560): its row buttons and their confirmations too
     /// narrow to sit beside the text they confirm, so they take the line below instead.</summary>
@@ -250,12 +250,12 @@ public sealed class PosDesignLibrary
     private (SheetPlacement, double) SheetSize(double wide)
     {
         var layout = PosDesignViewState.For(_mode)?.Layout;
-        var mode = layout?.Mode ?? PosDesignLayoutMode.Full;
+        var mode = layout?.Mode ?? PosDesignLayoutMode.Wide;
         // ActualWidth is 0 before the first layout pass, so this falls back to 1024.
         var stage = Shell.ActualWidth > 0 ? Shell.ActualWidth : 1024;
         return mode switch
         {
-            PosDesignLayoutMode.Narrow or PosDesignLayoutMode.Paginated => (SheetPlacement.Right, stage),
+            PosDesignLayoutMode.Narrow or PosDesignLayoutMode.TooSmall => (SheetPlacement.Right, stage),
             PosDesignLayoutMode.Medium => (SheetPlacement.Right, Math.Max(wide, Math.Round(stage * 2 / 3))),
             _ => (SheetPlacement.Right, wide),
         };
@@ -264,7 +264,7 @@ public sealed class PosDesignLibrary
     internal void Put(PosDesignLibItem item, System.Text.Json.Nodes.JsonObject op)
     {
         var compact = PosDesignViewState.For(_mode)?.Layout.Mode
-            is PosDesignLayoutMode.Narrow or PosDesignLayoutMode.Paginated;
+            is PosDesignLayoutMode.Narrow or PosDesignLayoutMode.TooSmall;
         // Read before Apply, from the op itself.
         var padAssign = DravaTra.Design.Model.PosDesignJson.Str(op["op"]) == "padAssign";
         _editor.Apply(op, item.Id, true);

@@ -46,7 +46,7 @@ public sealed class PosDesignSaveSheet : UserControl, IPosSheet
         // The filled or hollow dot marks the selected option visually. The automation name set
         // below uses the plain label, and the selection is exposed separately through ItemStatus.
         Button button = Ux.Button((selected ? "● " : "○ ") + label, Ux.Id(testId), run,
-            primary ? ButtonKind.Primary : selected ? ButtonKind.Emphasis : ButtonKind.Normal, enabled);
+            primary ? ButtonKind.Primary : selected ? ButtonKind.Tonal : ButtonKind.Normal, enabled);
         PosDesignSheetKit.Icon(button, icon);
         button.HorizontalAlignment = HorizontalAlignment.Stretch;
         button.HorizontalContentAlignment = HorizontalAlignment.Left;

@@ -530,7 +530,7 @@ public sealed class PosDesignMode
         }
         session.Exit(kind, "device");
         Teardown();
-        Log.Info("pos.design", PosDesignShellRules.ExitLog(kind == PosDesignExitKind.Apply ? (auto ? PosDesignExitOutcome.AutoRevert : PosDesignExitOutcome.Saved) : PosDesignExitOutcome.Cancelled, ops, null));
+        Log.Info("pos.design", PosDesignShellRules.ExitLog(kind == PosDesignExitKind.Apply ? (auto ? PosDesignExitOutcome.AutoDeferred : PosDesignExitOutcome.Saved) : PosDesignExitOutcome.Discarded, ops, null));
     }
     public void OpenSave() { if (_session is { Closed: false, Dirty: true }) PosDesignSaveHost.Open(this); }
 

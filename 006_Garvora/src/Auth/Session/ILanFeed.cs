@@ -1,7 +1,11 @@
 namespace Garvora.Auth.Session;
 
-/// <summary>A snapshot a LAN bridge serves for a feed: its text, a version that only grows, and the registers (origins) whose journal entries it already holds.</summary>
-public sealed record LanFeedSnapshot(string Text, long Version, IReadOnlySet<string> Included);
+/// <summary>
+/// A snapshot a LAN bridge serves for a feed: its text, a version that only grows, the registers (origins) whose journal
+/// entries it already holds, the bridge's name, when it was taken (Unix ms) and whether the bridge reaches the cloud.
+/// </summary>
+public sealed record LanFeedSnapshot(string Text, long Version, IReadOnlySet<string> Included, string? Name = null,
+    long? AsOfMs = null, bool CloudReachable = false);
 
 /// <summary>One feed of the location's LAN bridge (e.g. the open orders).</summary>
 public interface ILanFeed

@@ -27,7 +27,7 @@ public sealed class LanFeedFallback(Func<ILanFeed?> feed, ICoreLog? log, int tim
             try
             {
                 if (await lan.ReadAsync(limit.Token).ConfigureAwait(false) is { } snap)
-                    return Served(snap.Text, snap.Version, new LanFeedSource(true, snap.Included));
+                    return Served(snap.Text, snap.Version, new LanFeedSource(true, snap.Included, snap.Name, snap.AsOfMs, snap.CloudReachable));
             }
             catch (Exception ex) when (!ct.IsCancellationRequested && ex is OperationCanceledException or IOException or HttpRequestException or TimeoutException)
             {

@@ -7,7 +7,10 @@ public sealed class OrderFile : WireModel
     /// <summary>The file's revision: it grows with every change, so a stale copy can be told apart.</summary>
     public long OrderRevision { get; init; }
     public string? Currency { get; init; }
+    /// <summary>The order's status as the file holds it (<c>pending</c>, <c>preparing</c>, <c>ready</c>, ...).</summary>
+    public string? Status { get; init; }
     public List<OrderItem> Items { get; init; } = [];
+
     public double? DiscountAmount { get; init; }
     public double? CouponDiscount { get; init; }
     public double TipAmount { get; init; }

@@ -18,6 +18,10 @@ public sealed class OrderSummary : WireModel
     public string? QrCode { get; init; }
     /// <summary>The QR table's comment.</summary>
     public string? QrCodeName { get; init; }
+    /// <summary>The waiter serving the order, as the order names them.</summary>
+    public string? WaiterName { get; init; }
+    /// <summary>How many guests sit at the order; null when not given.</summary>
+    public int? Guests { get; init; }
     public string? InterfaceLanguage { get; init; }
     /// <summary>ISO times as the cloud writes them.</summary>
     public string? CreatedAt { get; init; }

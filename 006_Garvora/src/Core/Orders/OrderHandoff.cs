@@ -39,7 +39,25 @@ public static class OrderHandoff
         return string.Join(" · ", new[] { car, c.Plate?.Trim() ?? "", spot }.Where(x => x.Length > 0));
     }
 
+    /// <summary>
+    /// The handoff as lines for paper and screen: the cutlery ("Cutlery: 2", or "No cutlery" for 0), the curbside
+    /// pickup with its <see cref="Summary"/>, and whether the guest has arrived. None when nothing is asked.
+    /// </summary>
+    public static IReadOnlyList<string> PrintLines(HandoffDetails? handoff, HandoffLabels labels)
+    {
+        var lines = new List<string>();
+        if (handoff?.Cutlery is { } n) lines.Add(n == 0 ? labels.NoCutlery : labels.Cutlery + ": " + n.ToString(CultureInfo.InvariantCulture));
+        if (handoff?.Curbside is { } c)
+        {
+            var summary = Summary(c, labels.Spot);
+            lines.Add(summary.Length > 0 ? labels.Curbside + ": " + summary : labels.Curbside);
+            if (c.ArrivedAt is not null) lines.Add(labels.Arrived);
+        }
+        return lines;
+    }
+
     static OrderCurbside? Curbside(JsonObject? o) => o is null ? null
+
         : new OrderCurbside(Text(o["car"]), Text(o["color"]), Text(o["plate"]), Text(o["spot"]), Text(o["arrivedAt"]));
 
     static string? Text(JsonNode? v) =>

@@ -7,6 +7,8 @@ namespace Garvora.Orders.Taking;
 public sealed record TicketLine
 {
     public string LineId { get; init; } = "";
+    /// <summary>The id the saved order gives the line; null while the line has not been sent.</summary>
+    public string? Id { get; init; }
     public string ItemId { get; init; } = "";
     public string Name { get; init; } = "";
     /// <summary>The name printed on the bill when it differs from the menu name (free-text lines).</summary>
@@ -15,6 +17,14 @@ public sealed record TicketLine
     /// <summary>Unit price of the item, options included.</summary>
     public double ItemPrice { get; init; }
     public CdnMenuItem? Item { get; init; }
+    /// <summary>The SKU variant sold on this line; null for an item without variants.</summary>
+    public string? VariantId { get; init; }
+    /// <summary>The unit price the cashier set by hand; null when the line keeps its menu price.</summary>
+    public double? PriceOverride { get; init; }
+    /// <summary>The unit price before any override, in minor units: the menu price, else the line's own.</summary>
+    public long BasePriceMinor => (long)Math.Round((Item?.Price ?? ItemPrice) * 100, MidpointRounding.AwayFromZero);
+    /// <summary>The name shown for the line: the bill name when it has one, else the menu name.</summary>
+    public string Title => LineName ?? Name;
     public TicketLineKind Kind { get; init; }
     public bool SoldByWeight { get; init; }
     /// <summary>A line added with another (free sauce, cutlery) that follows its owner.</summary>

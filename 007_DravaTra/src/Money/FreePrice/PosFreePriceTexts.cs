@@ -39,6 +39,14 @@ public sealed record PosFreePriceTexts
     public string RefusalLineCancelled { get; init; } = "The line is cancelled.";
     public string RefusalLineCompanion { get; init; } = "The price of an added line follows its item.";
     public string RefusalOrderLocked { get; init; } = "The order is locked for changes.";
+    public string UnknownTitle { get; init; } = "Unknown barcode";
+    public string UnknownReceipt { get; init; } = "This code is not in the menu. It can be sold at a typed price:";
+    /// <summary>{pct}: how far the new price is from the menu price.</summary>
+    public string Down { get; init; } = "{pct} below the menu price";
+    public string Up { get; init; } = "{pct} above the menu price";
+    public string ConfirmAgeHint { get; init; } = "Age-restricted item: check the guest's age.";
+    public string ConfirmAlcoholHint { get; init; } = "Alcohol: check the guest's age.";
+    public string ConfirmCigaretteHint { get; init; } = "Tobacco: check the guest's age.";
 
     public static PosFreePriceTexts En { get; } = new();
 
@@ -54,8 +62,12 @@ public sealed record PosFreePriceTexts
         RefusalQty = "Введите целое количество от 1.", RefusalLimit = "Сумма больше предела ({max}).", RefusalReason = "Выберите причину.",
         RefusalPrice = "Введите цену от нуля.", RefusalSame = "Цена не изменилась.", RefusalLineLocked = "Позиция отправлена или оплачена; цену не изменить.",
         RefusalLineCancelled = "Позиция отменена.", RefusalLineCompanion = "Цена добавленной позиции следует за основной.",
-        RefusalOrderLocked = "Заказ закрыт для изменений.",
+        RefusalOrderLocked = "Заказ закрыт для изменений.", UnknownTitle = "Неизвестный штрихкод",
+        UnknownReceipt = "Этого кода нет в меню. Его можно продать по введённой цене:", Down = "на {pct} ниже цены по меню",
+        Up = "на {pct} выше цены по меню", ConfirmAgeHint = "Товар с возрастным ограничением: проверьте возраст гостя.",
+        ConfirmAlcoholHint = "Алкоголь: проверьте возраст гостя.", ConfirmCigaretteHint = "Табак: проверьте возраст гостя.",
     };
+
 
     public static PosFreePriceTexts ForLocale(string? locale) => MoneyTexts.IsRu(locale) ? Ru : En;
 

@@ -26,6 +26,13 @@ public sealed record PosNetworkReturnTexts
     public string ErrUnreachable { get; init; } = "No connection — the search needs the server.";
     public string ErrUnavailable { get; init; } = "The other locations are not answering now.";
     public string ErrNoScope { get; init; } = "This account may not search other locations.";
+    public string Close { get; init; } = "Close";
+    public string NotFoundAt { get; init; } = "Nothing found at {name}.";
+    public string HistoryUnavailableOf { get; init; } = "The sale's history could not be checked: {detail}";
+    public string StatusIncome { get; init; } = "goods received";
+    public string StatusConsumed { get; init; } = "goods written off";
+    public string ConsumedHint { get; init; } = "The goods of this sale are written off; it cannot be returned here.";
+    public string PreviewTitle { get; init; } = "Attachments";
 
     public static PosNetworkReturnTexts Ru { get; } = new()
     {
@@ -38,10 +45,19 @@ public sealed record PosNetworkReturnTexts
         OriginRules = "Деньги возвращаются здесь; точка продажи видит возврат.",
         BlockNetwork = "Сертификаты и абонементы возвращаются только там, где проданы.",
         ErrUnreachable = "Нет связи — поиск требует сервера.", ErrUnavailable = "Другие точки сейчас не отвечают.",
-        ErrNoScope = "Этому аккаунту нельзя искать в других точках.",
+        ErrNoScope = "Этому аккаунту нельзя искать в других точках.", Close = "Закрыть", NotFoundAt = "В точке {name} ничего не найдено.",
+        HistoryUnavailableOf = "Историю продажи проверить не удалось: {detail}", StatusIncome = "товар оприходован",
+        StatusConsumed = "товар списан", ConsumedHint = "Товар этой продажи списан; вернуть её здесь нельзя.", PreviewTitle = "Вложения",
     };
 
     public static PosNetworkReturnTexts ForLocale(string? locale) => MoneyTexts.IsRu(locale) ? Ru : new();
 
     public static string Fill(string template, string key, string value) => MoneyTexts.Fill(template, key, value);
+
+    /// <summary>Nothing was found at the location <paramref name="name"/>.</summary>
+    public string NotFound(string name) => Fill(NotFoundAt, "name", name);
+
+    /// <summary>The sale's history could not be compared; <paramref name="detail"/> says why.</summary>
+    public string HistoryUnavailable(string detail) => Fill(HistoryUnavailableOf, "detail", detail);
+
 }

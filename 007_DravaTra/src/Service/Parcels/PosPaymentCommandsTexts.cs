@@ -39,6 +39,7 @@ public sealed record PosPaymentCommandsTexts
     /// <summary>{meal} is the meal's name.</summary>
     public string MealReason { get; init; } = "Meal package: {meal}";
     public string AppointmentCheckout { get; init; } = "Appointment checkout";
+    public string RoomSearch { get; init; } = "Find a room or a guest";
     public string VisitTitle { get; init; } = "Today's appointments";
     public string VisitSearch { get; init; } = "Find a client or a service";
     public string VisitEmpty { get; init; } = "No appointments today";
@@ -64,7 +65,9 @@ public sealed record PosPaymentCommandsTexts
         MealNoLines = "В чеке нет позиций из пакета питания", MealCovers = "Персон", MealLeft = "Осталось {left} из {limit}",
         MealLines = "Позиции пакета", MealRest = "{amount} уйдёт на номер", MealNoRest = "Пакет покрывает всё",
         MealRestBlocked = "Остаток нельзя начислить на этот номер", MealConfirmButton = "Списать по пакету",
-        MealReason = "Пакет питания: {meal}", AppointmentCheckout = "Расчёт визита", VisitTitle = "Визиты на сегодня",
+        MealReason = "Пакет питания: {meal}", AppointmentCheckout = "Расчёт визита", RoomSearch = "Найти номер или гостя",
+        VisitTitle = "Визиты на сегодня",
+
         VisitSearch = "Найти клиента или услугу", VisitEmpty = "На сегодня визитов нет", VisitDone = "завершён",
         VisitError = "Не удалось загрузить визиты", ParcelHandover = "Выдача посылок", Loading = "Загрузка…",
         Retry = "Повторить", Back = "Назад",

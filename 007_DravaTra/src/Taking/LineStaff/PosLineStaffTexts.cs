@@ -11,6 +11,7 @@ public sealed record PosLineStaffTexts
     public string Me { get; init; } = "Me";
     public string Clear { get; init; } = "Clear";
     public string Close { get; init; } = "Close";
+    public string Search { get; init; } = "Find a staff member";
     public string Loading { get; init; } = "Loading staff…";
     public string None { get; init; } = "Nobody found.";
     public string MasterTag { get; init; } = "on the lines";
@@ -44,7 +45,8 @@ public sealed record PosLineStaffTexts
     private static readonly PosLineStaffTexts Ru = new()
     {
         Command = "Сотрудник в позициях", Title = "Кто выполнил", Intro = "Выберите, кто оказал услугу или продал товар; работа засчитается ему.",
-        Me = "Я", Clear = "Очистить", Close = "Закрыть", Loading = "Загружаем сотрудников…", None = "Никого не найдено.",
+        Me = "Я", Clear = "Очистить", Close = "Закрыть", Search = "Найти сотрудника", Loading = "Загружаем сотрудников…", None = "Никого не найдено.",
+
         MasterTag = "уже в позициях", ScopeAll = "Все позиции", ScopeLine = "Эта позиция", ScopeAria = "Какие позиции",
         RoleSeller = "продавец", TargetsProviders = "услуг: {n}", TargetsSellers = "товаров: {n}", CurrentOne = "Сейчас: {name}",
         CurrentMixed = "Сейчас: несколько человек", CurrentNone = "Никто ещё не указан", LineSeller = "Продал(а) {name}",
