@@ -152,7 +152,7 @@ public sealed class PosWindow : Window
         // Maintenance needs the signed-in operator's approval. A refusal leaves the lock
         // untouched.
         if (!await PosWorkstationApproval.AskAsync(
-            _shell.Models.Operator, PosWorkstationAction.Maintenance, haveToken: true, _log)) return;
+            _shell.Models.Operator, PosWorkstationAction.Maintenance, enabled: true, _log)) return;
         // Logged only when the state actually switched into maintenance.
         if (Workstation.State.EnterMaintenance())
             _log.Info("pos-lock", "открыто для обслуживания (PIN администратора)");

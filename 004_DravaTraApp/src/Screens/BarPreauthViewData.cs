@@ -38,6 +38,6 @@ namespace DravaTra.App.Screens
         /// The "Closed cheque" action (label + run), present only when the host supplies it.
         /// Null means no settle action; otherwise it holds a label and the action it runs.
         /// </summary>
-        public (string, System.Action)? Settle { get; init; }
+        public (string Label, System.Action Run)? Settle { get; init; }
     }
 }

@@ -350,8 +350,8 @@ public sealed class CardChargeView : UserControl, IPosSheet
         {
             case CardChargeAction.Retry: _ = model.RetryAsync(); break;
             case CardChargeAction.OtherMethod: model.OtherMethod(); break;
-            case CardChargeAction.OperatorResolvesTerminal: model.OperatorResolves(terminalHasSlip: true); break;
-            case CardChargeAction.OperatorDeclared: model.OperatorResolves(terminalHasSlip: false); break;
+            case CardChargeAction.OperatorResolvesTerminal: model.OperatorResolves(paid: true); break;
+            case CardChargeAction.OperatorDeclared: model.OperatorResolves(paid: false); break;
             case CardChargeAction.OperatorResolvedTerminal: flow.RecoveryOperatorPaid(); break;
             case CardChargeAction.OperatorDidNotResolve: flow.RecoveryOperatorNotPaid(); break;
             case CardChargeAction.RecoveryAcknowledged: flow.RecoveryDismissApproved(); break;

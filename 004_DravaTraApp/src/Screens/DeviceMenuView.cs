@@ -205,7 +205,7 @@ public sealed class DeviceMenuView : System.Windows.Controls.UserControl, IPosSh
     private System.Windows.Controls.Primitives.ButtonBase Item(string label, string? testId,
         Action run, ButtonKind kind = ButtonKind.Normal, PosIconName? icon = null)
     {
-        var b = kind == ButtonKind.Normal
+        System.Windows.Controls.Primitives.ButtonBase b = kind == ButtonKind.Normal
             ? Ux.ListItem(label, testId, () => Leave(run))
             : Ux.Button(label, testId, () => Leave(run), kind);
         if (icon is { } name) PosActionIcon.With(b, name);
@@ -220,7 +220,7 @@ public sealed class DeviceMenuView : System.Windows.Controls.UserControl, IPosSh
     private System.Windows.Controls.Primitives.ButtonBase AskedItem(string label, string? testId,
         Func<Task<bool>> ask, Action run, ButtonKind kind = ButtonKind.Normal)
     {
-        var b = kind == ButtonKind.Normal
+        System.Windows.Controls.Primitives.ButtonBase b = kind == ButtonKind.Normal
             ? Ux.ListItem(label, testId, async () => { if (await ask()) Leave(run); })
             : Ux.Button(label, testId, async () => { if (await ask()) Leave(run); }, kind);
         b.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;

@@ -47,7 +47,7 @@ public sealed class OpenBillsView : UserControl, IPosSheet
     private string? _currentId;
     private int? _idleMin;
     private long _now;
-    private HashSet<string> _ffIds = [];
+    private IReadOnlySet<string> _ffIds = new HashSet<string>();
 
     /// <summary>
     /// Static, so the chosen order-type filter is shared by every instance of this sheet and

@@ -59,7 +59,6 @@ public sealed partial class OrderTakingView : UserControl
         col.Children.Add(presets);
         TextBox input = Ux.Input(Ux.Id("pos-qty-multiplier-input"), st.QtyCustom,
             "", digits: true, maxLength: 2);
-
         ContentControl invalid = new();
         col.Children.Add(Ux.Labeled(st.QtyCustom, input));
         col.Children.Add(invalid);

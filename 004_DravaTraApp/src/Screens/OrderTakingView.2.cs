@@ -498,7 +498,6 @@ namespace DravaTra.App.Screens
                 reasonBox.TextChanged += (_, _) => reason = reasonBox.Text;
                 why.Content = DravaTra.App.Ui.Ux.Group(DravaTra.App.Ui.Ux.Id("pos-ad-screen-pause-op"),
                     DravaTra.App.Ui.Ux.Labeled(t.ReasonLabel, reasonBox), t.ReasonLabel);
-
             }
         }
 

@@ -171,8 +171,8 @@ public sealed partial class OrderTakingView : UserControl
             Title = t.Title,
             Message = t.Notice,
             Content = build(),
-            PrimaryText = Text(PosAppText.AdScreenCommandClose),
-            SecondaryText = Text(PosAppText.AdScreenCommandRefresh),
+            PrimaryText = PosAppText.AdScreenCommandClose,
+            SecondaryText = PosAppText.AdScreenCommandRefresh,
             StartupFocus = StartupFocusKind.None,
             SuppressDuplicateAccessibleContent = true,
         }.With(d => d.ResetPrimaryActionRole());

@@ -7,6 +7,7 @@ using DravaTra.Catalog;
 using DravaTra.Money.GiftCardLoad;
 using Garvora.Scan;
 using Garvora.UI.Controls;
+using Keyboard = DravaTra.App.Screens.DialogKeyboard;
 
 namespace DravaTra.App.Screens;
 

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using Garvora.Core.Support;
 using Garvora.UI.Controls;
+using Keyboard = DravaTra.App.Screens.DialogKeyboard;
 using DravaTra.App.Strings;
 using DravaTra.App.Session;
 using DravaTra.App.Ui;

@@ -238,7 +238,7 @@ public sealed partial class OrderTakingView
     private async System.Threading.Tasks.Task OpenPrintQueueAsync()
     {
         DravaTra.Service.PrintQueue.PrintQueueTexts t = DravaTra.Service.PrintQueue.PrintQueueTexts.ForLocale(Session.Locale);
-        IReadOnlyList<DravaTra.Service.PrintQueue.BridgePrintJob> jobs = PrintJobs(archived: true);
+        IReadOnlyList<DravaTra.Service.PrintQueue.BridgePrintJob> jobs = [];
         DravaTra.Service.PrintQueue.PrintFailureLog log = Session.PrintFailures;
         var selected = new HashSet<string>(StringComparer.Ordinal);
         StackPanel bridgeBox = Ux.Column(4), failBox = Ux.Column(4);
@@ -271,8 +271,22 @@ public sealed partial class OrderTakingView
                     item, selected, () => FillFailedBox(failBox, failNote, retrySelected, jobs, log, selected, t)));
         }
 
+        // Reads the bridge's queue again and redraws it; an unreachable or older bridge says so.
+        async Task FillBridgeAsync()
+        {
+            var read = await PrintJobs(false).ListAsync(Session.Life);
+            jobs = read.Jobs;
+            FillBridge();
+            if (!read.Reachable) bridgeBox.Children.Add(Ux.Muted(t.NoBridge));
+            else if (read.Unsupported) bridgeBox.Children.Add(Ux.Muted(t.OldBridge));
+        }
+
+        // The failure log may change from any thread; the box is redrawn on this view's thread.
+        void LogChanged() => Dispatcher.BeginInvoke(() => FillFailedBox(failBox, failNote, retrySelected, jobs, log, selected, t));
+
         FillBridge();
         bridgeBox.Children.Add(Ux.Muted("…"));
+        _ = FillBridgeAsync();
         // Background priority keeps the 5-second refresh behind input and layout work.
         var timer = new DispatcherTimer(DispatcherPriority.Background, Dispatcher)
         {

@@ -125,7 +125,6 @@ public sealed class PosStopListSheet : UserControl, IPosSheet {
     private UIElement RowFor(PosStopRow r, UIElement actions) {
         // The busy item is marked with a trailing " …".
         TextBlock name = Ux.Text(r.Item.Name + (Busy == r.Item.Id ? " …" : ""));
-
         name.VerticalAlignment = VerticalAlignment.Center;
         return Ux.Group("pos-stop-row-" + r.Item.Id,
             Ux.Split(name, actions), r.Item.Name);

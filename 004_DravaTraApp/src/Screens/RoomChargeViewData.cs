@@ -40,7 +40,7 @@ public sealed record RoomChargeViewData(
 
     public Func<PosFolio, double, System.Windows.UIElement>? Slip { get; init; }
 
-    public Func<PosFolio, (string How, bool Card)?>? SettleOf { get; init; }
+    public Func<PosFolio, (string Label, bool Payment)?>? SettleOf { get; init; }
 
     public Action<PosFolio>? Settle { get; init; }
 }

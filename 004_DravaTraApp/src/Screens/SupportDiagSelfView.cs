@@ -233,7 +233,8 @@ public sealed partial class SupportDiagSelfView : UserControl, IPosSheet
     /// <summary>Not while a send is in flight.</summary>
     public bool CanDismiss => !_sending;
 
-    /// <summary>Opens the sheet over the shell; the role menu is the caller.</summary>
+    /// <summary>Opens the sheet over the shell; the role menu is the caller. The bridge's logs go too when a bridge is linked.</summary>
     public static void Open(PosShell shell) =>
-        shell.Open(new SupportDiagSelfView(shell), "support-diag-self", SheetPlacement.Center, 520);
+        shell.Open(new SupportDiagSelfView(shell, shell.Session.Diag.Controller, shell.Session.Bridge.CurrentDeviceLink() is not null),
+            "support-diag-self", SheetPlacement.Center, 520);
 }

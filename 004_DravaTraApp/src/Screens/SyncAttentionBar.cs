@@ -139,15 +139,14 @@ public sealed class SyncAttentionBar : UserControl
             warmed ? "Pos.WarningSoft" : "Pos.BgSurfaceAlt");
         left.Margin = new Thickness(0);
 
-        var toggle = Ux.Button(
+        var toggle = MoneyUx.Target(Ux.Button(
             _expanded ? PosAppStrings.SyncAttentionLess + " ▴" : PosAppStrings.SyncAttentionMore + " ▾",
             Ux.Id("pos-sync-attention-toggle"),
             () =>
             {
                 _expanded = !_expanded;
                 Render();
-            }, ButtonKind.Quiet)
-            .Target<Button>();
+            }, ButtonKind.Quiet));
         toggle.VerticalAlignment = VerticalAlignment.Center;
         toggle.Margin = new Thickness(8, 0, 0, 0);
 

@@ -26,7 +26,7 @@ public sealed class TableTimelineView : UserControl, IPosSheet
 {
     private const double HourWidth = 76;
     private const double NameWidth = 136;
-    private double _laneHeight = TimelineHitLayout.LaneHeight();
+    private double _laneHeight = TimelineHitLayout.LaneHeight(null);
     private const double PressedOpacity = 0.72;
 
     private readonly PosShell _shell;

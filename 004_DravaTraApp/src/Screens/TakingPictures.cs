@@ -32,8 +32,8 @@ internal static class TakingPictures
     static readonly MenuPhotoLoader<BitmapSource> Photos = new(Disk.Cached, url => Disk.GetAsync(url), Decode,
         urls => Disk.Prefetch(urls),
         action => Application.Current?.Dispatcher.BeginInvoke(DispatcherPriority.Background, action),
-        maxEntries: MaxDecoded, warmMax: WarmMax, warmParallel: 2, parallel: DecodeParallel(),
-        decode: Decode, probe: Probe, actualBytes: BytesOf, decodeWidth: DecodeWidth);
+        maxDecoded: MaxDecoded, warmMax: WarmMax, warmLanes: 2, parallel: DecodeParallel(),
+        planDecode: Decode, probe: Probe, bytesOf: BytesOf, decodeWidth: DecodeWidth);
     static MenuPhotoBudgetBinding? _budget;
     static int _bindRequested;
 

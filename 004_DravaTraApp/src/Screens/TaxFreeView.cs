@@ -116,7 +116,7 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
         _enabled.IsChecked = s.Enabled;
         _operator.Items.Clear();
         foreach (string id in PosTaxFree.OperatorsFor(ui.Country))
-            _operator.Items.Add(new ComboBoxItem { Content = PosTaxFreeModel.OperatorLabel(t, id), Tag = id });
+            _operator.Items.Add(new ComboBoxItem { Content = PosTaxFreeModel.OperatorLabel(t, id, null), Tag = id });
         // IndexOf gives -1 when the stored operator isn't offered for this country, and Math.Max
         // then selects the first one.
         _operator.SelectedIndex = Math.Max(0, PosTaxFree.OperatorsFor(ui.Country).ToList().IndexOf(s.Operator));
@@ -387,7 +387,7 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
                 if (PosTaxFree.Validate(Tourist(), "operator", ui.Country).Count > 0)
                 { Rerender(); return; }
                 _model.Print(r, check.Goods, check.GoodsTotal, check.VatTotal, check.Approx,
-                    "operator", Tourist(), formNumber: null, issuedAt: null);
+                    "operator", Tourist(), number: null, at: null);
             }));
             // The portal button appears only when a portal URL is set.
             if (ui.Settings.PortalUrl is not null)

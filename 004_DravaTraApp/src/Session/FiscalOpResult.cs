@@ -36,7 +36,7 @@ public abstract record FiscalOpResult {
   /// <c>duplicate_order_id</c> - and null otherwise.</para>
   /// <para><paramref name="Via"/> is the route that answered, or null when it answered
   /// without a route trace.</para></summary>
-  public sealed record Refused(string Error, string? Code, FiscalOpVia? Via) : FiscalOpResult;
+  public sealed record Refused(string Error, string? Code, FiscalOpVia? Via = null) : FiscalOpResult;
 
   /// <summary>The operation's outcome is NOT reliably known to have failed - the printer may
   /// have executed it. Callers treat it as "not a confirmed <see cref="Ok"/>"; the explanation

@@ -135,7 +135,7 @@ public sealed class PosBarcodeBindModel
         string? refusal = PosBarcodeUnknown.NewItemRefusal(_session.Network.IsOnline(), true, null, code, name, price, ma);
         if (refusal != null)
         {
-            S = ui with { Error = CreateFailureText(PosBarcodeUnknown.RefusalOutcome(refusal)) };
+            S = ui with { Error = CreateFailureText(new BarcodeNewItemOutcome.Refused(refusal, null)) };
             return;
         }
         // Price is rounded to 2 decimals, and a blank VAT becomes null.

@@ -177,7 +177,7 @@ internal static class PosBillPrinters
 
     /// <summary>The connected device's OWN synced host, with its port revalidated.</summary>
     private static Task<BridgeLink> OwnLinkAsync(PosSession s, CancellationToken ct)
-        => s.Bridge.DeviceLinkAsync(ct, revalidatePort: true);
+        => s.Bridge.DeviceLinkAsync(ct, probe: true);
 
     // Stable id of the host on a given loopback port, cached per port.
     private static readonly Dictionary<int, string> LocalIds = new();

@@ -8,7 +8,6 @@ namespace DravaTra.App.Session;
 /// <summary>Оборудование терминала как состояние: сессия пишет сюда, экран показывает.</summary>
 public sealed partial class PosCardModel
 {
-
     private readonly PosSession _session;
     private ICardChargeOwner? _owner;
 
@@ -149,7 +148,7 @@ public sealed partial class PosCardModel
         try
         {
             res = await _session.FiscalOps.SendAsync(FiscalCommand.TerminalVoid, location, body,
-                storeForward: true, ct: _session.Life);
+                confirmed: true, ct: _session.Life);
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {

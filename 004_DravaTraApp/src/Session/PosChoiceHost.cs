@@ -207,7 +207,7 @@ public sealed class PosChoiceHost
         // other state means the cashier already chose.
         if (loc is null || taking.TargetOrder is not null || taking.Lines.Count > 0
             || taking.Table is not null || taking.Preorder is not null || taking.IsDeliveryTicket
-            || PosOrderTypes.ChoiceValue(taking.OrderType, taking.CustomOrderType) != PosOrderTypes.DineIn)
+            || DravaTra.Host.TakingScreen.OrderTypeValue(taking) != PosOrderTypes.DineIn)
         {
             return false;
         }

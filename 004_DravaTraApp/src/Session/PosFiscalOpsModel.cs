@@ -96,7 +96,7 @@ public sealed class PosFiscalOpsModel
         FiscalOpResult r;
         try
         {
-            r = await _session.FiscalOps.SendAsync(FiscalCommand.Status, id, life: _session.Life);
+            r = await _session.FiscalOps.SendAsync(FiscalCommand.Status, id, ct: _session.Life);
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {

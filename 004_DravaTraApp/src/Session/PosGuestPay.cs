@@ -74,7 +74,7 @@ public sealed class PosGuestPay : ICardChargeOwner
             var (ap, target) = await PosGuestPaper.PrepareAsync(_session,
                 "pos.guest-memo", order.LocationId,
                 PosGuestPaper.Channel(order), false, null,
-                PosBillPrinters.PrecheckTarget(_session, order.LocationId), _session.Life);
+                PosBillPrinters.PrecheckTarget(_session, order.LocationId, false, null), _session.Life);
             var langs = PosGuestPaper.Langs(_session, order, ap);
             var bill = await _session.Controller.GuestPrecheckBillAsync(
                 order, guestNo, GuestLabel(guestNo), _session.Life, langs, _session.Locale);
@@ -155,7 +155,7 @@ public sealed class PosGuestPay : ICardChargeOwner
         {
             case GuestPartQuote.Ready q:
                 State.Value = new GuestPayUi(guestNo, order, q, _session.CurrencyOf(order.LocationId),
-                    open.Id, open.Cashier?.Sub, Card: _card.Terminal.Value != null);
+                    open.Id, open.Cashier?.Sub, CanCard: _card.Terminal.Value != null);
                 break;
             case GuestPartQuote.WholeRemainder:
                 _session.ShowFlash(PosAppStrings.ServiceGuestPayWhole);

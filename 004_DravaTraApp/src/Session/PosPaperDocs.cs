@@ -441,7 +441,7 @@ internal static class PosPaperDocs
             // build runs only after preparation, and may receive null applied settings. Errors
             // other than cancellation are logged and flashed. Cancellation propagates to the
             // caller.
-            var (applied, target) = await PosGuestPaper.PrepareAsync(s, kind, locationId, channel, lifetimeToken: s.Life).ConfigureAwait(true);
+            var (applied, target) = await PosGuestPaper.PrepareAsync(s, kind, locationId, channel, ct: s.Life).ConfigureAwait(true);
             var doc = build(applied);
             // Without an explicit opId, each call gets a fresh operation id.
             Note(s, await PosGuestPaper.PrintAsync(s, applied, locationId, doc, opId ?? CashSlips.NewOpId(),
@@ -517,7 +517,7 @@ internal static class PosPaperDocs
                 "order.paid", orderId, s.PrintDocs.DeviceId,
                 "pc");
             var (applied, target) = await PosGuestPaper.PrepareAsync(s, "hotel.room-charge",
-                loc.Id, lifetimeToken: s.Life).ConfigureAwait(true);
+                loc.Id, ct: s.Life).ConfigureAwait(true);
             var doc = RoomChargeSlipPaper.Build(RoomChargeSlipData(s, loc, input, applied), applied);
             var outcome = await PosGuestPaper.PrintAsync(s, applied, loc.Id,
                 doc, opId, s.PrecheckText(), null, target, s.Life).ConfigureAwait(true);

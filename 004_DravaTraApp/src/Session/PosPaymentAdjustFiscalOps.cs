@@ -14,7 +14,7 @@ public static class PosPaymentAdjustFiscalOps
 {
     public static readonly FiscalCommand Correction = new(
         "fiscal.correction", "/fiscal/correction",
-        NeedsInteraction: true, RefusesWhileDayOpen: true, RefusesWhileDaySessionOpen: false,
+        Mutating: true, NeedsConfirm: false, OnLan: false,
         Timeout: TimeSpan.FromSeconds(60), "POST");
 
     /// <summary>
@@ -22,7 +22,7 @@ public static class PosPaymentAdjustFiscalOps
     /// </summary>
     public static readonly FiscalCommand RegistrationInfo = new(
         "fiscal.registration-info", "/fiscal/registration-info",
-        NeedsInteraction: false, RefusesWhileDayOpen: false, RefusesWhileDaySessionOpen: false,
+        Mutating: false, NeedsConfirm: false, OnLan: true,
         Timeout: TimeSpan.FromSeconds(15), "GET");
 
     public static async Task<AdjustKktProbe> ProbeAsync(PosFiscalOps ops, string locationId, CancellationToken ct)
@@ -64,7 +64,7 @@ public static class PosPaymentAdjustFiscalOps
         // The desktop's confirm-dialog flag must not ride the wire.
         var wire = (JsonObject)body.DeepClone();
         wire.Remove("confirm");
-        var result = await ops.SendAsync(Correction, locationId, wire, interactive: true, ct: ct).ConfigureAwait(false);
+        var result = await ops.SendAsync(Correction, locationId, wire, confirmed: true, ct: ct).ConfigureAwait(false);
         // An Ok reply counts as success unless "ok" is a boolean false. An Unknown result carries
         // a false last flag, as success does, while refusals and "no route" carry true.
         return result switch

@@ -993,6 +993,35 @@ public sealed partial class PosPrefs
         }
     }
 
+    /// <summary>
+    /// Reads the prefs file. A missing one starts empty, or from the backup copy when there is one. A broken one is
+    /// set aside as <c>.broken-{time}</c> and replaced by the backup, else by what can be salvaged from its text; a file
+    /// that cannot be set aside, or cannot be read at all, blocks every later write so it is never overwritten.
+    /// </summary>
+    private Loaded LoadDoc()
+    {
+        var main = TryRead(_path, 3);
+        if (main.State == ReadState.Ok) return new Loaded(main.Doc!, null, false);
+        var bak = TryRead(BakPath, 3);
+        var fromBak = bak.State == ReadState.Ok ? bak.Doc : null;
+        if (main.State == ReadState.Missing)
+            return fromBak is null ? new Loaded(new JsonObject(), null, false)
+                : new Loaded(fromBak, new PosPrefsProblem(PosPrefsProblemKind.RestoredFromBackup, null, "missing", null), false);
+        if (main.State == ReadState.Unreadable)
+        {
+            _blocked = true;
+            return new Loaded(fromBak ?? new JsonObject(), new PosPrefsProblem(PosPrefsProblemKind.Unreadable, null, main.Error ?? "", null), true);
+        }
+        string? aside = _path + ".broken-" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString(System.Globalization.CultureInfo.InvariantCulture);
+        try { _disk.Move(_path, aside); }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { _blocked = true; aside = null; }
+        if (fromBak is not null)
+            return new Loaded(fromBak, new PosPrefsProblem(PosPrefsProblemKind.RestoredFromBackup, null, main.Error ?? "", aside), true);
+        var salvaged = new JsonObject();
+        Salvage(main.Text ?? "", salvaged);
+        return new Loaded(salvaged, new PosPrefsProblem(PosPrefsProblemKind.Lost, null, main.Error ?? "", aside), true);
+    }
+
     private static void Salvage(string broken, JsonObject doc)
     {
         var match = SeqRx.Match(broken);

@@ -54,7 +54,6 @@ namespace DravaTra.App.Session
         /// <summary>Кто ведёт возврат: оператор по PIN, иначе вошедший сотрудник; null — никто не известен.</summary>
         public string? OperatorName => _operator.Operator?.Name ?? _session.Me.Value?.Name;
 
-
         public ReceiptFilter Filter { get; set; }
 
         public async Task LoadAsync()
@@ -544,7 +543,7 @@ namespace DravaTra.App.Session
             // the full flag.
             if (prep.Plan is { } svPlan)
             {
-                qtyByIdx = svPlan.Items;
+                qtyByIdx = svPlan.Lines;
                 full = svPlan.Full;
             }
 

@@ -808,7 +808,6 @@ public sealed class PosSession : IAsyncDisposable
     public string Locale => GarvoraLanguage.Current;
     /// <summary>Приложение, от имени которого касса обращается к облаку.</summary>
     public string AppId => PosStationCompanion.App;
-
     public IReadOnlyList<LocationInfo> AllLocations
     {
         get

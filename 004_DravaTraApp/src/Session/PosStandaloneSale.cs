@@ -35,7 +35,6 @@ public sealed class PosStandaloneSale : ICardChargeOwner
     /// <summary>The session the sales run in (the gift-card view prints its voucher through it).</summary>
     public PosSession Session => _session;
     public StateCell<DebtRepayUi?> DebtRepay { get; } = new();
-
     public StateCell<GiftCardSaleUi?> GiftCardSale { get; } = new();
     /// <summary>The gift-card sale's key, cleared when a sale opens, settles or is dismissed, and
     /// held across the retries of one sale.</summary>

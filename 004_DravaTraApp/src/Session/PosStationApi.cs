@@ -209,7 +209,6 @@ public sealed class PosStationApi : IDisposable
     /// anything as committed.</summary>
     public async Task<StationReply> SendAsync(HttpMethod method, string path,
         string? json = null, string? proof = null, CancellationToken ct = default)
-
     {
         int? port;
         // A failing port resolver counts as no bridge, but a cancellation the caller asked for

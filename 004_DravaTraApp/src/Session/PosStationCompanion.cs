@@ -312,7 +312,7 @@ public sealed class PosStationCompanion
         if (expiresAt is { } ex) env["expiresAt"] = ex;
         env["sig"] = Sign(key, env);
         var item = new StationOutgoing((string)env["opId"]!, kind, entityId,
-            Jcs.CanonicalString(env), Now, "pending");
+            Jcs.CanonicalString(env), Now, StationOutgoing.Pending, "", null);
         lock (_sync)
             _state = _state with { Outbox = new[] { item }.Concat(_state.Outbox).ToArray() };
         Save();

@@ -307,7 +307,7 @@ namespace DravaTra.App.Session
             {
                 Error = null,
                 // В списке исходов — последние 20, новые впереди; один id — одна запись.
-                Outcomes = new([o, .. v.Outcomes.Where(x => x.OpId != o.OpId).Take(KeepOutcomes - 1)]),
+                Outcomes = [o, .. v.Outcomes.Where(x => x.OpId != o.OpId).Take(KeepOutcomes - 1)],
             });
             return o;
         }

@@ -162,7 +162,7 @@ public sealed class PosWriteoffModel
                     try
                     {
                         var printOutcome = await PosGuestPaper.PrintAsync(_session, applied, location.Id, doc,
-                            PosWriteoff.BlankOpId(wid), _session.PrecheckText(), target: target, ct: _session.Life)
+                            PosWriteoff.BlankOpId(wid), _session.PrecheckText(), intent: null, target: target, ct: _session.Life)
                             .ConfigureAwait(true);
                         if (printOutcome is PrecheckOutcome.Failed pf) flash += " " + PosAppStrings.BillPrintFailed(pf.Reason);
                     }

@@ -12,4 +12,3 @@ public enum BannerTone
     /// <summary>A plain notice in the muted surface colours, neither good nor bad news.</summary>
     Neutral = 4,
 }
-

@@ -90,7 +90,7 @@ internal static class PosDeviceReportSource
 
         var (touch, touchKnown) = TouchMonitors();
         var digitizer = Digitizer();
-        var customerId = session.CustomerScreen is PosCustomerScreen cs ? cs.Status.Kind?.Id : null;
+        var customerId = session.CustomerScreen is PosCustomerScreen cs ? cs.Status.Monitor?.Id : null;
 
         var windowIdx = mons.FindIndex(m => m.Handle == windowMonitor);
         // If no monitor is flagged primary, FindIndex gives -1 and Math.Max clamps it to index 0.

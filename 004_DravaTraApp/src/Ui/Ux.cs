@@ -267,7 +267,6 @@ public static partial class Ux
         BannerTone.Warning => ("Pos.WarningText", "Pos.WarningSoft"),
         BannerTone.Success => ("Pos.SuccessText", "Pos.SuccessSoft"),
         BannerTone.Neutral => ("Pos.TextSecondary", "Pos.BgSurfaceAlt"),
-
         _ => ("Pos.InfoText", "Pos.InfoSoft"),
     };
 
@@ -500,7 +499,6 @@ public static partial class Ux
     /// </summary>
     public static UserControl Segmented(string testId, string name,
         params IReadOnlyList<(string Label, bool Selected, Action Select)> options)
-
     {
         var panel = new WrapPanel();
         // Options get no id of their own; only the container carries testId.

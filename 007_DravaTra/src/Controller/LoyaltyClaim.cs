@@ -1,8 +1,17 @@
 namespace DravaTra.Controller;
 
-/// <summary>The rules of a loyalty claim after the sale: the guest's phone in international form.</summary>
+/// <summary>The rules of a loyalty claim after the sale: which receipts may still take a guest, and the guest's phone in international form.</summary>
 public static class LoyaltyClaim
 {
+    /// <summary>
+    /// A sale receipt of an order may take the guest while the location's loyalty is on and no more than its
+    /// <see cref="DravaTra.Host.TakingLoyaltySettings.Days"/> have passed since it was issued.
+    /// </summary>
+    public static bool ReceiptClaimable(string type, string? orderId, string issuedAt, DravaTra.Host.TakingLoyaltySettings loyalty, long nowMs) =>
+        type == "sale" && !string.IsNullOrEmpty(orderId) && loyalty.Enabled
+        && DateTimeOffset.TryParse(issuedAt, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out var at)
+        && nowMs - at.ToUnixTimeMilliseconds() <= loyalty.Days * 86_400_000L;
+
     private static readonly IReadOnlyDictionary<string, string> CallingCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
     {
         ["RU"] = "7", ["KZ"] = "7", ["BY"] = "375", ["UA"] = "380", ["GE"] = "995", ["AM"] = "374", ["AZ"] = "994",

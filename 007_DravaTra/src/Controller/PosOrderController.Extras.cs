@@ -122,6 +122,7 @@ public sealed partial class PosOrderController : IAsyncDisposable
             }
         }
         Update(s => s with { Customer = customer });
+        NoteAttached(customer, operatorSub);
         return null;
     }
 

@@ -122,7 +122,7 @@ public sealed partial class PosOrderController
             Update(s => s with { Error = Words.NothingToSend(_locale) });
             return SubmitResult.None;
         }
-        if (!t.DeliveryValid) return SubmitResult.None;
+        if (!t.DeliveryValid || AgeGateStops(t)) return SubmitResult.None;
         return await SendAsync(t, park: false, ct).ConfigureAwait(false);
     }
 
@@ -252,6 +252,7 @@ public sealed partial class PosOrderController
             return SubmitResult.None;
         }
         var number = reply?["orderNumber"] is JsonValue n && n.TryGetValue(out int num) ? num : t.TargetOrder?.OrderNumber ?? 0;
+        if (t.TargetOrder is null) GuestLang.Adopt(orderId);
         var sentIds = lines.Select(l => l.LineId).ToHashSet(StringComparer.Ordinal);
         Update(s => s with
         {
@@ -375,6 +376,8 @@ public sealed partial class PosOrderController
         ["course"] = l.Course,
         ["weighed"] = l.SoldByWeight,
         ["discount"] = l.LineDiscount?.DeepClone(),
+        ["serial"] = l.SerialNumber,
+        ["staffSub"] = l.ProviderSub,
     };
 
     private static TicketLine LineOf(JsonObject o) => new()
@@ -391,6 +394,9 @@ public sealed partial class PosOrderController
         Course = o["course"] is JsonValue cv && cv.TryGetValue(out int cn) ? cn : null,
         SoldByWeight = o["weighed"] is JsonValue w && w.TryGetValue(out bool wb) && wb,
         LineDiscount = o["discount"]?.DeepClone() as JsonObject,
+        SerialNumber = Str(o["serial"]),
+        ProviderSub = Str(o["staffSub"]),
+        WorkflowStatus = Str(o["status"]),
     };
 
     private static double? ViewJsonNum(JsonNode? n) => DravaTra.Catalog.ViewJson.Num(n);

@@ -247,8 +247,8 @@ public sealed partial class PosOrderController
 
     /// <summary>The currency the order is paid in: the ticket's when it holds the order's location, else the order's.</summary>
     public string QrPayCurrency(OrderSummary order) =>
-        Taking.Value.Location?.Id == order.LocationId && Taking.Value.Currency.Length > 0 ? Taking.Value.Currency
-        : order.UnknownFields?.TryGetValue("currency", out var c) == true && c.ValueKind == System.Text.Json.JsonValueKind.String ? c.GetString() ?? "" : "";
+        order.UnknownFields?.TryGetValue("currency", out var c) == true && c.ValueKind == System.Text.Json.JsonValueKind.String && c.GetString() is { Length: > 0 } own ? own
+        : Taking.Value.Location?.Id == order.LocationId ? Taking.Value.Currency : "";
 
     /// <summary>The bill's public page the pay link points to; null when the server gives none.</summary>
     public async Task<string?> PayLinkOrderUrlAsync(OrderSummary order, string locale, CancellationToken ct)

@@ -103,6 +103,7 @@ public sealed partial class PosOrderController
             ComboAddRequested?.Invoke(item);
             return null;
         }
+        variants = WithSticky(item, variants);
         var picks = ModifierGroups.Compact(modifiers ?? new Dictionary<string, IReadOnlyList<string>>());
         var pre = ModifierGroups.CompactPrefixes(item.Modifiers, picks, prefixes ?? new Dictionary<string, string>());
         if (OptionRefusal(item, variants, addons, picks, pre, t) is { } refusal)

@@ -30,4 +30,19 @@ internal static class Words
 
     public static string DiscountNoLines(string? locale) =>
         Ru(locale) ? "В чеке нет позиций для скидки" : "The ticket has no lines to discount";
+
+    public static string AgeRefused(string? locale, int lines) =>
+        Ru(locale) ? $"Продажа по возрасту отклонена: убрано позиций — {lines}" : $"Age-restricted sale refused: {lines} line(s) removed";
+
+    public static string AgeConfirmed(string? locale, int age) =>
+        Ru(locale) ? $"Возраст подтверждён ({age}+)" : $"Age confirmed ({age}+)";
+
+    public static string AgePending(string? locale) =>
+        Ru(locale) ? "Сначала подтвердите возраст покупателя" : "Confirm the guest's age first";
+
+    public static string Detached(string? locale) =>
+        Ru(locale) ? "Гость откреплён" : "Guest removed from the ticket";
+
+    public static string SendLinesFirst(string? locale) =>
+        Ru(locale) ? "Сначала отправьте новые позиции: чек печатается по всему заказу" : "Send the new lines first: the receipt prints the whole order";
 }

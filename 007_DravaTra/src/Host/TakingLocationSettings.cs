@@ -83,6 +83,18 @@ public sealed class TakingLocationSettings(
 
     private static string? Str(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) && s.Trim().Length > 0 ? s.Trim() : null;
 
+    /// <summary>The age check (<c>ageCheck</c>: <c>on</c>, <c>minAge</c>, <c>categories</c>, <c>items</c>); off when the profile has none.</summary>
+    public AgeCheckSettings AgeCheckOf(string? locationId) => Section(locationId, "ageCheck") is JsonObject a
+        ? new AgeCheckSettings(Bool(a["on"]) ?? false, (int)Math.Clamp(Num(a["minAge"]) ?? 18, 1, 99), Strings(a["categories"]), Strings(a["items"]))
+        : AgeCheckSettings.Off;
+
+    /// <summary>The state alcohol register (<c>egais</c>: <c>on</c>, <c>minAge</c>); off when the profile has none.</summary>
+    public EgaisSettings EgaisOf(string? locationId) => Section(locationId, "egais") is JsonObject e
+        ? new EgaisSettings(Bool(e["on"]) ?? false, (int)Math.Clamp(Num(e["minAge"]) ?? 18, 1, 99))
+        : EgaisSettings.Off;
+
+    private static IReadOnlyList<string> Strings(JsonNode? n) => n is JsonArray a ? [.. a.Select(Str).OfType<string>()] : [];
+
     /// <summary>The void policy (<c>voidPolicy</c>): reason required, waste or return, manager approval.</summary>
     public VoidPolicy PolicyOf(string? locationId) => Section(locationId, "voidPolicy") is JsonObject p
         ? new VoidPolicy(Bool(p["requireReason"]) ?? false, Bool(p["wasteChoice"]) ?? false, Bool(p["needsApproval"]) ?? false)
@@ -135,8 +147,9 @@ public sealed class TakingLocationSettings(
     /// <summary>Cash is counted by denomination at shift open and close (<c>cashDenominationCount</c>).</summary>
     public bool CashDenominationCountOf(string? locationId) => Bool(Section(locationId, "cashDenominationCount")) ?? false;
 
-    /// <summary>The accepted difference of a cash count (<c>countTolerance</c>, money; 0 when unset).</summary>
-    public double CountToleranceOf(string? locationId) => Math.Max(0, Num(Section(locationId, "countTolerance")) ?? 0);
+    /// <summary>The accepted difference of a cash count (<c>countTolerance</c>, money); null when unset.</summary>
+    public double? CountToleranceOf(string? locationId) =>
+        Num(Section(locationId, "countTolerance")) is { } t ? Math.Max(0, t) : null;
 
     /// <summary>Open amounts and price changes (<c>freePrice</c>).</summary>
     public PosFreePriceSettings FreePriceOf(string? locationId)

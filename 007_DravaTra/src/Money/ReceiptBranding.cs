@@ -22,3 +22,21 @@ public sealed record ReceiptBranding
     public IReadOnlyList<string> LinesFor(string? channel) =>
         channel is not null && ChannelLines.TryGetValue(channel, out var own) ? own : Lines;
 }
+
+/// <summary>A document's print settings laid over the location's branding.</summary>
+public static class PrintDocBranding
+{
+    /// <summary>
+    /// The branding as this document prints it: its own footer code over the location's, and the logo, the branding
+    /// lines, the big total and the pay-by-QR block only where the document's blocks keep them.
+    /// </summary>
+    public static ReceiptBranding Branding(this Garvora.Orders.Bill.PrintDocApplied ap, ReceiptBranding location) => location with
+    {
+        LogoPng = ap.Block("logo", true) ? location.LogoPng : null,
+        FooterCode = ap.FooterCode(location.FooterCode),
+        BigTotal = ap.Block("bigTotal", location.BigTotal),
+        QrOnPrecheck = ap.Block("payQr", location.QrOnPrecheck),
+        Lines = ap.Block("brandingLines", true) ? location.Lines : [],
+        ChannelLines = ap.Block("brandingLines", true) ? location.ChannelLines : new Dictionary<string, IReadOnlyList<string>>(),
+    };
+}

@@ -11,9 +11,10 @@ public sealed class RefundForm
     private const double Eps = 1e-9;
 
     private RefundForm(IReadOnlyDictionary<int, double> remaining, IReadOnlyDictionary<int, double> wanted,
-        int? exceeded, bool full, double total, bool restock)
+        int? exceeded, bool full, double total, bool restock, DravaTra.Sync.ReceiptPayMethod defaultMethod)
     {
         Remaining = remaining; Wanted = wanted; ExceededLine = exceeded; Full = full; Total = total; Restock = restock;
+        DefaultMethod = defaultMethod;
     }
 
     /// <summary>Quantity left to refund per sale line.</summary>
@@ -28,6 +29,8 @@ public sealed class RefundForm
     public double Total { get; }
     /// <summary>Put the goods back on stock: the cashier's choice, else yes.</summary>
     public bool Restock { get; }
+    /// <summary>How the money goes back unless the cashier picks otherwise: to the card when the sale's largest tender was a card, else in cash.</summary>
+    public DravaTra.Sync.ReceiptPayMethod DefaultMethod { get; }
 
     public static RefundForm Of(Receipt sale, IReadOnlyList<Receipt> basis,
         IReadOnlyDictionary<int, string> qtyText, bool? restockManual)
@@ -45,7 +48,9 @@ public sealed class RefundForm
         var full = open.Count > 0 && open.All(kv => Math.Abs(wanted.GetValueOrDefault(kv.Key) - kv.Value) <= Eps);
         var refunded = ReceiptsMath.RefundStateOf(sale, basis) != RefundState.None;
         var total = ReceiptsMath.RefundTotal(sale, wanted, full, refunded);
-        return new RefundForm(remaining, wanted, exceeded, full, total, restockManual ?? true);
+        var largest = sale.Payments.OrderByDescending(p => p.Amount).FirstOrDefault();
+        var method = ReceiptPayment.ModeOf(largest?.Method) == "card" ? DravaTra.Sync.ReceiptPayMethod.Card : DravaTra.Sync.ReceiptPayMethod.Cash;
+        return new RefundForm(remaining, wanted, exceeded, full, total, restockManual ?? true, method);
     }
 
     /// <summary>Confirmable when not busy, something is wanted, no line is over and there is money to return.</summary>

@@ -24,6 +24,10 @@ public sealed record AgeCheckTexts
     public static string Fill(string template, string key, string value) =>
         template.Replace("{" + key + "}", value, StringComparison.Ordinal);
 
+    /// <summary>Fills each <c>{key}</c> with its value in invariant form (ages, counts).</summary>
+    public static string Fill(string template, params (string Key, object Value)[] parts) =>
+        parts.Aggregate(template, (t, p) => Fill(t, p.Key, Convert.ToString(p.Value, System.Globalization.CultureInfo.InvariantCulture) ?? ""));
+
     public static AgeCheckTexts For(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 
     private static readonly AgeCheckTexts En = new();

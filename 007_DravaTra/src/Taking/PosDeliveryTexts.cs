@@ -37,7 +37,6 @@ public sealed record PosDeliveryTexts
     public string BelowMinOrder { get; init; } = "Below the delivery minimum of {amount}.";
     public string FreeByThreshold { get; init; } = "Free delivery";
 
-
     public static PosDeliveryTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 
     private static readonly PosDeliveryTexts En = new();
@@ -54,5 +53,4 @@ public sealed record PosDeliveryTexts
         OutsideZone = "Адрес вне зон доставки.", BelowMinOrder = "Меньше минимальной суммы доставки {amount}.",
         FreeByThreshold = "Бесплатная доставка",
     };
-
 }

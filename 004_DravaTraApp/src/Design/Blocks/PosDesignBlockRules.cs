@@ -44,6 +44,10 @@ public static partial class PosDesignBlockRules
         return order;
     }
 
+    /// <summary>The block's entries in effective order without those the document hides (what the row shows).</summary>
+    public static IEnumerable<string> VisibleRow(PosScreenDesign d, string zone, string row) =>
+        RowOrder(d, zone, row).Where(id => !d.Hidden.Contains(id));
+
     /// <summary>
     /// Add the blocks' move suggestions. In a fixed zone both directions carry the reason
     /// validation gives against a move to <c>index 0</c>, and nothing when it passes or is a

@@ -287,7 +287,7 @@ public sealed class PosDesignPadSheet : UserControl, IPosSheet
     {
         // Each change is one setPad op carrying a single key. Render then reads the pad back from
         // the rules, so the chips show what was applied.
-        _ed.Apply(new JsonObject { ["op"] = "setPad", [key] = value });
+        _ed.Apply(new JsonObject { ["op"] = "setPad", [key] = value }, null);
         Render();
     }
 

@@ -35,6 +35,8 @@ namespace DravaTra.App.Design.Library
         private PosDesignCbDraft _d;
         private PosDesignCbDraft _start;
         private int _step;
+        /// <summary>The last step: the zone (3), or the look (2) when a pad slot already fixes where it goes.</summary>
+        private int Last => _padSlot is null ? 3 : 2;
         private bool _asking;
         private bool _iconsOpen;
         private PosDesignCbRefs _refs;

@@ -116,7 +116,7 @@ public static class PosDesignLibraryRules
 			var label = PosDesignJson.Str(workspace?["design"]?["buttons"]?[id]?["label"]);
 			items.Add(new PosDesignLibItem(id, OwnGroup, label ?? name(id), true, false,
 				PosDesignStep.None, Array.Empty<PosDesignMoveTarget>(),
-				Status: reason == "refMissing" ? kind ?? "invalid" : "invalid"));
+				Problem: reason == "refMissing" ? kind ?? "invalid" : "invalid"));
 		}
 		return items;
 	}

@@ -365,7 +365,7 @@ public sealed class PosDesignLibrary
         if (fromStart) draft = draft with { Ref = null, RefName = null };
         // Editing opens at step 2 unless it starts over, skipping the first step that a new button
         // begins with.
-        Shell.Open(new PosDesignButtonWizard(this, draft, step: fromStart ? 1 : 2, edit: b),
+        Shell.Open(new PosDesignButtonWizard(this, draft, step: fromStart ? 1 : 2, before: b),
             "design-own-button", place, Math.Max(480, wide));
     }
 

@@ -93,7 +93,8 @@ public static class PosDesignSaveHost
 				var take = Ux.Button(PosAppStrings.DesignModeSourceTake, "pos-dm-source-take",
 					() => AskTakeSource(mode, name), ButtonKind.Tonal);
 				var plate = PosDesignFitBar.Plate(PosAppStrings.DesignModeSourceNews(name),
-					"pos-dm-source-news", take, () => { st.SourceLater = true; layer.Children.Clear(); });
+					"pos-dm-source-news", take, () => { st.SourceLater = true; layer.Children.Clear(); },
+					DravaTra.App.Design.ListMode.PosDesignViewState.For(mode)?.Layout.MinTargetDip ?? Ux.Touch);
 				// The close control is found by its "✕" content to give it an automation id. If no
 				// such button exists, no id is set.
 				var later = FindByContent(plate, "✕");
@@ -246,7 +247,7 @@ public static class PosDesignSaveHost
 						? PosAppStrings.DesignModeSaveDenied : PosAppStrings.DesignModeSaveNoFile;
 					// Recover is offered only when a continuation exists.
 					shell.Open(PosDesignSaveSheet.Result(shell, msg, view.Id, retry: Retry(mode, sv, target, after),
-						recover: after == null ? null : () => after(true),
+						resume: after == null ? null : () => after(true),
 						discard: Discard(mode, sv, after)), "design-save-result", SheetPlacement.Center, 480);
 				}
 
@@ -255,7 +256,7 @@ public static class PosDesignSaveHost
 			case PosDesignSaveNext.Retry:
 				shell.Open(PosDesignSaveSheet.Result(shell, PosAppStrings.DesignModeSaveError,
 					view.Id, retry: Retry(mode, sv, target, after),
-					recover: after == null ? null : () => after(true), discard: null),
+					resume: after == null ? null : () => after(true), discard: null),
 					"design-save-result", SheetPlacement.Center, 480);
 				break;
 
@@ -265,7 +266,7 @@ public static class PosDesignSaveHost
 				var reason = new PosDesignModeNamesTexts(S(mode).Text).Refuse(
 					view.Code ?? "") ?? PosAppStrings.DesignModeSaveError;
 				shell.Open(PosDesignSaveSheet.Result(shell, PosAppStrings.DesignModeSaveError + ": " + reason,
-					view.Id, retry: null, recover: after == null ? null : () => after(true),
+					view.Id, retry: null, resume: after == null ? null : () => after(true),
 					discard: Discard(mode, sv, after)),
 					"design-save-result", SheetPlacement.Center, 480);
 				break;

@@ -349,7 +349,7 @@ public sealed class PosServiceWindowSheet : UserControl, IPosSheet
         {
             // "move" and "add" already say on the route where they really
             // went; "set" never moves, so it keeps its place.
-            _ed.Apply(op, id, reorder: op["op"]?.GetValue<string>() is "move" or "add");
+            _ed.Apply(op, id, moved: op["op"]?.GetValue<string>() is "move" or "add");
             return;
         }
         if (step.Refuse is not { } code) return;

@@ -632,7 +632,7 @@ public sealed class PosDesignMode
     {
         // Edits are kept as a draft before switching to the online orders screen.
         Exit(PosDesignExitKind.Apply, auto: true);
-        _shell.OpenOnlineOrders(incoming: true);
+        _shell.OpenOnlineOrders(handoffOnly: true);
     }
     internal void OpenHelp() => _shell.Open(PosDesignEntrySheet.Help(this), "design-keys", SheetPlacement.Center, 520);
     public (string? Hint, bool Enable) TapVersion()

@@ -299,7 +299,7 @@ internal static class PosDesignTextInput
             var pad = new DravaTra.App.Screens.PosNumpadPad(
                 DravaTra.Taking.PosNumpadTexts.For(locale), decimalSep,
                 () => _field, _ => null, _ => { }, _ => { }, () => null, Hide,
-                requireValue: true);
+                popup: true, blockId: null);
             var body = new Border { Child = pad, Padding = new Thickness(8), MaxWidth = 420, HorizontalAlignment = HorizontalAlignment.Right };
             body.SetResourceReference(Border.BackgroundProperty, "Pos.BgPanel");
             Present(field, body);

@@ -25,7 +25,7 @@ public sealed class OrderActionsRepository(IS3Storing storage, Func<string> buck
         var payload = new JsonObject { ["folder"] = folder, ["fields"] = patch.DeepClone() };
         if (Register is { } r) payload["register"] = new JsonObject { ["deviceId"] = r.DeviceId, ["deviceName"] = r.DeviceName };
         var location = CopyDomains.Classify(folder.TrimEnd('/') + "/" + orderId)?.LocationId ?? "";
-        var result = await signals.SubmitAsync(new SignalCommand(new SignalTarget.Order(orderId, "update"), location, payload), ct)
+        var result = await signals.SubmitAsync(new SignalCommand(new SignalTarget.Order(orderId, "update", folder), location, payload), ct)
             .ConfigureAwait(false);
         if (!result.Success) log?.Warn("orders", $"order {orderId} update refused: {result.Error}");
         return result;

@@ -10,7 +10,6 @@ public sealed class OrderFile : WireModel
     /// <summary>The order's status as the file holds it (<c>pending</c>, <c>preparing</c>, <c>ready</c>, ...).</summary>
     public string? Status { get; init; }
     public List<OrderItem> Items { get; init; } = [];
-
     public double? DiscountAmount { get; init; }
     public double? CouponDiscount { get; init; }
     public double TipAmount { get; init; }

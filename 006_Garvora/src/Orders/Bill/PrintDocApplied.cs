@@ -33,6 +33,13 @@ public sealed record PrintDocApplied(string Kind)
     /// <summary>Whether block <paramref name="key"/> prints; <paramref name="fallback"/> when the settings do not say.</summary>
     public bool Block(string key, bool fallback) => Blocks.TryGetValue(key, out var on) ? on : fallback;
 
+    /// <summary>The settings within what the printer can do: the small size and font B only where it has them.</summary>
+    public PrintDocApplied WithCaps(Garvora.Print.Bridge.PrintDocPrinterCaps caps) => this with
+    {
+        FontSize = FontSize == "small" && !caps.SmallFont ? "normal" : FontSize,
+        FontFace = FontFace == "b" && !caps.FontB ? "a" : FontFace,
+    };
+
     /// <summary>The footer code to print: the document's own, else <paramref name="fallback"/>.</summary>
     public string? FooterCode(string? fallback) =>
         string.IsNullOrWhiteSpace(FooterCodeText) ? fallback : FooterCodeText;

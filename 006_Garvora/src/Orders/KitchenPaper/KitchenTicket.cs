@@ -34,7 +34,7 @@ public static class KitchenTicket
     public static KitchenDocument Build(KitchenTicketData data)
     {
         var l = data.Labels;
-        var rows = Header(data, data.Headline == "changes" ? l.Addition
+        var rows = Header(data, data.Headline == "changes" ? l.ChangesOrder
             : data.BatchNo > 1 ? l.Addition : l.Ticket);
         var print = data.Lines.Where(x => !x.NoPrint && !x.Cancelled && x.Qty > 0).ToList();
         var voids = data.Voids.Concat(data.Lines.Where(x => x.Cancelled && !x.NoPrint && x.Qty > 0)).ToList();

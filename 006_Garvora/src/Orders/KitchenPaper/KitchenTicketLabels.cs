@@ -17,6 +17,8 @@ public sealed record KitchenTicketLabels
     public string Kitchen { get; init; } = "Kitchen";
     public string AlsoInOrder { get; init; } = "Also in order";
     public string Reprint { get; init; } = "REPRINT";
+    /// <summary>Headline of the order copy a change prints (the order as it stands).</summary>
+    public string ChangesOrder { get; init; } = "ORDER";
     /// <summary>Headline of a course-fire ticket; <c>{n}</c> is the course.</summary>
     public string FireCourse { get; init; } = "FIRE COURSE {n}";
     public string Prep { get; init; } = "Prep ahead";

@@ -68,7 +68,6 @@ public sealed record PosFreePriceTexts
         ConfirmAlcoholHint = "Алкоголь: проверьте возраст гостя.", ConfirmCigaretteHint = "Табак: проверьте возраст гостя.",
     };
 
-
     public static PosFreePriceTexts ForLocale(string? locale) => MoneyTexts.IsRu(locale) ? Ru : En;
 
     public static string Fill(string template, string key, string value) => MoneyTexts.Fill(template, key, value);

@@ -17,6 +17,20 @@ public static class PosNetworkReturn
         ReceiptsMath.RefundStateOf(m.Receipt, m.Refunds) != RefundState.Complete
         && ReceiptsMath.RemainingByLine(m.Receipt, m.Refunds).Values.Any(q => q > 1e-9);
 
+    /// <summary>
+    /// Why the refund of <paramref name="target"/> cannot go now; null when it can: <c>offline</c> (the refund is
+    /// booked at the sale's location through the server) or <c>currency</c> (the sale was in another currency than this
+    /// location pays back in). The pay-back method does not limit it.
+    /// </summary>
+    public static string? Block(bool online, Receipt target, DravaTra.Sync.ReceiptPayMethod method, string currency) =>
+        !online ? "offline"
+        : !string.IsNullOrEmpty(target.Currency) && !string.IsNullOrEmpty(currency)
+          && !string.Equals(target.Currency, currency, StringComparison.OrdinalIgnoreCase) ? "currency"
+        : null;
+
+    /// <summary>The cashier's text of a <see cref="Block"/> reason.</summary>
+    public static string BlockText(PosNetworkReturnTexts t, string block) => block == "offline" ? t.ErrUnreachable : t.BlockCurrency;
+
     public static string LookupErrorText(PosNetworkReturnTexts t, NetworkLookupError e) => e switch
     {
         NetworkLookupError.NO_TARGET_SCOPE => t.ErrNoScope,

@@ -23,6 +23,7 @@ public sealed record PosNetworkReturnTexts
     public string OriginNote { get; init; } = "Sold at {name}";
     public string OriginRules { get; init; } = "Money is paid back here; the sale's location sees the refund.";
     public string BlockNetwork { get; init; } = "Gift cards and memberships are refunded only where they were sold.";
+    public string BlockCurrency { get; init; } = "The sale was in another currency; refund it where it was sold.";
     public string ErrUnreachable { get; init; } = "No connection — the search needs the server.";
     public string ErrUnavailable { get; init; } = "The other locations are not answering now.";
     public string ErrNoScope { get; init; } = "This account may not search other locations.";
@@ -44,12 +45,12 @@ public sealed record PosNetworkReturnTexts
         FullyRefunded = "возвращён полностью", Refund = "Возврат", Exchange = "Обмен", OriginNote = "Продан в точке {name}",
         OriginRules = "Деньги возвращаются здесь; точка продажи видит возврат.",
         BlockNetwork = "Сертификаты и абонементы возвращаются только там, где проданы.",
+        BlockCurrency = "Продажа была в другой валюте; вернуть её можно там, где она сделана.",
         ErrUnreachable = "Нет связи — поиск требует сервера.", ErrUnavailable = "Другие точки сейчас не отвечают.",
         ErrNoScope = "Этому аккаунту нельзя искать в других точках.", Close = "Закрыть", NotFoundAt = "В точке {name} ничего не найдено.",
         HistoryUnavailableOf = "Историю продажи проверить не удалось: {detail}", StatusIncome = "товар оприходован",
         StatusConsumed = "товар списан", ConsumedHint = "Товар этой продажи списан; вернуть её здесь нельзя.", PreviewTitle = "Вложения",
     };
-
     public static PosNetworkReturnTexts ForLocale(string? locale) => MoneyTexts.IsRu(locale) ? Ru : new();
 
     public static string Fill(string template, string key, string value) => MoneyTexts.Fill(template, key, value);
@@ -59,5 +60,4 @@ public sealed record PosNetworkReturnTexts
 
     /// <summary>The sale's history could not be compared; <paramref name="detail"/> says why.</summary>
     public string HistoryUnavailable(string detail) => Fill(HistoryUnavailableOf, "detail", detail);
-
 }

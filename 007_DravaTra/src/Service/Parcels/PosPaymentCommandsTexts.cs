@@ -67,7 +67,6 @@ public sealed record PosPaymentCommandsTexts
         MealRestBlocked = "Остаток нельзя начислить на этот номер", MealConfirmButton = "Списать по пакету",
         MealReason = "Пакет питания: {meal}", AppointmentCheckout = "Расчёт визита", RoomSearch = "Найти номер или гостя",
         VisitTitle = "Визиты на сегодня",
-
         VisitSearch = "Найти клиента или услугу", VisitEmpty = "На сегодня визитов нет", VisitDone = "завершён",
         VisitError = "Не удалось загрузить визиты", ParcelHandover = "Выдача посылок", Loading = "Загрузка…",
         Retry = "Повторить", Back = "Назад",

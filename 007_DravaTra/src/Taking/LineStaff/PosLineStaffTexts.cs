@@ -46,7 +46,6 @@ public sealed record PosLineStaffTexts
     {
         Command = "Сотрудник в позициях", Title = "Кто выполнил", Intro = "Выберите, кто оказал услугу или продал товар; работа засчитается ему.",
         Me = "Я", Clear = "Очистить", Close = "Закрыть", Search = "Найти сотрудника", Loading = "Загружаем сотрудников…", None = "Никого не найдено.",
-
         MasterTag = "уже в позициях", ScopeAll = "Все позиции", ScopeLine = "Эта позиция", ScopeAria = "Какие позиции",
         RoleSeller = "продавец", TargetsProviders = "услуг: {n}", TargetsSellers = "товаров: {n}", CurrentOne = "Сейчас: {name}",
         CurrentMixed = "Сейчас: несколько человек", CurrentNone = "Никто ещё не указан", LineSeller = "Продал(а) {name}",

@@ -10,7 +10,8 @@ namespace Garvora.Auth.UI;
 
 /// <summary>
 /// The register window's look: the till's theme choice (follow the site or its own theme) and the
-/// larger scale, both kept in <c>pos-theme.json</c> under the data root, and touch sizing. The
+/// larger scale, both kept in <c>pos-theme.json</c> under the data root, touch sizing, and the location's look (the
+/// site's theme, the tiles' radius). The
 /// window gets its own design tokens built for the current theme, scale and touch, rebuilt when any
 /// of them changes.
 /// </summary>
@@ -21,6 +22,7 @@ public sealed class PosAppTheme
     private Window? _window;
     private ResourceDictionary? _tokens;
     private bool _touch;
+    private string? _site;
 
     public PosAppTheme(string root, ICoreLog log)
     {
@@ -40,8 +42,11 @@ public sealed class PosAppTheme
     /// <summary>The till's theme choice.</summary>
     public PosDeviceTheme Device { get; private set; } = new(PosThemeMode.Site, null);
 
-    /// <summary>The site's theme: the palette the app installs.</summary>
-    public DravaTraTheme SiteTheme => DravaTraThemes.Resolve(GarvoraPalette.Dark, "dark");
+    /// <summary>The site's theme: the one the location's view names, else the dark palette.</summary>
+    public DravaTraTheme SiteTheme => DravaTraThemes.Resolve(_site ?? GarvoraPalette.Dark, "dark");
+
+    /// <summary>The corner radius of the menu tiles (device-independent pixels); null: the theme's own.</summary>
+    public double? TileRadius { get; private set; }
 
     /// <summary>Touch sizing (larger targets).</summary>
     public bool Touch
@@ -78,6 +83,23 @@ public sealed class PosAppTheme
         Refresh();
     }
 
+    /// <summary>The location's look: the larger scale (kept, as <see cref="SetLarge"/>) and the tiles' corner radius.</summary>
+    public void SetLook(bool large, double? tileRadius)
+    {
+        if (Large == large && TileRadius == tileRadius) return;
+        if (Large != large) { Large = large; Save(); }
+        TileRadius = tileRadius;
+        Refresh();
+    }
+
+    /// <summary>The theme the site (the location's view) names; applied at once while the till follows the site.</summary>
+    public void SetSite(string? themeId)
+    {
+        if (_site == themeId) return;
+        _site = themeId;
+        if (Device.Mode == PosThemeMode.Site) Apply();
+    }
+
     public void SetDevice(PosDeviceTheme device)
     {
         Device = device;
@@ -89,6 +111,9 @@ public sealed class PosAppTheme
     {
         if (_window is null) return;
         var next = ThemeResources.Build(PosTheme.Current, Large ? UiDensity.Large : UiDensity.Comfortable, _touch);
+        // The tile style is derived with the location's radius on top, so every menu tile follows it.
+        if (TileRadius is { } radius && next["Pos.Button.Tile"] is Style tile)
+            next["Pos.Button.Tile"] = new Style(tile.TargetType, tile) { Setters = { new Setter(PosVisual.CornerRadiusProperty, new CornerRadius(radius)) } };
         var merged = _window.Resources.MergedDictionaries;
         var at = _tokens is null ? -1 : merged.IndexOf(_tokens);
         if (at >= 0) merged[at] = next;

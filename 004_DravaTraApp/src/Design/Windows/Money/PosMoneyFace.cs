@@ -118,5 +118,5 @@ internal static class PosMoneyFace
             PosDesignHost.ItemStatus(face, face.Icon is not null && icon is not null, name));
     }
 
-    public static string? Name(string full) => PosDesignHost.SplitGlyph(full).name;
+    public static string? Name(string full) => PosDesignHost.SplitGlyph(full).Word;
 }

@@ -143,11 +143,11 @@ public sealed class PosMoneyWindowSheet : UserControl, IPosSheet
     /// `PosMoneyWindowLists`, so a sorted list's preview is the list.</summary>
     private UIElement SampleBills(PosWindowDesign wd)
     {
-        PosListLook? look = wd.List("openBills", Input, draft: true);
+        PosListLook? look = wd.List("openBills", Input, designMode: true);
         var col = new StackPanel { Margin = new Thickness(0, 8, 0, 0) };
         foreach ((string name, OpenBillKind kind, string money, bool sale, string timer) in PosMoneyWindowLists.SortBills(
             [("#101", OpenBillKind.Current, "1 250", true, "⏱ 0:45 · 12′"), ("#102", OpenBillKind.Later, "480", false, ""), ("#103", OpenBillKind.ServiceFee, "2 100", false, "")],
-            look?.Sort, x => x.name, x => double.Parse(x.money.Replace(" ", ""), System.Globalization.CultureInfo.InvariantCulture), _ => (long?)null))
+            look?.Sort, x => x.Item1, x => double.Parse(x.Item3.Replace(" ", ""), System.Globalization.CultureInfo.InvariantCulture), _ => (long?)null))
         {
             // Only the sale row (#101) can be current, and only while the list shows the "current"
             // field.
@@ -176,9 +176,9 @@ public sealed class PosMoneyWindowSheet : UserControl, IPosSheet
     /// <summary>the receipt journal's rows, the same way — number, total, issued-at/cashier/table and the partial-refund mark, each under `wd.List("receipts")`'s look.</summary>
     private UIElement SampleReceipts(PosWindowDesign wd)
     {
-        PosListLook? look = wd.List("receipts", Input, draft: true);
+        PosListLook? look = wd.List("receipts", Input, designMode: true);
         var col = new StackPanel { Margin = new Thickness(0, 8, 0, 0) };
-        foreach ((int number, double total, bool refunded) in PosMoneyWindowLists.SortReceipts([(1003, 1250d, false), (1002, 480d, true), (1001, 2100d, false)], look?.Sort, s => s.total))
+        foreach ((int number, double total, bool refunded) in PosMoneyWindowLists.SortReceipts([(1003, 1250d, false), (1002, 480d, true), (1001, 2100d, false)], look?.Sort, s => s.Item2))
         {
             var left = new StackPanel();
             left.Children.Add(Ux.Text($"{PosAppStrings.PosReceiptNumberLabel} #{number}", "Garvora.Text.Body", bold: true));

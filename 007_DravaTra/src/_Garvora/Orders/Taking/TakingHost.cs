@@ -115,6 +115,7 @@ public sealed class TakingHost
     {
         var text = _ctl.Text;
         code = code.Trim();
+        if (_ctl.ScanIntercept is { } grab && grab(code) is { } taken) return taken;
         var t = _ctl.Taking.Value;
         if (code.Length == 0)
             return new(text["PosScanUndecodable", "Could not read code {code}"].Replace("{code}", code), ScanTone.Error, false);
