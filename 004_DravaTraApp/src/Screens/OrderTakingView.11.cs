@@ -91,6 +91,61 @@ public sealed partial class OrderTakingView : UserControl
         host.Content = Panel();
         dialog.Content = Scrolled(host, width: 520);
         await GarvoraDialogs.ShowAsync(this, dialog.TestId("pos-kitchen-pause-sheet"));
+
+        // One request at a time; success closes the sheet, a refusal or failure stays as a note.
+        async Task ApplyAsync(KitchenPauseLogic.Preset preset)
+        {
+            if (busy) return;
+            busy = true;
+            (note, noteTone) = (t.Applying, App.Ui.BannerTone.Info);
+            host.Content = Panel();
+            PauseOutcome res;
+            try { res = await KpClient.SetAsync(KitchenPauseLogic.Body(loc, preset, DateTimeOffset.Now, busyExtra, reason.Text), DateTimeOffset.UtcNow, Session.Life); }
+            catch (OperationCanceledException) { return; }
+            catch (Exception ex) when (ex is HttpRequestException or IOException) { res = new PauseOutcome.Unavailable(ex.Message); }
+            finally { busy = false; }
+            QueueRender();
+            if (res is PauseOutcome.Done)
+            {
+                Session.ShowFlash(preset == KitchenPauseLogic.Preset.Resume ? t.Resumed : t.Applied);
+                dialog.RequestClose(true);
+                return;
+            }
+            (note, noteTone) = res is PauseOutcome.Rejected rej && (rej.Status == 403 || rej.Code == "forbidden")
+                ? (t.Forbidden, App.Ui.BannerTone.Warning)
+                : (res is PauseOutcome.Rejected r ? $"{t.SaveFailed} ({r.Code})" : $"{t.SaveFailed} — {t.Offline}", App.Ui.BannerTone.Error);
+            host.Content = Panel();
+        }
+
+        // The sheet: the note, the current state, the reason, the busy extra minutes and the presets.
+        UIElement Panel()
+        {
+            var st = KpClient.Last(loc)?.State;
+            var active = KitchenPauseLogic.Active(st, DateTimeOffset.UtcNow);
+            var hint = App.Ui.Ux.Caption(t.Hint);
+            hint.TextWrapping = TextWrapping.Wrap;
+            var body = App.Ui.Ux.Column(8, hint);
+            if (note != null) body.Children.Add(App.Ui.Ux.Banner(note, noteTone, App.Ui.Ux.Id("pos-kitchen-pause-note")));
+            body.Children.Add(active ? App.Ui.Ux.Banner(KpStateText(st!), App.Ui.BannerTone.Error, App.Ui.Ux.Id("pos-kitchen-pause-state"))
+                : App.Ui.Ux.Group("pos-kitchen-pause-state", App.Ui.Ux.Muted(t.StateOpen), t.StateOpen));
+            if (active) body.Children.Add(App.Ui.Ux.Button("▶ " + t.Resume, App.Ui.Ux.Id("pos-kitchen-pause-resume"),
+                () => _ = ApplyAsync(KitchenPauseLogic.Preset.Resume), App.Ui.ButtonKind.Primary, !busy));
+            // The one reason box moves from the previous column to the new one.
+            if (reason.Parent is System.Windows.Controls.Panel parent) parent.Children.Remove(reason);
+            body.Children.Add(App.Ui.Ux.Labeled(t.Reason, reason));
+            var extra = App.Ui.Ux.Wrap();
+            foreach (var min in KitchenPauseLogic.BusyExtraOptions)
+                extra.Children.Add(App.Ui.Ux.Chip("+" + min + "′", busyExtra == min, App.Ui.Ux.Id($"pos-kitchen-pause-busy-extra-{min}"),
+                    () => { busyExtra = min; host.Content = Panel(); }));
+            body.Children.Add(App.Ui.Ux.Group("pos-kitchen-pause-busy-extra", extra, t.BusyExtra));
+            var grid = new UniformGrid2(2);
+            grid.Add(App.Ui.Ux.Button(KitchenPauseTexts.Fill(t.BusyPlus, "n", busyExtra.ToString(CultureInfo.CurrentCulture)),
+                App.Ui.Ux.Id("pos-kitchen-pause-busy"), () => _ = ApplyAsync(KitchenPauseLogic.Preset.Busy), App.Ui.ButtonKind.Tonal, !busy));
+            foreach (var (label, id, preset) in new[] { (t.P30, "30", KitchenPauseLogic.Preset.P30), (t.P60, "60", KitchenPauseLogic.Preset.P60), (t.EndOfDay, "eod", KitchenPauseLogic.Preset.EndOfDay) })
+                grid.Add(App.Ui.Ux.Button(label, App.Ui.Ux.Id("pos-kitchen-pause-" + id), () => _ = ApplyAsync(preset), App.Ui.ButtonKind.Danger, !busy));
+            body.Children.Add(grid.Panel);
+            return body;
+        }
     }
 
     /// <summary>Состояние словами провода для плашки и последней памяти.</summary>
@@ -209,15 +264,9 @@ public sealed partial class OrderTakingView : UserControl
         string owner;
         try { owner = await Session.Auth.Sessions.CurrentOwnerIdAsync(Session.Life); }
         catch (OperationCanceledException) { return; }
-        var calls = Array.Empty<CallerCall>();
-        var state = "loading";
-        var identities = new Dictionary<string, CallerIdentity>(StringComparer.Ordinal);
-        var asked = new HashSet<string>(StringComparer.Ordinal);
-        var modes = PosCaller.Modes(O.OrderType && _ui.View.ShowOrderTypeToggle, true);
-        bool pending = false;
-
-        var host = new ContentControl { IsTabStop = false, Focusable = false };
-        var dialog = new GarvoraDialog
+        var v = new anh { mea = this, loc = owner, modes = PosCaller.Modes(O.OrderType && _ui.View.ShowOrderTypeToggle, true) };
+        var host = v.host = new ContentControl { IsTabStop = false, Focusable = false };
+        var dialog = v.dialog = new GarvoraDialog
         {
             Title = t.Title,
             PrimaryText = t.Close,
@@ -226,18 +275,28 @@ public sealed partial class OrderTakingView : UserControl
         };
 
         var timer = new System.Windows.Threading.DispatcherTimer { Interval = LastCallerPoll };
-        var alive = true;
         // alive stops ticks that are already queued from fetching after the dialog closes.
-        timer.Tick += (_, _) => { if (alive) _ = Fetch(false); };
+        timer.Tick += (_, _) => { if (v.alive) _ = Fetch(false); };
 
-        host.Content = Panel();
+        host.Content = v.mee();
         dialog.Content = Scrolled(host, width: 520);
         // The first fetch runs at once, without waiting one poll interval for the timer.
         _ = Fetch(true);
         timer.Start();
         // The timer is stopped however the dialog ends, including by an exception.
         try { await GarvoraDialogs.ShowAsync(this, dialog.TestId("pos-caller-sheet")); }
-        finally { alive = false; timer.Stop(); }
+        finally { v.alive = false; timer.Stop(); }
+
+        // A failed poll after the first keeps the last list; no journal warns the screen for this location.
+        async Task Fetch(bool first)
+        {
+            var res = await LcClient.LiveAsync(owner, loc, Session.Life);
+            if (!v.alive) return;
+            if (res is CallerLiveOutcome.Done d) { v.calls = d.Calls; v.state = "ready"; if (_lcNoJournalLocation == loc) { _lcNoJournalLocation = null; QueueRender(); } }
+            else if (res is CallerLiveOutcome.NoJournal) { v.state = "none"; _lcNoJournalLocation = loc; QueueRender(); }
+            else if (first) v.state = "error";
+            host.Content = v.mee();
+        }
     }
 
     /// <summary>Старт чека со строки экрана: при позициях в чеке -- подтверждение замены; далее
@@ -326,7 +385,7 @@ public sealed partial class OrderTakingView : UserControl
             // hint.
             body.Content = loading ? Loading()
                 : result is NetworkMatch.NetworkRefundMatch m ? MatchBody(m)
-                : error != null ? Notice(error == NetworkLookupError.Forbidden
+                : error != null ? Notice(error == NetworkLookupError.NO_TARGET_SCOPE
                     ? t.ErrNoScope : t.ErrUnavailable, App.Ui.BannerTone.Warning,
                     App.Ui.Ux.Id("pos-network-return-error"))
                 : result is NetworkMatch.NotFound ? Notice(t.NotFound(where!.Name),

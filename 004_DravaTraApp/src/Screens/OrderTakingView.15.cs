@@ -43,7 +43,7 @@ public sealed partial class OrderTakingView : System.Windows.Controls.UserContro
             // connection; Warning marks being online with items still waiting.
             var pill = Ux.Pill(
                 offline.Queued > 0 ? PosAppStrings.PosOfflineQueued(offline.Queued) : PosAppStrings.PosOfflineBadge,
-                offline.Offline ? BannerTone.Danger : BannerTone.Warning,
+                offline.Offline ? BannerTone.Error : BannerTone.Warning,
                 "pos-offline-indicator");
             pill.Margin = new Thickness(10, 0, 0, 0);
             left.Children.Add(pill);

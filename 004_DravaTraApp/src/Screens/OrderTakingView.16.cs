@@ -135,7 +135,7 @@ public sealed partial class OrderTakingView : UserControl
 
         sheet.Dlg = new GarvoraDialog
         {
-            Title = sheet.St.DiscountTitle,
+            Title = sheet.St.Discount,
             Content = col,
             PrimaryText = sheet.St.ApplyLabel,
             SecondaryText = sheet.St.Cancel,

@@ -1,4 +1,5 @@
 using System;
+using Garvora.Core.Support;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -100,34 +100,17 @@ public sealed partial class OrderTakingView : UserControl
             staff.FirstOrDefault(e => e.Employee.Trim() == meSub)?.Name ?? Session.Me.Value?.Name);
 
         // Состояние диалога (подписи перестраиваются на месте).
-        var kind = "staff";
-        string? pickedSub = null, pickedName = null;
-        var showErrors = false;
-        GarvoraDialog? dlg = null;
-        var kindHost = new ContentControl { IsTabStop = false, Focusable = false };
-        var staffHost = new ContentControl { IsTabStop = false, Focusable = false };
-        var usageHost = new ContentControl { IsTabStop = false, Focusable = false };
-        var errorHost = new ContentControl { IsTabStop = false, Focusable = false };
-        var search = Ux.Input(Ux.Id("pos-staff-meal-search"), t.StaffSearch, "", maxLength: 60);
-        var note = Ux.Input(Ux.Id("pos-staff-meal-note"), t.NoteLabel, "", maxLength: 200);
-        var meHost = new ContentControl { IsTabStop = false, Focusable = false };
-        var staffListHost = new ContentControl { IsTabStop = false, Focusable = false };
-        StackPanel? staffBlock = null;
-        // Search rebuilds only the staff list. Note edits rebuild only the error line.
-        search.TextChanged += (_, _) => staffListHost.Content = StaffList();
-        note.TextChanged += (_, _) => errorHost.Content = Error();
-
-        void RebuildKind()
+        ContentControl Host() => new() { IsTabStop = false, Focusable = false };
+        var f = new StaffMealForm
         {
-            // RebuildKind is its own chip callback, so switching kind redraws every dependent
-            // host.
-            kindHost.Content = Chips([("staff", t.KindStaff), ("guest", t.KindGuest)], RebuildKind);
-            // Guest meals hide staff selection and usage because no employee is charged.
-            staffHost.Content = kind == "guest" ? null : staffBlock;
-            usageHost.Content = kind == "guest" ? null : Usage();
-            staffListHost.Content = StaffList();
-            errorHost.Content = Error();
-        }
+            view = this, t = t, staff = staff, day = day, policy = policy, subtotal = subtotal, cur = cur, manager = manager,
+            meSub = meSub, meName = meName, kind = "staff", kindHost = Host(), staffHost = Host(), usageHost = Host(),
+            errorHost = Host(), meHost = Host(), staffListHost = Host(),
+            search = Ux.Input(Ux.Id("pos-staff-meal-search"), t.StaffSearch, "", maxLength: 60),
+            note = Ux.Input(Ux.Id("pos-staff-meal-note"), t.NoteLabel, "", maxLength: 200),
+        };
+        f.search.TextChanged += f.OnSearchChanged;
+        f.note.TextChanged += f.OnNoteChanged;
 
         var intro = Ux.Caption(t.Intro);
         intro.TextWrapping = System.Windows.TextWrapping.Wrap;
@@ -135,34 +118,27 @@ public sealed partial class OrderTakingView : UserControl
         var noteOnSite = Ux.Caption(t.NormOnSite);
         noteOnSite.TextWrapping = System.Windows.TextWrapping.Wrap;
 
-        var body = Ux.Column(8, intro, kindHost, staffHost,
-            Ux.Labeled(t.NoteLabel, note), Ux.Group("pos-staff-meal-menu-value", menuValue), usageHost, errorHost,
+        var body = Ux.Column(8, intro, f.kindHost, f.staffHost,
+            Ux.Labeled(t.NoteLabel, f.note), Ux.Group("pos-staff-meal-menu-value", menuValue), f.usageHost, f.errorHost,
             TodayBlock(t, day, cur, id => ResolveStaffName(staff, id)));
         // Норму правит только менеджер, и только если контроллер может её сохранить.
-        if (manager && Ctl.CanSaveStaffMealPolicy) body.Children.Add(NormEditor(t, loc.Id,
-            () => policy, v => policy = v));
+        if (manager && Ctl.CanSaveStaffMealPolicy) body.Children.Add(NormEditor(t, loc.Id, f.Policy, f.SetPolicy));
         body.Children.Add(noteOnSite);
         // Fills the hosts before the dialog is first shown.
-        RebuildKind();
-        dlg = new GarvoraDialog
+        f.Render();
+        var dlg = f.dlg = new GarvoraDialog
         {
             Title = $"🍱 {t.Title}",
             Content = new ScrollViewer { Content = body, VerticalScrollBarVisibility = ScrollBarVisibility.Auto, MaxHeight = 640 },
             PrimaryText = t.Confirm, SecondaryText = t.Cancel,
             PrimaryTestId = Ux.Id("pos-staff-meal-confirm"), SecondaryTestId = Ux.Id("pos-staff-meal-cancel"),
         };
-        dlg.BeforePrimary = () =>
-        {
-            // Errors stay hidden until the first confirm attempt.
-            showErrors = true;
-            errorHost.Content = Error();
-            // Returning false keeps the dialog open. A note is always required, and a picked
-            // employee is required only for staff meals.
-            return DravaTra.Money.Comp.PosStaffMeal.NormalizedNote(note.Text) != null && (kind != "staff" || pickedSub != null);
-        };
+        // Returning false keeps the dialog open and shows the errors.
+        dlg.BeforePrimary = f.Validate;
         if (!await GarvoraDialogs.ShowAsync(this, dlg.TestId("pos-staff-meal-modal"))) return;
 
-        var draft = new DravaTra.Money.Comp.StaffMealDraft(kind, pickedSub, pickedName, note.Text);
+        var draft = f.Draft();
+        var kind = f.kind;
         var reasonLabel = kind == "guest" ? t.ReasonGuest : t.ReasonStaff;
         DravaTra.Money.ReceiptApproval? by = null;
         // Approval is requested only when the draft, the manager flag and the permissions demand

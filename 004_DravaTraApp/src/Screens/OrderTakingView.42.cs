@@ -165,8 +165,8 @@ public sealed partial class OrderTakingView : UserControl
                 // The count is the number of targeted lines, not the number of lines whose
                 // assignment actually changed.
                 view.Session.ShowFlash(sub is not null
-                    ? Fill2(t.Assigned, "name", name ?? string.Empty, "n", Pl1(targets.Count))
-                    : PosLineStaffTexts.Fill(t.Cleared, "n", Pl1(targets.Count)));
+                    ? FillTwo(t.Assigned, "name", name ?? string.Empty, "n", CountText(targets.Count))
+                    : PosLineStaffTexts.Fill(t.Cleared, "n", CountText(targets.Count)));
                 dialog.RequestClose(true);
             }
             catch (OperationCanceledException)
@@ -209,7 +209,7 @@ public sealed partial class OrderTakingView : UserControl
 
             body.Children.Add(Ux.Group(Ux.Id("pos-line-staff-subtitle"), Ux.Text(
                 (scoped is null
-                    ? t.ScopeAll + " · " + Pl1(now.Count)
+                    ? t.ScopeAll + " · " + CountText(now.Count)
                     : scoped.Name + " · " + RoleName(Role(scoped))),
                 "Garvora.Text.Body", null, true, true)));
             body.Children.Add(Ux.Muted(t.Intro));
@@ -264,12 +264,12 @@ public sealed partial class OrderTakingView : UserControl
             var parts = new List<string>();
             if (now.Providers > 0)
             {
-                parts.Add(PosLineStaffTexts.Fill(t.TargetsProviders, "n", Pl1(now.Providers)) + " → " + RoleName(LineStaffRole.Provider));
+                parts.Add(PosLineStaffTexts.Fill(t.TargetsProviders, "n", CountText(now.Providers)) + " → " + RoleName(LineStaffRole.Provider));
             }
 
             if (now.Sellers > 0)
             {
-                parts.Add(PosLineStaffTexts.Fill(t.TargetsSellers, "n", Pl1(now.Sellers)) + " → " + t.RoleSeller);
+                parts.Add(PosLineStaffTexts.Fill(t.TargetsSellers, "n", CountText(now.Sellers)) + " → " + t.RoleSeller);
             }
 
             string tag = string.Join("   ", parts);

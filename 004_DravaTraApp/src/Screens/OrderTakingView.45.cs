@@ -310,7 +310,7 @@ public sealed partial class OrderTakingView
             };
             // Only a failed cancel gets the danger tone. In every case the queue is reloaded
             // afterwards.
-            dxp(bridgeNote, note, result == BridgeJobCancel.Failed ? BannerTone.Danger : BannerTone.Neutral, Ux.Id("pos-print-queue-note"));
+            dxp(bridgeNote, note, result == BridgeJobCancel.Failed ? BannerTone.Error : BannerTone.Neutral, Ux.Id("pos-print-queue-note"));
             await lzh();
         }
 

@@ -132,7 +132,7 @@ public sealed partial class OrderTakingView : UserControl
                 // The tendered set is the selected method covering the total due, merged with the
                 // plan's tenders.
                 var plusCash = PosCheckoutTenders.Add(
-                    PosCheckoutTenders.Tendered(_ui.SelectedMethod, p.TotalDueMinor), plan.Tenders);
+                    PosCheckoutTenders.Tendered(_ui.SelectedMethod, p.BalanceMinor), plan.Tenders);
                 // The receipt is captured in the outer variable so its number can be returned at
                 // the end. It stays null if the runner never asks for a receipt.
                 receipt = PosCheckout.Try(
@@ -141,7 +141,7 @@ public sealed partial class OrderTakingView : UserControl
                     Session.Shop, _ui.SelectedChannel);
                 return Task.FromResult<FolioReceiptOutcome>(receipt is null
                     ? new FolioReceiptOutcome.Failed()
-                    : new FolioReceiptOutcome.Ready(receipt.OrderJson, p.TotalDueMinor, PosCheckout.MethodOf(plusCash)));
+                    : new FolioReceiptOutcome.Ready(receipt.OrderJson, p.BalanceMinor, PosCheckout.MethodOf(plusCash)));
             },
             (json, _) => Session.Signals.Write(PosOrderSync.Take, CloudSignals.PayloadOf(PosJson.Stringify(json))),
             (hold, _) => _shell.Models.Card.Preauth.CancelAsync(

@@ -47,10 +47,10 @@ public sealed partial class OrderTakingView : UserControl
                 host.Content = root;
                 return;
             }
-            TextBox input = Ux.Input(Ux.Id("pos-coupon-input"), ct.Placeholder, code, false, false, 40, null);
+            TextBox input = Ux.Input(Ux.Id("pos-coupon-input"), ct.FieldLabel, code, false, false, 40, null);
             // Typed letters are upper-cased in the box, so code holds upper-case text.
             input.CharacterCasing = CharacterCasing.Upper;
-            Button apply = Ux.Button(checking ? "…" : ct.Apply, Ux.Id("pos-coupon-apply"), () => _ = applyCouponAsync(), ButtonKind.Normal, !checking && !taking.Submitting && PosCoupon.Normalize(code) != null);
+            Button apply = Ux.Button(checking ? "…" : ct.ApplyButton, Ux.Id("pos-coupon-apply"), () => _ = applyCouponAsync(), ButtonKind.Normal, !checking && !taking.Submitting && PosCoupon.Normalize(code) != null);
             apply.Margin = new Thickness(8, 0, 0, 0);
             ContentControl note = new() { IsTabStop = false, Focusable = false };
             // Only a failed or unavailable result shows a banner. Applied or no result leaves the
@@ -81,7 +81,7 @@ public sealed partial class OrderTakingView : UserControl
                 e.Handled = true;
                 _ = applyCouponAsync();
             };
-            root.Children.Add(Ux.Labeled(ct.Placeholder, Ux.Split(input, apply)));
+            root.Children.Add(Ux.Labeled(ct.FieldLabel, Ux.Split(input, apply)));
             root.Children.Add(note);
             host.Content = root;
             if (focus)

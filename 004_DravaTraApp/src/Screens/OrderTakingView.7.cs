@@ -327,43 +327,32 @@ public sealed partial class OrderTakingView : UserControl
         if (location is null) return;
         var t = LsTexts;
         var providerWord = PosProviderWord.For(location.BusinessType, Session.Locale);
-        var scope = lineId ?? "all";
-        var origin = lineId;
-        IReadOnlyList<EmployeeEntry>? employees = null;
-        // Null means the partly-paid state is still unknown. The first renders happen before it is
-        // known.
-        var paid = (bool?)null;
-        var busy = false;
-        var search = Input(Id("pos-line-staff-search"), t.Search, maxLength: 64);
-        ContentControl host = new() { IsTabStop = false, Focusable = false };
-        var dialog = new GarvoraDialog
+        // The picker holds the dialog's state; null paid means the partly-paid state is still unknown.
+        var p = new LineStaffPicker
         {
-            Title = t.Title,
-            PrimaryText = t.Close,
-            ShowSecondary = false,
-            PrimaryTestId = Id("pos-line-staff-close"),
+            view = this, t = t, providerWord = providerWord, location = location, scope = lineId ?? "all", origin = lineId,
+            search = Input(Id("pos-line-staff-search"), t.Search, maxLength: 64),
+            host = new() { IsTabStop = false, Focusable = false },
+            dialog = new GarvoraDialog
+            {
+                Title = t.Title,
+                PrimaryText = t.Close,
+                ShowSecondary = false,
+                PrimaryTestId = Id("pos-line-staff-close"),
+            },
         };
 
-        void Render()
-        {
-            if (PaintRow(host, () => BuildLineStaff(t, providerWord, location, scope, origin, employees, paid, busy, search.Text, other =>
-                {
-                    scope = other;
-                    Render();
-                })))
-                dialog.RequestRender();
-        }
-
-        search.TextChanged += (_, _) => Render();
-        Render();
-        dialog.Content = Scrolled(host, 520);
+        p.search.TextChanged += p.OnSearchChanged;
+        p.Render();
+        p.dialog.Content = Scrolled(p.host, 520);
         // The dialog is shown without awaiting, so it stays open while the roster and partly-paid
         // state load. It is awaited at the end so this method finishes when the dialog closes.
-        var shown = GarvoraDialogs.ShowAsync(this, dialog.TestId("pos-line-staff-modal"));
+        var shown = GarvoraDialogs.ShowAsync(this, p.dialog.TestId("pos-line-staff-modal"));
 
         // the partly-paid guard reads orders over the network, so it
         // runs while the roster is still read.
         var paidTask = Ctl.LineStaffPartlyPaidAsync(Session.Life);
+        IReadOnlyList<EmployeeEntry> employees;
         try
         {
             employees = await Session.Staff.EmployeesAsync(Session.Life);
@@ -375,8 +364,9 @@ public sealed partial class OrderTakingView : UserControl
         }
         // same roster feeds the inline tag/chip: no second read
         if (employees.Count > 0) SetLineStaffRoster(location.Id, employees);
-        paid = await paidTask;
-        Render();
+        p.employees = employees;
+        p.paid = await paidTask;
+        p.Render();
         await shown;
     }
 

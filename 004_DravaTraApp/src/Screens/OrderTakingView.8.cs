@@ -1,4 +1,5 @@
 using System;
+using Garvora.Core.Support;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -219,7 +219,7 @@ public sealed partial class OrderTakingView : UserControl
             // The tab follows the selection, not the command. "stockReserve" with a selected line
             // also opens the Network tab, and only opens Reservations when there is no line.
             StockReserveView.Open(_shell, line,
-                line is null ? StockReserveView.Tab.Reservations : StockReserveView.Tab.Network);
+                line is null ? StockReserveView.Tab.List : StockReserveView.Tab.Stock);
             return true;
         },
         id => id == "networkStock" && ReserveLine() is null ? ReserveT.HintNoLine : null);

@@ -69,14 +69,6 @@ public sealed partial class OrderTakingView : UserControl
         return row;
     }
 
-    /// <summary>Paints a dialog row afresh into its host; true when the host is already on screen, so the dialog
-    /// has to lay out again.</summary>
-    private static bool PaintRow(ContentControl host, Func<UIElement> build)
-    {
-        host.Content = build();
-        return host.IsLoaded;
-    }
-
     /// <summary>The cash / card pick of a layaway deposit or payment; the chips redraw on every tap.</summary>
     private UIElement LayawayMethod(string cashId, string cardId, Func<string> get, Action<string> set)
     {

@@ -566,11 +566,11 @@ public sealed partial class OrderTakingView
                 {
                     ItemsSource = new[]
                     {
-                        new PosChoiceItem(s.Name, Ux.Id("pos-sticky-variant-chip-" + s.Name), true),
+                        new PosChoiceItem(s.Key, s.Name, Ux.Id("pos-sticky-variant-chip-" + s.Name), picked.Any(p => p.Key == s.Key), true),
                     },
                 });
                 chip.Margin = new System.Windows.Thickness(0, 3, 5, 3);
-                ChoiceChips.PickerKeys.Install(chip.ItemsSource);
+                chip.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler((_, _) => { picked = PosStickyVariant.Toggle(picked, s); Render(); }));
                 // At the limit, the accessible name reads the offer text instead of the size name.
                 AutomationProperties.SetName(chip, s.AtLimit ? s.Offer : s.Name);
                 Ux.AnchorAuto(chips, chip, null, () => s.Name);
@@ -593,7 +593,7 @@ public sealed partial class OrderTakingView
             var hit = choices.Concat(extra).SingleOrDefault(s => s.Name == bare);
             if (hit is not null)
             {
-                PosStickyVariant.ScaleSwitch(picked, hit.Name);
+                picked = PosStickyVariant.ScaleSwitch(picked, hit.Name);
                 custom.Text = "";
                 Render();
                 custom.Focus();

@@ -271,6 +271,9 @@ public sealed class PosShell : UserControl
     public PosSession Session { get; }
     public PosModels Models { get; }
 
+    /// <summary>The shell sits behind an explanation the cashier must read first; actions that save wait until it closes.</summary>
+    public bool IsBackground { get; set; }
+
     /// <summary>扫描中心。</summary>
     public ScanHub Scans { get; }
 

@@ -52,6 +52,7 @@ public sealed class PosKitchenTexts
     public string ReprintNone { get; init; } = "Nothing from this order has gone to the kitchen yet";
     public string ReprintDone { get; init; } = "The ticket went to the kitchen again";
     public string ReprintFailed { get; init; } = "Could not repeat the ticket to the kitchen";
+    public string NoChangesToPrint { get; init; } = "Nothing new to send to the kitchen";
     public string Combo { get; init; } = "Set up combo";
     public string ComboNoLine { get; init; } = "Select a combo line in the order";
     public string ComboSent { get; init; } = "This combo has gone to the kitchen and can no longer be changed";
@@ -76,6 +77,7 @@ public sealed class PosKitchenTexts
         Rush = "Срочно", Reprint = "Повторить на кухню",
         ReprintNone = "Из этого заказа на кухню ещё ничего не ушло",
         ReprintDone = "Талон снова ушёл на кухню", ReprintFailed = "Не удалось повторить талон на кухню",
+        NoChangesToPrint = "Нового для кухни нет",
         Combo = "Настроить набор", ComboNoLine = "Выберите в заказе строку набора",
         ComboSent = "Набор уже ушёл на кухню, менять его нельзя",
         ComboTitle = "Выбор", ComboRequired = "обязательно", ComboOptional = "по желанию", ComboNone = "Без",
@@ -90,6 +92,7 @@ public sealed class PosKitchenTexts
         Rush = "სასწრაფო", Reprint = "სამზარეულოში გამეორება",
         ReprintNone = "ამ შეკვეთიდან სამზარეულოში ჯერ არაფერი გაგზავნილა",
         ReprintDone = "ტალონი ხელახლა გაიგზავნა სამზარეულოში", ReprintFailed = "ტალონის სამზარეულოში გამეორება ვერ მოხერხდა",
+        NoChangesToPrint = "სამზარეულოსთვის ახალი არაფერია",
         Combo = "ნაკრების მორგება", ComboNoLine = "აირჩიეთ შეკვეთაში ნაკრების სტრიქონი",
         ComboSent = "ნაკრები უკვე გაიგზავნა სამზარეულოში და მისი შეცვლა აღარ შეიძლება",
         ComboTitle = "არჩევანი", ComboRequired = "სავალდებულო", ComboOptional = "სურვილისამებრ", ComboNone = "გარეშე",
