@@ -227,7 +227,7 @@ public sealed partial class OrderTakingView : UserControl
         {
             if (id != "returnNetwork") return false;
             CloseTicketSheet();
-            _ = NetworkReturnAsync(null);
+            _ = NetworkReturnSearchAsync(null);
             return true;
         },
         (string id) => id == "returnNetwork" && !_shell.Models.Receipts.NetworkPolicy.Enabled

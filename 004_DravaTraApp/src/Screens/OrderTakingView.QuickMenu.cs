@@ -396,7 +396,7 @@ public sealed partial class OrderTakingView
                     return true;
                 case "quickMenuEdit":
                     CloseTicketSheet();
-                    QuickMenuEditAsync();
+                    _ = QuickMenuWriteAsync();
                     return true;
                 case "stickyVariant":
                     // The same command toggles. When a variant is armed it clears it, otherwise it

@@ -43,6 +43,20 @@ public static class PosBarcodeUnknown
         return categoryRefusal;
     }
 
+    /// <summary>
+    /// Checks selling an unknown scanned code at a typed price: refused while the ticket is locked, for a code no item
+    /// may carry (<see cref="CodeRefusal"/>), else the open-amount rules with the code on the risk event.
+    /// </summary>
+    public static DravaTra.Money.FreePrice.FreePriceVerdict EvaluateSellByPrice(DravaTra.Money.FreePrice.PosFreePriceSettings settings,
+        DravaTra.Money.FreePrice.FreePriceOperator op, DravaTra.Controller.FreePriceOrder order, string? country, string? locationId,
+        DravaTra.Money.FreePrice.OpenAmountInput input, string barcode, bool ruMarking)
+    {
+        if (order.Locked) return DravaTra.Money.FreePrice.FreePriceVerdict.Refused("order.locked");
+        if (CodeRefusal(barcode, ruMarking && DravaTra.Scan.RuMarking.IsRuMarkingCountry(country)) is { } refusal)
+            return DravaTra.Money.FreePrice.FreePriceVerdict.Refused(refusal);
+        return DravaTra.Money.FreePrice.PosFreePrice.CheckOpenAmount(input with { Barcode = barcode.Trim(), RuMarking = ruMarking }, settings, op, locationId ?? "");
+    }
+
     /// <summary>A price as typed ("12,50", "12.5"); NaN when it is not a number.</summary>
     public static double ParsePrice(string? text) =>
         double.TryParse((text ?? "").Trim().Replace(" ", "").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var v)

@@ -217,6 +217,8 @@ public sealed partial class PosOrderController
             ["staffSub"] = _operator?.Sub ?? _services.Staff?.Invoke()?.Sub,
             ["items"] = new JsonArray([.. lines.Select(LineJson)]),
             ["exchangeForReceiptId"] = t.ExchangeForReceiptId,
+            ["coupon"] = t.Coupon?.Code,
+            ["allergy"] = t.GuestAllergy is { } allergy ? ToJson(allergy) : null,
         };
         string path;
         if (t.TargetOrder is { } target)

@@ -65,7 +65,10 @@ public sealed partial class PosOrderController
         if (_services.Products is not { } products) return (null, null);
         var catalogue = await products.PeekAsync(ct).ConfigureAwait(false);
         if (catalogue is null || !catalogue.Values.Any(p => HasBarcode(p, code)))
+        {
             catalogue = await products.FetchAsync(ct).ConfigureAwait(false);
+            ItemCardsRev.Update(r => r + 1);
+        }
         if (catalogue?.FirstOrDefault(kv => HasBarcode(kv.Value, code)) is not { Value: { } product, Key: { } id }) return (null, null);
         var menuItem = MenuItem(ViewJson.Str(product["itemId"]) ?? id);
         if (menuItem is null) return (null, null);

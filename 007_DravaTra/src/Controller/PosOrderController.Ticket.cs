@@ -24,6 +24,7 @@ public sealed partial class PosOrderController
         var id = locationId ?? location ?? Taking.Value.Location?.Id ?? _services.HomeLocationId?.Invoke();
         if (id is null) return;
         var fresh = Taking.Value.Location?.Id != id || Taking.Value.Categories.Count == 0;
+        AppointmentVisit = null;
         Update(t => NewTicket(t, id));
         if (fresh) _ = LoadMenuAsync(id);
     }

@@ -62,6 +62,10 @@ public static class PosTicketBlocks
     public static int? TableIdleMinutes(string? appearanceJson) =>
         Appearance(appearanceJson)?["tableIdleMinutes"] is JsonValue v && v.TryGetValue(out int m) && m > 0 ? m : null;
 
+    /// <summary>The table timer's chip: how long the bill is open, as "⏱ h:mm".</summary>
+    public static string TableTimerLabel(DravaTra.Icons.PosBillTimer timer) =>
+        "⏱ " + (timer.Minutes / 60).ToString(CultureInfo.InvariantCulture) + ":" + (timer.Minutes % 60).ToString("00", CultureInfo.InvariantCulture);
+
     /// <summary>The table timer shows at tables on an order seated at a table.</summary>
     public static bool TableTimerOn(TakingUi ui, PosServiceMode mode) => mode == PosServiceMode.Table && ui.Table is not null;
 
