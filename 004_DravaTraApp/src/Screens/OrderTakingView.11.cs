@@ -459,16 +459,16 @@ public sealed partial class OrderTakingView : UserControl
 
     // ===================== ПЕЧАТЬ СЧЁТА: журнал и телеметрия сбоев =
 
-    private async void Observe(Task task, string what)
+    private async void Observe(Task task, string what, bool silent = false)
     {
         // async void, so every failure must be handled here; cancellation is ignored without a
-        // flash.
+        // flash, and a silent watch only logs.
         try { await task; }
         catch (OperationCanceledException) { }
         catch (Exception ex)
         {
             BillProblem(what, ex.Message, ex);
-            Session.ShowFlash(PosAppStrings.BillPrintFailed(ex.Message));
+            if (!silent) Session.ShowFlash(PosAppStrings.BillPrintFailed(ex.Message));
         }
     }
 

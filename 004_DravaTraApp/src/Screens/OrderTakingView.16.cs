@@ -109,13 +109,13 @@ public sealed partial class OrderTakingView : UserControl
         sheet.TypeRow = new ContentControl();
         sheet.PresetRow = new ContentControl();
         sheet.Value = Ux.Input(Ux.Id("pos-discount-value"), sheet.St.Discount,
-            initial: current is null ? "" : current.Value.ToString(CultureInfo.InvariantCulture),
-            numeric: false, select: true, maxLength: 10);
+            current is null ? "" : current.Value.ToString(CultureInfo.InvariantCulture), maxLength: 10);
+        sheet.Value.GotKeyboardFocus += (_, _) => sheet.Value.SelectAll();
         sheet.Preview = Ux.Text("", "Garvora.Text.Body", null, true, true);
         sheet.OverLimit = new ContentControl();
         sheet.ReasonRow = new ContentControl();
         sheet.ReasonInput = Ux.Input(Ux.Id("pos-discount-reason"), sheet.St.DiscountReason,
-            initial: reason ?? "", numeric: false, select: false, maxLength: 120);
+            reason ?? "", maxLength: 120);
         col.Children.Add(sheet.TypeRow);
         col.Children.Add(sheet.PresetRow);
         col.Children.Add(sheet.Value);

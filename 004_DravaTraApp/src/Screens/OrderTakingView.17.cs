@@ -398,7 +398,7 @@ public sealed partial class OrderTakingView : UserControl
         // The fee field is prefilled with the manual fee, else the derived fee, else left empty.
         var feeText = (t.ManualFee ?? ui.DeliveryFeeForCart) is { } fe ? FeeField(fe) : "";
         var fee = Input(Id("pos-delivery-fee"), dl.FeeLabel, feeText,
-            numeric: true, maxLength: 12);
+            decimalInput: true, maxLength: 12);
         // The payment picker mounted into `payHost` reads and writes `_pay`, which is read back
         // after the dialog closes.
         _pay = t.PayMethod;

@@ -67,7 +67,7 @@ public sealed partial class OrderTakingView : UserControl
     {
         // A raised ticket sheet is closed before this one opens.
         CloseTicketSheet();
-        Border? sheet = null;
+        FrameworkElement? sheet = null;
         var current = _ui.Guests;
         var input = Ux.Input(Ux.Id("pos-guest-count-input"), tw.GuestModalTitle, current?.ToString(CultureInfo.InvariantCulture) ?? "", true, false, 3);
         input.Width = BarExtrasMin;
@@ -164,7 +164,7 @@ public sealed partial class OrderTakingView : UserControl
         var primary = Ctl.GuestLangPrimary(_ui.Location);
         var orderId = _ui.TargetOrder?.OrderId;
         var picked = Ctl.GuestLang.Picked(orderId, langs);
-        Border? sheet = null;
+        FrameworkElement? sheet = null;
         var list = new StackPanel();
         void Add(string value, string caption, string id)
         {

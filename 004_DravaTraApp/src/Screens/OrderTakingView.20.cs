@@ -318,7 +318,7 @@ public sealed partial class OrderTakingView : UserControl
         // amount starts empty.
         var value = Ux.Input(Ux.Id("pos-line-discount-value"), st.Discount,
             type == "pct" ? PosNumpad.NumberText(PosNumpad.Clamp(existing?["pct"]?.GetValue<double>() ?? 10, 0, 100), 0)
-                : existing is not null ? PosNumpad.NumberText(line.LineDiscountAmount, Session.Locale.DecimalPlaces)
+                : existing is not null ? PosNumpad.NumberText(line.LineDiscountAmount, Garvora.Orders.Bill.BillMoney.Exponent(cur))
                 : "", false, true, 10);
         var preview = Ux.Text("", "Garvora.Text.Body", null, true, true);
         var overLimit = new ContentControl();
@@ -342,7 +342,7 @@ public sealed partial class OrderTakingView : UserControl
                 // The amount is clamped to 0..AmountMax, then cut to the locale's decimal places.
                 // A zero amount shows no preview.
                 var v = double.TryParse(value.Text, out var n)
-                    ? PosNumpad.StripDecimals(PosNumpad.Clamp(n, 0, Money.PosMath.AmountMax), Session.Locale.DecimalPlaces) : 0;
+                    ? PosNumpad.StripDecimals(PosNumpad.Clamp(n, 0, Money.PosMath.AmountMax), Garvora.Orders.Bill.BillMoney.Exponent(cur)) : 0;
                 preview.Text = v == 0 ? "" : PosLineMore.Preview(line.Name, v, gross, sym);
             }
             // The over-limit check gets the percent only for the percent type, and null for an
@@ -373,8 +373,8 @@ public sealed partial class OrderTakingView : UserControl
             // removed.
             presetRow.Content = pres.Count == 0 ? null : Ux.Chips("pos-line-discount-presets", pres
                 .Select(p => new Choice<double>(p.Value,
-                    type == "pct" ? PosMoney.FormatPlain(p.Value) + "%" : PosNumpad.NumberText(p.Value, Session.Locale.DecimalPlaces))).ToList(),
-                c => { value.Text = type == "pct" ? PosMoney.FormatPlain(c.Value) : PosNumpad.NumberText(c.Value, Session.Locale.DecimalPlaces); Update(); });
+                    type == "pct" ? PosMoney.FormatPlain(p.Value) + "%" : PosNumpad.NumberText(p.Value, Garvora.Orders.Bill.BillMoney.Exponent(cur)))).ToList(),
+                c => { value.Text = type == "pct" ? PosMoney.FormatPlain(c.Value) : PosNumpad.NumberText(c.Value, Garvora.Orders.Bill.BillMoney.Exponent(cur)); Update(); });
             Update();
         }
         var rows = Ux.Column(6);

@@ -266,7 +266,7 @@ public sealed partial class OrderTakingView : UserControl
         OnQtyChange(item.Id, Refresh);
 
         var button = CardButton(Split(left, right), Id("menu-item-" + item.Id), item.Name, () => { OnTileClick(); TapItem(item); }, null)
-            .WithMargin(0, 2, 0, 2);
+            .With(x => x.Margin = new Thickness(0, 2, 0, 2));
         button.Padding = new Thickness(12, 4, 4, 4);
         button.WithResource(MinHeightProperty, "Pos.Size.Target");
         if (disabled) DisabledLook(button);
@@ -294,7 +294,7 @@ public sealed partial class OrderTakingView : UserControl
         var open = O.DishCard ? (Action<CdnMenuItem>)OpenDishCard : OpenItemEdit;
         b.MouseRightButtonUp += (_, e) => { e.Handled = true; OpenTileMenu(b, item, open); };
         // While _arrangeOn is set, holding a tile does not open the menu.
-        b.LongPress(() => { if (!_arrangeOn) OpenTileMenu(b, item, open); });
+        PosTouch.LongPress(b, () => { if (!_arrangeOn) OpenTileMenu(b, item, open); });
         b.PreviewKeyDown += (_, e) =>
         {
             // The context-menu key and Shift+F10 open the same menu as a right click. WPF reports
@@ -342,10 +342,10 @@ public sealed partial class OrderTakingView : UserControl
         // Declared first so the callbacks can capture the card and close it.
         DishCardView card = null!;
         card = new DishCardView(item, _ui.Currency, _ui.Locale, PhotoUrl(item),
-            onClose: () => _shell.Close(card),
-            onAdd: () => { _shell.Close(card); TapItem(item); },
-            onEditItem: () => { _shell.Close(card); OpenItemEdit(item); },
-            offSchedule: _ui.OffSchedule(item), disclaimer: _ui.Location?.MenuDisplay?.AllergenDisclaimerFor(_ui.Locale));
+            close: () => _shell.Close(card),
+            add: () => { _shell.Close(card); TapItem(item); },
+            edit: () => { _shell.Close(card); OpenItemEdit(item); },
+            offSchedule: _ui.OffSchedule(item), allergenDisclaimer: _ui.Location?.MenuDisplay?.AllergenDisclaimerFor(_ui.Locale));
         _shell.Open(card, "dish-card");
     }
 

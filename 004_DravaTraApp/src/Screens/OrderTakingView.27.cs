@@ -363,8 +363,8 @@ public sealed partial class OrderTakingView : UserControl
         GuestAllergyView sheet = null!;
         sheet = new GuestAllergyView(
             _ui.GuestAllergy, _ui.Locale,
-            onApply: value => { Ctl.SetGuestAllergyAsync(value, Session.Life); _shell.Close(sheet); },
-            onCancel: () => _shell.Close(sheet));
+            save: value => { Ctl.SetGuestAllergyAsync(value, Session.Life); _shell.Close(sheet); },
+            close: () => _shell.Close(sheet));
         _shell.Open(sheet, "guest-allergy", SheetPlacement.Center, ShortHeight);
     }
 

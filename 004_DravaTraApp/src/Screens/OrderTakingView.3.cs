@@ -59,7 +59,7 @@ public sealed partial class OrderTakingView
         {
             var items = AdScreenLogic.ExcludeMatch(
                 state.Sources,
-                _ui.CatalogData?.Modifiers ?? [],
+                [.. _ui.Categories.SelectMany(c => c.Items).SelectMany(i => i.Modifiers).DistinctBy(g => g.Id)],
                 input.Text);
             results.Children.Clear();
             if (items.Count == 0)
@@ -553,7 +553,7 @@ public sealed partial class OrderTakingView
             .With(
                 "feature.guestLangs",
                 GuestLangOptionsNow.Count > 0)
-            .WithCount("feature.fiscalDebts", debts);
+            .With("feature.fiscalDebts", debts);
 
         // Kept for the Hint callback of FeatureCommands, which has no context of its own.
         CommandContextCache = commandContext;
@@ -600,7 +600,7 @@ public sealed partial class OrderTakingView
                 CloseTicketSheet();
                 if (Session.FiscalSales.Latest is null)
                     Session.ShowFlash(FeatTexts.FiscalDebtsNone);
-                else FiscalErrorView.Show(_shell);
+                else FiscalErrorView.Show(_shell, null, "", "");
                 return true;
             // Unlike the other cases, the ticket sheet is not closed before the language sheet
             // opens.

@@ -108,7 +108,7 @@ namespace DravaTra.App.Screens
 
         // Docked ticket panel on a laid-out screen: the pos-dock-web path.
         private bool WebDockNow
-            => Scr.HasLayout && WebDockOn(DockPlan(CommandContext()));
+            => Scr.HasLayout && WebDockOn(DockPlan(CommandContext()), false);
 
         // Ticket stage width: the ticket column's absolute width, else this view's
         // laid-out width.

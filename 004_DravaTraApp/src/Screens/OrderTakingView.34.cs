@@ -216,14 +216,14 @@ public sealed partial class OrderTakingView : UserControl
         private readonly List<(double MinWidth, bool Grow)> _spec = [];
         private readonly List<Rect> _rects = [];
 
-        public void Add(UIElement el, double min = 0, bool grow = false)
+        public void Add(UIElement el, double min = 0, bool anchor = false)
         {
             if (el is FrameworkElement fe)
                 fe.VerticalAlignment = VerticalAlignment.Center;
             // Children and _spec stay index-aligned only when items come through Add. A child
             // added directly would have no _spec entry for the loop below.
             Children.Add(el);
-            _spec.Add((min, grow));
+            _spec.Add((min, anchor));
         }
 
         protected override Size MeasureOverride(Size available)

@@ -205,7 +205,7 @@ public sealed partial class OrderTakingView : UserControl
                                  Func<PosLabelSettings, int, PosLabelSettings> apply)
         {
             // The current value is shown with at most two decimals in invariant format.
-            InputTextBox box = Ux.Input(Ux.Id(testId), label, value.ToString("0.##", CultureInfo.InvariantCulture),
+            var box = Ux.Input(Ux.Id(testId), label, value.ToString("0.##", CultureInfo.InvariantCulture),
                 true, false, 3, null);
             void Apply()
             {

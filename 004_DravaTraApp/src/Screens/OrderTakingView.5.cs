@@ -92,13 +92,13 @@ public sealed partial class OrderTakingView : UserControl
         view = new FolioSettleView(new FolioSettleViewData(
                 FolioSettleTexts.ForLocale(Session.Locale),
                 Folio: () => Hotel.FoliosAt(loc.Id).FirstOrDefault(x => x.Id == folio.Id) ?? folio,
-                StayGate: stay,
+                Stay: stay,
                 RoomName: string.IsNullOrEmpty(folio.RoomId) ? null : Hotel.RoomName(folio.RoomId),
-                Show: a => Ux.Price(a, currency),
+                Money: a => Ux.Price(a, currency),
                 Run: plan => RunFolioSettleAsync(loc, folio.Id, plan))
             { HoldBadge = hold is null ? null : BarPreauthTexts.ForLocale(Session.Locale).SettleBadge
                 .Replace("{hold}", Ux.Price(hold.AmountMinor / 100.0, currency), StringComparison.Ordinal) },
-            onClose: () => _shell.Close(view!));
+            close: () => _shell.Close(view!));
         _shell.Open(view, "folio-settle", SheetPlacement.Right, 520);
         // The handler is detached on Unloaded, after Open, so Changed events stop reaching a sheet
         // that is no longer shown.

@@ -71,7 +71,7 @@ public sealed partial class OrderTakingView : UserControl
         Session.ShowFlash(t.Loading);
         var loadError = false;
         IReadOnlyList<Money.Membership.MembershipPlan> plans;
-        try { plans = await Mbs.LoadPlansAsync(at.Value.LocationId); }
+        try { plans = await Mbs.LoadPlansAsync(at.Value.Loc); }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Session.Log.Warn("membership", "планы абонементов", ex);
@@ -116,8 +116,8 @@ public sealed partial class OrderTakingView : UserControl
             // An unparseable price counts as 0, which keeps confirm disabled.
             long amount = Money.Membership.PosMembershipSale.ParseMinor(price.Text) ?? 0;
             var split = Money.Membership.PosMembershipSale.Split(SplitMinor(), amount);
-            discount.Text = Money.Membership.PosMembershipSale.DiscountPercent(plan.PriceMinor, amount) is { Length: > 0 } pct
-                ? t.Discount.Replace(Money.Membership.PosMembershipSale.DiscountPlaceholder, pct) : "";
+            discount.Text = Money.Membership.PosMembershipSale.DiscountPercent(plan.PriceMinor, amount) is > 0 and var pct
+                ? Money.MoneyTexts.Fill(t.Discount, "pct", Money.Membership.PosMembershipSale.PercentLabel(pct)) : "";
             ShowSplit(t, splitBox, splitRest, splitError, tried, split);
             tryResolve();
         }
@@ -132,12 +132,12 @@ public sealed partial class OrderTakingView : UserControl
             dlg.PrimaryEnabled = done;
             dlg.PrimaryText = done ? t.Confirm : t.Cancel;
         }
-        long? SplitMinor()
+        Money.Membership.MembershipSaleTender SplitMinor()
         {
-            var a = Money.Membership.PosMembershipSale.ToMinor(
-                Money.Membership.PosMembershipSale.ParseMinor(price.Text) ?? 0, splitCash.Text);
-            // A split cash amount of zero or less means no split and becomes null.
-            return a is > 0 ? a : null;
+            var a = Money.Membership.PosMembershipSale.ParseMinor(splitCash.Text);
+            // A split cash amount of zero or less means no split: the chosen tender pays it all.
+            return a is > 0 ? Money.Membership.MembershipSaleTender.Split(a.Value)
+                : tender == "card" ? Money.Membership.MembershipSaleTender.Card : Money.Membership.MembershipSaleTender.Cash;
         }
         price.TextChanged += (_, _) => Refresh();
         splitCash.TextChanged += (_, _) => Refresh();
@@ -171,7 +171,7 @@ public sealed partial class OrderTakingView : UserControl
                 phoneE164, SplitMinor());
             // A failed sale falls back to the loop, which shows the dialog again with the same
             // entries.
-            if (await Mbs.SellAsync(at.Value.LocationId, at.Value.CashierId, draft)) return;
+            if (await Mbs.SellAsync(at.Value.Loc, at.Value.ShiftId, draft)) return;
         }
     }
 

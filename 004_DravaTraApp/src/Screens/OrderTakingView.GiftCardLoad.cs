@@ -61,7 +61,7 @@ public sealed partial class OrderTakingView
             {
                 var mode = await model.CheckAsync(location.Id, card, Session.Life);
                 // Any other mode counts as a rejection and shows its error.
-                checkedCard = mode is GiftCardLoadMode.Created or GiftCardLoadMode.Added ? (card, mode.Value) : null;
+                checkedCard = mode.Value is GiftCardLoadMode.Load or GiftCardLoadMode.Activate ? (card, mode.Value) : null;
                 if (checkedCard == null) checkError = PosGiftCardLoadMessages.CheckText(t, mode.Error);
             }
             catch (Exception e) when (e is not OperationCanceledException)
@@ -156,7 +156,7 @@ public sealed partial class OrderTakingView
                 if (ev.Target is FrameworkElement { Tag: string tag } && tag.StartsWith(cardsZone + ":"))
                 {
                     dialog.IsOpen = false;
-                    _shell.Shortcuts.Windows.Cards.Open(null);
+                    _ = OpenGiftCardBalanceAsync();
                 }
                 return;
             }
@@ -196,7 +196,7 @@ public sealed partial class OrderTakingView
                     GiftCardLoadMessages.MoneyError(t, model.Result.Value?.Error) is { } result ? Ux.Body(result, UxTone.Warning) : null,
                     model.OutcomeText == null ? null : Ux.Body(model.OutcomeText, UxTone.Cashier),
                     new StackPanel { Children = { Ux.Body(method == "card" ? t.Card : t.Cash) } },
-                    model.Banner != null ? Ux.Banner(model.Banner) : model.Progress != null ? Ux.Body(model.Progress) : null,
+                    model.Banner != null ? Ux.Banner(model.Banner, BannerTone.Info) : model.Progress != null ? Ux.Body(model.Progress) : null,
                 ]),
                 Margin = new Thickness(0, 12, 0, 0),
             };

@@ -184,7 +184,7 @@ public sealed partial class OrderTakingView
             // The cache is keyed on the identity of the `_ui` snapshot, so any new snapshot forces
             // a rebuild. A null result is cached too, so a workspace without a design is not
             // re-evaluated on every read.
-            if (_designCache is ({ } cached, PosDesignHostState? view) && ReferenceEquals(cached, _ui)) return view;
+            if (_designCache is ({ } cached, var view) && ReferenceEquals(cached, _ui)) return view;
             PosDesignHostState? fresh = null;
             if (_ui.View.Workspace.Workspace is { } workspace && workspace.Design is { } design)
             {
@@ -264,7 +264,7 @@ public sealed partial class OrderTakingView
                 else Session.ShowFlash(names.FlagRefMissingDish);
                 break;
             case PosButtonActionKind.Category:
-                CloseTicketSheet(); SelectCategory(action.Ref, openDraft: false);
+                CloseTicketSheet(); SelectCategory(action.Ref, subtree: false);
                 break;
             case PosButtonActionKind.QuickSet:
                 // The ref must name an existing tile whose dish is still in the catalogue.
@@ -306,13 +306,13 @@ public sealed partial class OrderTakingView
         var states = new Dictionary<string, PosCommandState>(StringComparer.Ordinal);
         // States are collected only from the zones the design draws on. This zone reuses `runtime`
         // instead of querying again.
-        IReadOnlyList<string> ids = d.Zone(zone, stagedIds: z =>
+        IReadOnlyList<string> ids = d.Zone(zone, legacy: z =>
         {
             IReadOnlyList<PosCommandState> zoneCommands = z == zone ? runtime : PosScreenCommands.Zone(Scr, z, ctx);
             // If the same id appears in several zones, the first zone visited supplies its state.
             foreach (PosCommandState c in zoneCommands) states.TryAdd(c.Id, c);
             return [.. zoneCommands.Select(c => c.Id)];
-        }, gridHint: PadGrid);
+        }, pad: PadGrid);
         // An id is resolved in this order: a collected runtime state, a custom button record, a
         // direct state lookup, and finally a disabled state. Unknown ids therefore render disabled
         // rather than being dropped.

@@ -79,7 +79,7 @@ public sealed partial class OrderTakingView
         {
             if (f.Tile is not null) entries.Children.Add(QuickTileCard(f, tiles));
             else entries.Children.Add(tiles
-                ? Tile(f.Item, qty.GetValueOrDefault(f.Item.Id))
+                ? Tile(f.Item, qty.GetValueOrDefault(f.Item.Id), QuickCategoryOf(f.Item.Id) ?? "")
                 : ItemRow(f.Item, qty.GetValueOrDefault(f.Item.Id)));
         }
 

@@ -42,10 +42,10 @@ public sealed partial class OrderTakingView
     }
 
     private PosCommandHandler ReturnCreditCommands() => new(
-        facts: c => c.With("returnCredit.on", true)
+        Facts: c => c.With("returnCredit.on", true)
             .With("returnCredit.enabled", ReturnCreditEnabled()),
-        label: id => id == "returnCredit" ? "🎁 " + CreditTexts.Command : null,
-        run: id =>
+        Label: id => id == "returnCredit" ? "🎁 " + CreditTexts.Command : null,
+        Run: id =>
         {
             // Ids this handler does not own return false.
             if (id != "returnCredit") return false;
@@ -56,7 +56,7 @@ public sealed partial class OrderTakingView
             _shell.OpenReceipts();
             return true;
         },
-        hint: id => id == "returnCredit" && !ReturnCreditEnabled()
+        Hint: id => id == "returnCredit" && !ReturnCreditEnabled()
             ? CreditTexts.CommandOff : null);
 
     /// <summary>The School-Pay model, built and attached to the shell on first use.</summary>
@@ -74,18 +74,18 @@ public sealed partial class OrderTakingView
     }
 
     private PosCommandHandler SchoolCommands() => new(
-        facts: static c => c,
-        label: id => id == "schoolPay"
+        Facts: static c => c,
+        Label: id => id == "schoolPay"
             ? "🎓 " + PosSchoolPayTexts.ForLocale(Session.Locale).MenuAction
             : null,
-        run: id =>
+        Run: id =>
         {
             if (id != "schoolPay") return false;
             CloseTicketSheet();
             SchoolPay.Open();
             return true;
         },
-        hint: null);
+        Hint: null);
 
     private PosSerialTexts SerialTexts =>
         PosSerialTexts.ForLocale(Session.Locale);
@@ -114,15 +114,15 @@ public sealed partial class OrderTakingView
     }
 
     private PosCommandHandler SerialCommands() => new(
-        facts: c =>
+        Facts: c =>
         {
             WatchItemCards();
             return c.With("serial.screen", true)
                 .With("serial.target", Ctl.SerialTargetLine(SelectedLine()?.LineId) is not null)
                 .With("serial.locked", !Ctl.SerialCanEdit);
         },
-        label: id => id == "serialCapture" ? "#️⃣ " + SerialTexts.Command : null,
-        run: id =>
+        Label: id => id == "serialCapture" ? "#️⃣ " + SerialTexts.Command : null,
+        Run: id =>
         {
             if (id != "serialCapture") return false;
             CloseTicketSheet();
@@ -135,7 +135,7 @@ public sealed partial class OrderTakingView
             // showing the flash.
             return true;
         },
-        hint: id => id != "serialCapture" ? null
+        Hint: id => id != "serialCapture" ? null
             : PosSerialCommands.WhyOff(CommandContext()) switch
             {
                 PosSerialCommands.Why.NoLine => SerialTexts.BlockedNone,
@@ -149,7 +149,7 @@ public sealed partial class OrderTakingView
         // Loaded/Unloaded hooks from being added twice.
         HookServiceEvents();
         return new(
-            facts: ServiceFacts, label: ServiceLabel, run: ServiceRun, hint: ServiceHint);
+            Facts: ServiceFacts, Label: ServiceLabel, Run: ServiceRun, Hint: ServiceHint);
     }
 
     /// <summary>
@@ -184,8 +184,8 @@ public sealed partial class OrderTakingView
         // While the bridge is unknown the waiting count is reported as 0, so an old count is not
         // shown.
         return c.With("pq.on", true).With("pq.bridgeLinked", BridgeKnown)
-            .WithCount("pq.waiting", BridgeKnown ? _pqWaiting : 0)
-            .WithCount("pq.failed", Session.PrintFailures.Count)
+            .With("pq.waiting", BridgeKnown ? _pqWaiting : 0)
+            .With("pq.failed", Session.PrintFailures.Count)
             .With("wl.on", true)
             .With("ad.on", true).With("ad.forbidden", _adForbidden);
     }
@@ -349,11 +349,11 @@ public sealed partial class OrderTakingView
         {
             // Does nothing once the dialog has closed.
             if (!dialog!.IsOpen) return;
-            var draft = _ui.Model.View;
+            var draft = _ui.View;
             QuickMenuTabsUi.Fill(tabRow, tabs, i => tab = i, busy, tab);
             await QuickMenuTabsUi.FillFullWatchedAsync(tabFull, tabRow, i => tab = i, busy, tab,
                 static () => { });
-            PosTabKeys.WatchTabBar(tabRow, tabFull.ChildrenOf<FrameworkElement>());
+            PosTabKeys.WatchTabBar(tabRow, tabRow.Children.OfType<FrameworkElement>());
             dialog.PrimaryEnabled = CanSave()
                 && PosQuickTileSave.Validate(name.Text, draft.QuickTiles, tabs, tab) is null;
         }
@@ -366,7 +366,7 @@ public sealed partial class OrderTakingView
             // Validates against the model's current tiles rather than the draft read at the last
             // refresh.
             var at = PosQuickTileSave.Error(
-                PosQuickTileSave.Validate(name.Text, _ui.Model.View.QuickTiles, tabs, tab), t);
+                PosQuickTileSave.Validate(name.Text, Ctl.Taking.Value.View.QuickTiles, tabs, tab), t);
             if (at == null)
             {
                 ((GarvoraDialogHost)dialog).ModalKey += (object? _, System.Windows.Input.KeyEventArgs e) =>
@@ -522,7 +522,7 @@ public sealed partial class OrderTakingView
         PosShiftTasksTexts.ForLocale(Session.Locale);
 
     private PosCommandHandler ShiftCommands() => new(
-        facts: ShiftFacts, label: ShiftLabel, run: ShiftRun, hint: null);
+        Facts: ShiftFacts, Label: ShiftLabel, Run: ShiftRun, Hint: null);
 
     /// <summary>A named staff member signed in on this till (not station mode).</summary>
     private bool PersonalLogin =>

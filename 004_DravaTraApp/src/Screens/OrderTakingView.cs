@@ -84,13 +84,13 @@ public sealed partial class OrderTakingView : UserControl
     private (TakingUi, string, TakingUi)? _catMemo;
     private const string GripTag = "pos-category-grip:";
     private bool _advanceBusy;
-    private (string, IReadOnlyList<string>, DateTime, bool)? _bnpl;
+    private (string Loc, IReadOnlyList<string> Methods, DateTime At, bool Loading)? _bnpl;
     private PosGiftCardLoadModel _gcLoad;
     private (string, DateTime, bool)? _folioRead;
     private bool _hotelWired;
     private PosKeypadStore _keypadStore;
     private PosKeypadMatcher _keypadMatcher;
-    private (PosKitchenSetup, DateTime, bool)? _kitchen;
+    private (PosKitchenSetup Setup, DateTime Loaded, bool Busy)? _kitchen;
     private PosLayawayModel _layModel;
     private bool _layOpen;
     private TaskCompletionSource<LayawayDepositDone> _layWait;
@@ -100,7 +100,7 @@ public sealed partial class OrderTakingView : UserControl
     private PosMembershipSaleModel _mbs;
     private bool _mbsOpen;
     private readonly HashSet<string> _orMarked;
-    private (string, PayLinkView, DateTime, bool)? _payLink;
+    private (string Order, PayLinkView? View, DateTime At, bool Fetching)? _payLink;
     private string _payLinkWhy;
     private bool _itemInfoArmed;
     private (string, CustomerCredit, bool, DateTime, bool)? _credit;
@@ -181,7 +181,7 @@ public sealed partial class OrderTakingView : UserControl
     private bool _subtree;
     private TakingMenuArea _area;
     private MenuKey _menuKey;
-    private (IReadOnlyList<CdnCategory>, IReadOnlyDictionary<string, string>)? _searchIndex;
+    private (IReadOnlyList<CdnCategory> Tree, IReadOnlyDictionary<string, string> Index)? _searchIndex;
     private ItemOptionsView _options;
     private readonly Dictionary<string, Action<double>> _qtySinks;
     private IReadOnlyDictionary<string, double> _shownQty;
@@ -251,7 +251,7 @@ public sealed partial class OrderTakingView : UserControl
     private const double BarExtrasMin = 96;
     private StackPanel _orderNotesField;
     private string _orderNotesFieldLabel;
-    private (object, PosListLook)? _linesLook;
+    private (object UiToken, PosListLook Look)? _linesLook;
     internal const double LineRemoveGap = 16;
     private DispatcherTimer _tableTimerTick;
     private TextBox _tipInput;
@@ -530,7 +530,7 @@ public sealed partial class OrderTakingView : UserControl
         }
         // With no local order, a tile-order reset recorded on disk shows an empty order instead of
         // the screen's order.
-        if (_tileLocal is null && CatDisk(loc).Changes.Any(c => c.Reset && c.TileOrder)) return [];
+        if (_tileLocal is null && CatDisk(loc).Pending.Any(c => c.Reset && c.TileOrder)) return [];
         if (_tileLocal is not (var scope, var order) || scope != loc) return home;
         // The local order is dropped only when no save is running, no delayed save is waiting, it
         // matches the screen order and nothing is pending on disk. Until then it stays shown, so a

@@ -260,12 +260,10 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         if (_shell.Window.AppTheme.Touch)
         {
             var decimals = StoredValueRefund.Decimals(cur);
-            // Before a key is applied, the current text is parsed and rewritten with the
-            // currency's decimals. Text that doesn't parse becomes empty.
+            // Before a key is applied, the current text is parsed against the currency's
+            // decimals. Text that doesn't parse becomes empty.
             box.Children.Add(CashPad.Panel(decimals, key => _cash.Text =
-                CashPad.Apply(_cash.Text, key, decimals,
-                    StoredValueRefund.ParseAmount(_cash.Text, decimals) is { } amt
-                        ? StoredValueRefund.FormatMinor(amt, decimals) : "")));
+                CashPad.Press(StoredValueRefund.ParseAmount(_cash.Text, decimals) is null ? "" : _cash.Text, key, decimals)));
         }
 
         return box;

@@ -305,7 +305,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         panel.Children.Add(Slot(() => _contactCaps is { PaperlessSupported: true } && isRu,
             () => Ux.Labeled(PosAppStrings.PosPaymentMethodLabel, MethodPicker(BrandCircuit.Russia))));
         panel.Children.Add(Slot(() => ReceiptSendRules.OfferedSend(true, _paperless, isRu, country),
-            () => Ux.Row(4,
+            () => Ux.Row(
                 Ux.Wide(Ux.Button(t.SendPaid, "pos-receipt-contact-send",
                     () => OpenReceiptSend(false)), 8),
                 Ux.Button("▦ " + t.Scan, "pos-receipt-contact-scan",

@@ -62,7 +62,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
     // One terminal-result line: a glyph + copy, optionally tone-colored, grouped under an optional AutomationId.
     static FrameworkElement ResultLine(string icon, string text, BannerTone? tone = null, string? id = null)
     {
-        var box = Ux.Text(icon + "  " + text, "Garvora.Text.Body", null, false, bold: true);
+        var box = Ux.Text(icon + "  " + text, "Garvora.Text.Body", null, bold: true);
         if (tone is { } tn) MoneyUx.Toned(box, tn);
         box.Margin = new Thickness(0, 4, 0, 0);
         return Ux.Group(id, box, text);
@@ -223,17 +223,17 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             actions.Children.Add(Ux.Wide(Ux.Button(t.Confirm, "pos-fiscal-first-confirm",
                 () => _checkout.OnFiscalFirstConfirmed(OnPaymentDone, shift),
                 showRetry ? ButtonKind.Normal : ButtonKind.Primary, !anyBusy), 8));
-            actions.Children.Add(Ux.Text(t.ConfirmHint, "Garvora.Text.Body", null, false, bold: true));
+            actions.Children.Add(Ux.Text(t.ConfirmHint, "Garvora.Text.Body", null, bold: true));
             if (_host.FiscalFirstOtherAvailable())
             {
                 string otherTo = CheckoutHost.FiscalFirstOtherTo(ff);
                 var other = Ux.Wide(Ux.Button(t.OtherMethod + " → " + (otherTo == "card" ? t.MethodCard : t.MethodCash),
-                    "pos-fiscal-first-other", () => _checkout.BeginFiscalFirstOtherMethod(ff), ButtonKind.Normal, !anyBusy));
+                    "pos-fiscal-first-other", () => { _ffOtherAsk = ff.OrderId; Render(); }, ButtonKind.Normal, !anyBusy));
                 other.Margin = new Thickness(0, 12, 0, 0);
                 actions.Children.Add(other);
             }
             var refund = Ux.Wide(Ux.Button(t.Refund, "pos-fiscal-first-refund",
-                () => _checkout.BeginFiscalFirstRefund(ff), ButtonKind.Danger, !anyBusy));
+                () => { _ffRefundAsk = ff.OrderId; Render(); }, ButtonKind.Danger, !anyBusy));
             refund.Margin = new Thickness(0, 12, 0, 0);
             actions.Children.Add(refund);
             stack.Children.Add(actions);

@@ -288,7 +288,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             string today = ForeignCash.TodayLocal();
             StackPanel body = new() { Margin = new Thickness(0, 8, 0, 0) };
             body.Children.Add(Slot(() => (c.Offline, fx.RateDate),
-                () => c.Offline && c.Settings.FxQuoteOf(fx.Code) is { } kept ? Ux.Caption(t.FxOfflineRate(kept.RateDate)) : null));
+                () => c.Offline && c.Settings.FxQuoteOf(fx.Code) is { } kept ? Ux.Caption(t.FxOfflineRate + " · " + ForeignCash.ShortDate(kept.RateDate, today)) : null));
             // The rate is formatted with the invariant culture so the decimal separator does not
             // follow the operator's locale.
             body.Children.Add(Ux.Group("pos-foreign-cash-rate",

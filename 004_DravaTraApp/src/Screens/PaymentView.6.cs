@@ -245,7 +245,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         // A custom tip drops the percentage so only one tip source applies.
         if (t.Custom) { _tipPercent = null; _customTip.Text = t.CustomText; return; }
         // A tip that is neither custom nor percent leaves the current percentage untouched.
-        if (t.Percent is { } p) _tipPercent = p;
+        if (t.Percent is { } p) _tipPercent = (int)Math.Round(p);
     }
 
     private void OnFieldTextChanged(object sender, TextChangedEventArgs e)

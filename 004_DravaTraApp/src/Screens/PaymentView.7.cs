@@ -112,7 +112,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             return null;
         }
 
-        return $"{st.SplitCash}: {Ux.Price(tender.Cash, cur)} · {st.SplitCard}: {Ux.Price(tender.Card, cur)}";
+        return $"{st.SplitCash}: {Ux.Price(tender.Cash, cur)} · {st.SplitCard}: {Ux.Price(tender.Card.Value, cur)}";
     }
 
     private UIElement? MixedSplitCaption(Func<double> due, PosMixedTexts st, string cur)

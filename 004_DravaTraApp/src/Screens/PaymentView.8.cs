@@ -98,7 +98,7 @@ internal static class CashPad
 }
 
 /// <summary>Money presentation.</summary>
-internal static class MoneyUx
+internal static partial class MoneyUx
 {
     /// <summary>
     /// Any tone without its own case falls back to the info resource. BannerStyle follows the same

@@ -42,7 +42,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
 	Func<Action?>? _primaryOf;
 	bool _offlineResultSeen;
 	string? _fiscalErrorShownFor;
-	readonly Dictionary<string, (FrameworkElement Done, string Result, PosIconName? Icon)> _doneButtons =
+	readonly Dictionary<string, (FrameworkElement View, string Result, PosIconName? Icon)> _doneButtons =
 		new(StringComparer.Ordinal);
 	string? _ffRefundAsk;
 	string? _ffOtherAsk;

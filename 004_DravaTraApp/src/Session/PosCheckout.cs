@@ -25,7 +25,7 @@ namespace DravaTra.App.Session;
 /// Склейка чекаут-движка <see cref="CheckoutHost"/> с окном кассы: провода, платёжные
 /// двери, экран покупателя, кард-оунер. Вся механика оплаты — в движке.
 /// </summary>
-public sealed class PosCheckout : IPosCheckout, ICardChargeOwner, ICheckoutPorts
+public sealed partial class PosCheckout : IPosCheckout, ICardChargeOwner, ICheckoutPorts
 {
     private readonly PosShell _shell;
     private readonly PosSession _session;

@@ -13,7 +13,17 @@ using DravaTra.Controller;
 namespace DravaTra.App.Session;
 
 /// <summary>Итог проводки пополнения / активации для показа на форме.</summary>
-public sealed record GiftCardLoadResultView(string Kind, string Last4, long BalanceMinor, bool Duplicate);
+public sealed record GiftCardLoadResultView(string Kind, string Last4, long BalanceMinor, bool Duplicate)
+{
+    /// <summary>Итог без проводки: только строка ошибки (неверная сумма, чужой скан).</summary>
+    public GiftCardLoadResultView(bool done, bool duplicate, string? error) : this("", "", 0, duplicate) => (Done, Error) = (done, error);
+
+    /// <summary>Проводка прошла.</summary>
+    public bool Done { get; init; } = true;
+
+    /// <summary>Строка ошибки итога без проводки.</summary>
+    public string? Error { get; init; }
+}
 
 /// <summary>Пополнить / активировать подарочную — два пути: наличными и картой. Карточный путь идёт через
 /// <see cref="PosCardModel"/>: сначала оплата, потом проводка.</summary>

@@ -130,7 +130,7 @@ public sealed class PosLayawayModel : ICardChargeOwner
     /// <summary>Approval отмены/списания (Phase 127): отмена резерва — чувствительная
     /// операция; сотрудник с правом `canVoid` — паспорт, гость подтверждает PIN/пультом.
     /// `null` — отменено.</summary>
-    public async Task<(ReceiptAudit, ReceiptApproval?)?> ApproveRefundAsync(string detail,
+    public async Task<(ReceiptAudit Audit, ReceiptApproval? Approval)?> ApproveRefundAsync(string detail,
         string? locationId, string? orderId)
     {
         // Approval is asked only when permissions exist and lack CanVoid. A null permission set

@@ -876,7 +876,7 @@ namespace DravaTra.App.Session
                     ["handedOverAt"] = DateTimeOffset.UtcNow.ToString(
                         "O", System.Globalization.CultureInfo.InvariantCulture),
                 }, _session.Life);
-            _session.ShowFlash(acked.Success
+            _session.ShowFlash(acked
                 ? PosAppStrings.PosHandedOverToast
                 : PosAppStrings.PosSaveError);
             _session.Monitor.RefreshAsync();

@@ -88,6 +88,8 @@ public static partial class PosAppStrings
         /// (ServiceReceiptsPayCash and so on), which shares none of these values.
         /// </summary>
         public const string PosPaymentMethod = nameof(PosPaymentMethod);
+        public const string PosPaymentMethodLabel = nameof(PosPaymentMethodLabel);
+        public const string PosTerminalAwaiting = nameof(PosTerminalAwaiting);
         public const string PosPaymentCash = nameof(PosPaymentCash);
         public const string PosPaymentCard = nameof(PosPaymentCard);
         public const string PosPaymentOnline = nameof(PosPaymentOnline);

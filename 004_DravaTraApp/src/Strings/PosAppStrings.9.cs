@@ -65,6 +65,8 @@ public static partial class PosAppStrings
         "PosAddToTicket",
         "PosPayment",
         "PosPaymentMethod",
+        "PosPaymentMethodLabel",
+        "PosTerminalAwaiting",
         "PosPaymentCash",
         "PosPaymentCard",
         "PosPaymentOnline",

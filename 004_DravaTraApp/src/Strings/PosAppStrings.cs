@@ -82,6 +82,8 @@ public static partial class PosAppStrings
     // --- Payment ---
     public static string PosPayment => Table.Get("PosPayment");
     public static string PosPaymentMethod => Table.Get("PosPaymentMethod");
+    public static string PosPaymentMethodLabel => Table.Get("PosPaymentMethodLabel");
+    public static string PosTerminalAwaiting => Table.Get("PosTerminalAwaiting");
     public static string PosPaymentCash => Table.Get("PosPaymentCash");
     public static string PosPaymentCard => Table.Get("PosPaymentCard");
     public static string PosPaymentOnline => Table.Get("PosPaymentOnline");

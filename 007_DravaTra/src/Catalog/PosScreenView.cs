@@ -49,7 +49,11 @@ public sealed class PosScreenView
         PosFunctionPad? pad = null;
         if (layoutJson is not null && PosDesignLayout.PartOf(layoutJson, key)["pad"] is JsonObject p)
             pad = new PosFunctionPad(ViewJson.Int(p["cols"]) ?? PosDesignLayout.PadCols, ViewJson.Int(p["rows"]) ?? PosDesignLayout.PadRows,
-                ViewJson.Str(p["slot"]) ?? "", ViewJson.Bool(p["large"]) ?? false);
+                ViewJson.Str(p["slot"]) ?? "", ViewJson.Bool(p["large"]) ?? false)
+            {
+                Keys = (p["keys"] as JsonObject ?? []).Where(k => k.Value is JsonObject)
+                    .ToDictionary(k => k.Key, k => (ViewJson.Str(k.Value!["label"]), ViewJson.Str(k.Value!["icon"])), StringComparer.Ordinal),
+            };
         return new PosScreenView(formFactor, resolved, pad);
     }
 

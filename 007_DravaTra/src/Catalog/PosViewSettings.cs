@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using DravaTra.Controller;
 using DravaTra.Design.Draft;
 using Garvora.Core.Models;
+using Garvora.UI.Theme;
 
 namespace DravaTra.Catalog;
 
@@ -44,7 +45,7 @@ public sealed record PosViewSettings
 
     /// <summary>The theme the site set (null: the device's own), and the theme in force on this screen.</summary>
     public string? ThemeSource { get; init; }
-    public string? ActiveTheme { get; init; }
+    public PosScreenTheme? ActiveTheme { get; init; }
 
     public PosLayout CatalogView { get; init; } = PosLayout.Tiles;
     public PosCategoryNavMode CategoryNav { get; init; } = PosCategoryNavMode.Strip;
@@ -186,8 +187,17 @@ public sealed record PosViewSettings
             Screen = PosScreenView.Of(layout, layoutJson, formFactor),
             TileLook = PosTileLook.Of(designLook ?? siteLook),
             TileLookOrigin = designLook is not null ? "workspace" : siteLook is not null ? "site" : "default",
-            ActiveTheme = ViewJson.Str(ws?.Design?["theme"]) ?? ThemeSource,
+            ActiveTheme = ScreenTheme(ViewJson.Str(ws?.Design?["theme"]) ?? ThemeSource),
             Geometry = PosTakingGeometry.Of(ws?.Design?["geometry"] as JsonObject ?? appearance?["geometry"] as JsonObject),
         };
+    }
+
+    /// <summary>The screen theme of a built-in theme id: its accent, and its colours as the palette of its own mode; null for none or an unknown id.</summary>
+    private static PosScreenTheme? ScreenTheme(string? id)
+    {
+        if (DravaTraThemes.ById(id) is not { } t) return null;
+        var palette = new PosScreenPalette(t.BgSurface & 0xFFFFFF, t.BgPanel & 0xFFFFFF, t.BgApp & 0xFFFFFF, t.Border & 0xFFFFFF,
+            t.TextPrimary & 0xFFFFFF, t.TextMuted & 0xFFFFFF);
+        return new PosScreenTheme(t.Accent & 0xFFFFFF, t.IsDark ? null : palette, t.IsDark ? palette : null);
     }
 }

@@ -54,7 +54,7 @@ public sealed partial class PosOrderController
     /// <summary>Records the risk events of an accepted free-price check (with the approver, the reason and the comment).</summary>
     public void RecordFreePriceRisk(FreePriceVerdict verdict, string detail, ReceiptApproval? approval, string? comment)
     {
-        var loc = verdict.LocationId ?? Taking.Value.Location?.Id;
+        var loc = verdict.LocationId is { Length: > 0 } own ? own : Taking.Value.Location?.Id;
         if (loc is null) return;
         var tail = string.Join(" · ", new[] { verdict.Reason, string.IsNullOrWhiteSpace(comment) ? null : comment.Trim() }.OfType<string>());
         foreach (var risk in verdict.RiskEvents)

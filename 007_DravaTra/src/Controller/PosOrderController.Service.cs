@@ -249,6 +249,31 @@ public sealed partial class PosOrderController
         return new PosCouponResult.Applied(coupon);
     }
 
+    /// <summary>Why the ticket cannot take a coupon code now (no open bill, one already on it, offline); null when it can.</summary>
+    public Task<string?> CouponCodeNowAsync(CancellationToken ct)
+    {
+        var t = Taking.Value;
+        string? refusal = t.Location is null || t.TargetOrder is null ? Words.NothingToSend(_locale)
+            : t.Coupon is { } c ? c.Code
+            : !Online ? Words.Offline(_locale)
+            : null;
+        return Task.FromResult(refusal);
+    }
+
+    /// <summary>Checks a picked code with the server without applying it; the refusal's code, null when the code is good.</summary>
+    public async Task<string?> ResolveCouponCodeAsync(string code, CancellationToken ct)
+    {
+        if (PosCoupon.Normalize(code) is not { } normalized) return "format";
+        if (Taking.Value.Location is not { } loc || !Online) return Words.Offline(_locale);
+        try
+        {
+            var reply = await CallAsync("coupons/check", new JsonObject { ["code"] = normalized, ["locationId"] = loc.Id, ["subtotal"] = Taking.Value.CheckDiscountBase }, ct)
+                .ConfigureAwait(false);
+            return Str(reply["error"]);
+        }
+        catch (StaffApiException e) when (e.Status is >= 400 and < 500) { return e.ErrorCode ?? "invalid"; }
+    }
+
     /// <summary>Takes the coupon off the ticket (on an order that exists, the server first); the refusal's text, null when done.</summary>
     public async Task<string?> RemoveCouponAsync()
     {

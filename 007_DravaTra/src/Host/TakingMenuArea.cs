@@ -40,6 +40,9 @@ public sealed class TakingMenuNav(IReadOnlyDictionary<string, CdnCategory> nodes
 {
     public static TakingMenuNav Empty { get; } = new(new Dictionary<string, CdnCategory>(), new(new Dictionary<string, string>(), new Dictionary<string, IReadOnlyList<string>>()));
 
+    /// <summary>The category nodes by id.</summary>
+    public IReadOnlyDictionary<string, CdnCategory> ById => nodes;
+
     /// <summary>The child categories of <paramref name="parent"/> ("" for the top level), in menu order.</summary>
     public IReadOnlyList<CdnCategory> Children(string parent) =>
         [.. (tree.Children.GetValueOrDefault(parent) ?? []).Select(id => nodes.GetValueOrDefault(id)).OfType<CdnCategory>()];

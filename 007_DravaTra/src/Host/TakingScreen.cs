@@ -270,6 +270,10 @@ public static class TakingScreen
     public static string OrderTypeValue(TakingUi ui) =>
         PosOrderTypes.ChoiceValue(ui.OrderType, OrderTypeChoices(ui).FirstOrDefault(c => c.Id == ui.CustomOrderType));
 
+    /// <summary>The pill text of a locked order type: the location's own type by its name when one is chosen, else <paramref name="fallback"/>.</summary>
+    public static string LockedOrderTypeLabel(TakingUi ui, string fallback) =>
+        OrderTypeChoices(ui).FirstOrDefault(c => c.Id == ui.CustomOrderType)?.Name ?? fallback;
+
     /// <summary>The header boxes in the order the screen places them: the table button and the guest count, where present.</summary>
     public static IReadOnlyList<string> TicketHeaderRow(PosViewSettings view, bool hasTable, bool hasGuests)
     {

@@ -26,6 +26,10 @@ public sealed record PosTemplateCommandTexts
     public string StopOne { get; init; } = "Until next order";
     public string StopToastError { get; init; } = "The stop list did not change.";
     public string Unavailable { get; init; } = "Not available now";
+    public string RepeatNoLine { get; init; } = "Select a line to repeat.";
+    public string RepeatBusy { get; init; } = "The order is being saved. Try again in a moment.";
+    public string RepeatWeight { get; init; } = "A weighed item is not repeated: weigh it again.";
+    public string RepeatMark { get; init; } = "A marked item is not repeated: scan its code.";
 
     public static PosTemplateCommandTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 
@@ -39,5 +43,7 @@ public sealed record PosTemplateCommandTexts
         StopEmptyMenu = "Меню пустое.", StopOutNow = "Сейчас в стопе", StopOutNowEmpty = "Всё в продаже.", StopInSale = "В продаже",
         StopRestore = "Вернуть в продажу", StopUntilEod = "До конца дня", StopOne = "До следующего заказа",
         StopToastError = "Стоп-лист не изменился.", Unavailable = "Сейчас недоступно",
+        RepeatNoLine = "Выберите строку для повтора.", RepeatBusy = "Заказ сохраняется. Повторите через минуту.",
+        RepeatWeight = "Весовая позиция не повторяется: взвесьте её заново.", RepeatMark = "Маркированная позиция не повторяется: отсканируйте код.",
     };
 }

@@ -1,8 +1,11 @@
 namespace Garvora.Core.Models;
 
 /// <summary>An order in the owner's orders aggregate (the live list): the summary fields without the full lines.</summary>
-public sealed class OrderSummary : WireModel
+public sealed record OrderSummary
 {
+    /// <summary>Fields the model does not know, kept and written back unchanged (as <see cref="WireModel"/> does).</summary>
+    [System.Text.Json.Serialization.JsonExtensionData]
+    public Dictionary<string, System.Text.Json.JsonElement>? UnknownFields { get; set; }
     public string OrderId { get; init; } = "";
     public int OrderNumber { get; init; }
     public string LocationId { get; init; } = "";

@@ -8,4 +8,7 @@ public sealed record PosFunctionPad(int Cols, int Rows, string Slot, bool Large 
 
     /// <summary>The slot the pad is drawn in; an unknown saved slot falls back to the first one.</summary>
     public string RenderSlot => Slots.Contains(Slot) ? Slot : Slots[0];
+
+    /// <summary>The keys' own labels and icons by command id (the pad's <c>keys</c>); a null part keeps the command's.</summary>
+    public IReadOnlyDictionary<string, (string? Label, string? Icon)> Keys { get; init; } = new Dictionary<string, (string? Label, string? Icon)>();
 }

@@ -2,9 +2,9 @@ namespace DravaTra.Service.Arrange;
 
 /// <summary>
 /// One edit of a location's category order: the children of <see cref="Parent"/> ("" for the top level) set to
-/// <see cref="Ids"/>, or a reset of the whole order (<see cref="Tiles"/>: the tile order as well).
+/// <see cref="Ids"/>, or a reset of the whole order (<see cref="TileOrder"/>: the tile order as well).
 /// </summary>
-public sealed record CategoryOrderChange(string Parent, IReadOnlyList<string> Ids, bool Reset, bool Tiles)
+public sealed record CategoryOrderChange(string Parent, IReadOnlyList<string> Ids, bool Reset, bool TileOrder)
 {
     public static CategoryOrderChange Set(string parent, IReadOnlyList<string> ids) => new(parent, ids, false, false);
 

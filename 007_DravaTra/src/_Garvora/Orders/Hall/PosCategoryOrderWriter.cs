@@ -33,7 +33,7 @@ public sealed class PosCategoryOrderWriter(IS3Storing storage, Func<string> buck
         var appearance = file["appearance"] as JsonObject;
         var before = Read(appearance?["categoryOrder"]);
         var after = edits.Aggregate(before, (map, e) => e.ApplyTo(map));
-        var tiles = edits.Any(e => e.Reset && e.Tiles) && appearance?["tileOrder"] is JsonArray { Count: > 0 };
+        var tiles = edits.Any(e => e.Reset && e.TileOrder) && appearance?["tileOrder"] is JsonArray { Count: > 0 };
         var rev = file["rev"] is JsonValue r && r.TryGetValue(out int n) ? n : 0;
         if (!tiles && Same(before, after)) return new(CategoryOrderSaveKind.Unchanged, rev, null);
 
