@@ -625,8 +625,10 @@ namespace DravaTra.App.Screens;
                                     preApplied: !unsent, precheck: true);
                                 // Card when the tenant's catalog enables card payment, otherwise
                                 // cash, charged against this guest only.
-                                PayWith(PosTenantSettings.CardPaymentEnabled(Session.Tenant.Current?.Catalog) ? "card" : "cash",
-                                    branch: guestNo);
+                                var gp = _shell.Models.GuestPay;
+                                await gp.OpenAsync(order, guestNo);
+                                if (gp.State.Value?.GuestNo == guestNo)
+                                    await gp.ConfirmAsync(PosTenantSettings.CardPaymentEnabled(Session.TakingSettings.ProfileOf(Session.CurrentLocation?.Id)) ? "card" : "cash");
                             };
                             // Closing with true ends the dialog so that the deferred payment can
                             // run.

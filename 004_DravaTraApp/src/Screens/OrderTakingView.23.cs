@@ -203,6 +203,11 @@ public sealed partial class OrderTakingView : UserControl
         return button;
     }
 
+    /// <summary>A tile's tap is handed on once its Click has finished routing: the pick re-renders the grid, and the
+    /// tile that raised the click must not be pulled from the tree while its own event is still running.</summary>
+    private void SendPick(object? sender, Action pick) =>
+        ((sender as DispatcherObject)?.Dispatcher ?? Dispatcher).BeginInvoke(DispatcherPriority.Input, pick);
+
     /// <summary>
     /// The invariant culture keeps decimals such as 12.5 from becoming "12,5" under comma locales.
     /// A null radius reads "theme".

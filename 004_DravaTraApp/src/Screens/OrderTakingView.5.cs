@@ -125,27 +125,22 @@ public sealed partial class OrderTakingView : UserControl
         if (shift is null || !shift.IsOpen) { Session.ShowFlash(t.ShiftRequired); return null; }
         var currency = string.IsNullOrEmpty(f.Currency) ? _ui.Currency : f.Currency;
         string ShowMinor(long minor) => Ux.Price(minor / 100.0, currency);
-        PosCheckout? receipt = null;
+        DravaTra.Money.GiftReceipt.PosReceiptResult? receipt = null;
         FolioSettleDeps deps = new(Hotel.Bridge,
-            (p, _) =>
+            async (p, ct) =>
             {
-                // The tendered set is the selected method covering the total due, merged with the
-                // plan's tenders.
-                var plusCash = PosCheckoutTenders.Add(
-                    PosCheckoutTenders.Tendered(_ui.SelectedMethod, p.BalanceMinor), plan.Tenders);
+                // The tendered set is the plan's tenders; the receipt records them on the open shift.
                 // The receipt is captured in the outer variable so its number can be returned at
                 // the end. It stays null if the runner never asks for a receipt.
-                receipt = PosCheckout.Try(
-                    _ui.Lines, _ui.DraftMode, _ui.TargetOrder, _ui.Currency, _ui.Guest, plusCash,
-                    Session.ClientOrderId(), Session.Log, OperatorSub, shift.Id,
-                    Session.Shop, _ui.SelectedChannel);
-                return Task.FromResult<FolioReceiptOutcome>(receipt is null
-                    ? new FolioReceiptOutcome.Failed()
-                    : new FolioReceiptOutcome.Ready(receipt.OrderJson, p.BalanceMinor, PosCheckout.MethodOf(plusCash)));
+                receipt = await Ctl.RecordFolioSettleReceiptAsync(loc.Id, shift.Id, p,
+                    string.IsNullOrEmpty(f.Label) ? t.FolioSettleTitle : f.Label,
+                    _shell.Models.Operator.BuildAudit(null), ct);
+                return receipt.Refused
+                    ? new FolioReceiptOutcome(false, null, false)
+                    : new FolioReceiptOutcome(true, receipt.Receipt?.Id, receipt.ReceiptPending);
             },
-            (json, _) => Session.Signals.Write(PosOrderSync.Take, CloudSignals.PayloadOf(PosJson.Stringify(json))),
-            (hold, _) => _shell.Models.Card.Preauth.CancelAsync(
-                PosCardModel.Request(hold.DeviceId), _shell.Models.Card.Credentials, default),
+            (json, ct) => Hotel.WriteFolioUpdateAsync(loc, f.Id, json, ct),
+            (hold, ct) => Hotel.SaveHoldAsync(loc, f.Id, hold, OperatorSub, ct),
             () => DateTimeOffset.UtcNow,
             shift.Id, currency);
         FolioSettleResult r;

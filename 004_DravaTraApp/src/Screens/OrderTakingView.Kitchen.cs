@@ -155,7 +155,10 @@ public sealed partial class OrderTakingView
             return;
         }
         var saved = await ComboConfigureView.ShowAsync(
-            this, item, line.ComboSelections, await Ctl.ComboBlocksAsync(),
+            // The line keeps its picks by name (slot order): each slot's choice is found again by its item's name.
+            this, item, line.ComboSelections is { } picked ? [.. PosComboSuggest.SlotsOf(item.ComboSlots).SelectMany(slot => slot.Choices
+                .Where(c => picked.Contains(ComboName(c.ItemId))).Take(1).Select(c => new OrderComboSelection(slot.Id, c.ItemId)))] : null,
+            await Ctl.ComboBlocksAsync(),
             ComboName, _ui.Currency, Kit);
         // A false result is reported with the same message as a line that can no longer be edited.
         if (saved is not null && !Ctl.SetComboSelections(line.LineId, saved))

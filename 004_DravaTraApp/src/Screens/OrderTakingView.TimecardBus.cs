@@ -367,7 +367,7 @@ public sealed partial class OrderTakingView
             // refresh.
             var at = PosQuickTileSave.Error(
                 PosQuickTileSave.Validate(name.Text, Ctl.Taking.Value.View.QuickTiles, tabs, tab), t);
-            if (at == null)
+            if (at != null)
             {
                 ((GarvoraDialogHost)dialog).ModalKey += (object? _, System.Windows.Input.KeyEventArgs e) =>
                 {

@@ -296,6 +296,8 @@ public sealed class PosSession : IAsyncDisposable
         services.ReturnReasonsOf = TakingSettings.ReasonsOf;
         // The home location falls back to the saved shift location when no location resolves.
         services.HomeLocationId = () => CurrentLocation?.Id ?? Prefs.ShiftLocationId;
+        services.Storage = Storage;
+        services.DataBucket = () => auth.Sessions.Brand.DataBucket;
         _services = services;
         Controller = new PosOrderController(services, new PosControllerOptions
         {

@@ -55,7 +55,7 @@ public static class PosQuickTiles
                 Strings(t["variants"]),
                 t["addons"] is JsonArray a ? [.. a.Select(Str).OfType<string>()] : [],
                 Lists(t["modifiers"]),
-                Strings(t["labels"]));
+                Strings(t["labels"]), Str(t["summary"]));
         }
         return tiles;
     }

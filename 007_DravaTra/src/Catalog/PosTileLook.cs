@@ -17,7 +17,8 @@ public sealed record PosTileLook
     public double Gap { get; init; } = 8;
     public double FontScale { get; init; } = 1;
     public int NameLines { get; init; } = 2;
-    public double RadiusDip { get; init; } = 12;
+    /// <summary>The tile's corner radius; null keeps the theme's.</summary>
+    public double? RadiusDip { get; init; }
     public bool ShowImages { get; init; } = true;
     public bool ShowPrices { get; init; } = true;
     public bool ShowCartBadge { get; init; } = true;
@@ -87,7 +88,7 @@ public sealed record PosTileLook
             Gap = Math.Clamp(ViewJson.Num(o["gap"]) ?? d.Gap, 0, 32),
             FontScale = Math.Clamp(ViewJson.Num(o["fontScale"]) ?? d.FontScale, 0.75, 1.5),
             NameLines = Math.Clamp(ViewJson.Int(o["nameLines"]) ?? d.NameLines, 1, 4),
-            RadiusDip = Math.Clamp(ViewJson.Num(o["radius"]) ?? d.RadiusDip, 0, 32),
+            RadiusDip = ViewJson.Num(o["radius"]) is { } radius ? Math.Clamp(radius, 0, 32) : d.RadiusDip,
             ShowImages = ViewJson.Bool(o["showImages"]) ?? d.ShowImages,
             ShowPrices = ViewJson.Bool(o["showPrices"]) ?? d.ShowPrices,
             ShowCartBadge = ViewJson.Bool(o["showCartBadge"]) ?? d.ShowCartBadge,

@@ -5,6 +5,7 @@ using DravaTra.Offline;
 using Garvora.Auth.Orders;
 using Garvora.Auth.Storage;
 using Garvora.Core.Models;
+using Garvora.Core.Storage;
 using Garvora.Orders.Data;
 using Garvora.Orders.Signals;
 using Garvora.Sync.SettingsSync;
@@ -80,6 +81,10 @@ public sealed class PosControllerServices
     /// <summary>Whether an order's payment is still unsure (sent, not confirmed) or still queued in the journal.</summary>
     public Func<string, CancellationToken, Task<bool>>? PaymentUnreconciled { get; set; }
     public Func<string, CancellationToken, Task<bool>>? PaymentQueued { get; set; }
+
+    /// <summary>The account's object storage (through the local copy) and its data bucket: files the controller reads itself (coupon codes).</summary>
+    public IS3Storing? Storage { get; set; }
+    public Func<string>? DataBucket { get; set; }
 
     /// <summary>The local copy of cloud files in the signed-in person's scope (reads without the network).</summary>
     public ILocalCopyPort? Copy { get; set; }

@@ -32,6 +32,7 @@ public sealed partial class PosOrderController
         _locale = options.Locale;
         Taking = new StateCell<TakingUi>(new TakingUi { Locale = _locale });
         Taking.Changed += OnTakingForKds;
+        Taking.Changed += OnTakingForCoupons;
     }
 
     /// <summary>The taking screen's state; the screen renders every new value.</summary>

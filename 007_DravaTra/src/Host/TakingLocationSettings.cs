@@ -173,6 +173,9 @@ public sealed class TakingLocationSettings(
         ? new PayLinkSettings(Bool(p["enabled"]) ?? false, (p["countries"] as JsonArray)?.Select(Str).OfType<string>().ToList())
         : new PayLinkSettings(false);
 
+    /// <summary>A copy of the location's whole profile as stored; null until it is loaded.</summary>
+    public JsonObject? ProfileOf(string? locationId) => Root(locationId)?.DeepClone() as JsonObject;
+
     /// <summary>The payment-change section as stored (<c>paymentAdjust</c>).</summary>
     public JsonNode? PaymentAdjustRawOf(string? locationId) => Section(locationId, "paymentAdjust")?.DeepClone();
 

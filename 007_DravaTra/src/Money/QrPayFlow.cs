@@ -1,5 +1,8 @@
 using System.Text.Json.Nodes;
 using DravaTra.Controller;
+using Garvora.Core.Models;
+using Garvora.Orders.Bill;
+using Garvora.Orders.Pay;
 
 namespace DravaTra.Money;
 
@@ -40,4 +43,25 @@ public static class QrPayFlow
         }
         return ready;
     }
+
+    /// <summary>
+    /// Where a bill paid by QR stands. Due is the server's figure, else the total less every part paid (never below
+    /// zero). Paid since open sums the online parts whose ids are not in <paramref name="known"/> (null ids are "").
+    /// Covered: new online money left nothing due (with the due unknown, the status says paid); partial: some came;
+    /// else waiting. A bill closed by its <paramref name="status"/> without being covered was closed elsewhere.
+    /// </summary>
+    public static QrPayView Of(OrderFile order, string currency, IReadOnlySet<string> known, string? status)
+    {
+        var parts = order.PosPayment?.Partials ?? [];
+        var online = parts.Where(p => QrPay.IsOnlinePart(p) && !known.Contains(p.Id ?? "")).Sum(p => p.AmountMinor);
+        var due = order.AmountDueMinor
+            ?? (order.TotalAmount is { } total ? BillMoney.ToMinor(total, currency) - parts.Sum(p => p.AmountMinor) : null);
+        var phase = online <= 0 ? QrPayPhase.Waiting
+            : (due is { } d ? d <= 0 : status == "paid") ? QrPayPhase.Covered : QrPayPhase.Partial;
+        var closed = status is "paid" or "completed" or "closed" or "cancelled" or "rejected";
+        return new QrPayView(Math.Max(0, due ?? 0), online, phase, closed && phase != QrPayPhase.Covered);
+    }
 }
+
+/// <summary>One poll of a QR payment: minor units due and paid online since the QR opened, the phase, and whether the bill was closed elsewhere.</summary>
+public sealed record QrPayView(long DueMinor, long OnlineSinceOpenMinor, QrPayPhase Phase, bool ClosedElsewhere);

@@ -257,6 +257,15 @@ public sealed partial class PosDesignActionPanel : PosDesignPanelFrame
         return Ux.Group("pos-dm-move-menu", panel, PosAppStrings.DesignModeActMove)!;
     }
 
+    /// <summary>The element's own look choices inline (the catalog grid's view: tiles, list, columns), or null when it
+    /// has none or order taking is closed; the full set stays on its props sheet.</summary>
+    static UIElement? ChoiceRows(PosDesignActions a, PosDesignEditor ed, PosDesignModeNamesTexts names)
+    {
+        if (a.Id != "catalogGrid" || ed.Shell.TakingView is not { } view) return null;
+        var st = PosDesignBlockSheets.Strings(ed);
+        return PosDesignBlockSheets.Choices(ed, PosDesignCatalogRules.Views(view.DesignCatalogNow().Item1), "pos-dm-act-view-", st.ViewName, st.ToastCatalog);
+    }
+
     UIElement SizeRow(PosDesignActions a, View v, PosDesignEditor ed, PosDesignModeNamesTexts names)
     {
         var row = new WrapPanel();

@@ -20,7 +20,19 @@ public sealed class OrderFile : WireModel
     public OrderTaxStamp? Tax { get; init; }
     public OrderDeliveryInfo? Delivery { get; init; }
     public OrderPackagingFee? PackagingFee { get; init; }
+    /// <summary>The bill total in major units.</summary>
+    public double? TotalAmount { get; init; }
+    /// <summary>What is still due, in minor units, as the server worked it out; null when it did not.</summary>
+    public long? AmountDueMinor { get; init; }
+    /// <summary>The payments taken on the bill so far (parts paid at the register or online).</summary>
+    public OrderPosPayment? PosPayment { get; init; }
 }
+
+/// <summary>The payment record of an order: the parts paid so far.</summary>
+public sealed record OrderPosPayment(IReadOnlyList<OrderPayPartial>? Partials);
+
+/// <summary>One part paid on a bill: its id, method (<c>cash</c>, <c>card</c>, <c>online</c>, ...) and amount in minor units, tip apart.</summary>
+public sealed record OrderPayPartial(string? Id, string? Method, long AmountMinor);
 
 /// <summary>Service charge of an order: a percentage of the discounted subtotal, or a fixed amount.</summary>
 public sealed record OrderServiceFee(double? Percent, double? Amount);

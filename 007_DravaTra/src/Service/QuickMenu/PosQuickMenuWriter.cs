@@ -94,5 +94,6 @@ public sealed class PosQuickMenuWriter(IS3Storing storage, Func<string> bucket, 
         ["addons"] = new JsonArray([.. t.Addons.Select(x => (JsonNode?)x)]),
         ["modifiers"] = new JsonObject([.. t.Modifiers.Select(p => KeyValuePair.Create(p.Key, (JsonNode?)new JsonArray([.. p.Value.Select(x => (JsonNode?)x)])))]),
         ["labels"] = new JsonObject([.. t.Labels.Select(p => KeyValuePair.Create(p.Key, (JsonNode?)p.Value))]),
+        ["summary"] = t.Summary,
     };
 }

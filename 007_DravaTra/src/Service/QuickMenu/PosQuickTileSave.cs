@@ -71,7 +71,7 @@ public static class PosQuickTileSave
         }
         var text = label.Trim();
         return new PosQuickTile(item.Id, text.Length == 0 ? null : text, Math.Clamp(quantity, 1, PosQuickTiles.MaxQty), variants, addons,
-            modifiers.ToDictionary(p => p.Key, p => (IReadOnlyList<string>)p.Value, StringComparer.Ordinal), labels);
+            modifiers.ToDictionary(p => p.Key, p => (IReadOnlyList<string>)p.Value, StringComparer.Ordinal), labels, Summary(line));
     }
 
     /// <summary>The name under the interface language; none when it is empty or just the item's own name (the menu translates that).</summary>
