@@ -90,7 +90,7 @@ public sealed class PosSession : IAsyncDisposable
     private readonly PosSyncSummaryReader _syncReader;
     private readonly ConcurrentDictionary<string, PosViewSettings> _rawViews = new();
     private Func<string, PosViewSettings, PosViewSettings>? _viewPreview;
-    private bool _safeView;
+    private bool _safeView = SafeViewAtLaunch;
     private PosDesignOutbox? _designOutbox;
     private long _kdsRefreshAt;
 
@@ -169,9 +169,13 @@ public sealed class PosSession : IAsyncDisposable
             ct => Lan is null ? live.FetchAggregateTextAsync(ct) : Lan.FetchAggregateAsync(live.FetchAggregateTextAsync, ct),
             live.PeekAggregateTextAgedAsync);
         Locations = new LocationsRepository(Storage, auth.Sessions, auth.StaffScope);
+        StationApi = new PosStationApi(_ => Task.FromResult(bridge.LocalPort.Value));
+        Companions = new PosStationHub(StationApi, new PosStationCompanion(StationApi,
+            PosAutonomy.KeyStore?.Invoke() ?? (OperatingSystem.IsWindows() ? new DravaTra.Autonomy.CngStationKeys() : null),
+            layout.Root, DeviceId), log: log);
         // Register is set here and replaced by SetRegisterName, so the register name stays in step
         // with prefs.
-        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, Sync.Signals, null)
+        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions), () => KitchenPrint!), null)
         {
             Register = PosRegister.Of(DeviceId, StationName),
         };
@@ -188,6 +192,8 @@ public sealed class PosSession : IAsyncDisposable
             var relay = new WsHardwareRelay((text, ct) => ws.SendTextAsync(text, ct), null);
             ws.RawMessageReceived += relay.OnFrame;
             Hardware = relay;
+            SendCloudFrame = ws.SendTextAsync;
+            ws.MessageReceived += m => CloudMessage?.Invoke(m);
         }
         Monitor = new OrdersMonitorController(Orders, Locations, new MenuNamesRepository(Storage, auth.Sessions), Actions,
             new OrdersText(k => OrdersStrings.Table[k]),
@@ -226,6 +232,8 @@ public sealed class PosSession : IAsyncDisposable
         var cacheDir = Path.Combine(layout.Root, "cache");
         _cacheRoot = cacheDir;
         Scopes = new CacheScopeGuard(stores.ScopeRegistry, cacheDir, () => CacheScopeLimits.Default);
+        Scopes.PersonAccessChanged += OnPersonAccessChanged;
+        auth.Sessions.SessionRevoked += Scopes.OnRevoked;
         _viewSettingsRepo = new PosViewSettingsRepository(Storage, auth.Sessions);
         TakingSettings = new TakingLocationSettings(
             async ct => await auth.Sessions.CurrentOwnerIdAsync(ct),
@@ -253,8 +261,8 @@ public sealed class PosSession : IAsyncDisposable
             Staff = () => Me.Value,
             Menu = new MenuRepositorySource(new MenuRepository(Storage, auth.Sessions, auth.Cache, null)),
             Products = new ProductsRepositorySource(new ProductsRepository(Storage, auth.Sessions, null)),
-            Fiscal = new PosFiscalChannel(bridge.FiscalSaleAsync, bridge.FiscalStatusAsync, Hardware),
-            ViewSettings = new ViewSettingsRepositorySource(_viewSettingsRepo),
+            Fiscal = new PosFiscalChannel(FiscalSales.Wrap(bridge.FiscalSaleAsync!)!, bridge.FiscalStatusAsync, FiscalSales.Wrap(Hardware)),
+            ViewSettings = new ViewFilterSource(new ViewSettingsRepositorySource(_viewSettingsRepo), this),
         };
         // A KDS draft goes to LAN peers and, when present, the cloud socket; it counts as online
         // if either path is open.
@@ -268,7 +276,7 @@ public sealed class PosSession : IAsyncDisposable
             Online = () => ws?.State == WsState.Open || (Lan.Runtime?.HasPeers ?? false),
             LoadConfig = ct => LoadKdsDraftConfigAsync(auth, ct),
         };
-        services.FormFactor = PosDeviceClass.Detect();
+        services.FormFactor = _formFactor = PosDeviceClass.Detect(prefs.TouchScreen);
         services.PaymentUnreconciled = PosJournalPorts.PaymentUncertainOf(() => Sync.Engine);
         services.ShiftJournal = () => new ShiftJournalCommands(Shifts);
         services.ReceiptsJournal = () => Sync.Engine is not null ? ReceiptCommands : null;
@@ -307,6 +315,11 @@ public sealed class PosSession : IAsyncDisposable
         });
         // A socket state change re-pushes the KDS draft so a reconnect catches up.
         if (ws is not null) ws.StateChanged += _ => Controller.KickKdsDraft();
+        SettingsLive = CreateSettingsLive(ws, log);
+        Controller.ViewSettingsLoaded += OnLaunchPlaceView;
+        GarvoraLanguage.Changed += OnLanguageChanged;
+        auth.StaffScope.Observed += OnStaffObserved;
+        prefs.ProblemRaised += OnPrefsProblem;
         StaffCredentials = new StaffCredentialsFlow(
             pin => Controller.VerifyPinAsync(pin, Life),
             badge => Controller.VerifyBadgeAsync(badge, Life),
@@ -335,12 +348,12 @@ public sealed class PosSession : IAsyncDisposable
         _lanJournal = new SyncCoalescer(() => Lan.OnJournalChangedAsync(), e => log.Warn("lan", "журнал для соседей", e));
         SyncHealth = new(PosSyncSummaryReader.Unread(Sync.Status, SyncHealthContext()));
         if (Sync.Journal is { } j) j.StatusChanged += OnJournalStatus;
-        StationApi = new PosStationApi(_ => Task.FromResult(bridge.LocalPort.Value));
-        Companions = new PosStationHub(StationApi, log: log);
         PrintDocs = new PosPrintDocsStore(Storage, () => auth.Sessions.Brand.DataBucket,
             async ct => await auth.Sessions.CurrentOwnerIdAsync(ct), layout.Root, DeviceId, SendCloudFrame,
             () => CurrentLocation?.Id, m => log.Info("print-docs", m));
         Diag = new PosDiag(this, log);
+        KitchenPrint = CreateKitchenPrint(auth, layout, log);
+        if (ws is not null) ws.RawMessageReceived += Diag.OnFrame;
         CtorProfile = $"total={clock.ElapsedMilliseconds}ms";
     }
 
@@ -1326,7 +1339,7 @@ public sealed class PosSession : IAsyncDisposable
     public void SetTouchScreen(bool? value)
     {
         Prefs.TouchScreen = value;
-        _formFactor = PosDeviceClass.Detect(value);
+        _services.FormFactor = _formFactor = PosDeviceClass.Detect(value);
         RefreshScreenSize();
         Controller.ReapplyViewSettings();
     }
