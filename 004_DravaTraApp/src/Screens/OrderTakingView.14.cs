@@ -146,6 +146,7 @@ public sealed partial class OrderTakingView : UserControl
         WeighView.Attach(shell, taking);
         MoveLinesView.Attach(shell, taking.MoveLines);
         BillMergeAskView.Attach(shell, taking);
+        AdjustOrderSource = async (id, ct) => await Ctl.PaymentAdjustOrderAsync(AdjustLocation?.Id ?? "", id, ct);
         Focusable = true;
         FocusVisualStyle = null;
         SizeChanged += (_, e) =>
