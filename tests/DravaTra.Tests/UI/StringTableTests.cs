@@ -4,6 +4,7 @@ using Garvora.UI.Strings;
 namespace DravaTra.Tests.UI;
 
 /// <summary>The string table over a catalogue embedded in this assembly (Catalog.en.json, Catalog.ru.json).</summary>
+[Collection("garvora-language")]
 public sealed class StringTableTests : IDisposable
 {
     private static readonly GarvoraStringTable Table = new(typeof(StringTableTests).Assembly, "DravaTra.Tests.UI.Catalog", "tests");

@@ -3,6 +3,8 @@ using Garvora.UI.Preferences;
 
 namespace DravaTra.Tests.UI;
 
+// This class and StringTableTests set the process-wide GarvoraLanguage override, so they must not run side by side.
+[Collection("garvora-language")]
 public sealed class UiPreferencesStoreTests : IDisposable
 {
     private static readonly UiPreferences Defaults = new(ThemeChoice.Dark, UiDensity.Comfortable, null);
