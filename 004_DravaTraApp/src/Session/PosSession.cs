@@ -222,9 +222,10 @@ public sealed class PosSession : IAsyncDisposable
         // Lan is created after Autonomy because its last argument reads Autonomy.Active.
         Lan = new PosLan(auth, layout, Sync, Monitor, log, () => Autonomy.Active);
         Orders.DocReader = Lan.ReadOrderDocAsync;
+        Tables = new TablesRepository(Storage, auth.Sessions, null);
         Hall = HallPanelController.For(Monitor,
             new HallPanelData(
-                new TablesRepository(Storage, auth.Sessions, null),
+                Tables,
                 new FloorPlanRepository(Storage, auth.Sessions, null),
                 new ReservationsRepository(Storage, auth.Sessions, Sync.Signals, null),
                 new TableStatusRepository(Storage, auth.Sessions, null)),
@@ -240,7 +241,6 @@ public sealed class PosSession : IAsyncDisposable
             async (key, ct) => await ReadSettingsTextAsync(key, ct),
             e => log.Warn("taking", "настройки точки", e),
             null);
-        Tables = new TablesRepository(Storage, auth.Sessions, null);
         // A ledger that fails to open leaves ShiftLedger null; the session still starts and
         // payments simply skip ledger recording.
         ShiftLedger = stores.ShiftLedger;

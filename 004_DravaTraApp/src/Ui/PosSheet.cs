@@ -136,7 +136,8 @@ public static class PosSheet
         }
         if (attention is not null)
         {
-            var pill = Badge(attention, tone ?? BannerTone.Warning);
+            var pill = Ux.Pill(attention, tone ?? BannerTone.Warning);
+            pill.Margin = new Thickness(8, 0, 8, 0);
             DockPanel.SetDock(pill, Dock.Right);
             row.Children.Add(pill);
         }
@@ -178,27 +179,6 @@ public static class PosSheet
         var block = new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap };
         block.SetResourceReference(FrameworkElement.StyleProperty, style);
         return block;
-    }
-
-    /// <summary>A status badge in the tone's text and wash colours.</summary>
-    private static Border Badge(string text, BannerTone tone)
-    {
-        var (textKey, washKey) = tone switch
-        {
-            BannerTone.Error => ("Pos.DangerText", "Pos.DangerSoft"),
-            BannerTone.Warning => ("Pos.WarningText", "Pos.WarningSoft"),
-            BannerTone.Success => ("Pos.SuccessText", "Pos.SuccessSoft"),
-            _ => ("Pos.InfoText", "Pos.InfoSoft"),
-        };
-        var label = Styled(text, "Pos.Text.Caption");
-        label.SetResourceReference(TextBlock.ForegroundProperty, textKey);
-        var badge = new Border
-        {
-            Child = label, Padding = new Thickness(8, 2, 8, 2), CornerRadius = new CornerRadius(10),
-            VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(8, 0, 8, 0),
-        };
-        badge.SetResourceReference(Border.BackgroundProperty, washKey);
-        return badge;
     }
 
     private static UIElement GripBar()

@@ -1,4 +1,3 @@
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Garvora.Auth.Net;
@@ -125,8 +124,7 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
         Ok(await SendAsync(path, body, bearer, ct).ConfigureAwait(false));
 
     private Task<AuthReply> SendAsync(string path, JsonObject body, string? bearer, CancellationToken ct) =>
-        http.SendAsync(HttpMethod.Post, brand().ApiBase.TrimEnd('/') + path, Encoding.UTF8.GetBytes(body.ToJsonString()),
-            "application/json", bearer, null, ct);
+        http.PostJsonAsync(brand().ApiBase.TrimEnd('/') + path, body, bearer, ct);
 
     private static JsonObject Ok(AuthReply reply)
     {
@@ -134,11 +132,7 @@ public sealed class SignInGateway(AuthHttp http, Func<BrandInfo> brand, ISecretS
         return JsonNode.Parse(reply.Body) as JsonObject ?? throw new SignInException(reply.Status, "bad_reply");
     }
 
-    private static string? ErrorOf(AuthReply reply)
-    {
-        try { return (JsonNode.Parse(reply.Body) as JsonObject)?["error"]?.GetValue<string>(); }
-        catch (JsonException) { return null; }
-    }
+    private static string? ErrorOf(AuthReply reply) => reply.Json?["error"]?.GetValue<string>();
 
     private SignInTokens Keep(JsonObject o, bool byQr = false)
     {

@@ -10,4 +10,9 @@ internal static class OrdersJson
     public static double? Num(JsonNode? node) =>
         node is JsonValue v && v.GetValueKind() == JsonValueKind.Number
         && double.TryParse(v.ToJsonString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : null;
+
+    /// <summary>What a bridge device can do: the strings of its <c>caps</c> (else <c>capabilities</c>) list.</summary>
+    public static HashSet<string> DeviceCaps(JsonObject device) =>
+        ((device["caps"] ?? device["capabilities"]) as JsonArray)?.Select(n => n is JsonValue v && v.TryGetValue(out string? s) ? s : null)
+            .OfType<string>().ToHashSet(StringComparer.Ordinal) ?? [];
 }

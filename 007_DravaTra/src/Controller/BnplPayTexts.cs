@@ -14,8 +14,7 @@ public sealed record BnplPayTexts
     public string MethodsLine { get; init; } = "Available: {methods}";
 
     /// <summary>Replaces one <c>{key}</c> placeholder (ordinal).</summary>
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     /// <summary>The table for a UI locale; English for anything but Russian.</summary>
     public static BnplPayTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;

@@ -67,7 +67,7 @@ public sealed partial class PosOrderController
         var discount = rule?.DeepClone() as JsonObject;
         if (discount is not null)
         {
-            var value = ViewJsonNum(discount["value"]);
+            var value = Num(discount["value"]);
             var type = discount["type"]?.GetValue<string>() ?? "amount";
             if (value is not > 0 || type is "percent" or "percentage" && value > 100 || type == "amount" && value > line.GrossTotal)
                 return new CompResult(CompOutcome.Invalid);
@@ -387,8 +387,8 @@ public sealed partial class PosOrderController
         LineId = o["lineId"]?.GetValue<string>() ?? Guid.NewGuid().ToString("N"),
         ItemId = o["itemId"]?.GetValue<string>() ?? "",
         Name = o["name"]?.GetValue<string>() ?? "",
-        Quantity = ViewJsonNum(o["quantity"]) ?? 1,
-        ItemPrice = ViewJsonNum(o["unitPrice"]) ?? 0,
+        Quantity = Num(o["quantity"]) ?? 1,
+        ItemPrice = Num(o["unitPrice"]) ?? 0,
         OptionNames = o["options"] is JsonArray a ? [.. a.Select(x => x?.GetValue<string>() ?? "")] : null,
         ComboSelections = o["combo"] is JsonArray c ? [.. c.Select(x => x?.GetValue<string>() ?? "")] : null,
         Note = o["note"]?.GetValue<string>(),
@@ -400,6 +400,4 @@ public sealed partial class PosOrderController
         ProviderSub = Str(o["staffSub"]),
         WorkflowStatus = Str(o["status"]),
     };
-
-    private static double? ViewJsonNum(JsonNode? n) => DravaTra.Catalog.ViewJson.Num(n);
 }

@@ -356,7 +356,8 @@ public sealed partial class PosOrderController
         MergeBillsAsync(scanned, current, "scan " + BillScanCode.Label(scanned.OrderNumber, scanned.OrderId) + " → "
             + BillScanCode.Label(current.OrderNumber, current.OrderId), ct);
 
-    private static MoveLinesOutcome MoveOutcome(string code) => code switch
+    /// <summary>The outcome of a move the server refused with <paramref name="code"/>.</summary>
+    internal static MoveLinesOutcome MoveOutcome(string code) => code switch
     {
         "stale" or "revision" => new MoveLinesOutcome.Stale(),
         "duplicate" => new MoveLinesOutcome.Duplicate(),

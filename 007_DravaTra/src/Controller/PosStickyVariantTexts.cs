@@ -19,8 +19,7 @@ public sealed record PosStickyVariantTexts
     public string Apply { get; init; } = "Apply";
     public string Cancel { get; init; } = "Cancel";
 
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     public static PosStickyVariantTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 

@@ -104,5 +104,5 @@ public static class PosTicketBlocks
     }
 
     private static bool? AppearanceFlag(string? json, string key) =>
-        Appearance(json)?[key] is JsonValue v && v.TryGetValue(out bool b) ? b : null;
+        ViewJson.Bool(Appearance(json)?[key]);
 }

@@ -285,7 +285,7 @@ public sealed class CheckoutHost : IDisposable
         var total = Math.Round(amount + PaidSoFar, 2);
         var fiscal = reply?["fiscal"] as JsonObject;
         var done = new PaymentProgress.Done(total, choice.Method, choice.Tip, reply?["receiptId"] is JsonValue,
-            Str(fiscal?["text"]), fiscal?["ok"] is JsonValue ok && ok.TryGetValue<bool>(out var okv) ? okv : null);
+            Str(fiscal?["text"]), DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]));
         var received = choice.Method is "cash" or "mixed" ? choice.CashReceived : null;
         var change = choice.Method == "cash" && received is { } r ? Math.Max(0, Math.Round(r - amount, 2)) : 0;
         var rounding = choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding : null;
@@ -312,7 +312,7 @@ public sealed class CheckoutHost : IDisposable
         ["donation"] = x.Donation > 0 ? x.Donation : null, ["fund"] = x.Fund,
     };
 
-    private static string? Str(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
+    private static string? Str(JsonNode? n) => DravaTra.Catalog.ViewJson.Str(n);
 
     // ── closing ──
 

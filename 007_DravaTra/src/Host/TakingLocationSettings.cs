@@ -76,7 +76,7 @@ public sealed class TakingLocationSettings(
 
     private JsonNode? Section(string? locationId, string name) => Root(locationId)?[name];
 
-    private static bool? Bool(JsonNode? n) => n is JsonValue v && v.TryGetValue<bool>(out var b) ? b : null;
+    private static bool? Bool(JsonNode? n) => DravaTra.Catalog.ViewJson.Bool(n);
 
     private static double? Num(JsonNode? n) => n is JsonValue v && (v.TryGetValue<double>(out var d) ||
         v.TryGetValue<string>(out var s) && double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) ? d : null;

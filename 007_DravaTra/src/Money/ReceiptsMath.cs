@@ -41,7 +41,7 @@ public static class ReceiptsMath
     /// </summary>
     public static double RefundTotal(Receipt sale, IReadOnlyDictionary<int, double> qtyByIdx, bool full, bool refunded)
     {
-        if (full && !refunded) return Round2(Math.Abs(sale.Total));
+        if (full && !refunded) return CashShiftMath.Round2(Math.Abs(sale.Total));
         double sum = 0;
         foreach (var it in sale.Items)
         {
@@ -50,8 +50,6 @@ public static class ReceiptsMath
             var unit = qty > Eps ? Math.Abs(it.LineTotal) / qty : Math.Abs(it.UnitPrice);
             sum += unit * Math.Min(q, qty);
         }
-        return Round2(sum);
+        return CashShiftMath.Round2(sum);
     }
-
-    private static double Round2(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 }

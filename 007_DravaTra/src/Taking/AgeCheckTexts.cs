@@ -21,8 +21,7 @@ public sealed record AgeCheckTexts
     public string Refuse { get; init; } = "Refuse sale";
     public string Later { get; init; } = "Later";
 
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     /// <summary>Fills each <c>{key}</c> with its value in invariant form (ages, counts).</summary>
     public static string Fill(string template, params (string Key, object Value)[] parts) =>

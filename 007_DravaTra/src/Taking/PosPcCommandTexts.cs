@@ -56,8 +56,7 @@ public sealed record PosPcCommandTexts
     /// <summary>{date} is when the balance was computed.</summary>
     public string CreditCheckedAt { get; init; } = "(as of {date})";
 
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     public static PosPcCommandTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 

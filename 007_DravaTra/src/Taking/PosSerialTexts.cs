@@ -40,8 +40,7 @@ public sealed record PosSerialTexts
     public string ErrImeiChecksum { get; init; } = "The IMEI check digit does not match.";
     public string ErrInTicket { get; init; } = "This number is already on another line of the ticket.";
 
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     public static PosSerialTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 

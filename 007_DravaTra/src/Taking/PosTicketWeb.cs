@@ -23,8 +23,6 @@ public static class PosTicketWeb
         catch (System.Text.Json.JsonException) { return null; }
     }
 
-    private static bool? Bool(JsonNode? n) => n is JsonValue v && v.TryGetValue<bool>(out var b) ? b : null;
-
     /// <summary>The header as the site set it (<c>ticket.header</c>: legacy, web or compact); the web header when unset.</summary>
     public static PosTicketHeaderMode HeaderMode(string? appearanceJson) =>
         (Ticket(appearanceJson)?["header"] as JsonValue)?.ToString().Trim().ToLowerInvariant() switch
@@ -35,13 +33,13 @@ public static class PosTicketWeb
         };
 
     /// <summary>The order details open by default (<c>ticket.detailsExpanded</c>).</summary>
-    public static bool DetailsExpanded(string? appearanceJson) => Bool(Ticket(appearanceJson)?["detailsExpanded"]) ?? false;
+    public static bool DetailsExpanded(string? appearanceJson) => ViewJson.Bool(Ticket(appearanceJson)?["detailsExpanded"]) ?? false;
 
     /// <summary>The upsell band folds behind a button (<c>ticket.upsellFolded</c>), always when the submit bar shares its row.</summary>
-    public static bool UpsellFolded(string? appearanceJson, bool withSubmit) => withSubmit || (Bool(Ticket(appearanceJson)?["upsellFolded"]) ?? false);
+    public static bool UpsellFolded(string? appearanceJson, bool withSubmit) => withSubmit || (ViewJson.Bool(Ticket(appearanceJson)?["upsellFolded"]) ?? false);
 
     /// <summary>A ticket switch from the appearance (<c>ticket.{key}</c>, e.g. <c>showDiscounts</c>); on when unset.</summary>
-    public static bool Flag(PosViewSettings view, string key) => Bool(Ticket(view.AppearanceJson)?[key]) ?? true;
+    public static bool Flag(PosViewSettings view, string key) => ViewJson.Bool(Ticket(view.AppearanceJson)?[key]) ?? true;
 
     /// <summary>The open-bills button stands in the header unless the site turned it off.</summary>
     public static bool OpenOrdersOn(PosViewSettings view) => Flag(view, "openOrders");

@@ -57,7 +57,7 @@ public sealed class TakingMoveLines
         try
         {
             var r = await post.PostAsync("orders/move-targets", new JsonObject { ["orderId"] = order.OrderId, ["locationId"] = order.LocationId });
-            static string? S(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
+            static string? S(JsonNode? n) => DravaTra.Catalog.ViewJson.Str(n);
             var bills = (r?["openBills"] as JsonArray ?? []).OfType<JsonObject>()
                 .Where(o => S(o["orderId"]) is { } id && id != order.OrderId)
                 .Select(o => new MoveTarget.Order(S(o["orderId"])!, S(o["label"]) ?? "#" + S(o["orderNumber"]))).ToList();
@@ -104,7 +104,7 @@ public sealed class TakingMoveLines
                     ["opId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
                 };
                 var reply = await post.PostAsync("orders/move-lines", body, ct);
-                outcome = reply?["error"] is JsonValue code && code.TryGetValue<string>(out var c) ? CodeOutcome(c) : new MoveLinesOutcome.Moved();
+                outcome = reply?["error"] is JsonValue code && code.TryGetValue<string>(out var c) ? PosOrderController.MoveOutcome(c) : new MoveLinesOutcome.Moved();
             }
             catch (Exception e) when (e is not OperationCanceledException)
             {
@@ -123,19 +123,11 @@ public sealed class TakingMoveLines
         if (State.Value is { } now) State.Value = now with { Busy = false, Error = string.IsNullOrEmpty(error) ? null : error };
     }
 
-    private static MoveLinesOutcome CodeOutcome(string code) => code switch
-    {
-        "stale" or "revision" => new MoveLinesOutcome.Stale(),
-        "duplicate" => new MoveLinesOutcome.Duplicate(),
-        "forbidden" or "no_access" => new MoveLinesOutcome.Forbidden(),
-        _ => new MoveLinesOutcome.Refused(code),
-    };
-
     private static MoveLinesOutcome OutcomeOf(Exception e) => e switch
     {
         StaffApiException { Status: 403 } => new MoveLinesOutcome.Forbidden(),
         StaffApiException { Status: 409 } => new MoveLinesOutcome.Stale(),
-        StaffApiException { ErrorCode: { Length: > 0 } code } => CodeOutcome(code),
+        StaffApiException { ErrorCode: { Length: > 0 } code } => PosOrderController.MoveOutcome(code),
         HttpRequestException => new MoveLinesOutcome.Offline(),
         _ => new MoveLinesOutcome.Failed(),
     };

@@ -81,7 +81,7 @@ public sealed class PrecheckPrinter(
         var here = true;
         if (devices is not null && await DeviceAsync(target.DeviceId, ct).ConfigureAwait(false) is var (found, d))
         {
-            if (d is not null && !Caps(d).Contains("print.text")) return new PrecheckOutcome.Failed(text.ReasonRegisterNoText);
+            if (d is not null && !OrdersJson.DeviceCaps(d).Contains("print.text")) return new PrecheckOutcome.Failed(text.ReasonRegisterNoText);
             here = found || string.IsNullOrEmpty(target.BridgeId);
         }
         if (here && fiscal is not null)
@@ -129,10 +129,6 @@ public sealed class PrecheckPrinter(
             : Str(o, "id") == deviceId || Str(o, "deviceId") == deviceId);
         return (d is not null, d);
     }
-
-    private static HashSet<string> Caps(JsonObject d) =>
-        ((d["caps"] ?? d["capabilities"]) as JsonArray)?.Select(n => n is JsonValue v && v.TryGetValue(out string? s) ? s : null)
-            .OfType<string>().ToHashSet(StringComparer.Ordinal) ?? [];
 
     private static string? Str(JsonObject? o, string key) =>
         o?[key] is JsonValue v && v.TryGetValue(out string? s) && s.Length > 0 ? s : null;

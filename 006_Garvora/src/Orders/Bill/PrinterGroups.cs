@@ -63,8 +63,7 @@ public static class PrinterGroups
             ? all.FirstOrDefault(o => Str(o, "role") == "receipt_printer")
             : all.FirstOrDefault(o => IdOf(o) == deviceId);
         if (d is null) return null;
-        var caps = ((d["caps"] ?? d["capabilities"]) as JsonArray)?.Select(n => n is JsonValue v && v.TryGetValue(out string? s) ? s : null)
-            .OfType<string>().ToHashSet(StringComparer.Ordinal) ?? [];
+        var caps = OrdersJson.DeviceCaps(d);
         var max = OrdersJson.Num(d["maxCopies"]) is { } m and >= 1 ? (int)m : caps.Contains("print.copies") ? 5 : 1;
         return new PrintDocPrinterCaps(caps.Contains("print.font-small"), caps.Contains("print.font-b"), max);
     }

@@ -20,8 +20,7 @@ public sealed class KitchenPrinterCaps(IReadOnlySet<string> caps)
             ? all.FirstOrDefault(o => Str(o, "role") == role)
             : all.FirstOrDefault(o => Str(o, "id") == deviceId || Str(o, "deviceId") == deviceId);
         if (d is null) return null;
-        var caps = ((d["caps"] ?? d["capabilities"]) as JsonArray)?.Select(n => n is JsonValue v && v.TryGetValue(out string? s) ? s : null)
-            .OfType<string>().ToHashSet(StringComparer.Ordinal) ?? [];
+        var caps = OrdersJson.DeviceCaps(d);
         return new KitchenPrinterCaps(caps);
     }
 

@@ -1,5 +1,3 @@
-using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using Garvora.Auth.Net;
 
@@ -19,12 +17,9 @@ public static class WebHandoff
         string adminWebBase, CancellationToken ct)
     {
         if (string.IsNullOrEmpty(ownerToken)) return new(false, null, "no_token");
-        var body = Encoding.UTF8.GetBytes(new JsonObject { ["origin"] = adminWebBase.TrimEnd('/') }.ToJsonString());
-        var reply = await http.SendAsync(HttpMethod.Post, apiBase.TrimEnd('/') + "/auth/web-handoff", body,
-            "application/json", ownerToken, null, ct).ConfigureAwait(false);
-        JsonObject? obj = null;
-        try { obj = reply.Body.Length > 0 ? JsonNode.Parse(reply.Body) as JsonObject : null; }
-        catch (JsonException) { }
+        var reply = await http.PostJsonAsync(apiBase.TrimEnd('/') + "/auth/web-handoff",
+            new JsonObject { ["origin"] = adminWebBase.TrimEnd('/') }, ownerToken, ct).ConfigureAwait(false);
+        var obj = reply.Json;
         var code = obj?["code"] is JsonValue v && v.TryGetValue<string>(out var c) && c.Length > 0 ? c : null;
         if (reply.Status is >= 200 and < 300 && code is not null) return new(true, code, null);
         var error = obj?["error"] is JsonValue e && e.TryGetValue<string>(out var s) ? s : null;

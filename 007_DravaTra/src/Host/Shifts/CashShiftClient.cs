@@ -29,7 +29,7 @@ public sealed class CashShiftClient(MoneyPost money)
     /// <summary>A shift from its JSON; null without an id.</summary>
     public static CashShiftRecord? Parse(JsonObject o)
     {
-        static string? S(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
+        static string? S(JsonNode? n) => DravaTra.Catalog.ViewJson.Str(n);
         if (S(o["id"] ?? o["shiftId"]) is not { Length: > 0 } id) return null;
         var c = o["cashier"] as JsonObject;
         var opening = o["openingFloat"] is JsonValue f && f.TryGetValue<double>(out var d) ? d

@@ -20,9 +20,7 @@ public static class PosAdvances
         : AdvanceBlock.None;
 
     /// <summary>The amount as typed (comma or point), rounded to cents; NaN when it is not a number.</summary>
-    public static double ParseAmount(string? text) =>
-        double.TryParse((text ?? "").Trim().Replace(" ", "").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var v)
-        && double.IsFinite(v) ? Math.Round(v, 2, MidpointRounding.AwayFromZero) : double.NaN;
+    public static double ParseAmount(string? text) => FreePrice.PosFreePrice.ParseMoney(text);
 
     /// <summary>An advance is more than zero and at most what the order still owes.</summary>
     public static AdvanceAmountCheck Check(double amount, double remaining) =>

@@ -35,8 +35,7 @@ public sealed record PosLineStaffTexts
     public string Assigned { get; init; } = "Staff named";
     public string Cleared { get; init; } = "Staff cleared";
 
-    public static string Fill(string template, string key, string value) =>
-        template.Replace("{" + key + "}", value, StringComparison.Ordinal);
+    public static string Fill(string template, string key, string value) => DravaTra.Money.MoneyTexts.Fill(template, key, value);
 
     public static PosLineStaffTexts ForLocale(string? locale) => GarvoraLanguage.Key(locale) == "ru" ? Ru : En;
 
