@@ -169,10 +169,11 @@ public sealed class PosOperatorModel
                     return;
                 }
                 // Abandon the remote half before completing, so a supervisor app cannot also
-                // answer this prompt.
-                _remote?.Abandon();
+                // answer this prompt. The approval is taken first: Abandon's Finished → Close
+                // would otherwise resolve it as dismissed.
                 var waiting = _approval;
                 _approval = null;
+                _remote?.Abandon();
                 Pad.Value = new PinPadUiState(null, "");
                 waiting?.TrySetResult(new ReceiptApproval
                 {
@@ -260,12 +261,13 @@ public sealed class PosOperatorModel
         // Continuations run asynchronously, so an awaiting caller never resumes inside
         // TrySetResult while Close, Lock or SubmitAsync is still changing the pad state.
         var tcs = new TaskCompletionSource<ReceiptApproval?>(TaskCreationOptions.RunContinuationsAsynchronously);
-        _approval = tcs;
 
         // Lack-limit approvals are answered on the pad only; every other kind is
-        // also offered to a supervisor app.
+        // also offered to a supervisor app. The new prompt is held only after that, since
+        // an Abandon there closes the pad through Finished → Close.
         if (kind == ApprovalKind.LackLimit) _remote?.Abandon();
         else StartRemote(kind, detail, scope, subjectOrder);
+        _approval = tcs;
 
         Pad.Value = new PinPadUiState(new PinPadRequest.Approve(kind, detail), "");
         return tcs.Task;

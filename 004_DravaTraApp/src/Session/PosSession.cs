@@ -277,6 +277,7 @@ public sealed class PosSession : IAsyncDisposable
             LoadConfig = ct => LoadKdsDraftConfigAsync(auth, ct),
         };
         services.FormFactor = _formFactor = PosDeviceClass.Detect(prefs.TouchScreen);
+        services.WorkspaceChoice = prefs.WorkspaceChoice;
         services.PaymentUnreconciled = PosJournalPorts.PaymentUncertainOf(() => Sync.Engine);
         services.ShiftJournal = () => new ShiftJournalCommands(Shifts);
         services.ReceiptsJournal = () => Sync.Engine is not null ? ReceiptCommands : null;

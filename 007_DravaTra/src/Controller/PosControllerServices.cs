@@ -65,6 +65,9 @@ public sealed class PosControllerServices
     /// <summary>The locations' view settings: the local copy and the cloud's.</summary>
     public IPosViewSettingsSource? ViewSettings { get; set; }
 
+    /// <summary>The workspace the cashier picked for a location (kept in the register's prefs); null when none was picked.</summary>
+    public Func<string, string?>? WorkspaceChoice { get; set; }
+
     /// <summary>Refunds and sales that must finish after a restart.</summary>
     public SagaStore? RefundSagas { get; set; }
     public SagaStore? SaleSagas { get; set; }

@@ -65,7 +65,7 @@ public sealed partial class PosOrderController
     /// </summary>
     public void ApplyLiveViewSettings(string locationId, PosViewSettings view)
     {
-        var resolved = view.ForDevice(_services.FormFactor, _services.StationId, [], null);
+        var resolved = view.ForDevice(_services.FormFactor, _services.StationId, [], _services.WorkspaceChoice?.Invoke(locationId));
         _views[locationId] = resolved;
         Update(t => t.Location?.Id == locationId ? t with { View = resolved } : t);
         ViewSettingsLoaded?.Invoke(locationId, resolved);

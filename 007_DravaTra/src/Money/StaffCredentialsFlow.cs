@@ -8,14 +8,14 @@ namespace DravaTra.Money;
 /// The staff credentials sheet: a manager signs in on the pad with a PIN or badge (<see cref="StaffBadge.Classify"/>),
 /// then picks an employee and sets their PIN, sets their badge or removes it. Only one request runs at a time
 /// (<see cref="StaffCredentialsUi.Busy"/>); a request that ends after the sheet closed or reopened changes nothing.
-/// Saving goes through the setters with the manager's session ticket; a refusal (<see cref="StaffApiException"/>)
-/// is decoded into one <see cref="StaffCredentialsMsg"/>.
+/// Saving goes through the setters with the manager's session ticket; a setter answers with the done note or its
+/// refusal, and a refusal it throws (<see cref="StaffApiException"/>) is decoded into one <see cref="StaffCredentialsMsg"/>.
 /// </summary>
 public sealed class StaffCredentialsFlow(
     Func<string, Task<PinOperator?>> verifyPin,
     Func<string, Task<PinOperator?>> verifyBadge,
-    Func<string, string, string?, Task> setPin,
-    Func<string, string?, string?, Task> setBadge,
+    Func<string, string, string?, Task<StaffCredentialsMsg>> setPin,
+    Func<string, string?, string?, Task<StaffCredentialsMsg>> setBadge,
     Func<Task<IReadOnlyList<EmployeeEntry>>> employees)
 {
     private static readonly string[] ManagerRoles = ["owner", "admin", "manager"];
@@ -113,7 +113,7 @@ public sealed class StaffCredentialsFlow(
             : Task.CompletedTask;
     }
 
-    private async Task SaveAsync(bool badge, Func<string?, Task> call, StaffCredentialsMsg done)
+    private async Task SaveAsync(bool badge, Func<string?, Task<StaffCredentialsMsg>> call, StaffCredentialsMsg done)
     {
         var s = Ui.Value;
         if (s.Actor is not { } actor) return;
@@ -121,8 +121,10 @@ public sealed class StaffCredentialsFlow(
         Ui.Value = s with { Busy = true, Error = null, Note = null };
         try
         {
-            await call(actor.Ticket).ConfigureAwait(false);
-            Apply(gen, s => s with { Busy = false, Note = done, PinInput = badge ? s.PinInput : "", BadgeInput = badge ? "" : s.BadgeInput });
+            // The setter answers with its message: the done note, or the refusal it decoded.
+            var msg = await call(actor.Ticket).ConfigureAwait(false);
+            Apply(gen, s => msg != done ? s with { Busy = false, Error = msg }
+                : s with { Busy = false, Note = done, PinInput = badge ? s.PinInput : "", BadgeInput = badge ? "" : s.BadgeInput });
         }
         catch (Exception e)
         {

@@ -11,11 +11,11 @@ public sealed class StaffCredentialsTests
     private StaffCredentialsFlow Flow(Exception? refuse = null) => new(
         pin => Task.FromResult(pin == "1234" ? new PinOperator { Sub = "m1", Role = "Manager", Ticket = "t1" } : null),
         _ => Task.FromResult<PinOperator?>(null),
-        (sub, pin, ticket) => refuse is null ? Record($"{sub}:{pin}:{ticket}") : Task.FromException(refuse),
-        (sub, badge, ticket) => Record($"{sub}:{badge}:{ticket}"),
+        (sub, pin, ticket) => refuse is null ? Record($"{sub}:{pin}:{ticket}", StaffCredentialsMsg.PinSaved) : Task.FromException<StaffCredentialsMsg>(refuse),
+        (sub, badge, ticket) => Record($"{sub}:{badge}:{ticket}", StaffCredentialsMsg.BadgeSaved),
         () => Task.FromResult<IReadOnlyList<EmployeeEntry>>([new EmployeeEntry { Employee = "e1", Sub = "s1", Name = "Ana" }]));
 
-    private Task Record(string call) { _saved.Add(call); return Task.CompletedTask; }
+    private Task<StaffCredentialsMsg> Record(string call, StaffCredentialsMsg done) { _saved.Add(call); return Task.FromResult(done); }
 
     private static async Task SignInAsync(StaffCredentialsFlow flow, string code)
     {

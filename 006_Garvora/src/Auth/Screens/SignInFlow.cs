@@ -67,10 +67,11 @@ public sealed class SignInFlow(AuthServicesSignInBackend backend, SignInOptions 
         Changed?.Invoke();
         try
         {
-            var e = await attempt().ConfigureAwait(false);
+            // Both awaits come back to the caller's context (the screen's thread), where the handlers show the next screen.
+            var e = await attempt();
             if (SignedIn is { } handlers)
                 foreach (var h in handlers.GetInvocationList().Cast<Func<SignedInEvent, Task>>())
-                    await h(e).ConfigureAwait(false);
+                    await h(e);
             return true;
         }
         catch (SignInException ex) { Error = ex.Code; return false; }
