@@ -303,7 +303,7 @@ public sealed partial class OrderTakingView : UserControl
     }
 
     private PosCommandHandler ParcelCommands() => new(
-        static (PosCommandContext c) => c,
+        WithPickupPointFact,
         (string id) => id == "parcelHandover"
             ? "📦 " + PosPaymentCommandsTexts.ForLocale(Session.Locale).ParcelHandover
             : null,

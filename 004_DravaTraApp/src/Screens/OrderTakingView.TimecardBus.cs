@@ -74,7 +74,7 @@ public sealed partial class OrderTakingView
     }
 
     private PosCommandHandler SchoolCommands() => new(
-        Facts: static c => c,
+        Facts: WithSchoolFact,
         Label: id => id == "schoolPay"
             ? "🎓 " + PosSchoolPayTexts.ForLocale(Session.Locale).MenuAction
             : null,

@@ -8,7 +8,7 @@ namespace DravaTra.Design.Model;
 public static class PosDesignCatalog
 {
     /// <summary>The catalogue revision a design saved now records.</summary>
-    public const int Rev = 3;
+    public const int Rev = 4;
 
     /// <summary>The command zones of the sale screen.</summary>
     public static IReadOnlyList<string> CommandZones { get; } = ["menuBar", "menuMore", "ticketBar", "ticketMore", "functionPad"];
@@ -65,6 +65,8 @@ public static class PosDesignCatalog
             "priceCheck", "customerLookup", "splitBill", "equalSplit", "openOrders", "parkTicket"]),
         .. Cmds("ticketMore", ["clearTicket", "moveLines", "merge", "cancelOrder", "reopen", "repeat", "repeatRound",
             "fireCourse", "rush", "kitchenReprint", "kitchenMsg", "promoCode", "skuPick", "serialCapture", "itemInfo"]),
+        .. Cmds("ticketMore", ["reseat", "assignStaff", "comboConfigure", "stockReserve", "networkStock", "staffMealOrder",
+            "riskHistory", "layaway", "roomCharge", "barPreauth"], since: 4),
         Money("completeNoPayment", "ticketBar"),
         .. Cmds("menuBar", ["newOrder", "onlineOrdersOpen", "receiptsHistory", "lastReceipt", "stopList", "lockScreen",
             "switchCashier", "closeCashShift", "xReport"]),
@@ -160,8 +162,8 @@ public static class PosDesignCatalog
     private static IReadOnlyDictionary<string, IReadOnlyList<string>> Rows(params (string Row, string[] Ids)[] rows) =>
         rows.ToDictionary(r => r.Row, r => (IReadOnlyList<string>)r.Ids, StringComparer.Ordinal);
 
-    private static IEnumerable<PosDesignElement> Cmds(string zone, string[] ids) =>
-        ids.Select(id => new PosDesignElement(id, "command", zone, CommandZones));
+    private static IEnumerable<PosDesignElement> Cmds(string zone, string[] ids, int since = 1) =>
+        ids.Select(id => new PosDesignElement(id, "command", zone, CommandZones, Since: since));
 
     private static PosDesignElement Money(string id, string zone, bool required = false) =>
         new(id, "command", zone, [.. CommandZones.Except(MenuZones)], Money: true, Required: required);
