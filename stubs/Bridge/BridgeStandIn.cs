@@ -46,6 +46,7 @@ public sealed partial class BridgeStandIn : IDisposable
                 ("GET", "/health") => (200, new JsonObject { ["deviceId"] = "bridge-1", ["locations"] = new JsonArray(_locations.Select(l => (JsonNode)l!).ToArray()) }),
                 ("POST", "/print") when body is not null => Print(body),
                 ("POST", "/drawer/open") when body?["locationId"] is not null => Kick(body),
+                ("POST", "/display") when body is not null => Show(body),
                 _ => Device(ctx.Request.HttpMethod, path, body),
             };
             var bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());

@@ -8,7 +8,7 @@ namespace DravaTra.Display;
 /// overtaken while one is on its way is dropped; an unchanged frame is not sent again. A frame goes to the bridge's
 /// display, else through the cloud (<see cref="Cloud"/>). Changes of route are told to <c>onDiag</c>.
 /// </summary>
-public sealed class CustomerDisplayPusher(Func<BridgeLink> link, CustomerDisplayClient client, Action<string>? onDiag = null)
+public sealed class CustomerDisplayPusher(Func<BridgeLink?> link, CustomerDisplayClient client, Action<string>? onDiag = null)
 {
     private readonly object _gate = new();
     private JsonObject? _next;
@@ -62,7 +62,7 @@ public sealed class CustomerDisplayPusher(Func<BridgeLink> link, CustomerDisplay
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
         try
         {
-            if (await client.SendAsync(link(), frame, timeout.Token).ConfigureAwait(false)) return "bridge";
+            if (link() is { } bridge && await client.SendAsync(bridge, frame, timeout.Token).ConfigureAwait(false)) return "bridge";
         }
         catch (Exception e) when (e is HttpRequestException or IOException or OperationCanceledException or InvalidOperationException)
         {
