@@ -265,12 +265,6 @@ public sealed partial class OrderTakingView : UserControl
         var location = _ui.Location ?? Session.CurrentLocation;
         if (location is null) return;
         var t = OrTexts;
-        var domain = Session.Monitor.OrderFolder(location.Id);
-        PosQueueBoard? board = null;
-        bool boardLoading = true;
-        string? error = null;
-        string errorFor = "";
-        string? pending = null;
 
         // Only a positive order number is prefilled.
         var number = Ux.Input(Ux.Id("pos-order-ready-number"), t.NumberLabel,
@@ -278,27 +272,20 @@ public sealed partial class OrderTakingView : UserControl
         var host = new ContentControl { IsTabStop = false, Focusable = false };
         var dlg = new GarvoraDialog { Title = t.Title, PrimaryText = t.Close,
             ShowSecondary = false, PrimaryTestId = Ux.Id("pos-order-ready-close") };
-
-        void Render() => host.Content = PosOrderReadyView.Build(new OrderReadyViewState(
-            Number: number.Text ?? "", Board: board, BoardLoading: boardLoading,
-            Error: error != null && errorFor == number.Text ? error : null, Pending: pending,
-            Send: _ => number.Text ?? "", Close: () => dlg.CloseDialog(true)),
-            Ux.Sp, t, Toned, PosWindowChrome.Tones,
-            new UIElement[] { number, Ux.Section(t.NextTitle), Ux.Section(t.BoardTitle) });
-
-        // Enter sends only when no call is pending and the primary button is enabled, and it is
-        // marked handled so the key goes no further.
-        number.KeyDown += (_, e) => { if (e.Key == Key.Enter && pending is null && dlg.PrimaryEnabled) { e.Handled = true; ((ICommand)dlg.PrimaryCommand).Execute(dlg.CommandParameter); } };
-        number.TextChanged += (_, _) => { error = null; Render(); };
-        Render();
+        // The panel calls the typed number (its button or Enter) and lists the orders to call or mark ready.
+        var panel = new OrderReadyPanel { owner = this, host = host, t = t, number = number, location = location,
+            domain = Session.Monitor.OrderFolder(location.Id), boardLoading = true, errorFor = "" };
+        number.KeyDown += panel.InputKey;
+        number.TextChanged += panel.InputChanged;
+        panel.Paint();
         dlg.Content = Scrolled(host, 520);
         // The dialog is shown before the board loads, so it first renders in the loading state and
         // fills in once the board arrives.
         var shown = GarvoraDialogs.ShowAsync(this, dlg.TestId("pos-order-ready-modal"));
 
-        board = await LoadQueueBoardAsync(location.Id);
-        boardLoading = false;
-        Render();
+        panel.board = await LoadQueueBoardAsync(location.Id);
+        panel.boardLoading = false;
+        panel.Paint();
         await shown;
     }
 
