@@ -344,6 +344,8 @@ public sealed partial class OrderTakingView
             body.Children.Add(marks);
         }
         body.Children.Add(error);
+        // The first commit's save dialog writes the tile into the picked tab and closes on success.
+        var save = new QuickTileSaveDialog { view = this, line = line, t = t, tabs = tabs, tabRow = tabRow, tabFull = tabFull, error = error, qty = qty, name = name };
 
         async Task Refresh()
         {
@@ -389,8 +391,8 @@ public sealed partial class OrderTakingView
                 return false;
             }
             error.Content = null;
-            dialog.CloseDeferred(true);
-            return true;
+            save.tab = tab;
+            return save.OnPrimary();
         }
         dialog = new GarvoraDialog
         {
@@ -408,6 +410,7 @@ public sealed partial class OrderTakingView
             SecondaryTestId = Ux.Id("pos-quick-tile-save-cancel"),
             BeforePrimary = SaveNow,
         };
+        save.dialog = dialog;
         _ = Refresh();
         await GarvoraDialogs.ShowAsync(this, dialog
             .TestId("pos-quick-tile-save-modal"));
