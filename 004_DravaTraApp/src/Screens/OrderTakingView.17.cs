@@ -154,8 +154,8 @@ public sealed partial class OrderTakingView : UserControl
     /// Only the language part of the locale is used: "pt-BR" or "pt_BR" gives "pt". A blank locale
     /// gives "en".
     /// </summary>
-    internal static Func<string, System.Threading.CancellationToken, Task<string>> DeliveryGeocoder(string locale)
-        => PosGeocoder.HttpGet(GeoHttp,
+    internal Func<string, System.Threading.CancellationToken, Task<string>> DeliveryGeocoder(string locale)
+        => PosGeocoder.HttpGet(GeoHttp, Session.Auth.Sessions.Brand.ApiBase,
             string.IsNullOrWhiteSpace(locale) ? "en" : locale.Split('-', '_')[0]);
 
     private async Task QuoteDeliveryIfDueAsync(bool force = false)

@@ -4,14 +4,14 @@ namespace DravaTra.OrderLifecycle;
 public static class PosGeocoder
 {
     /// <summary>
-    /// A lookup that GETs <c>geocode?q={address}&amp;lang={lang}</c> relative to the client's base address (the brand's
-    /// API) and hands back the reply's JSON text; an error status throws.
+    /// A lookup that GETs <c>{apiBase}/geocode?q={address}&amp;lang={lang}</c> (the brand's API) and hands back the
+    /// reply's JSON text; an error status throws.
     /// </summary>
-    public static Func<string, CancellationToken, Task<string>> HttpGet(HttpClient http, string lang) =>
+    public static Func<string, CancellationToken, Task<string>> HttpGet(HttpClient http, string apiBase, string lang) =>
         async (address, ct) =>
         {
             using var res = await http.GetAsync(
-                $"geocode?q={Uri.EscapeDataString(address.Trim())}&lang={Uri.EscapeDataString(lang)}", ct).ConfigureAwait(false);
+                $"{apiBase.TrimEnd('/')}/geocode?q={Uri.EscapeDataString(address.Trim())}&lang={Uri.EscapeDataString(lang)}", ct).ConfigureAwait(false);
             res.EnsureSuccessStatusCode();
             return await res.Content.ReadAsStringAsync(ct).ConfigureAwait(false);
         };
