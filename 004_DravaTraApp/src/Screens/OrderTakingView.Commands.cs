@@ -96,6 +96,7 @@ public sealed partial class OrderTakingView : UserControl
             ConfirmMeal = scope.ChargeMealAsync,
             SettleOf = scope.SettleOf,
             Settle = scope.Settle,
+            Slip = RoomChargeSlipButton(loc),
         };
         scope.view = new RoomChargeView(data, scope.Close);
         Action changed = scope.OnHotelChanged;
