@@ -118,7 +118,7 @@ public sealed class PosDesignOverlay : UserControl
         var parts = new PosDesignBarParts(
             Ux.Button(PosAppStrings.DesignModeCancel, "pos-dm-cancel", _mode.Cancel, ButtonKind.Quiet),
             title,
-            Ux.Button(PosAppStrings.DesignModeSample, "pos-dm-sample", TapSample, ButtonKind.Quiet),
+            Ux.Pill(PosAppStrings.DesignModeSample, BannerTone.Info, "pos-dm-sample"),
             Plain(PosAppStrings.DesignModeViewScreen, "pos-dm-view-screen"),
             Plain(PosAppStrings.DesignModeViewList, "pos-dm-view-list"),
             Ux.Button("↶ " + PosAppStrings.DesignModeUndo, "pos-dm-undo", _mode.Undo, ButtonKind.Normal, session.CanUndo),
@@ -150,12 +150,6 @@ public sealed class PosDesignOverlay : UserControl
     {
         RefreshBar();
         Rescan();
-    }
-
-    private void TapSample()
-    {
-        var (hint, _) = _mode.TapVersion();
-        if (hint is not null) Toast(hint);
     }
 
     /// <summary>Finds the design's elements and zones on the screen by their automation ids.</summary>
