@@ -175,10 +175,13 @@ public sealed class PosSession : IAsyncDisposable
             layout.Root, DeviceId), log: log);
         // Register is set here and replaced by SetRegisterName, so the register name stays in step
         // with prefs.
-        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions), () => KitchenPrint!), null)
+        var kitchenTap = new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions), () => KitchenPrint!);
+        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, kitchenTap, null)
         {
             Register = PosRegister.Of(DeviceId, StationName),
         };
+        // A command journaled while it goes through the tap is seen by kitchen printing as pending at once.
+        Sync.Signals.OnJournaled = (command, _) => kitchenTap.Journaled(command);
         Staff = new StaffRepository(Storage, auth.Sessions);
         // The socket exists only when cloud WebSocket is enabled at construction; every later use
         // checks ws for null.
@@ -313,6 +316,8 @@ public sealed class PosSession : IAsyncDisposable
             Text = Text,
             OnError = (e, m) => log.Warn("pos", m, e),
         });
+        // Orders go to the cloud over REST: what the kitchen prints from is handed to kitchen printing as order signals.
+        Controller.KitchenSignal += (command, result) => KitchenPrint?.Observe(command, result);
         // A socket state change re-pushes the KDS draft so a reconnect catches up.
         if (ws is not null) ws.StateChanged += _ => Controller.KickKdsDraft();
         SettingsLive = CreateSettingsLive(ws, log);

@@ -7,13 +7,13 @@ namespace Garvora.Sync;
 /// <summary>
 /// Order signals (route <c>signal:order</c>) and other records' signals (<c>signal:{kind}</c>) written through the journal, so they survive being
 /// offline. Payments among them are also handed to <see cref="OnPayment"/> (the shift ledger), and
-/// every journaled signal to <see cref="OnJournaled"/>.
+/// every journaled signal, with its journal row, to <see cref="OnJournaled"/> before the submit returns.
 /// </summary>
 public sealed class SyncSignals(Func<CommandJournal?> journal) : ISignalCommandSink
 {
     public Action<string, JsonObject>? OnPayment { get; set; }
 
-    public Action<CommandRecord>? OnJournaled { get; set; }
+    public Action<SignalCommand, CommandRecord>? OnJournaled { get; set; }
 
     public async Task<SignalResult> SubmitAsync(SignalCommand command, CancellationToken ct = default)
     {
@@ -22,7 +22,7 @@ public sealed class SyncSignals(Func<CommandJournal?> journal) : ISignalCommandS
         {
             var entity = new JsonObject { ["locationId"] = command.LocationId, ["id"] = e.EntityId, ["action"] = e.Action, ["payload"] = command.Payload.DeepClone() };
             var written = await j.AppendAsync(e.Kind + "." + e.Action, "signal:" + e.Kind, entity.ToJsonString(), e.EntityId, false, null, ct).ConfigureAwait(false);
-            OnJournaled?.Invoke(written);
+            OnJournaled?.Invoke(command, written);
             return new SignalResult(true, "pending", written.OperationId, null, DateTimeOffset.FromUnixTimeMilliseconds(written.CreatedAtMs));
         }
         var (orderId, action) = command.Target is SignalTarget.Order o ? (o.OrderId, o.Action) : ("", "");
@@ -30,7 +30,7 @@ public sealed class SyncSignals(Func<CommandJournal?> journal) : ISignalCommandS
         var financial = action is "pay" or "payment" or "refund";
         var rec = await j.AppendAsync("order." + action, "signal:order", body.ToJsonString(), orderId, financial, null, ct).ConfigureAwait(false);
         if (financial) OnPayment?.Invoke(orderId, command.Payload);
-        OnJournaled?.Invoke(rec);
+        OnJournaled?.Invoke(command, rec);
         return new SignalResult(true, "pending", rec.OperationId, null, DateTimeOffset.FromUnixTimeMilliseconds(rec.CreatedAtMs));
     }
 }

@@ -61,6 +61,7 @@ public sealed partial class PosOrderController
             SentLines = [.. t.SentLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
+        SignalKitchenVoid(order, line.LineId, Math.Round(line.Quantity - qty, 3));
         RecordRisk("line_void", order.LocationId, Math.Round(line.ItemPrice * qty, 2), line.Name + (verdict.Reason is { } r ? " · " + r : ""),
             order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: verdict.Approval);
     }
@@ -141,6 +142,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is "cashup_mismatch") return new LifecycleResult(LifecycleOutcome.CashupMismatch, Str(reply["detail"]));
             RecordRisk("kitchen_repeat", order.LocationId, 0, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture));
+            SignalKitchenReprint(order);
             return new LifecycleResult(Flag(reply["queued"]) ? LifecycleOutcome.Queued : LifecycleOutcome.Done);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return Failed(e); }

@@ -274,6 +274,7 @@ public sealed partial class PosOrderController
             SentGuestAllergy = s.GuestAllergy,
             OrderTypeLocked = !draft,
         });
+        if (!draft && Taking.Value.TargetOrder is { } sentTo) SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null);
         return new SubmitResult(orderId, false);
     }
 

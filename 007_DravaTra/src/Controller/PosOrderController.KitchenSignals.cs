@@ -1,0 +1,68 @@
+using System.Text.Json.Nodes;
+using Garvora.Core.Models;
+using Garvora.Core.Signal;
+using Garvora.Orders.Taking;
+
+namespace DravaTra.Controller;
+
+public sealed partial class PosOrderController
+{
+    private int _kitchenReprints;
+
+    /// <summary>
+    /// An order change the cloud took that the kitchen prints from, as the order signal the register's kitchen printing
+    /// reads: a sent ticket (<c>create</c> with its items, or the round's new lines as <c>itemChanges</c>), sent lines
+    /// voided (their new quantity, or <c>delete</c>), a kitchen reprint (<c>kitchenReprint</c>).
+    /// </summary>
+    public event Action<SignalCommand, SignalResult>? KitchenSignal;
+
+    /// <summary>The ticket went out: a new order with its items and header, or the lines of the next round.</summary>
+    private void SignalKitchenSent(TakingUi t, OrderSummary order, IReadOnlyList<TicketLine> lines, bool created) =>
+        SignalKitchen(order, created ? "create" : "update", created
+            ? new JsonObject
+            {
+                ["orderNumber"] = order.OrderNumber, ["orderType"] = t.OrderType, ["tableName"] = t.Table?.Name, ["tabName"] = t.TabName,
+                ["guests"] = t.Guests, ["kitchenRush"] = t.KitchenRush, ["items"] = new JsonArray([.. lines.Select(KitchenLineJson)]),
+            }
+            : new JsonObject { ["itemChanges"] = new JsonArray([.. lines.Select(KitchenLineJson)]) });
+
+    /// <summary>A sent line was voided down to <paramref name="left"/> (none left: the line goes).</summary>
+    private void SignalKitchenVoid(OrderSummary order, string lineId, double left) =>
+        SignalKitchen(order, "update", new JsonObject
+        {
+            ["itemChanges"] = new JsonArray(left > 0
+                ? new JsonObject { ["lineId"] = lineId, ["quantity"] = left }
+                : new JsonObject { ["lineId"] = lineId, ["delete"] = true }),
+        });
+
+    /// <summary>The order goes to the kitchen again; each reprint has its own number.</summary>
+    private void SignalKitchenReprint(OrderSummary order) =>
+        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Interlocked.Increment(ref _kitchenReprints) } });
+
+    private void SignalKitchen(OrderSummary order, string action, JsonObject payload)
+    {
+        try
+        {
+            KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, _services.Orders?.FolderOf(order.LocationId)),
+                order.LocationId, payload), new SignalResult(true, "delivered", null, null, DateTimeOffset.UtcNow));
+        }
+        catch (Exception e) { Report(e, "kitchen signal"); }
+    }
+
+    /// <summary>A ticket line as the order file keeps it (name, quantity, options, combo picks, guest and course).</summary>
+    private static JsonObject KitchenLineJson(TicketLine l) => new()
+    {
+        ["lineId"] = l.LineId,
+        ["itemId"] = l.ItemId,
+        ["itemName"] = l.Title,
+        ["quantity"] = l.Quantity,
+        ["note"] = l.Note,
+        ["guestNo"] = l.GuestNo,
+        ["course"] = l.Course,
+        ["held"] = l.Held,
+        ["addons"] = l.OptionNames is { Count: > 0 } o ? new JsonArray([.. o.Select(x => (JsonNode)JsonValue.Create(x)!)]) : null,
+        ["comboSelections"] = l.ComboSelections is { Count: > 0 } c
+            ? new JsonArray([.. c.Select(x => (JsonNode)new JsonObject { ["itemId"] = x, ["name"] = x })])
+            : null,
+    };
+}
