@@ -132,13 +132,14 @@ public sealed class PosSession : IAsyncDisposable
         // changes which identity the local copy binds to without rebuilding it.
         _copyPort = LocalCopyRuntime.Port(_copy, new PosSessionView(auth.Sessions, () => StationMode.Value), log);
         Storage = new CopyingStorage(auth.Storage, _copyPort);
-        // Only the "cash-shift" and "receipts" RPC names resolve to a URL; any other name maps to
-        // null.
+        // Only the "cash-shift" and "receipts" RPC names and the journal's signal routes
+        // ("signal:order" → /signals/order) resolve to a URL; any other name maps to null.
         ShiftRpc = new RpcHttpTransport(
             name => name switch
             {
                 "cash-shift" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/cash-shift",
                 "receipts" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/receipts",
+                _ when name.StartsWith("signal:", StringComparison.Ordinal) => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/signals/" + name["signal:".Length..],
                 _ => null,
             },
             async () => await auth.Sessions.CurrentIdTokenAsync(CancellationToken.None),
@@ -147,9 +148,10 @@ public sealed class PosSession : IAsyncDisposable
             null,
             null);
         // The sync identity view always reports true for its flag, unlike the copy port which
-        // follows StationMode.
+        // follows StationMode. The same transport sends the journal's signals (and relays other
+        // registers' rows over the LAN).
         Sync = new SyncRuntime("pos", layout, Storage, new PosSessionView(auth.Sessions, () => true), Program.Version,
-            null, null, null, null, null,
+            ShiftRpc, null, null, null, null,
             [("rpc:", ShiftRpc)],
             null, 6000, null);
         // Shifts and receipts read Sync.Engine through a delegate because the engine may be absent
