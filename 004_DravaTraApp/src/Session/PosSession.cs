@@ -78,6 +78,7 @@ public sealed class PosSession : IAsyncDisposable
     private readonly Action<string> _routeUsed;
     private readonly CancellationTokenSource _life;
     private readonly LocalCopy _copy;
+    private readonly PreparedStore _journalStore;
     private readonly SessionLocalCopy _copyPort;
     private PosPermissionsConfig? _permissions;
     private readonly string _dataRoot;
@@ -128,6 +129,7 @@ public sealed class PosSession : IAsyncDisposable
         DeviceId = stores.InstallationId;
         DataRoot = layout.Root;
         _copy = stores.Copy;
+        _journalStore = stores.Journal;
         // The copy port asks StationMode lazily through a delegate, so switching StationMode later
         // changes which identity the local copy binds to without rebuilding it.
         _copyPort = LocalCopyRuntime.Port(_copy, new PosSessionView(auth.Sessions, () => StationMode.Value), log);
@@ -149,9 +151,9 @@ public sealed class PosSession : IAsyncDisposable
             null);
         // The sync identity view always reports true for its flag, unlike the copy port which
         // follows StationMode. The same transport sends the journal's signals (and relays other
-        // registers' rows over the LAN).
+        // registers' rows over the LAN); the journal is the one the stores opened off the UI thread.
         Sync = new SyncRuntime("pos", layout, Storage, new PosSessionView(auth.Sessions, () => true), Program.Version,
-            ShiftRpc, null, null, null, null,
+            ShiftRpc, null, null, stores.Journal, null,
             [("rpc:", ShiftRpc)],
             null, 6000, null);
         // Shifts and receipts read Sync.Engine through a delegate because the engine may be absent
@@ -1720,6 +1722,7 @@ public sealed class PosSession : IAsyncDisposable
         await Companions.DisposeAsync();
         StationApi.Dispose();
         Sync.Dispose();
+        (_journalStore.Store as IDisposable)?.Dispose();
         ShiftLedger?.Dispose();
         _copy.Dispose();
         _life.Dispose();
