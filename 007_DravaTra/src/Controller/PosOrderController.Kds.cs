@@ -33,8 +33,9 @@ public sealed partial class PosOrderController
     {
         try
         {
-            _kdsConfig ??= await channel.LoadConfig(_life.Token).ConfigureAwait(false) ?? new KdsDraftConfig(false, 0);
-            if (!_kdsConfig.Enabled) return;
+            // No settings file yet: nothing is kept, so the next send reads the settings again.
+            _kdsConfig ??= await channel.LoadConfig(_life.Token).ConfigureAwait(false);
+            if (_kdsConfig is not { Enabled: true }) return;
             if (_kdsConfig.DebounceMs > 0) await Task.Delay(_kdsConfig.DebounceMs, _life.Token).ConfigureAwait(false);
             if (version != Volatile.Read(ref _kdsVersion)) return;
             var draft = KdsDraftOf(Taking.Value);

@@ -6,6 +6,7 @@ using DravaTra.Stubs.Bridge;
 using DravaTra.Stubs.CloudApi;
 using Garvora.Core.Staff;
 using Garvora.Orders.Hall;
+using Garvora.Orders.Signals;
 using Garvora.Orders.Bill;
 using Garvora.Print.Bridge;
 
@@ -47,5 +48,28 @@ public sealed class KitchenSignalJoinTests
         // The first ticket has the order's lines; the round's ticket only the new line.
         Assert.Equal(["2 × Burger", "1 × Fries"], bridge.PrinterQueue.Select(j => string.Join("|",
             j["document"]!["rows"]!.AsArray().Select(r => r!["text"]?.GetValue<string>()).Where(t => t is not null && t.Contains(" × ")))));
+    }
+
+    [Fact]
+    public async Task Live_kds_drafts_start_once_the_settings_file_appears()
+    {
+        var loads = 0;
+        var sent = new TaskCompletionSource<JsonObject>();
+        var ctl = new PosOrderController(new PosControllerServices
+        {
+            StationId = "st1",
+            KdsDraft = new PosKdsDraftChannel
+            {
+                Send = (draft, _) => { sent.TrySetResult(draft); return Task.CompletedTask; },
+                Online = () => true,
+                // The first send finds no settings file; the account turns drafts on later.
+                LoadConfig = _ => Task.FromResult(Interlocked.Increment(ref loads) == 1 ? null : new KdsDraftConfig(true, 0)),
+            },
+        }, new PosControllerOptions { Locale = "en" });
+        ctl.StartNewOrder(locationId: "loc1");
+        while (Volatile.Read(ref loads) == 0) await Task.Delay(5);
+
+        ctl.KickKdsDraft();
+        Assert.Equal("loc1", (string?)(await sent.Task.WaitAsync(TimeSpan.FromSeconds(5)))["locationId"]);
     }
 }
