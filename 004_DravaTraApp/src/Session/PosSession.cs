@@ -179,7 +179,9 @@ public sealed class PosSession : IAsyncDisposable
             layout.Root, DeviceId), log: log);
         // Register is set here and replaced by SetRegisterName, so the register name stays in step
         // with prefs.
-        var kitchenTap = new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions), () => KitchenPrint!);
+        // An order the station runs refuses local commands; the cashier is told why.
+        var kitchenTap = new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions,
+            () => ShowFlash(PosStationTexts.ForLocale(Locale).Reason(StationApiCodes.StationManaged))), () => KitchenPrint!);
         Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, kitchenTap, null)
         {
             Register = PosRegister.Of(DeviceId, StationName),
