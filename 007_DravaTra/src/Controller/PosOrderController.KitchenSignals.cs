@@ -27,12 +27,12 @@ public sealed partial class PosOrderController
             : new JsonObject { ["itemChanges"] = new JsonArray([.. lines.Select(KitchenLineJson)]) });
 
     /// <summary>A sent line was voided down to <paramref name="left"/> (none left: the line goes).</summary>
-    private void SignalKitchenVoid(OrderSummary order, string lineId, double left) =>
+    private void SignalKitchenVoid(OrderSummary order, TicketLine line, double left) =>
         SignalKitchen(order, "update", new JsonObject
         {
             ["itemChanges"] = new JsonArray(left > 0
-                ? new JsonObject { ["lineId"] = lineId, ["quantity"] = left }
-                : new JsonObject { ["lineId"] = lineId, ["delete"] = true }),
+                ? KitchenLineJson(line with { Quantity = left })
+                : new JsonObject { ["lineId"] = line.LineId, ["delete"] = true }),
         });
 
     /// <summary>The order goes to the kitchen again; each reprint has its own number.</summary>

@@ -61,7 +61,7 @@ public sealed partial class PosOrderController
             SentLines = [.. t.SentLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
-        SignalKitchenVoid(order, line.LineId, Math.Round(line.Quantity - qty, 3));
+        SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3));
         RecordRisk("line_void", order.LocationId, Math.Round(line.ItemPrice * qty, 2), line.Name + (verdict.Reason is { } r ? " · " + r : ""),
             order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: verdict.Approval);
     }
