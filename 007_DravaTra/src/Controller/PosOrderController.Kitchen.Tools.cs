@@ -144,6 +144,7 @@ public sealed partial class PosOrderController
         }
         catch (Exception e) when (e is not OperationCanceledException) { Report(e, "prep ahead"); return false; }
         Update(s => s with { Lines = [.. s.Lines.Where(l => l.LineId != lineId)], SentLines = [.. s.SentLines, line with { KitchenLocked = true }] });
+        SignalKitchenSent(t, order, [line], created: false);
         return true;
     }
 
