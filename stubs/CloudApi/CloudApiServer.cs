@@ -56,6 +56,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapOperations();
         MapLoyalty();
         MapDelivery();
+        MapSignals();
     }
 
     public static async Task<CloudApiServer> StartAsync()

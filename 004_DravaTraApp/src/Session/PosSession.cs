@@ -78,6 +78,7 @@ public sealed class PosSession : IAsyncDisposable
     private readonly Action<string> _routeUsed;
     private readonly CancellationTokenSource _life;
     private readonly LocalCopy _copy;
+    private readonly PreparedStore _journalStore;
     private readonly SessionLocalCopy _copyPort;
     private PosPermissionsConfig? _permissions;
     private readonly string _dataRoot;
@@ -128,17 +129,19 @@ public sealed class PosSession : IAsyncDisposable
         DeviceId = stores.InstallationId;
         DataRoot = layout.Root;
         _copy = stores.Copy;
+        _journalStore = stores.Journal;
         // The copy port asks StationMode lazily through a delegate, so switching StationMode later
         // changes which identity the local copy binds to without rebuilding it.
         _copyPort = LocalCopyRuntime.Port(_copy, new PosSessionView(auth.Sessions, () => StationMode.Value), log);
         Storage = new CopyingStorage(auth.Storage, _copyPort);
-        // Only the "cash-shift" and "receipts" RPC names resolve to a URL; any other name maps to
-        // null.
+        // Only the "cash-shift" and "receipts" RPC names and the journal's signal routes
+        // ("signal:order" → /signals/order) resolve to a URL; any other name maps to null.
         ShiftRpc = new RpcHttpTransport(
             name => name switch
             {
                 "cash-shift" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/cash-shift",
                 "receipts" => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/receipts",
+                _ when name.StartsWith("signal:", StringComparison.Ordinal) => auth.Sessions.Brand.ApiBase.TrimEnd('/') + "/signals/" + name["signal:".Length..],
                 _ => null,
             },
             async () => await auth.Sessions.CurrentIdTokenAsync(CancellationToken.None),
@@ -147,9 +150,10 @@ public sealed class PosSession : IAsyncDisposable
             null,
             null);
         // The sync identity view always reports true for its flag, unlike the copy port which
-        // follows StationMode.
+        // follows StationMode. The same transport sends the journal's signals (and relays other
+        // registers' rows over the LAN); the journal is the one the stores opened off the UI thread.
         Sync = new SyncRuntime("pos", layout, Storage, new PosSessionView(auth.Sessions, () => true), Program.Version,
-            null, null, null, null, null,
+            ShiftRpc, null, null, stores.Journal, null,
             [("rpc:", ShiftRpc)],
             null, 6000, null);
         // Shifts and receipts read Sync.Engine through a delegate because the engine may be absent
@@ -175,10 +179,15 @@ public sealed class PosSession : IAsyncDisposable
             layout.Root, DeviceId), log: log);
         // Register is set here and replaced by SetRegisterName, so the register name stays in step
         // with prefs.
-        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions), () => KitchenPrint!), null)
+        // An order the station runs refuses local commands; the cashier is told why.
+        var kitchenTap = new PosKitchenSignalTap(new PosStationOrderGuard(Sync.Signals, Companions,
+            () => ShowFlash(PosStationTexts.ForLocale(Locale).Reason(StationApiCodes.StationManaged))), () => KitchenPrint!);
+        Actions = new OrderActionsRepository(Storage, () => auth.Sessions.Brand.OrdersBucket, kitchenTap, null)
         {
             Register = PosRegister.Of(DeviceId, StationName),
         };
+        // A command journaled while it goes through the tap is seen by kitchen printing as pending at once.
+        Sync.Signals.OnJournaled = (command, _) => kitchenTap.Journaled(command);
         Staff = new StaffRepository(Storage, auth.Sessions);
         // The socket exists only when cloud WebSocket is enabled at construction; every later use
         // checks ws for null.
@@ -314,6 +323,8 @@ public sealed class PosSession : IAsyncDisposable
             Text = Text,
             OnError = (e, m) => log.Warn("pos", m, e),
         });
+        // Orders go to the cloud over REST: what the kitchen prints from is handed to kitchen printing as order signals.
+        Controller.KitchenSignal += (command, result) => KitchenPrint?.Observe(command, result);
         // A socket state change re-pushes the KDS draft so a reconnect catches up.
         if (ws is not null) ws.StateChanged += _ => Controller.KickKdsDraft();
         SettingsLive = CreateSettingsLive(ws, log);
@@ -1714,6 +1725,7 @@ public sealed class PosSession : IAsyncDisposable
         await Companions.DisposeAsync();
         StationApi.Dispose();
         Sync.Dispose();
+        (_journalStore.Store as IDisposable)?.Dispose();
         ShiftLedger?.Dispose();
         _copy.Dispose();
         _life.Dispose();
