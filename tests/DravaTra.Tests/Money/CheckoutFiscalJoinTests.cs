@@ -1,0 +1,80 @@
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using DravaTra.Card;
+using DravaTra.Controller;
+using DravaTra.Host;
+using DravaTra.Money;
+using DravaTra.Stubs.CloudApi;
+using Garvora.Core.Models;
+using Garvora.Core.Staff;
+using Garvora.Orders.Hall;
+using Garvora.Orders.Pay;
+using Garvora.Orders.Signals;
+
+namespace DravaTra.Tests.Money;
+
+/// <summary>Payment through <see cref="CheckoutHost"/> as the register joins it: the sheet's figures, the fiscal channel, the hand-over.</summary>
+public sealed class CheckoutFiscalJoinTests
+{
+    private static readonly CdnMenuItem Soup = new() { Id = "soup", Name = "Soup", Price = 5, Status = "active" };
+
+    private sealed class Shell(double cashDiscount, TerminalInfo? terminal) : ICheckoutPorts
+    {
+        public List<TipAfterTarget> TipOffers { get; } = [];
+        public int TipClears { get; private set; }
+        public CardChargeRequest? Charge { get; private set; }
+        public List<string> Flashes { get; } = [];
+        public void OpenDetail(OrderSummary order) { }
+        public void CloseDetail() { }
+        public LocationInfo? Location(string locationId) => new()
+        {
+            Id = locationId, Currency = "EUR",
+            UnknownFields = new() { ["cashDiscountPercent"] = JsonSerializer.SerializeToElement(cashDiscount) },
+        };
+        public void Flash(string text) => Flashes.Add(text);
+        public Task RefreshOrdersAsync() => Task.CompletedTask;
+        public ReceiptAudit Audit(ReceiptApproval approval) => new() { Approval = approval };
+        public Task<ReceiptApproval?> RequestApprovalAsync(ApprovalKind kind, string detail) => Task.FromResult<ReceiptApproval?>(null);
+        public bool? CanApprove => false;
+        public CheckoutActor? Actor => new("u1", "Ann", "cashier", null);
+        public Task<long?> DebtLimitMinorAsync(string locationId, CancellationToken ct) => Task.FromResult<long?>(null);
+        public Task<TerminalInfo?> ProbeTerminalAsync(string locationId, CancellationToken ct) => Task.FromResult(terminal);
+        public bool CardBusy => false;
+        public bool StartCardCharge(CardChargeRequest request) { Charge = request; return true; }
+        public void OfferTipAfter(TipAfterTarget target) => TipOffers.Add(target);
+        public void ClearTipAfter() => TipClears++;
+        public void ShowOnCustomerDisplay(IReadOnlyList<string> lines) { }
+    }
+
+    private static async Task<(PosOrderController Ctl, CheckoutHost Host, Shell Shell)> PayingAsync(CloudApiServer cloud, double cashDiscount = 0,
+        PosFiscalChannel? fiscal = null, TerminalInfo? terminal = null)
+    {
+        var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
+        var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1", Fiscal = fiscal },
+            new PosControllerOptions { Locale = "en" });
+        ctl.StartNewOrder(locationId: "loc1");
+        ctl.Taking.Value = ctl.Taking.Value with { Categories = [new CdnCategory { Id = "mains", Name = "Mains", Items = [Soup] }] };
+        ctl.AddLine(Soup, new Dictionary<string, string>(), [], 2, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
+        var shell = new Shell(cashDiscount, terminal);
+        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en" });
+        host.Start();
+        await host.CheckoutAsync();
+        for (var i = 0; i < 50 && terminal is not null && host.CardTerminalState() == CardTerminalStatus.None; i++) await Task.Delay(10);
+        return (ctl, host, shell);
+    }
+
+    private static double Amount(CloudApiServer cloud) => cloud.Payments.Last()["amount"]!.GetValue<double>();
+
+    [Fact]
+    public async Task Cash_change_and_the_amount_sent_take_the_donation_and_the_cash_discount()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, _) = await PayingAsync(cloud);
+        await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1", 20, new PosPayExtras(null, null, 1, "Fund")));
+        Assert.Equal((11, 9), (Amount(cloud), host.State.Value.ResultChange));
+
+        (_, host, _) = await PayingAsync(cloud, cashDiscount: 10);
+        await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1", 20));
+        Assert.Equal((9, 11), (Amount(cloud), host.State.Value.ResultChange));
+    }
+}
