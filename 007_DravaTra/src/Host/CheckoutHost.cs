@@ -289,8 +289,17 @@ public sealed class CheckoutHost : IDisposable
         }
         var total = Math.Round(amount + PaidSoFar, 2);
         var fiscal = reply?["fiscal"] as JsonObject;
+        // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does.
+        var sale = _ctl.HostFiscal is { } channel
+            ? await channel.SaleAsync(p.Order.LocationId, new JsonObject
+            {
+                ["type"] = "sale", ["opId"] = p.Order.OrderId, ["orderId"] = p.Order.OrderId, ["method"] = choice.Method, ["amount"] = total,
+                ["receipt"] = reply?["receipt"]?.DeepClone(),
+            }, Life)
+            : null;
         var done = new PaymentProgress.Done(total, choice.Method, choice.Tip, reply?["receiptId"] is JsonValue,
-            Str(fiscal?["text"]), DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]));
+            sale is null ? Str(fiscal?["text"]) : _ctl.FiscalFlashMessage(sale),
+            sale is null ? DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]) : sale.Skipped ? null : sale.Ok);
         var received = choice.Method is "cash" or "mixed" ? choice.CashReceived : null;
         var change = choice.Method == "cash" && received is { } r ? Math.Max(0, Math.Round(r - amount, 2)) : 0;
         var rounding = choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding : null;

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using DravaTra.App.Session;
 using DravaTra.Card;
 using DravaTra.Controller;
 using DravaTra.Host;
@@ -76,5 +77,23 @@ public sealed class CheckoutFiscalJoinTests
         (_, host, _) = await PayingAsync(cloud, cashDiscount: 10);
         await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1", 20));
         Assert.Equal((9, 11), (Amount(cloud), host.State.Value.ResultChange));
+    }
+
+    [Fact]
+    public async Task The_sale_goes_through_the_fiscal_channel_and_a_refused_one_stays_recorded_for_retry()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var recorder = new FiscalSaleRecorder();
+        var sent = new List<JsonObject>();
+        var channel = new PosFiscalChannel(recorder.Wrap((_, body, _) => { sent.Add(body); return Task.FromResult<LanSaleOutcome>(new LanSaleOutcome.Failed("shift_closed")); }),
+            (_, _) => Task.FromResult<JsonNode?>(null), null);
+        var (_, host, _) = await PayingAsync(cloud, fiscal: channel);
+        var orderId = host.State.Value.Paying!.Order.OrderId;
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+
+        var done = Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.Equal((false, "Fiscal receipt failed: shift_closed"), (done.FiscalOk, done.FiscalText));
+        Assert.Equal((orderId, 10d), (Assert.Single(sent)["orderId"]!.GetValue<string>(), sent[0]["amount"]!.GetValue<double>()));
+        Assert.Equal(orderId, recorder.Find(orderId)?.OpId);
     }
 }
