@@ -126,7 +126,9 @@ public sealed class CheckoutHost : IDisposable
         _cardPending = null;
         _last = null;
         _ports.OpenDetail(order);
-        State.Value = new CheckoutUi { Open = true, Paying = paying, SheetKey = Interlocked.Increment(ref _sheetKey), ResultCurrency = currency };
+        // A receipt printed fiscal-first and still waiting for its money opens the sheet on its block.
+        State.Value = new CheckoutUi { Open = true, Paying = paying, SheetKey = Interlocked.Increment(ref _sheetKey), ResultCurrency = currency,
+            FiscalFirst = _ctl.FiscalFirstAwaitingOf(order.LocationId, order.OrderId) };
         _ = ProbeTerminalAsync(order.LocationId);
         RefreshDisplay();
     }
@@ -289,8 +291,9 @@ public sealed class CheckoutHost : IDisposable
         }
         var total = Math.Round(amount + PaidSoFar, 2);
         var fiscal = reply?["fiscal"] as JsonObject;
-        // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does.
-        var sale = _ctl.HostFiscal is { } channel
+        // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does;
+        // a receipt printed fiscal-first is not printed again.
+        var sale = _ctl.HostFiscal is { } channel && State.Value.FiscalFirst?.OrderId != p.Order.OrderId
             ? await channel.SaleAsync(p.Order.LocationId, new JsonObject
             {
                 ["type"] = "sale", ["opId"] = p.Order.OrderId, ["orderId"] = p.Order.OrderId, ["method"] = choice.Method, ["amount"] = total,

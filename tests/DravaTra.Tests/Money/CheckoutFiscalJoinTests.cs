@@ -7,10 +7,12 @@ using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Stubs.CloudApi;
 using Garvora.Core.Models;
+using Garvora.Auth.Orders;
 using Garvora.Core.Staff;
 using Garvora.Orders.Hall;
 using Garvora.Orders.Pay;
 using Garvora.Orders.Signals;
+using Garvora.Orders.State;
 
 namespace DravaTra.Tests.Money;
 
@@ -95,5 +97,32 @@ public sealed class CheckoutFiscalJoinTests
         Assert.Equal((false, "Fiscal receipt failed: shift_closed"), (done.FiscalOk, done.FiscalText));
         Assert.Equal((orderId, 10d), (Assert.Single(sent)["orderId"]!.GetValue<string>(), sent[0]["amount"]!.GetValue<double>()));
         Assert.Equal(orderId, recorder.Find(orderId)?.OpId);
+    }
+
+    [Fact]
+    public async Task An_order_whose_receipt_was_printed_fiscal_first_opens_on_its_block_and_is_paid_without_a_second_receipt()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var order = new OrderSummary
+        {
+            OrderId = "o_ff", LocationId = "loc1", TotalAmount = 10, Status = "open", PaymentStatus = "unpaid",
+            UnknownFields = new() { ["fiscalFirst"] = JsonSerializer.SerializeToElement(new { amount = 10, method = "cash", fiscalNo = "77" }) },
+        };
+        var monitor = new OrdersMonitorController(null!, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
+        typeof(OrdersMonitorController).GetProperty(nameof(OrdersMonitorController.Orders))!.SetValue(monitor, OrdersUi.Empty with { Orders = [order] });
+        var sent = 0;
+        var channel = new PosFiscalChannel((_, _, _) => { sent++; return Task.FromResult<LanSaleOutcome?>(new LanSaleOutcome.Success(null)); },
+            (_, _) => Task.FromResult<JsonNode?>(null), null);
+        var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
+        var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, Fiscal = channel, Orders = new OrdersMonitorPosHost(monitor) },
+            new PosControllerOptions { Locale = "en" });
+        ctl.StartAddItems(order);
+        var host = new CheckoutHost(ctl, new Shell(0, null), new CheckoutOptions { Locale = "en" });
+
+        await host.CheckoutAsync();
+        Assert.Equal(("o_ff", "77"), (host.State.Value.FiscalFirst?.OrderId, host.State.Value.FiscalFirst?.FiscalNo));
+        await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1"));
+        Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.Equal(("o_ff", 0), (Assert.Single(cloud.Payments)["orderId"]!.GetValue<string>(), sent));
     }
 }
