@@ -8,8 +8,8 @@ namespace DravaTra.App.Session;
 /// <summary>
 /// Decorates <see cref="IHardwareCommands"/> to remember the payload of a <see cref="FiscalCommand.Sale"/>.
 /// The payload is remembered before it is sent. It is forgotten again unless the device answers
-/// with an explicit <c>"ok": false</c>. Failures propagate unchanged, and the sale's own response
-/// is never altered.
+/// with an explicit <c>"ok": false</c> or with an <c>error</c> that <see cref="Garvora.Orders.Signals.PosFiscalChannel"/>
+/// counts as failed. Failures propagate unchanged, and the sale's own response is never altered.
 /// </summary>
 public sealed partial class FiscalSaleRecorder
 {
@@ -38,12 +38,11 @@ public sealed partial class FiscalSaleRecorder
 
             if (isSale)
             {
-                // Only a JSON object whose "ok" is the boolean false counts as failure. A missing,
-                // null, string or non-object "ok" releases the payload.
+                // A JSON object whose "ok" is the boolean false, or whose "error" is a reason other
+                // than "no register" (as the fiscal channel reads it), counts as failure.
                 bool reportedFailure = response is JsonObject result
-                    && result["ok"] is JsonValue ok
-                    && ok.TryGetValue(out bool succeeded)
-                    && !succeeded;
+                    && (result["ok"] is JsonValue ok && ok.TryGetValue(out bool succeeded) && !succeeded
+                        || result["error"] is JsonValue e && e.TryGetValue(out string? error) && error is not ("no_fiscal" or "no_device"));
                 if (!reportedFailure)
                 {
                     owner.Forget(payload);

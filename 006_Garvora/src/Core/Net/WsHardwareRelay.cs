@@ -8,7 +8,8 @@ namespace Garvora.Core.Net;
 /// <summary>
 /// Hardware commands through the cloud socket, when neither the local nor a LAN bridge answers:
 /// sends <c>{"type":"hardware","id","locationId","command","payload"}</c> and waits for the frame
-/// <c>{"type":"hardware.result","id","data"}</c> with the same id (or <c>error</c>).
+/// <c>{"type":"hardware.result","id","data"}</c> with the same id (or <c>error</c>). No socket, a timeout or an
+/// <c>error</c> throw <see cref="HardwareCommandException"/>, which the callers read.
 /// </summary>
 public sealed class WsHardwareRelay(Func<string, CancellationToken, Task<bool>> send, Func<string>? newId) : IHardwareCommands
 {
@@ -35,9 +36,10 @@ public sealed class WsHardwareRelay(Func<string, CancellationToken, Task<bool>> 
             };
             if (bridgeId is not null) frame["bridgeId"] = bridgeId;
             if (!await send(frame.ToJsonString(), ct).ConfigureAwait(false))
-                throw new IOException("cloud socket is not connected");
+                throw new HardwareCommandException("cloud socket is not connected");
             return await tcs.Task.WaitAsync(timeout, ct).ConfigureAwait(false);
         }
+        catch (TimeoutException e) { throw new HardwareCommandException("timeout", e); }
         finally { _waiting.TryRemove(id, out _); }
     }
 
@@ -50,7 +52,7 @@ public sealed class WsHardwareRelay(Func<string, CancellationToken, Task<bool>> 
         if (o is null || o["type"] is not JsonValue tv || !tv.TryGetValue<string>(out var type) || type != "hardware.result" || o["id"] is not JsonValue idv
             || !idv.TryGetValue<string>(out var id) || !_waiting.TryRemove(id, out var tcs)) return;
         if (o["error"] is JsonValue err && err.TryGetValue<string>(out var message))
-            tcs.TrySetException(new IOException(message));
+            tcs.TrySetException(new HardwareCommandException(message));
         else
             tcs.TrySetResult(o["data"]?.DeepClone() ?? new JsonObject());
     }
