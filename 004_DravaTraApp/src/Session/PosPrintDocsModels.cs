@@ -73,7 +73,7 @@ public static class PosPrintDocsModels
             Kkts = (loc, ct) => PosBillPrinters.KktsAsync(s, loc, ct),
             TestPrintFiscal = (loc, doc, kind, kkt, ct) => new PrecheckPrinter(
                     s.Bridge.PrintAsync, s.Hardware, () => s.Monitor.FeedState == Garvora.Core.Net.WsState.Open,
-                    null, c => PosBillPrinters.LocalDevicesAsync(s, c))
+                    s.Bridge.FiscalPrintDocAsync, c => PosBillPrinters.LocalDevicesAsync(s, c))
                 .PrintFiscalAsync(
                     loc, doc, "pdt_" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), kind,
                     // Allowed only for a document kind whose definition permits fiscal print.

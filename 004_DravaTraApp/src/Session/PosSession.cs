@@ -693,7 +693,7 @@ public sealed class PosSession : IAsyncDisposable
 
     public TrackedSlipPrinter SlipPrinter => new(new PrecheckPrinter(
         Bridge.PrintAsync, Hardware, () => Monitor.FeedState == WsState.Connected,
-        devices: _ => PosBillPrinters.LocalDevicesAsync(this, _)), PrintFailures);
+        Bridge.FiscalPrintDocAsync, _ => PosBillPrinters.LocalDevicesAsync(this, _)), PrintFailures);
 
     public PrintFailureLog PrintFailures { get; } = new();
 

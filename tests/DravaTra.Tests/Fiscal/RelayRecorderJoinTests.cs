@@ -1,6 +1,8 @@
 using System.Text.Json.Nodes;
 using DravaTra.App.Session;
+using DravaTra.Print;
 using Garvora.Core.Net;
+using Garvora.Orders.Bill;
 using Garvora.Orders.Pay;
 using Garvora.Orders.Signals;
 
@@ -24,5 +26,21 @@ public sealed class RelayRecorderJoinTests
         relay.OnFrame("""{"type":"hardware.result","id":"h1","data":{"error":"shift_closed"}}""");
         Assert.Equal(new FiscalOutcome(false, false, "shift_closed"), await sale);
         Assert.Equal("o_9", recorder.Find("o_9")?.OpId);
+    }
+
+    [Fact]
+    public async Task A_paper_for_the_fiscal_register_goes_to_its_bridge_before_the_relay()
+    {
+        var frames = 0;
+        var relay = new WsHardwareRelay((_, _) => { frames++; return Task.FromResult(true); }, null);
+        var bridge = new List<JsonObject>();
+        var printer = new PrecheckPrinter((_, _) => Task.FromResult<LanPrintOutcome?>(null), relay, () => true,
+            (_, body, _) => { bridge.Add(body); return Task.FromResult<LanSaleOutcome?>(new LanSaleOutcome.Success(null)); });
+        var text = new PrecheckText("Bill", "Order", "Table", "Date", "Subtotal", "Discount", "Service", "Delivery",
+            "Tip", "Total", "Not fiscal", "No printer", "Register prints no text", "No bridge", "Offline", "Packaging");
+        var outcome = await printer.PrintFiscalAsync("loc1", new PrintDocument([new PrintLine { Type = "text", Text = "Bill" }]), "pc_1", "precheck",
+            true, new FiscalPrintTarget("kkt", null, "KKT"), text, FiscalPrintTexts.Of("en"), CancellationToken.None);
+        Assert.IsType<PrecheckOutcome.Fiscal>(outcome);
+        Assert.Equal(("pc_1", 0), (Assert.Single(bridge)["opId"]!.GetValue<string>(), frames));
     }
 }
