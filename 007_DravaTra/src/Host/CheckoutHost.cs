@@ -125,6 +125,7 @@ public sealed class CheckoutHost : IDisposable
         _corporate = null;
         _cardPending = null;
         _last = null;
+        _ports.ClearTipAfter();
         _ports.OpenDetail(order);
         // A receipt printed fiscal-first and still waiting for its money opens the sheet on its block.
         State.Value = new CheckoutUi { Open = true, Paying = paying, SheetKey = Interlocked.Increment(ref _sheetKey), ResultCurrency = currency,
@@ -193,7 +194,7 @@ public sealed class CheckoutHost : IDisposable
         if (choice.Method == "card" && _terminal is { } t && amount > 0)
         {
             var request = new CardChargeRequest(p.Order.LocationId, p.Order.OrderId, p.Order.OrderNumber.ToString(CultureInfo.InvariantCulture),
-                BillMoney.ToMinor(amount, p.Currency), p.Currency, CardTerminalLabel() ?? t.DeviceId, t.Vendor ?? "", t.DeviceId, "none");
+                BillMoney.ToMinor(amount, p.Currency), p.Currency, CardTerminalLabel() ?? t.DeviceId, t.Vendor ?? "", t.DeviceId, ReaderTipRequest.Off);
             _cardPending = (choice, amount);
             if (_ports.StartCardCharge(request)) { State.Raise(State.Value); return; }
             _cardPending = null;
@@ -318,7 +319,7 @@ public sealed class CheckoutHost : IDisposable
         _ports.ShowOnCustomerDisplay(FrozenDisplay);
         if (choice.Method is "card" or "mixed" && choice.Tip <= 0)
             _ports.OfferTipAfter(new TipAfterTarget(p.Order.OrderId, p.Order.OrderNumber, p.Order.LocationId, choice.ShiftId, p.Currency,
-                p.Due, ["card"], CheckoutLogic.TipPercents));
+                p.Due, ["card", "cash"], CheckoutLogic.TipPercents));
         try { await _ports.RefreshOrdersAsync(); }
         catch (Exception e) when (e is not OperationCanceledException) { _opt.OnError?.Invoke(e, "refresh orders"); }
     }

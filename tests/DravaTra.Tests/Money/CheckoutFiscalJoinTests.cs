@@ -125,4 +125,18 @@ public sealed class CheckoutFiscalJoinTests
         Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
         Assert.Equal(("o_ff", 0), (Assert.Single(cloud.Payments)["orderId"]!.GetValue<string>(), sent));
     }
+
+    [Fact]
+    public async Task A_card_charge_asks_the_reader_for_no_tip_and_the_tip_after_offers_card_and_cash()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, shell) = await PayingAsync(cloud, terminal: new TerminalInfo("t1", "Ingenico", "Move5000"));
+        Assert.Equal(1, shell.TipClears);
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+        var request = shell.Charge!;
+        Assert.Equal(ReaderTipRequest.Off, request.TipMode);
+        var payment = new CardTerminalPayment("op1", "Ingenico Move5000", "Ingenico", "t1", 1000, "EUR", "tx1", null, null, null, null, false);
+        Assert.True(await host.CardApprovedAsync(request, "op1", payment, ReaderTip.Of(request.TipMode, null)));
+        Assert.Equal(["card", "cash"], Assert.Single(shell.TipOffers).Methods);
+    }
 }
