@@ -6,6 +6,7 @@ using DravaTra.Host.Shifts;
 using DravaTra.Icons;
 using DravaTra.Money;
 using DravaTra.Money.FiscalFirst;
+using DravaTra.Service.Training;
 using Garvora.Auth.UI;
 using Garvora.Core.Models;
 using Garvora.Device;
@@ -26,6 +27,7 @@ public sealed class CheckoutHost : IDisposable
     private readonly PosOrderController _ctl;
     private readonly ICheckoutPorts _ports;
     private readonly CheckoutOptions _opt;
+    private readonly PosTrainingMode _training;
     private readonly object _gate = new();
     private CancellationTokenSource _life;
     private int _sheetKey;
@@ -37,11 +39,13 @@ public sealed class CheckoutHost : IDisposable
     private (AppliedCorporate Account, double Amount)? _corporate;
     private (PayChoice Choice, double Amount)? _cardPending;
 
-    public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options)
+    /// <summary>The sheet of <paramref name="controller"/>'s ticket; sales in <paramref name="training"/> (the register's one mode by default) are practice.</summary>
+    public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options, PosTrainingMode? training = null)
     {
         _ctl = controller;
         _ports = ports;
         _opt = options;
+        _training = training ?? PosTrainingMode.Current;
         _life = CancellationTokenSource.CreateLinkedTokenSource(options.Life);
     }
 
@@ -191,7 +195,7 @@ public sealed class CheckoutHost : IDisposable
         _last = choice;
         _lastMix = null;
         var amount = Payable(p, choice);
-        if (choice.Method == "card" && _terminal is { } t && amount > 0)
+        if (choice.Method == "card" && _terminal is { } t && amount > 0 && !_training.Active)
         {
             var request = new CardChargeRequest(p.Order.LocationId, p.Order.OrderId, p.Order.OrderNumber.ToString(CultureInfo.InvariantCulture),
                 BillMoney.ToMinor(amount, p.Currency), p.Currency, CardTerminalLabel() ?? t.DeviceId, t.Vendor ?? "", t.DeviceId, ReaderTipRequest.Off);
@@ -264,7 +268,10 @@ public sealed class CheckoutHost : IDisposable
     private async Task PayAsync(PayingState p, PayChoice choice, double amount, JsonObject? card, JsonArray? split)
     {
         Set(s => s with { Progress = new PaymentProgress.Sending() });
-        if (_ctl.HostPost is not { } post)
+        // A sale in training mode is only counted there: it goes to no card terminal, cloud or fiscal register.
+        var training = _training.RecordSale(Math.Round(amount + PaidSoFar, 2));
+        var post = _ctl.HostPost;
+        if (post is null && !training)
         {
             Set(s => s with { Progress = new PaymentProgress.Failed(Text("PosOffline", "No connection: the payment was not sent.")) });
             return;
@@ -282,7 +289,7 @@ public sealed class CheckoutHost : IDisposable
             ["clientPaymentId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
         };
         JsonNode? reply;
-        try { reply = await post.PostAsync("orders/pay", body, Life); }
+        try { reply = training ? new JsonObject { ["training"] = true } : await post!.PostAsync("orders/pay", body, Life); }
         catch (OperationCanceledException) { Set(s => s with { Progress = null }); return; }
         catch (Exception e)
         {
@@ -294,7 +301,7 @@ public sealed class CheckoutHost : IDisposable
         var fiscal = reply?["fiscal"] as JsonObject;
         // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does;
         // a receipt printed fiscal-first is not printed again.
-        var sale = _ctl.HostFiscal is { } channel && State.Value.FiscalFirst?.OrderId != p.Order.OrderId
+        var sale = _ctl.HostFiscal is { } channel && !training && State.Value.FiscalFirst?.OrderId != p.Order.OrderId
             ? await channel.SaleAsync(p.Order.LocationId, new JsonObject
             {
                 ["type"] = "sale", ["opId"] = p.Order.OrderId, ["orderId"] = p.Order.OrderId, ["method"] = choice.Method, ["amount"] = total,
@@ -317,7 +324,7 @@ public sealed class CheckoutHost : IDisposable
         FrozenDisplay = [Text("PosPaid", "Paid") + " " + BillMoney.Format(total, p.Currency),
             .. change > 0 ? [Text("CashTenderChangeLine", "Change") + " " + BillMoney.Format(change, p.Currency)] : Array.Empty<string>()];
         _ports.ShowOnCustomerDisplay(FrozenDisplay);
-        if (choice.Method is "card" or "mixed" && choice.Tip <= 0)
+        if (!training && choice.Method is "card" or "mixed" && choice.Tip <= 0)
             _ports.OfferTipAfter(new TipAfterTarget(p.Order.OrderId, p.Order.OrderNumber, p.Order.LocationId, choice.ShiftId, p.Currency,
                 p.Due, ["card", "cash"], CheckoutLogic.TipPercents));
         try { await _ports.RefreshOrdersAsync(); }

@@ -5,6 +5,7 @@ using DravaTra.Card;
 using DravaTra.Controller;
 using DravaTra.Host;
 using DravaTra.Money;
+using DravaTra.Service.Training;
 using DravaTra.Stubs.CloudApi;
 using Garvora.Core.Models;
 using Garvora.Auth.Orders;
@@ -50,7 +51,7 @@ public sealed class CheckoutFiscalJoinTests
     }
 
     private static async Task<(PosOrderController Ctl, CheckoutHost Host, Shell Shell)> PayingAsync(CloudApiServer cloud, double cashDiscount = 0,
-        PosFiscalChannel? fiscal = null, TerminalInfo? terminal = null)
+        PosFiscalChannel? fiscal = null, TerminalInfo? terminal = null, PosTrainingMode? training = null)
     {
         var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
         var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1", Fiscal = fiscal },
@@ -59,7 +60,7 @@ public sealed class CheckoutFiscalJoinTests
         ctl.Taking.Value = ctl.Taking.Value with { Categories = [new CdnCategory { Id = "mains", Name = "Mains", Items = [Soup] }] };
         ctl.AddLine(Soup, new Dictionary<string, string>(), [], 2, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
         var shell = new Shell(cashDiscount, terminal);
-        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en" });
+        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en" }, training);
         host.Start();
         await host.CheckoutAsync();
         for (var i = 0; i < 50 && terminal is not null && host.CardTerminalState() == CardTerminalStatus.None; i++) await Task.Delay(10);
@@ -138,5 +139,23 @@ public sealed class CheckoutFiscalJoinTests
         var payment = new CardTerminalPayment("op1", "Ingenico Move5000", "Ingenico", "t1", 1000, "EUR", "tx1", null, null, null, null, false);
         Assert.True(await host.CardApprovedAsync(request, "op1", payment, ReaderTip.Of(request.TipMode, null)));
         Assert.Equal(["card", "cash"], Assert.Single(shell.TipOffers).Methods);
+    }
+
+    [Fact]
+    public async Task A_sale_in_training_mode_is_counted_there_and_reaches_no_terminal_cloud_or_fiscal_register()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var training = new PosTrainingMode();
+        training.Bind(null, "loc1");
+        training.Enable(null, () => { });
+        var fiscal = 0;
+        var channel = new PosFiscalChannel((_, _, _) => { fiscal++; return Task.FromResult<LanSaleOutcome?>(new LanSaleOutcome.Success(null)); },
+            (_, _) => Task.FromResult<JsonNode?>(null), null);
+        var (_, host, shell) = await PayingAsync(cloud, fiscal: channel, terminal: new TerminalInfo("t1", "Ingenico", null), training: training);
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+
+        Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.True(host.State.Value.ResultTraining);
+        Assert.Equal((null, 0, 0, 1, 10d), (shell.Charge, cloud.Payments.Count, fiscal, training.State!.Sales, training.State.Total));
     }
 }
