@@ -55,6 +55,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapCheckout();
         MapOperations();
         MapLoyalty();
+        MapHandOver();
     }
 
     public static async Task<CloudApiServer> StartAsync()

@@ -371,11 +371,12 @@ public sealed class CheckoutHost : IDisposable
     }
 
     /// <summary>
-    /// After a bill was paid elsewhere (the guest paid online, another register): a sheet open on it shows it paid, and
-    /// the ticket holding it starts over.
+    /// After a bill was paid elsewhere (the guest paid online, another register): the hand-over is written in the order's
+    /// log in <paramref name="domainFolder"/>, a sheet open on it shows it paid, and the ticket holding it starts over.
     /// </summary>
     public void HandOverAfterPay(string orderId, string? domainFolder)
     {
+        if (domainFolder is { Length: > 0 } folder) _ = MarkHandedOverAsync(orderId, folder);
         if (State.Value.Paying is { } p && p.Order.OrderId == orderId && State.Value.Progress is null)
         {
             Set(s => s with { Progress = new PaymentProgress.Done(p.Due, p.Order.PaymentMethod ?? "online", 0), ResultCurrency = p.Currency });
@@ -383,6 +384,16 @@ public sealed class CheckoutHost : IDisposable
         }
         if (_ctl.Taking.Value.TargetOrder?.OrderId == orderId && !IsPaying)
             _ctl.StartNewOrder(_ctl.Taking.Value.Location?.Id);
+    }
+
+    /// <summary>Writes the hand-over in the order's log, as the online orders' "hand over" does, and reads the orders again.</summary>
+    private async Task MarkHandedOverAsync(string orderId, string folder)
+    {
+        var ok = await _ctl.AppendPosLogAsync(folder, orderId, new JsonObject { ["action"] = "pickup_handover" },
+            new JsonObject { ["handedOver"] = true, ["handedOverAt"] = DateTimeOffset.UtcNow.ToString("O", CultureInfo.InvariantCulture) }, Life);
+        _ports.Flash(ok ? Text("PosHandedOverToast", "Order handed over") : Text("PosSaveError", "Could not save"));
+        try { await _ports.RefreshOrdersAsync(); }
+        catch (Exception e) when (e is not OperationCanceledException) { _opt.OnError?.Invoke(e, "refresh orders"); }
     }
 
     /// <summary>Puts the live check (or the frozen result) on the customer display.</summary>

@@ -158,4 +158,21 @@ public sealed class CheckoutFiscalJoinTests
         Assert.True(host.State.Value.ResultTraining);
         Assert.Equal((null, 0, 0, 1, 10d), (shell.Charge, cloud.Payments.Count, fiscal, training.State!.Sales, training.State.Total));
     }
+
+    [Fact]
+    public async Task A_paid_order_handed_over_is_written_handed_over_in_its_log()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (ctl, host, shell) = await PayingAsync(cloud);
+        var orderId = host.State.Value.Paying!.Order.OrderId;
+        host.Dismiss();
+        host.HandOverAfterPay(orderId, "users/o1/locations/loc1/orders");
+        for (var i = 0; i < 100 && shell.Flashes.Count == 0; i++) await Task.Delay(10);
+
+        var log = Assert.Single(cloud.PosLogs);
+        Assert.Equal(("users/o1/locations/loc1/orders", "pickup_handover"), (log["folder"]!.GetValue<string>(), log["entry"]!["action"]!.GetValue<string>()));
+        Assert.True(cloud.Orders[orderId]["handedOver"]!.GetValue<bool>());
+        Assert.Equal(["Order handed over"], shell.Flashes);
+        Assert.Null(ctl.Taking.Value.TargetOrder);
+    }
 }
