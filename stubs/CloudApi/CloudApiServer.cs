@@ -57,6 +57,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapLoyalty();
         MapDelivery();
         MapSignals();
+        MapHandOver();
     }
 
     public static async Task<CloudApiServer> StartAsync()

@@ -6,6 +6,7 @@ using DravaTra.Host.Shifts;
 using DravaTra.Icons;
 using DravaTra.Money;
 using DravaTra.Money.FiscalFirst;
+using DravaTra.Service.Training;
 using Garvora.Auth.UI;
 using Garvora.Core.Models;
 using Garvora.Device;
@@ -26,6 +27,7 @@ public sealed class CheckoutHost : IDisposable
     private readonly PosOrderController _ctl;
     private readonly ICheckoutPorts _ports;
     private readonly CheckoutOptions _opt;
+    private readonly PosTrainingMode _training;
     private readonly object _gate = new();
     private CancellationTokenSource _life;
     private int _sheetKey;
@@ -37,11 +39,13 @@ public sealed class CheckoutHost : IDisposable
     private (AppliedCorporate Account, double Amount)? _corporate;
     private (PayChoice Choice, double Amount)? _cardPending;
 
-    public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options)
+    /// <summary>The sheet of <paramref name="controller"/>'s ticket; sales in <paramref name="training"/> (the register's one mode by default) are practice.</summary>
+    public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options, PosTrainingMode? training = null)
     {
         _ctl = controller;
         _ports = ports;
         _opt = options;
+        _training = training ?? PosTrainingMode.Current;
         _life = CancellationTokenSource.CreateLinkedTokenSource(options.Life);
     }
 
@@ -125,8 +129,11 @@ public sealed class CheckoutHost : IDisposable
         _corporate = null;
         _cardPending = null;
         _last = null;
+        _ports.ClearTipAfter();
         _ports.OpenDetail(order);
-        State.Value = new CheckoutUi { Open = true, Paying = paying, SheetKey = Interlocked.Increment(ref _sheetKey), ResultCurrency = currency };
+        // A receipt printed fiscal-first and still waiting for its money opens the sheet on its block.
+        State.Value = new CheckoutUi { Open = true, Paying = paying, SheetKey = Interlocked.Increment(ref _sheetKey), ResultCurrency = currency,
+            FiscalFirst = _ctl.FiscalFirstAwaitingOf(order.LocationId, order.OrderId) };
         _ = ProbeTerminalAsync(order.LocationId);
         RefreshDisplay();
     }
@@ -188,10 +195,10 @@ public sealed class CheckoutHost : IDisposable
         _last = choice;
         _lastMix = null;
         var amount = Payable(p, choice);
-        if (choice.Method == "card" && _terminal is { } t && amount > 0)
+        if (choice.Method == "card" && _terminal is { } t && amount > 0 && !_training.Active)
         {
             var request = new CardChargeRequest(p.Order.LocationId, p.Order.OrderId, p.Order.OrderNumber.ToString(CultureInfo.InvariantCulture),
-                BillMoney.ToMinor(amount, p.Currency), p.Currency, CardTerminalLabel() ?? t.DeviceId, t.Vendor ?? "", t.DeviceId, "none");
+                BillMoney.ToMinor(amount, p.Currency), p.Currency, CardTerminalLabel() ?? t.DeviceId, t.Vendor ?? "", t.DeviceId, ReaderTipRequest.Off);
             _cardPending = (choice, amount);
             if (_ports.StartCardCharge(request)) { State.Raise(State.Value); return; }
             _cardPending = null;
@@ -250,13 +257,21 @@ public sealed class CheckoutHost : IDisposable
         State.Raise(State.Value);
     }
 
+    /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding.</summary>
     private double Payable(PayingState p, PayChoice choice) =>
-        Math.Max(0, Math.Round(p.Due + choice.Tip - PaidSoFar + (choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding ?? 0 : 0), 2));
+        Math.Max(0, Math.Round(p.Due - CashDiscount(p, choice.Method) + choice.Tip + (choice.Extras?.Donation ?? 0) - PaidSoFar
+            + (choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding ?? 0 : 0), 2));
+
+    private static double CashDiscount(PayingState p, string method) => method == "cash" && p.CashDiscountPercent > 0
+        ? Math.Round(p.Due * Math.Min(p.CashDiscountPercent, 100) / 100, 2, MidpointRounding.AwayFromZero) : 0;
 
     private async Task PayAsync(PayingState p, PayChoice choice, double amount, JsonObject? card, JsonArray? split)
     {
         Set(s => s with { Progress = new PaymentProgress.Sending() });
-        if (_ctl.HostPost is not { } post)
+        // A sale in training mode is only counted there: it goes to no card terminal, cloud or fiscal register.
+        var training = _training.RecordSale(Math.Round(amount + PaidSoFar, 2));
+        var post = _ctl.HostPost;
+        if (post is null && !training)
         {
             Set(s => s with { Progress = new PaymentProgress.Failed(Text("PosOffline", "No connection: the payment was not sent.")) });
             return;
@@ -274,7 +289,7 @@ public sealed class CheckoutHost : IDisposable
             ["clientPaymentId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
         };
         JsonNode? reply;
-        try { reply = await post.PostAsync("orders/pay", body, Life); }
+        try { reply = training ? new JsonObject { ["training"] = true } : await post!.PostAsync("orders/pay", body, Life); }
         catch (OperationCanceledException) { Set(s => s with { Progress = null }); return; }
         catch (Exception e)
         {
@@ -284,8 +299,18 @@ public sealed class CheckoutHost : IDisposable
         }
         var total = Math.Round(amount + PaidSoFar, 2);
         var fiscal = reply?["fiscal"] as JsonObject;
+        // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does;
+        // a receipt printed fiscal-first is not printed again.
+        var sale = _ctl.HostFiscal is { } channel && !training && State.Value.FiscalFirst?.OrderId != p.Order.OrderId
+            ? await channel.SaleAsync(p.Order.LocationId, new JsonObject
+            {
+                ["type"] = "sale", ["opId"] = p.Order.OrderId, ["orderId"] = p.Order.OrderId, ["method"] = choice.Method, ["amount"] = total,
+                ["receipt"] = reply?["receipt"]?.DeepClone(),
+            }, Life)
+            : null;
         var done = new PaymentProgress.Done(total, choice.Method, choice.Tip, reply?["receiptId"] is JsonValue,
-            Str(fiscal?["text"]), DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]));
+            sale is null ? Str(fiscal?["text"]) : _ctl.FiscalFlashMessage(sale),
+            sale is null ? DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]) : sale.Skipped ? null : sale.Ok);
         var received = choice.Method is "cash" or "mixed" ? choice.CashReceived : null;
         var change = choice.Method == "cash" && received is { } r ? Math.Max(0, Math.Round(r - amount, 2)) : 0;
         var rounding = choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding : null;
@@ -299,9 +324,9 @@ public sealed class CheckoutHost : IDisposable
         FrozenDisplay = [Text("PosPaid", "Paid") + " " + BillMoney.Format(total, p.Currency),
             .. change > 0 ? [Text("CashTenderChangeLine", "Change") + " " + BillMoney.Format(change, p.Currency)] : Array.Empty<string>()];
         _ports.ShowOnCustomerDisplay(FrozenDisplay);
-        if (choice.Method is "card" or "mixed" && choice.Tip <= 0)
+        if (!training && choice.Method is "card" or "mixed" && choice.Tip <= 0)
             _ports.OfferTipAfter(new TipAfterTarget(p.Order.OrderId, p.Order.OrderNumber, p.Order.LocationId, choice.ShiftId, p.Currency,
-                p.Due, ["card"], CheckoutLogic.TipPercents));
+                p.Due, ["card", "cash"], CheckoutLogic.TipPercents));
         try { await _ports.RefreshOrdersAsync(); }
         catch (Exception e) when (e is not OperationCanceledException) { _opt.OnError?.Invoke(e, "refresh orders"); }
     }
@@ -346,11 +371,12 @@ public sealed class CheckoutHost : IDisposable
     }
 
     /// <summary>
-    /// After a bill was paid elsewhere (the guest paid online, another register): a sheet open on it shows it paid, and
-    /// the ticket holding it starts over.
+    /// After a bill was paid elsewhere (the guest paid online, another register): the hand-over is written in the order's
+    /// log in <paramref name="domainFolder"/>, a sheet open on it shows it paid, and the ticket holding it starts over.
     /// </summary>
     public void HandOverAfterPay(string orderId, string? domainFolder)
     {
+        if (domainFolder is { Length: > 0 } folder) _ = MarkHandedOverAsync(orderId, folder);
         if (State.Value.Paying is { } p && p.Order.OrderId == orderId && State.Value.Progress is null)
         {
             Set(s => s with { Progress = new PaymentProgress.Done(p.Due, p.Order.PaymentMethod ?? "online", 0), ResultCurrency = p.Currency });
@@ -358,6 +384,16 @@ public sealed class CheckoutHost : IDisposable
         }
         if (_ctl.Taking.Value.TargetOrder?.OrderId == orderId && !IsPaying)
             _ctl.StartNewOrder(_ctl.Taking.Value.Location?.Id);
+    }
+
+    /// <summary>Writes the hand-over in the order's log, as the online orders' "hand over" does, and reads the orders again.</summary>
+    private async Task MarkHandedOverAsync(string orderId, string folder)
+    {
+        var ok = await _ctl.AppendPosLogAsync(folder, orderId, new JsonObject { ["action"] = "pickup_handover" },
+            new JsonObject { ["handedOver"] = true, ["handedOverAt"] = DateTimeOffset.UtcNow.ToString("O", CultureInfo.InvariantCulture) }, Life);
+        _ports.Flash(ok ? Text("PosHandedOverToast", "Order handed over") : Text("PosSaveError", "Could not save"));
+        try { await _ports.RefreshOrdersAsync(); }
+        catch (Exception e) when (e is not OperationCanceledException) { _opt.OnError?.Invoke(e, "refresh orders"); }
     }
 
     /// <summary>Puts the live check (or the frozen result) on the customer display.</summary>
