@@ -312,6 +312,7 @@ public sealed class PosSession : IAsyncDisposable
             Locale = Locale,
             Text = Text,
             OnError = (e, m) => log.Warn("pos", m, e),
+            LocationOf = Location,
         });
         // A socket state change re-pushes the KDS draft so a reconnect catches up.
         if (ws is not null) ws.StateChanged += _ => Controller.KickKdsDraft();

@@ -148,7 +148,7 @@ public sealed partial class PosOrderController
         Update(t => t with
         {
             Active = true,
-            Location = t.Location?.Id == order.LocationId ? t.Location : new LocationInfo { Id = order.LocationId },
+            Location = _options.LocationOf?.Invoke(order.LocationId) ?? (t.Location?.Id == order.LocationId ? t.Location : new LocationInfo { Id = order.LocationId }),
             View = ViewFor(order.LocationId) ?? t.View,
             TargetOrder = order,
             DraftMode = order.Status == "draft",

@@ -67,7 +67,7 @@ public sealed partial class PosOrderController
     private TakingUi NewTicket(TakingUi t, string id)
     {
         var same = t.Location?.Id == id;
-        var loc = same ? t.Location! : new LocationInfo { Id = id };
+        var loc = _options.LocationOf?.Invoke(id) ?? (same ? t.Location! : new LocationInfo { Id = id });
         return new TakingUi
         {
             Active = true,
