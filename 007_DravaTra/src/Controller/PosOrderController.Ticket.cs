@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using DravaTra.Catalog;
+using DravaTra.Host;
 using DravaTra.Orders.Tracking;
 using Garvora.Core.Models;
 using Garvora.Core.Orders;
@@ -234,9 +235,21 @@ public sealed partial class PosOrderController
             ? t with { Lines = Replace(t.Lines, line with { Note = string.IsNullOrWhiteSpace(note) ? null : note.Trim() }) }
             : t);
 
-    /// <summary>Opens the options sheet of an item (with a preset's choices, if given).</summary>
-    public void OpenItemOptions(CdnMenuItem item, PosItemOptionsPreset? preset = null) =>
+    /// <summary>
+    /// A tapped item (options sheet or direct add): a combo asks for its slots (<see cref="ComboAddRequested"/>), a
+    /// weighed item goes to the scale, a plain item is added at once; an item with choices (or a preset's) opens its
+    /// options sheet.
+    /// </summary>
+    public void OpenItemOptions(CdnMenuItem item, PosItemOptionsPreset? preset = null)
+    {
+        if (preset is null && Taking.Value.Active)
+        {
+            if (IsCombo(item)) { ComboAddRequested?.Invoke(item); return; }
+            if (item.SoldByWeight && RequestWeigh(item)) return;
+            if (TakingScreen.IsPlain(item)) { AddLine(item, new Dictionary<string, string>(), [], 1, false, null, false, null); return; }
+        }
         Update(t => t.Active ? t with { Editing = item, EditingPreset = preset, Error = null } : t);
+    }
 
     public void CloseItemOptions() => Update(t => t.Editing is null ? t : t with { Editing = null, EditingPreset = null });
 
