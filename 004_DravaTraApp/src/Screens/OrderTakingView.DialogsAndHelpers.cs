@@ -42,6 +42,7 @@ public sealed partial class OrderTakingView
             switch (save.Kind)
             {
                 case BillSaveKind.Saved:
+                case BillSaveKind.SentToKitchen:
                     return new SubmitResult(save.Bill.OrderId, false);
                 // A queued save has no order id yet, so AfterSharedSave does nothing further.
                 case BillSaveKind.Queued:

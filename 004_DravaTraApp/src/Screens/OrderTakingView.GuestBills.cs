@@ -43,7 +43,7 @@ public sealed partial class OrderTakingView : UserControl
         if (!preApplied)
         {
             var save = await _taking.Host.SaveBillAsync(Session.Life);
-            if (save.Kind != BillSaveKind.Saved)
+            if (save.Kind is not (BillSaveKind.Saved or BillSaveKind.SentToKitchen))
             {
                 BillStep($"счёт {order.OrderId}: гостевой пречек — позиции не сохранены ({save.Kind})");
                 Session.ShowFlash(PosAppStrings.ServiceGuestPayUnsent);

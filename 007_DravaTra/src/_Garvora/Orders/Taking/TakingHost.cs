@@ -89,16 +89,16 @@ public sealed class TakingHost
     public Task<SubmitResult> ParkAsync(CancellationToken ct) => _ctl.ParkTicketAsync(ct);
 
     /// <summary>
-    /// Saves the ticket as a bill that stays on the ticket: a new ticket or a parked bill is saved as a draft and opened
-    /// again; new lines of a live order go to the kitchen as its next round. Offline nothing is sent and the save counts
-    /// as queued.
+    /// Saves the ticket as a bill that stays on the ticket: a parked bill is saved as a draft and opened again; a new
+    /// ticket goes to the kitchen as a live order, and new lines of a live order as its next round. Offline nothing is
+    /// sent and the save counts as queued.
     /// </summary>
     public async Task<BillSave> SaveBillAsync(CancellationToken ct)
     {
         var t = _ctl.Taking.Value;
         if (t.Lines.Count == 0 && t.TargetOrder is { } kept) return new BillSave(BillSaveKind.Saved, kept);
         if (!_ctl.HostOnline) return new BillSave(BillSaveKind.Queued, null);
-        var draft = t.DraftMode || t.TargetOrder is null;
+        var draft = t.DraftMode;
         var res = draft ? await _ctl.ParkTicketAsync(ct).ConfigureAwait(false) : await _ctl.SubmitTicketAsync(ct).ConfigureAwait(false);
         if (res.OrderId is null) return new BillSave(BillSaveKind.Failed, null);
         var bill = _ownOrders().FirstOrDefault(o => o.OrderId == res.OrderId) ?? _ctl.Taking.Value.TargetOrder
