@@ -95,7 +95,7 @@ public sealed partial class PosOrderController
         var egais = EgaisSettingsOf?.Invoke(loc) ?? EgaisSettings.Off;
         if (!settings.On && !egais.On) return [];
         var list = new List<(TicketLine, int)>();
-        foreach (var line in t.Lines)
+        foreach (var line in t.Lines.Where(l => !l.KitchenLocked))
         {
             var age = 0;
             if (settings.On && (settings.ItemIds.Contains(line.ItemId)
@@ -129,7 +129,7 @@ public sealed partial class PosOrderController
             if (SerialAsk.Value is not null) return;
             foreach (var line in t.Lines)
             {
-                if (line.SerialNumber is not null || !PosSerial.IsActive(line) || SerialTrackingOf(line.ItemId) is null) continue;
+                if (line.SerialNumber is not null || line.KitchenLocked || !PosSerial.IsActive(line) || SerialTrackingOf(line.ItemId) is null) continue;
                 bool fresh;
                 lock (_gate) fresh = _serialAsked.Add(line.LineId);
                 if (!fresh) continue;
@@ -184,7 +184,7 @@ public sealed partial class PosOrderController
     public async Task<LineEditResult> ApplyLineSerialAsync(string lineId, string? serial, CancellationToken ct)
     {
         var t = Taking.Value;
-        if (t.Lines.FirstOrDefault(l => l.LineId == lineId) is { } line)
+        if (t.Lines.FirstOrDefault(l => l.LineId == lineId) is { KitchenLocked: false } line)
         {
             if (!SerialCanEdit) return new LineEditResult(LineEditOutcome.Rejected, "locked");
             string? rest = null;
@@ -216,7 +216,7 @@ public sealed partial class PosOrderController
         {
             return new LineEditResult(e is Garvora.Orders.Data.StaffApiException { Status: >= 400 and < 500 } ? LineEditOutcome.Rejected : LineEditOutcome.Failed, e.Message);
         }
-        Update(s => s with { SentLines = [.. s.SentLines.Select(l => l.LineId == lineId ? l with { SerialNumber = serial } : l)] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { SerialNumber = serial } : l)] });
         return new LineEditResult(LineEditOutcome.Ok);
     }
 

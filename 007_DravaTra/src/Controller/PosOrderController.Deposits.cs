@@ -140,7 +140,7 @@ public sealed partial class PosOrderController
     public async Task<AdvancePrepare> PrepareAdvanceAsync(OrderSummary order, CancellationToken ct)
     {
         if (!Online) return new AdvancePrepare(AdvanceBlock.Offline);
-        if (Taking.Value.TargetOrder?.OrderId == order.OrderId && Taking.Value.Lines.Count > 0) return new AdvancePrepare(AdvanceBlock.Unsent);
+        if (Taking.Value.TargetOrder?.OrderId == order.OrderId && Taking.Value.UnsentCount > 0) return new AdvancePrepare(AdvanceBlock.Unsent);
         JsonObject reply;
         try
         {

@@ -48,7 +48,7 @@ public sealed partial class PosOrderController
     {
         var t = PosFiscalFirstTexts.ForLocale(_locale);
         if (FiscalFirstAwaitingOf(locationId, orderId) is not null) return entry == PrecheckEntry.CheckOpen ? null : t.BarTitle;
-        if (fiscalFirstOn && Taking.Value.TargetOrder?.OrderId == orderId && Taking.Value.Lines.Count > 0) return Words.SendLinesFirst(_locale);
+        if (fiscalFirstOn && Taking.Value.TargetOrder?.OrderId == orderId && Taking.Value.UnsentCount > 0) return Words.SendLinesFirst(_locale);
         return null;
     }
 

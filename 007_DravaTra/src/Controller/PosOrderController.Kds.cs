@@ -61,7 +61,7 @@ public sealed partial class PosOrderController
         ["orderId"] = t.TargetOrder?.OrderId,
         ["table"] = t.Table?.Name,
         ["rush"] = t.KitchenRush,
-        ["lines"] = new JsonArray([.. t.Lines.Select(l => (JsonNode)new JsonObject
+        ["lines"] = new JsonArray([.. t.Lines.Where(l => !l.KitchenLocked).Select(l => (JsonNode)new JsonObject
         {
             ["lineId"] = l.LineId,
             ["itemId"] = l.ItemId,

@@ -123,7 +123,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is { Length: > 0 } error) return new SignalResult(false, "refused", null, error);
             var fired = step.LineIds.ToHashSet(StringComparer.Ordinal);
-            Update(t => t with { SentLines = [.. t.SentLines.Select(l => fired.Contains(l.LineId) ? l with { Held = false } : l)] });
+            Update(t => t with { Lines = [.. t.Lines.Select(l => fired.Contains(l.LineId) ? l with { Held = false } : l)] });
             return new SignalResult(true, "delivered", Str(reply["commandId"]), null, DateTimeOffset.UtcNow);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return new SignalResult(false, "failed", null, e.Message); }
@@ -133,7 +133,7 @@ public sealed partial class PosOrderController
     public async Task<bool> PrepAheadLineAsync(string lineId)
     {
         var t = Taking.Value;
-        if (t.TargetOrder is not { } order || t.DraftMode || t.Lines.FirstOrDefault(l => l.LineId == lineId) is not { } line || !Online) return false;
+        if (t.TargetOrder is not { } order || t.DraftMode || t.Lines.FirstOrDefault(l => l.LineId == lineId) is not { KitchenLocked: false } line || !Online) return false;
         try
         {
             await CallAsync("orders/round", new JsonObject
@@ -143,7 +143,7 @@ public sealed partial class PosOrderController
             }, _life.Token).ConfigureAwait(false);
         }
         catch (Exception e) when (e is not OperationCanceledException) { Report(e, "prep ahead"); return false; }
-        Update(s => s with { Lines = [.. s.Lines.Where(l => l.LineId != lineId)], SentLines = [.. s.SentLines, line with { KitchenLocked = true }] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { KitchenLocked = true } : l)] });
         return true;
     }
 
@@ -160,7 +160,7 @@ public sealed partial class PosOrderController
             if (Str(reply["error"]) is not null) return false;
         }
         catch (Exception e) when (e is not OperationCanceledException) { Report(e, "line status"); return false; }
-        Update(s => s with { SentLines = [.. s.SentLines.Select(l => l.LineId == lineId ? l with { WorkflowStatus = to } : l)] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { WorkflowStatus = to } : l)] });
         return true;
     }
 
@@ -193,7 +193,7 @@ public sealed partial class PosOrderController
         }
         catch (Garvora.Orders.Data.StaffApiException e) when (e.Status is >= 400 and < 500) { return new LineEditResult(LineEditOutcome.Rejected, e.ErrorCode); }
         catch (Exception e) when (e is not OperationCanceledException) { return new LineEditResult(LineEditOutcome.Failed, e.Message); }
-        Update(s => s with { SentLines = [.. s.SentLines.Select(l => l.LineId == lineId ? Changed(l) : l)] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? Changed(l) : l)] });
         return new LineEditResult(LineEditOutcome.Ok);
     }
 
@@ -242,7 +242,6 @@ public sealed partial class PosOrderController
         Update(s => s with
         {
             Lines = [.. s.Lines.Select(l => lineIds.Contains(l.LineId) ? l with { ProviderSub = staffSub } : l)],
-            SentLines = [.. s.SentLines.Select(l => lineIds.Contains(l.LineId) ? l with { ProviderSub = staffSub } : l)],
         });
         return LineStaffApplyResult.Ok;
     }

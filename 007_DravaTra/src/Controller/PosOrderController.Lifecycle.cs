@@ -58,7 +58,7 @@ public sealed partial class PosOrderController
         }
         Update(t => t with
         {
-            SentLines = [.. t.SentLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
+            Lines = [.. t.Lines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
         RecordRisk("line_void", order.LocationId, Math.Round(line.ItemPrice * qty, 2), line.Name + (verdict.Reason is { } r ? " · " + r : ""),
@@ -81,7 +81,7 @@ public sealed partial class PosOrderController
     public Task<LifecycleResult> CompleteNoPaymentAsync(CancellationToken ct = default)
     {
         if (Taking.Value.TargetOrder is not { } order) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, "no order"));
-        if (Taking.Value.Lines.Count > 0) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, Words.NothingToSend(_locale)));
+        if (Taking.Value.UnsentCount > 0) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, Words.NothingToSend(_locale)));
         var total = Taking.Value.Total;
         return LifecycleCallAsync("orders/complete", order, new JsonObject { ["noPayment"] = true, ["total"] = total }, ct,
             () => { if (total > 0) RecordRisk("order_close_unpaid", order.LocationId, total, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture)); });

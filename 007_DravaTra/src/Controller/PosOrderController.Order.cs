@@ -61,7 +61,7 @@ public sealed partial class PosOrderController
     public async Task<CompResult> SetLineCompAsync(string lineId, JsonObject? rule, ReceiptApproval? approval = null, CancellationToken ct = default)
     {
         var t = Taking.Value;
-        var unsent = t.Lines.FirstOrDefault(l => l.LineId == lineId);
+        var unsent = t.Lines.FirstOrDefault(l => l.LineId == lineId && !l.KitchenLocked);
         var sent = unsent is null ? t.SentLines.FirstOrDefault(l => l.LineId == lineId) : null;
         if ((unsent ?? sent) is not { } line) return new CompResult(CompOutcome.Gone);
         var discount = rule?.DeepClone() as JsonObject;
@@ -81,7 +81,7 @@ public sealed partial class PosOrderController
         var done = discount is null ? CompOutcome.Uncomped : CompOutcome.Done;
         if (sent is not null)
         {
-            if (t.Lines.Count > 0) return new CompResult(CompOutcome.UnsentFirst);
+            if (t.UnsentCount > 0) return new CompResult(CompOutcome.UnsentFirst);
             if (_services.Post is not { } post || _services.IsOnline?.Invoke() == false) return new CompResult(CompOutcome.Offline);
             try
             {
@@ -101,7 +101,6 @@ public sealed partial class PosOrderController
         Update(s => s with
         {
             Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { LineDiscount = discount } : l)],
-            SentLines = [.. s.SentLines.Select(l => l.LineId == lineId ? l with { LineDiscount = discount } : l)],
         });
         return new CompResult(done);
     }
@@ -117,7 +116,7 @@ public sealed partial class PosOrderController
     {
         var t = Taking.Value;
         if (!t.Active || t.Submitting || t.Location is null) return SubmitResult.None;
-        if (t.Lines.Count == 0 && !(t.DraftMode && t.TargetOrder is not null))
+        if (t.UnsentCount == 0 && !(t.DraftMode && t.TargetOrder is not null))
         {
             Update(s => s with { Error = Words.NothingToSend(_locale) });
             return SubmitResult.None;
@@ -153,7 +152,6 @@ public sealed partial class PosOrderController
             TargetOrder = order,
             DraftMode = order.Status == "draft",
             Lines = [],
-            SentLines = [],
             SavedLines = [],
             TabName = order.TabName,
             SentTabName = order.TabName,
@@ -168,7 +166,7 @@ public sealed partial class PosOrderController
     /// <summary>Clears the unsent lines (and, on a new ticket, its discounts and notes); what was sent stays.</summary>
     public void DiscardTicket() => Update(t => t.Submitting ? t : t.TargetOrder is null
         ? t with { Lines = [], ManualDiscount = null, Coupon = null, OrderNotes = null, Customer = null, Error = null, Editing = null }
-        : t with { Lines = [], Error = null, Editing = null });
+        : t with { Lines = [.. t.Lines.Where(l => l.KitchenLocked)], Error = null, Editing = null });
 
     /// <summary>Switches the ticket to delivery with the address given; false when the ticket cannot be a delivery.</summary>
     public bool StartDeliveryTicket(string? street = null, string? details = null)
@@ -200,7 +198,7 @@ public sealed partial class PosOrderController
         }
         Update(s => s with { Submitting = true, Error = null });
         var draft = park || t.DraftMode && t.TargetOrder is not null;
-        var lines = draft ? t.SavedLines.Concat(t.Lines).ToList() : t.Lines.ToList();
+        var lines = draft ? t.SavedLines.Concat(t.Lines).ToList() : t.Lines.Where(l => !l.KitchenLocked).ToList();
         var body = new JsonObject
         {
             ["locationId"] = t.Location!.Id,
@@ -266,8 +264,8 @@ public sealed partial class PosOrderController
             },
             DraftMode = draft,
             SavedLines = draft ? lines : s.SavedLines,
-            SentLines = draft ? s.SentLines : [.. s.SentLines, .. lines.Select(l => l with { KitchenLocked = true })],
-            Lines = [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))],
+            Lines = draft ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
+                : [.. s.Lines.Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true } : l)],
             SentNotes = s.OrderNotes,
             SentGuests = s.Guests,
             SentTabName = s.TabName,
@@ -285,7 +283,7 @@ public sealed partial class PosOrderController
             var reply = await post.PostAsync("orders/get", new JsonObject { ["orderId"] = order.OrderId, ["locationId"] = order.LocationId }).ConfigureAwait(false);
             var lines = (reply?["items"] as JsonArray ?? []).OfType<JsonObject>().Select(LineOf).ToList();
             Update(t => t.TargetOrder?.OrderId != order.OrderId ? t
-                : t.DraftMode ? t with { SavedLines = lines } : t with { SentLines = [.. lines.Select(l => l with { KitchenLocked = true })] });
+                : t.DraftMode ? t with { SavedLines = lines } : t with { Lines = [.. lines.Select(l => l with { KitchenLocked = true }), .. t.Lines.Where(l => !l.KitchenLocked)] });
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {

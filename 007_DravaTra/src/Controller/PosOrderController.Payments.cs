@@ -301,7 +301,7 @@ public sealed partial class PosOrderController
     public BillScanCheck? BillScanOf(string code)
     {
         var t = Taking.Value;
-        return BillScanCheck.Of(code, _services.Orders?.Orders ?? [], t.TargetOrder, t.Submitting || t.Lines.Count > 0);
+        return BillScanCheck.Of(code, _services.Orders?.Orders ?? [], t.TargetOrder, t.Submitting || t.UnsentCount > 0);
     }
 
     /// <summary>What a bill may merge with: the location's other open bills, and the tables with no open bill.</summary>

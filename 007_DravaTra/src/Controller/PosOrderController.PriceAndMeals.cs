@@ -71,13 +71,13 @@ public sealed partial class PosOrderController
         if (!verdict.Ok) return new CompResult(CompOutcome.Invalid, verdict.Refusal);
         var t = Taking.Value;
         var price = PosFreePrice.Round2(verdict.Amount);
-        if (t.Lines.Any(l => l.LineId == verdict.LineId))
+        if (t.Lines.Any(l => l.LineId == verdict.LineId && !l.KitchenLocked))
         {
             Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == verdict.LineId ? l with { ItemPrice = price } : l)] });
             return new CompResult(CompOutcome.Done);
         }
         if (t.SentLines.All(l => l.LineId != verdict.LineId) || t.TargetOrder is not { } order) return new CompResult(CompOutcome.Gone);
-        if (t.Lines.Count > 0) return new CompResult(CompOutcome.UnsentFirst);
+        if (t.UnsentCount > 0) return new CompResult(CompOutcome.UnsentFirst);
         if (!Online) return new CompResult(CompOutcome.Offline);
         try
         {
@@ -92,7 +92,7 @@ public sealed partial class PosOrderController
             Report(e, "line price");
             return new CompResult(CompOutcome.Failed, e.Message);
         }
-        Update(s => s with { SentLines = [.. s.SentLines.Select(l => l.LineId == verdict.LineId ? l with { ItemPrice = price } : l)] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == verdict.LineId ? l with { ItemPrice = price } : l)] });
         return new CompResult(CompOutcome.Done);
     }
 
@@ -150,7 +150,7 @@ public sealed partial class PosOrderController
     public async Task<CompResult> CloseAsStaffMealAsync(StaffMealDraft draft, string reasonLabel, ReceiptApproval? approval, CancellationToken ct = default)
     {
         var t = Taking.Value;
-        if (t.TargetOrder is not { } order || t.Lines.Count > 0) return new CompResult(CompOutcome.UnsentFirst);
+        if (t.TargetOrder is not { } order || t.UnsentCount > 0) return new CompResult(CompOutcome.UnsentFirst);
         if (order.PaymentStatus is "paid" or "completed") return new CompResult(CompOutcome.Blocked, null, StaffMealBlock.Paid);
         if (t.IsDeliveryTicket || order.OrderType == "delivery") return new CompResult(CompOutcome.Blocked, null, StaffMealBlock.Delivery);
         if (PosStaffMeal.Problem(draft) != StaffMealProblem.None) return new CompResult(CompOutcome.Invalid);

@@ -213,7 +213,7 @@ public sealed partial class PosOrderController
 
     /// <summary>A line of the order the kitchen already has (not of a parked bill).</summary>
     private TicketLine? SentLine(string lineId) =>
-        Taking.Value is { DraftMode: false } t && t.Lines.All(l => l.LineId != lineId) ? t.SentLines.FirstOrDefault(l => l.LineId == lineId) : null;
+        Taking.Value is { DraftMode: false } t ? t.Lines.FirstOrDefault(l => l.LineId == lineId && l.KitchenLocked) : null;
 
     private void RemoveUnsent(string lineId) => Update(t =>
         t.Submitting || t.Lines.All(l => l.LineId != lineId) || t.Lines.First(l => l.LineId == lineId).KitchenLocked

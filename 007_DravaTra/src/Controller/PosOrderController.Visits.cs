@@ -122,7 +122,7 @@ public sealed partial class PosOrderController
     public async Task<FolioCharge> ChargeToFolioAsync(string folioId, string? folioLabel, MealChoice? meal, string? reason, CancellationToken ct)
     {
         if (!Online) return new FolioCharge(false, Words.Offline(_locale), "");
-        if (Taking.Value.Lines.Count > 0)
+        if (Taking.Value.UnsentCount > 0)
         {
             var sent = await SubmitTicketAsync(ct).ConfigureAwait(false);
             if (sent.OrderId is null) return new FolioCharge(false, Taking.Value.Error ?? "", "");

@@ -42,11 +42,15 @@ public sealed record TakingUi
     public PosItemOptionsPreset? EditingPreset { get; init; }
 
     // ── ticket ──
-    /// <summary>Lines not sent yet.</summary>
+    /// <summary>The ticket's lines: on a live order those the kitchen has (<see cref="TicketLine.KitchenLocked"/>), then the new ones.</summary>
     public IReadOnlyList<TicketLine> Lines { get; init; } = [];
 
-    /// <summary>Lines of <see cref="TargetOrder"/> already sent to the kitchen.</summary>
-    public IReadOnlyList<TicketLine> SentLines { get; init; } = [];
+    /// <summary>Lines of <see cref="TargetOrder"/> already sent to the kitchen: the locked lines of <see cref="Lines"/> (set, they replace them).</summary>
+    public IReadOnlyList<TicketLine> SentLines
+    {
+        get => [.. Lines.Where(l => l.KitchenLocked)];
+        init => Lines = [.. value.Select(l => l with { KitchenLocked = true }), .. Lines.Where(l => !l.KitchenLocked)];
+    }
 
     /// <summary>Lines of a parked (draft) order as last saved.</summary>
     public IReadOnlyList<TicketLine> SavedLines { get; init; } = [];
@@ -126,18 +130,18 @@ public sealed record TakingUi
 
     // ── derived ──
     /// <summary>Lines not sent yet (the kitchen gets exactly these); a sample ticket may set it.</summary>
-    public int UnsentCount { get => _unsentCount ?? Lines.Count; init => _unsentCount = value; }
+    public int UnsentCount { get => _unsentCount ?? Lines.Count(l => !l.KitchenLocked); init => _unsentCount = value; }
 
     private readonly int? _unsentCount;
 
     /// <summary>Pieces the next kitchen round carries (weighed lines count once).</summary>
-    public int NewCount => Lines.Sum(l => l.SoldByWeight ? 1 : (int)Math.Ceiling(Math.Max(0, l.Quantity)));
+    public int NewCount => Lines.Where(l => !l.KitchenLocked).Sum(l => l.SoldByWeight ? 1 : (int)Math.Ceiling(Math.Max(0, l.Quantity)));
 
     /// <summary>Guests in the guest bar: the count set, or the highest guest a line has.</summary>
-    public int GuestBarCount => Math.Max(Guests ?? 0, SentLines.Concat(Lines).Select(l => l.GuestNo ?? 0).DefaultIfEmpty(0).Max());
+    public int GuestBarCount => Math.Max(Guests ?? 0, Lines.Select(l => l.GuestNo ?? 0).DefaultIfEmpty(0).Max());
 
     /// <summary>Every line of the order: sent, then new (a parked order's saved lines stand for the sent ones).</summary>
-    public IEnumerable<TicketLine> AllLines => (DraftMode ? SavedLines : SentLines).Concat(Lines);
+    public IEnumerable<TicketLine> AllLines => DraftMode ? SavedLines.Concat(Lines) : Lines;
 
     /// <summary>The lines' totals (each after its line discount).</summary>
     public double Subtotal => Money(AllLines.Sum(l => l.LineTotal));

@@ -87,7 +87,7 @@ public sealed class CheckoutHost : IDisposable
         if (!t.Active || t.Submitting || t.Location is not { } loc) return;
         if (t.TargetOrder is null && t.Lines.Count == 0) return;
         if (t.TargetOrder is null && _opt.ReadyToCreateOrder is { } ready && !await ready(loc.Id, Life)) return;
-        if (t.Lines.Count > 0 || t.TargetOrder is null || t.DraftMode)
+        if (t.UnsentCount > 0 || t.TargetOrder is null || t.DraftMode)
         {
             var sent = await _ctl.SubmitTicketAsync(Life);
             if (sent.OrderId is null)

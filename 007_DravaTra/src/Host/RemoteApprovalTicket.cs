@@ -16,7 +16,7 @@ public static class RemoteApprovalTicket
 
     /// <summary>The ticket on screen: its stored order (if any) at <paramref name="revision"/>, total, lines and unsaved lines.</summary>
     public static RemoteApprovalContext Context(TakingUi taking, long revision, string? folder, RemoteApprovalScope scope) =>
-        new(taking.TargetOrder?.OrderId, revision, folder, taking.Total, taking.AllLines.Count(), taking.Lines.Count > 0, scope);
+        new(taking.TargetOrder?.OrderId, revision, folder, taking.Total, taking.AllLines.Count(), taking.UnsentCount > 0, scope);
 
     /// <summary>Another order named by the action (not the one on screen), at the revision of its file; 0 when the file could not be read.</summary>
     public static RemoteApprovalContext OrderContext(string orderId, Garvora.Core.Models.OrderFile? anchor, string? folder, RemoteApprovalScope scope) =>

@@ -170,7 +170,7 @@ public static class TakingScreen
     /// <summary>What the main ticket button does: nothing on an empty ticket; a courier hand-off for delivery; a demo submit without a location; at tables a send (new lines to an open bill as a kitchen notice); at the counter payment.</summary>
     public static SubmitKind SubmitKindOf(TakingUi ui, PosServiceMode mode)
     {
-        if (ui.Lines.Count == 0) return SubmitKind.Nothing;
+        if (ui.UnsentCount == 0) return SubmitKind.Nothing;
         if (ui.IsDeliveryTicket) return SubmitKind.Courier;
         if (ui.Location is null) return SubmitKind.DemoSubmit;
         if (!SendsWithoutPay(ui, mode)) return SubmitKind.Pay;
@@ -184,7 +184,7 @@ public static class TakingScreen
     public static bool ShowsPayButton(TakingUi ui, PosServiceMode mode) => SendsWithoutPay(ui, mode) && ui.Location is not null;
 
     /// <summary>New lines can be submitted: an active ticket with unsent lines and valid delivery details.</summary>
-    public static bool CanSubmit(TakingUi ui) => ui.Active && ui.Lines.Count > 0 && ui.DeliveryValid;
+    public static bool CanSubmit(TakingUi ui) => ui.Active && ui.UnsentCount > 0 && ui.DeliveryValid;
 
     /// <summary>The ticket can be paid: something on it and nothing being submitted.</summary>
     public static bool CanPay(TakingUi ui) => ui.Active && !ui.Submitting && ui.AllLines.Any();

@@ -40,7 +40,7 @@ public sealed class TakingMoveLines
 
     private static IReadOnlyList<MovableLine> Movable(TakingUi t) =>
         [.. t.SentLines.Where(l => !l.IsCompanion).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, true)),
-         .. t.Lines.Where(l => !l.IsCompanion).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, false))];
+         .. t.Lines.Where(l => !l.IsCompanion && !l.KitchenLocked).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, false))];
 
     /// <summary>Opens the sheet with the bill's lines and loads the targets.</summary>
     public async Task OpenAsync()

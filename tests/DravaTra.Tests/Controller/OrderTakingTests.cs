@@ -67,7 +67,7 @@ public sealed class OrderTakingTests
         var order = cloud.Orders[sent.OrderId!];
         Assert.Equal(2, order["items"]!.AsArray().Count);
         ui = ctl.Taking.Value;
-        Assert.Empty(ui.Lines);
+        Assert.Equal(0, ui.UnsentCount);
         Assert.All(ui.SentLines, l => Assert.True(l.KitchenLocked));
         Assert.Equal(sent.OrderId, ui.TargetOrder!.OrderId);
 

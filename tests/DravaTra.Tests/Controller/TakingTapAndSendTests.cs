@@ -4,6 +4,7 @@ using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Scale;
 using DravaTra.Stubs.CloudApi;
+using Garvora.Core.Models;
 using Garvora.Core.Orders;
 using Garvora.Core.Staff;
 using Garvora.Orders.Hall;
@@ -82,5 +83,50 @@ public sealed class TakingTapAndSendTests
         Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/round");
         Assert.DoesNotContain(cloud.Calls, c => c.Call == "POST /orders/draft");
         Assert.Equal(2, order["items"]!.AsArray().Count);
+    }
+
+    [Fact]
+    public async Task A_live_order_opens_with_its_lines_locked_in_the_ticket_and_a_sent_line_is_voided_through_the_gate()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = await LiveOrderAsync(cloud);
+        var line = Assert.Single(ctl.Taking.Value.Lines);
+        Assert.True(line.KitchenLocked);
+        Assert.Equal((6, 0), (ctl.Taking.Value.Total, ctl.Taking.Value.UnsentCount));
+        ctl.ChangeLineQty(line.LineId, 1);                                            // a line the kitchen has does not grow
+        Assert.Equal(2, Assert.Single(ctl.Taking.Value.Lines).Quantity);
+
+        ctl.VoidGate = _ => Task.FromResult<VoidVerdict?>(new VoidVerdict("guest left", null, null));
+        ctl.ChangeLineQty(line.LineId, -1);
+        await WaitAsync(() => ctl.Taking.Value.Lines[0].Quantity == 1);
+        Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/void-lines" && c.Body.Contains("guest left"));
+    }
+
+    [Fact]
+    public async Task Parking_a_live_bill_saves_its_sent_lines_with_the_new_ones()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = await LiveOrderAsync(cloud);
+        ctl.AddLine(Pizza, new Dictionary<string, string>(), [], 1, false, null, false, null);
+        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
+        Assert.Equal(["tea", "pizza"], cloud.Orders[parked.OrderId!]["items"]!.AsArray().Select(i => i!["itemId"]!.GetValue<string>()));
+    }
+
+    /// <summary>Two teas sent to the kitchen, then the order opened again on a fresh ticket.</summary>
+    private static async Task<PosOrderController> LiveOrderAsync(CloudApiServer cloud)
+    {
+        var ctl = Controller(cloud.ApiBase);
+        ctl.AddLine(Tea, new Dictionary<string, string>(), [], 2, false, null, false, null);
+        var sent = await ctl.SubmitTicketAsync(CancellationToken.None);
+        ctl.StartNewOrder();
+        ctl.StartAddItems(new OrderSummary { OrderId = sent.OrderId!, LocationId = "loc1", Status = "open" });
+        await WaitAsync(() => ctl.Taking.Value.Lines.Count == 1);
+        return ctl;
+    }
+
+    private static async Task WaitAsync(Func<bool> done)
+    {
+        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(20);
+        Assert.True(done());
     }
 }

@@ -23,12 +23,12 @@ public static class PosCompCommands
     public static PosCommandContext WithFacts(PosCommandContext context, TakingUi ui, TicketLine? selected)
     {
         var order = ui.TargetOrder;
-        var sent = selected is not null && ui.Lines.All(l => l.LineId != selected.LineId);
+        var sent = selected is not null && ui.Lines.All(l => l.LineId != selected.LineId || l.KitchenLocked);
         var staffLines = order is null ? ui.Lines : ui.SavedLines;
         return context
             .With("comp.line", selected is not null && PosLineComp.Eligible(selected))
             .With("comp.lineSent", sent)
-            .With("comp.unsent", ui.Lines.Count > 0)
+            .With("comp.unsent", ui.UnsentCount > 0)
             .With("comp.order", order is not null)
             .With("comp.mealLines", staffLines.Count > 0)
             .With("comp.paid", order is not null && (order.PaymentStatus == "paid" || order.Status is "paid" or "completed" or "closed"))

@@ -96,7 +96,7 @@ public sealed class TakingHost
     public async Task<BillSave> SaveBillAsync(CancellationToken ct)
     {
         var t = _ctl.Taking.Value;
-        if (t.Lines.Count == 0 && t.TargetOrder is { } kept) return new BillSave(BillSaveKind.Saved, kept);
+        if (t.UnsentCount == 0 && t.TargetOrder is { } kept) return new BillSave(BillSaveKind.Saved, kept);
         if (!_ctl.HostOnline) return new BillSave(BillSaveKind.Queued, null);
         var draft = t.DraftMode;
         var res = draft ? await _ctl.ParkTicketAsync(ct).ConfigureAwait(false) : await _ctl.SubmitTicketAsync(ct).ConfigureAwait(false);
