@@ -89,8 +89,9 @@ public sealed partial class PosOrderController
     /// <summary>
     /// Adds an item with its options: <paramref name="variants"/> (group → variant), <paramref name="addons"/>,
     /// <paramref name="modifiers"/> (group → options) with their <paramref name="prefixes"/>; a weighed quantity, an own
-    /// <paramref name="price"/> or a <paramref name="sku"/>'s price replace the menu price. Choices the item's rules refuse
-    /// (a missing variant, a group's bounds, a stopped option) add nothing and set the ticket's error. An equal unsent line
+    /// <paramref name="price"/> or a <paramref name="sku"/>'s price replace the menu price (the SKU's variant is picked).
+    /// Choices the item's rules refuse (a missing variant, a group's bounds, a stopped option) add nothing and set the
+    /// ticket's error. An equal unsent line
     /// of the same guest and course grows instead of a new one, unless <paramref name="separate"/>. A combo asks for its
     /// slots first (<see cref="ComboAddRequested"/>). Returns the line's id, or null when nothing was added.
     /// </summary>
@@ -106,6 +107,8 @@ public sealed partial class PosOrderController
             return null;
         }
         variants = WithSticky(item, variants);
+        if (sku is not null && item.VariantGroups.FirstOrDefault(g => g.Variants.Any(v => v.Id == sku.VariantId)) is { } skuGroup)
+            variants = new Dictionary<string, string>(variants) { [skuGroup.Id] = sku.VariantId };
         var picks = ModifierGroups.Compact(modifiers ?? new Dictionary<string, IReadOnlyList<string>>());
         var pre = ModifierGroups.CompactPrefixes(item.Modifiers, picks, prefixes ?? new Dictionary<string, string>());
         if (OptionRefusal(item, variants, addons, picks, pre, t) is { } refusal)
@@ -132,6 +135,7 @@ public sealed partial class PosOrderController
             Quantity = quantity,
             ItemPrice = Math.Round(unit, 2, MidpointRounding.AwayFromZero),
             Item = item,
+            VariantId = sku is not null && sku.VariantId.Length > 0 ? sku.VariantId : null,
             Kind = weighed ? TicketLineKind.Measured : TicketLineKind.Piece,
             SoldByWeight = weighed || item.SoldByWeight,
             OptionNames = names.Count > 0 ? names : null,

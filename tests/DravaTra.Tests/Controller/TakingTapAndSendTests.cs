@@ -2,6 +2,7 @@ using System.Text.Json.Nodes;
 using DravaTra.Controller;
 using DravaTra.Host;
 using DravaTra.Money;
+using DravaTra.Orders.Tracking;
 using DravaTra.Scale;
 using DravaTra.Stubs.CloudApi;
 using Garvora.Core.Models;
@@ -110,6 +111,21 @@ public sealed class TakingTapAndSendTests
         ctl.AddLine(Pizza, new Dictionary<string, string>(), [], 1, false, null, false, null);
         var parked = await ctl.ParkTicketAsync(CancellationToken.None);
         Assert.Equal(["tea", "pizza"], cloud.Orders[parked.OrderId!]["items"]!.AsArray().Select(i => i!["itemId"]!.GetValue<string>()));
+    }
+
+    [Fact]
+    public void A_scanned_size_is_the_line_s_variant_even_where_the_item_has_no_default()
+    {
+        var ctl = Controller("http://127.0.0.1:9");
+        var shirt = new CdnMenuItem
+        {
+            Id = "shirt", Name = "Shirt", Price = 20, Status = "active",
+            VariantGroups = [new CdnVariantGroup { Id = "size", Name = "Size", Variants = [
+                new CdnVariant { Id = "s", Name = "S" }, new CdnVariant { Id = "xl", Name = "XL" }] }],
+        };
+        Assert.NotNull(ctl.AddLine(shirt, new Dictionary<string, string>(), [], 1, false, null, false, new ScanSku("xl", null, 24)));
+        Assert.NotNull(ctl.AddLine(Pizza, new Dictionary<string, string>(), [], 1, false, null, false, new ScanSku("xl", null, 13)));
+        Assert.Equal([("xl", "XL"), ("xl", "XL")], ctl.Taking.Value.Lines.Select(l => (l.VariantId, l.OptionNames![0])));
     }
 
     /// <summary>Two teas sent to the kitchen, then the order opened again on a fresh ticket.</summary>
