@@ -25,6 +25,8 @@ public sealed partial class CloudApiServer
         _app.MapPost("/orders/discount", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
         _app.MapPost("/orders/line-discount", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
         _app.MapPost("/orders/void-lines", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
+        _app.MapPost("/orders/move-targets", ctx => Answer(ctx, _ => new JsonObject { ["openBills"] = new JsonArray(), ["freeTables"] = new JsonArray() }));
+        _app.MapPost("/orders/move-lines", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
         _app.MapPost("/orders/get", ctx => Answer(ctx, b =>
             Orders.TryGetValue(b["orderId"]?.GetValue<string>() ?? "", out var o) ? o.DeepClone().AsObject() : new JsonObject()));
         _app.MapPost("/risk/events", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));

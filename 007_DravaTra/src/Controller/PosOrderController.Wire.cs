@@ -30,7 +30,7 @@ public sealed partial class PosOrderController
 
     private static JsonObject? AuditJson(ReceiptAudit? audit) => audit is null ? null : JsonSerializer.SerializeToNode(audit, KeepJson) as JsonObject;
 
-    private static JsonObject? ApprovalJson(ReceiptApproval? a) => a is null ? null : new JsonObject
+    internal static JsonObject? ApprovalJson(ReceiptApproval? a) => a is null ? null : new JsonObject
     {
         ["bySub"] = a.BySub, ["byName"] = a.ByName, ["byRole"] = a.ByRole, ["kind"] = a.Kind, ["detail"] = a.Detail, ["at"] = a.At, ["ticket"] = a.Ticket,
     };

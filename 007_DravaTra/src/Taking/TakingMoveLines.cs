@@ -42,10 +42,15 @@ public sealed class TakingMoveLines
         [.. t.SentLines.Where(l => !l.IsCompanion).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, true)),
          .. t.Lines.Where(l => !l.IsCompanion && !l.KitchenLocked).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, false))];
 
-    /// <summary>Opens the sheet with the bill's lines and loads the targets.</summary>
+    /// <summary>Opens the sheet with the bill's lines and loads the targets; without a saved bill it says why.</summary>
     public async Task OpenAsync()
     {
-        if (!CanOpen || State.Value is not null) return;
+        if (!CanOpen)
+        {
+            _flash(_texts.OutcomeError(new MoveLinesOutcome.Refused("nobill"), _noAccess()) ?? "");
+            return;
+        }
+        if (State.Value is not null) return;
         var t = _ctl.Taking.Value;
         var order = t.TargetOrder!;
         State.Value = new MoveLinesUi { Loading = true, Lines = Movable(t) };
@@ -79,13 +84,21 @@ public sealed class TakingMoveLines
         State.Value = null;
     }
 
-    /// <summary>Moves the picked lines to the target; done, the bill is read again and the sheet closes.</summary>
+    /// <summary>
+    /// Moves the picked lines to the target (approved by a manager when the person may not void); done, the bill is read
+    /// again and the sheet closes.
+    /// </summary>
     public async Task ConfirmAsync(IReadOnlyList<LineMoveRef> refs, MoveTarget target, CancellationToken ct)
     {
         if (State.Value is not { Busy: false, Loading: false } ui || _ctl.Taking.Value.TargetOrder is not { } order) return;
         MoveLinesOutcome outcome;
+        Money.ReceiptApproval? approval = null;
         if (refs.Count == 0) outcome = new MoveLinesOutcome.Refused("empty");
         else if (_ctl.HostPost is not { } post || !_ctl.HostOnline) outcome = new MoveLinesOutcome.Offline();
+        else if (_ctl.VoidPermissions?.Invoke() is { CanVoid: false } && _ctl.MoveApproval is { } ask
+            && (approval = await ask(string.Join(", ", ui.Lines.Where(l => refs.Any(r => r.LineId == l.LineId)).Select(l => l.Name))))
+            is null)
+            outcome = new MoveLinesOutcome.Cancelled();
         else
         {
             State.Value = ui with { Busy = true, Error = null };
@@ -102,6 +115,7 @@ public sealed class TakingMoveLines
                         _ => null,
                     },
                     ["opId"] = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()),
+                    ["approval"] = PosOrderController.ApprovalJson(approval),
                 };
                 var reply = await post.PostAsync("orders/move-lines", body, ct);
                 outcome = reply?["error"] is JsonValue code && code.TryGetValue<string>(out var c) ? PosOrderController.MoveOutcome(c) : new MoveLinesOutcome.Moved();

@@ -4,10 +4,12 @@ using DravaTra.Host;
 using DravaTra.Money;
 using DravaTra.Orders.Tracking;
 using DravaTra.Scale;
+using DravaTra.Taking;
 using DravaTra.Stubs.CloudApi;
 using Garvora.Core.Models;
 using Garvora.Core.Orders;
 using Garvora.Core.Staff;
+using Garvora.Core.Support;
 using Garvora.Orders.Hall;
 using Garvora.Orders.Taking;
 
@@ -126,6 +128,30 @@ public sealed class TakingTapAndSendTests
         Assert.NotNull(ctl.AddLine(shirt, new Dictionary<string, string>(), [], 1, false, null, false, new ScanSku("xl", null, 24)));
         Assert.NotNull(ctl.AddLine(Pizza, new Dictionary<string, string>(), [], 1, false, null, false, new ScanSku("xl", null, 13)));
         Assert.Equal([("xl", "XL"), ("xl", "XL")], ctl.Taking.Value.Lines.Select(l => (l.VariantId, l.OptionNames![0])));
+    }
+
+    [Fact]
+    public async Task Moving_lines_asks_a_manager_when_the_person_may_not_void_and_a_new_ticket_says_why_it_cannot()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var flashes = new List<string>();
+        var ctl = Controller(cloud.ApiBase);
+        var move = TakingMoveLines.For(ctl, MoveLinesTexts.From(PosText.En), () => "no access", flashes.Add, _ => { });
+        await move.OpenAsync();
+        Assert.Equal(["Lines move from a saved bill: send the ticket first."], flashes);
+
+        ctl = await LiveOrderAsync(cloud);
+        move = TakingMoveLines.For(ctl, MoveLinesTexts.From(PosText.En), () => "no access", flashes.Add, _ => { });
+        ctl.VoidPermissions = () => new RolePermissions { CanVoid = false };
+        ReceiptApproval? answer = null;
+        ctl.MoveApproval = _ => Task.FromResult(answer);
+        await move.OpenAsync();
+        var pick = new LineMoveRef(ctl.Taking.Value.Lines[0].LineId, 1);
+        await move.ConfirmAsync([pick], new MoveTarget.Table("t2", "Table 2"), CancellationToken.None);
+        Assert.DoesNotContain(cloud.Calls, c => c.Call == "POST /orders/move-lines");
+        answer = new ReceiptApproval { BySub = "boss" };
+        await move.ConfirmAsync([pick], new MoveTarget.Table("t2", "Table 2"), CancellationToken.None);
+        Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/move-lines" && c.Body.Contains("boss"));
     }
 
     /// <summary>Two teas sent to the kitchen, then the order opened again on a fresh ticket.</summary>
