@@ -156,6 +156,7 @@ public sealed partial class PosOrderController
             TabName = order.TabName,
             SentTabName = order.TabName,
             OrderType = order.OrderType ?? t.OrderType,
+            ScheduledFor = order.ScheduledFor,
             OrderTypeLocked = order.Status != "draft",
             Table = tableId is null ? null : t.AvailableTables.FirstOrDefault(c => c.Id == tableId),
             Error = null,

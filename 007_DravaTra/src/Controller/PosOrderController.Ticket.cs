@@ -80,7 +80,7 @@ public sealed partial class PosOrderController
             CategoryNodes = same ? t.CategoryNodes : [],
             MenuCachedAtMs = same ? t.MenuCachedAtMs : null,
             OffScheduleIds = same ? t.OffScheduleIds : new HashSet<string>(),
-            AvailableTables = same ? t.AvailableTables : [],
+            AvailableTables = same ? t.AvailableTables : _tables.GetValueOrDefault(id) ?? [],
             CancelReasons = t.CancelReasons,
             OrderType = DefaultOrderType(loc),
         };
@@ -315,10 +315,14 @@ public sealed partial class PosOrderController
             OrderTypeAutoFrom = table is not null ? "table" : t.OrderTypeAutoFrom == "table" ? null : t.OrderTypeAutoFrom,
         });
 
-    /// <summary>The tables of the ticket's location, from the account's table codes.</summary>
-    public void SetTableCodes(IReadOnlyList<TableCode> codes) => Update(t =>
-        t.Location?.Id is not { } loc ? t
-        : t with { AvailableTables = [.. codes.Where(c => c.LocationId == loc)], Table = t.Table is { } cur && codes.All(c => c.Id != cur.Id) ? null : t.Table });
+    /// <summary>The tables of the ticket's location, from the account's table codes (kept by location for a later location change).</summary>
+    public void SetTableCodes(IReadOnlyList<TableCode> codes)
+    {
+        foreach (var at in codes.GroupBy(c => c.LocationId)) _tables[at.Key] = [.. at];
+        Update(t =>
+            t.Location?.Id is not { } loc ? t
+            : t with { AvailableTables = [.. codes.Where(c => c.LocationId == loc)], Table = t.Table is { } cur && codes.All(c => c.Id != cur.Id) ? null : t.Table });
+    }
 
     // ── order type, notes ──
 

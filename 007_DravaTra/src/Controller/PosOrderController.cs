@@ -21,6 +21,7 @@ public sealed partial class PosOrderController
     private readonly PosControllerOptions _options;
     private readonly ConcurrentDictionary<string, PosViewSettings> _views = new(StringComparer.Ordinal);
     private readonly HashSet<string> _sessionLines = new(StringComparer.Ordinal);
+    private readonly ConcurrentDictionary<string, IReadOnlyList<TableCode>> _tables = new(StringComparer.Ordinal);
     private readonly object _gate = new();
     private string _locale;
     private long _lineSeq;

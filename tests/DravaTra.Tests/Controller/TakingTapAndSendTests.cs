@@ -95,7 +95,7 @@ public sealed class TakingTapAndSendTests
         var ctl = await LiveOrderAsync(cloud);
         var line = Assert.Single(ctl.Taking.Value.Lines);
         Assert.True(line.KitchenLocked);
-        Assert.Equal((6, 0), (ctl.Taking.Value.Total, ctl.Taking.Value.UnsentCount));
+        Assert.Equal((6, 0, "2026-12-13T19:30:00Z"), (ctl.Taking.Value.Total, ctl.Taking.Value.UnsentCount, ctl.Taking.Value.ScheduledFor));
         ctl.ChangeLineQty(line.LineId, 1);                                            // a line the kitchen has does not grow
         Assert.Equal(2, Assert.Single(ctl.Taking.Value.Lines).Quantity);
 
@@ -154,6 +154,15 @@ public sealed class TakingTapAndSendTests
         Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/move-lines" && c.Body.Contains("boss"));
     }
 
+    [Fact]
+    public void A_new_ticket_at_another_location_gets_that_location_s_tables()
+    {
+        var ctl = Controller("http://127.0.0.1:9");
+        ctl.SetTableCodes([new TableCode("t1", "Table 1", "loc1", false, "", 0), new TableCode("t9", "Terrace", "loc2", false, "", 0)]);
+        ctl.StartNewOrder(locationId: "loc2");
+        Assert.Equal("t9", Assert.Single(ctl.Taking.Value.AvailableTables).Id);
+    }
+
     /// <summary>Two teas sent to the kitchen, then the order opened again on a fresh ticket.</summary>
     private static async Task<PosOrderController> LiveOrderAsync(CloudApiServer cloud)
     {
@@ -161,7 +170,7 @@ public sealed class TakingTapAndSendTests
         ctl.AddLine(Tea, new Dictionary<string, string>(), [], 2, false, null, false, null);
         var sent = await ctl.SubmitTicketAsync(CancellationToken.None);
         ctl.StartNewOrder();
-        ctl.StartAddItems(new OrderSummary { OrderId = sent.OrderId!, LocationId = "loc1", Status = "open" });
+        ctl.StartAddItems(new OrderSummary { OrderId = sent.OrderId!, LocationId = "loc1", Status = "open", ScheduledFor = "2026-12-13T19:30:00Z" });
         await WaitAsync(() => ctl.Taking.Value.Lines.Count == 1);
         return ctl;
     }
