@@ -242,7 +242,7 @@ public sealed partial class PosOrderController
     /// <summary>
     /// A tapped item (options sheet or direct add): a combo asks for its slots (<see cref="ComboAddRequested"/>), a
     /// weighed item goes to the scale, a plain item is added at once; an item with choices (or a preset's) opens its
-    /// options sheet.
+    /// options sheet, with the armed sticky sizes picked.
     /// </summary>
     public void OpenItemOptions(CdnMenuItem item, PosItemOptionsPreset? preset = null)
     {
@@ -252,6 +252,7 @@ public sealed partial class PosOrderController
             if (item.SoldByWeight && RequestWeigh(item)) return;
             if (TakingScreen.IsPlain(item)) { AddLine(item, new Dictionary<string, string>(), [], 1, false, null, false, null); return; }
         }
+        preset ??= StickyPreset(item);
         Update(t => t.Active ? t with { Editing = item, EditingPreset = preset, Error = null } : t);
     }
 

@@ -60,6 +60,16 @@ public sealed partial class PosOrderController
         return picked ?? variants;
     }
 
+    /// <summary>
+    /// The armed sizes as an options sheet's preset, so the sheet's default picks do not override them (the default
+    /// modifiers stay); null when none fits the item.
+    /// </summary>
+    private PosItemOptionsPreset? StickyPreset(Garvora.Orders.Hall.CdnMenuItem item) =>
+        WithSticky(item, new Dictionary<string, string>()) is { Count: > 0 } picked
+            ? new PosItemOptionsPreset(picked, [], Garvora.Core.Orders.OptionAvailability.DefaultModifiers(item.Modifiers, DateTimeOffset.UtcNow)
+                .ToDictionary(d => d.Group, d => d.Options), 1)
+            : null;
+
     // ── another waiter's bill (shared terminal) ──
 
     private readonly ConcurrentDictionary<string, bool> _foreignApproved = new(StringComparer.Ordinal);

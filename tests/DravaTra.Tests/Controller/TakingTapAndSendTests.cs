@@ -67,6 +67,15 @@ public sealed class TakingTapAndSendTests
     }
 
     [Fact]
+    public void An_armed_size_opens_the_options_sheet_picked_over_the_default()
+    {
+        var ctl = Controller("http://127.0.0.1:9");
+        ctl.ArmSticky([new PosStickyChoice("XL")]);
+        ctl.OpenItemOptions(Pizza);
+        Assert.Equal("xl", ctl.Taking.Value.EditingPreset!.Variants["size"]);
+    }
+
+    [Fact]
     public async Task Send_of_a_new_ticket_goes_to_the_kitchen_and_the_next_send_is_its_round()
     {
         await using var cloud = await CloudApiServer.StartAsync();
