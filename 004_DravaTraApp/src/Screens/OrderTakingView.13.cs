@@ -611,7 +611,7 @@ namespace DravaTra.App.Screens;
                 var paperRow = Ux.Row(
                     Ux.Button("🧾 " + PosAppStrings.ServiceGuestPrecheck,
                         testId: Ux.Id("pos-guest-precheck"),
-                        onClick: () => Observe(PrintTableBillAsync(),
+                        onClick: () => Observe(PrintGuestBillAsync(guestNo, unsent),
                                                "guest.precheck", silent: true)),
                     Ux.Button("💳 " + PosAppStrings.ServiceGuestPay,
                         testId: Ux.Id("pos-guest-pay"),
