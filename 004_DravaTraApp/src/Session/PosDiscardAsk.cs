@@ -78,7 +78,7 @@ public static class PosDiscardAsk
     /// <summary>The lines on the taking surface, counted only while the
     /// surface is active; otherwise zero.</summary>
     public static int UnsentLines(DravaTra.Controller.TakingUi? taking)
-        => taking is { Active: true } surface ? surface.Lines.Count : 0;
+        => taking is { Active: true } surface ? surface.UnsentCount : 0;
 
     /// <summary>
     /// Whether <c>New order</c> must ask at all: only when there are unsent
