@@ -14,6 +14,9 @@ public sealed class PosControllerOptions
     /// <summary>Receives errors the controller logs and goes on from (with what it was doing).</summary>
     public Action<Exception, string>? OnError { get; set; }
 
-    /// <summary>The full record of a location by its id (currency, photo prefix, business type, country, provider); null when the register does not know it.</summary>
+    /// <summary>
+    /// The full record of a location by its id (currency, photo prefix, business type, country, provider); null when the
+    /// register does not know it.
+    /// </summary>
     public Func<string, LocationInfo?>? LocationOf { get; set; }
 }

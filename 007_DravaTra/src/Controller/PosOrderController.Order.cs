@@ -147,7 +147,8 @@ public sealed partial class PosOrderController
         Update(t => t with
         {
             Active = true,
-            Location = _options.LocationOf?.Invoke(order.LocationId) ?? (t.Location?.Id == order.LocationId ? t.Location : new LocationInfo { Id = order.LocationId }),
+            Location = _options.LocationOf?.Invoke(order.LocationId)
+                ?? (t.Location?.Id == order.LocationId ? t.Location : new LocationInfo { Id = order.LocationId }),
             View = ViewFor(order.LocationId) ?? t.View,
             TargetOrder = order,
             DraftMode = order.Status == "draft",
@@ -284,7 +285,8 @@ public sealed partial class PosOrderController
             var reply = await post.PostAsync("orders/get", new JsonObject { ["orderId"] = order.OrderId, ["locationId"] = order.LocationId }).ConfigureAwait(false);
             var lines = (reply?["items"] as JsonArray ?? []).OfType<JsonObject>().Select(LineOf).ToList();
             Update(t => t.TargetOrder?.OrderId != order.OrderId ? t
-                : t.DraftMode ? t with { SavedLines = lines } : t with { Lines = [.. lines.Select(l => l with { KitchenLocked = true }), .. t.Lines.Where(l => !l.KitchenLocked)] });
+                : t.DraftMode ? t with { SavedLines = lines }
+                : t with { Lines = [.. lines.Select(l => l with { KitchenLocked = true }), .. t.Lines.Where(l => !l.KitchenLocked)] });
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {

@@ -42,10 +42,16 @@ public sealed record TakingUi
     public PosItemOptionsPreset? EditingPreset { get; init; }
 
     // ── ticket ──
-    /// <summary>The ticket's lines: on a live order those the kitchen has (<see cref="TicketLine.KitchenLocked"/>), then the new ones.</summary>
+    /// <summary>
+    /// The ticket's lines: on a live order those the kitchen has (<see cref="TicketLine.KitchenLocked"/>), then the new
+    /// ones.
+    /// </summary>
     public IReadOnlyList<TicketLine> Lines { get; init; } = [];
 
-    /// <summary>Lines of <see cref="TargetOrder"/> already sent to the kitchen: the locked lines of <see cref="Lines"/> (set, they replace them).</summary>
+    /// <summary>
+    /// Lines of <see cref="TargetOrder"/> already sent to the kitchen: the locked lines of <see cref="Lines"/> (set, they
+    /// replace them).
+    /// </summary>
     public IReadOnlyList<TicketLine> SentLines
     {
         get => [.. Lines.Where(l => l.KitchenLocked)];
