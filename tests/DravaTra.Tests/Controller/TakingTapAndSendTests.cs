@@ -45,6 +45,16 @@ public sealed class TakingTapAndSendTests
     }
 
     [Fact]
+    public void A_new_ticket_carries_the_session_s_location_record()
+    {
+        var shop = new LocationInfo { Id = "shop1", BusinessType = "retail", Currency = "EUR", S3Prefix = "p/shop1" };
+        var ctl = new PosOrderController(new PosControllerServices { StationId = "st1" },
+            new PosControllerOptions { Locale = "en", LocationOf = id => id == shop.Id ? shop : null });
+        ctl.StartNewOrder(locationId: "shop1");
+        Assert.Equal((shop, "EUR", "pickup"), (ctl.Taking.Value.Location, ctl.Taking.Value.Currency, ctl.Taking.Value.OrderType));
+    }
+
+    [Fact]
     public void A_tap_adds_a_plain_item_asks_a_combo_its_slots_weighs_a_weighed_item_and_opens_the_sheet_for_choices()
     {
         var ctl = Controller("http://127.0.0.1:9");
