@@ -322,6 +322,7 @@ public sealed class PosSession : IAsyncDisposable
             Locale = Locale,
             Text = Text,
             OnError = (e, m) => log.Warn("pos", m, e),
+            LocationOf = Location,
         });
         // Orders go to the cloud over REST: what the kitchen prints from is handed to kitchen printing as order signals.
         Controller.KitchenSignal += (command, result) => KitchenPrint?.Observe(command, result);

@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Text.Json.Nodes;
 using DravaTra.Catalog;
+using DravaTra.Host;
 using DravaTra.Orders.Tracking;
 using Garvora.Core.Models;
 using Garvora.Core.Orders;
@@ -67,7 +68,7 @@ public sealed partial class PosOrderController
     private TakingUi NewTicket(TakingUi t, string id)
     {
         var same = t.Location?.Id == id;
-        var loc = same ? t.Location! : new LocationInfo { Id = id };
+        var loc = _options.LocationOf?.Invoke(id) ?? (same ? t.Location! : new LocationInfo { Id = id });
         return new TakingUi
         {
             Active = true,
@@ -79,7 +80,7 @@ public sealed partial class PosOrderController
             CategoryNodes = same ? t.CategoryNodes : [],
             MenuCachedAtMs = same ? t.MenuCachedAtMs : null,
             OffScheduleIds = same ? t.OffScheduleIds : new HashSet<string>(),
-            AvailableTables = same ? t.AvailableTables : [],
+            AvailableTables = same ? t.AvailableTables : _tables.GetValueOrDefault(id) ?? [],
             CancelReasons = t.CancelReasons,
             OrderType = DefaultOrderType(loc),
         };
@@ -88,8 +89,9 @@ public sealed partial class PosOrderController
     /// <summary>
     /// Adds an item with its options: <paramref name="variants"/> (group → variant), <paramref name="addons"/>,
     /// <paramref name="modifiers"/> (group → options) with their <paramref name="prefixes"/>; a weighed quantity, an own
-    /// <paramref name="price"/> or a <paramref name="sku"/>'s price replace the menu price. Choices the item's rules refuse
-    /// (a missing variant, a group's bounds, a stopped option) add nothing and set the ticket's error. An equal unsent line
+    /// <paramref name="price"/> or a <paramref name="sku"/>'s price replace the menu price (the SKU's variant is picked).
+    /// Choices the item's rules refuse (a missing variant, a group's bounds, a stopped option) add nothing and set the
+    /// ticket's error. An equal unsent line
     /// of the same guest and course grows instead of a new one, unless <paramref name="separate"/>. A combo asks for its
     /// slots first (<see cref="ComboAddRequested"/>). Returns the line's id, or null when nothing was added.
     /// </summary>
@@ -105,6 +107,8 @@ public sealed partial class PosOrderController
             return null;
         }
         variants = WithSticky(item, variants);
+        if (sku is not null && item.VariantGroups.FirstOrDefault(g => g.Variants.Any(v => v.Id == sku.VariantId)) is { } skuGroup)
+            variants = new Dictionary<string, string>(variants) { [skuGroup.Id] = sku.VariantId };
         var picks = ModifierGroups.Compact(modifiers ?? new Dictionary<string, IReadOnlyList<string>>());
         var pre = ModifierGroups.CompactPrefixes(item.Modifiers, picks, prefixes ?? new Dictionary<string, string>());
         if (OptionRefusal(item, variants, addons, picks, pre, t) is { } refusal)
@@ -131,6 +135,7 @@ public sealed partial class PosOrderController
             Quantity = quantity,
             ItemPrice = Math.Round(unit, 2, MidpointRounding.AwayFromZero),
             Item = item,
+            VariantId = sku is not null && sku.VariantId.Length > 0 ? sku.VariantId : null,
             Kind = weighed ? TicketLineKind.Measured : TicketLineKind.Piece,
             SoldByWeight = weighed || item.SoldByWeight,
             OptionNames = names.Count > 0 ? names : null,
@@ -212,7 +217,7 @@ public sealed partial class PosOrderController
 
     /// <summary>A line of the order the kitchen already has (not of a parked bill).</summary>
     private TicketLine? SentLine(string lineId) =>
-        Taking.Value is { DraftMode: false } t && t.Lines.All(l => l.LineId != lineId) ? t.SentLines.FirstOrDefault(l => l.LineId == lineId) : null;
+        Taking.Value is { DraftMode: false } t ? t.Lines.FirstOrDefault(l => l.LineId == lineId && l.KitchenLocked) : null;
 
     private void RemoveUnsent(string lineId) => Update(t =>
         t.Submitting || t.Lines.All(l => l.LineId != lineId) || t.Lines.First(l => l.LineId == lineId).KitchenLocked
@@ -234,9 +239,22 @@ public sealed partial class PosOrderController
             ? t with { Lines = Replace(t.Lines, line with { Note = string.IsNullOrWhiteSpace(note) ? null : note.Trim() }) }
             : t);
 
-    /// <summary>Opens the options sheet of an item (with a preset's choices, if given).</summary>
-    public void OpenItemOptions(CdnMenuItem item, PosItemOptionsPreset? preset = null) =>
+    /// <summary>
+    /// A tapped item (options sheet or direct add): a combo asks for its slots (<see cref="ComboAddRequested"/>), a
+    /// weighed item goes to the scale, a plain item is added at once; an item with choices (or a preset's) opens its
+    /// options sheet, with the armed sticky sizes picked.
+    /// </summary>
+    public void OpenItemOptions(CdnMenuItem item, PosItemOptionsPreset? preset = null)
+    {
+        if (preset is null && Taking.Value.Active)
+        {
+            if (IsCombo(item)) { ComboAddRequested?.Invoke(item); return; }
+            if (item.SoldByWeight && RequestWeigh(item)) return;
+            if (TakingScreen.IsPlain(item)) { AddLine(item, new Dictionary<string, string>(), [], 1, false, null, false, null); return; }
+        }
+        preset ??= StickyPreset(item);
         Update(t => t.Active ? t with { Editing = item, EditingPreset = preset, Error = null } : t);
+    }
 
     public void CloseItemOptions() => Update(t => t.Editing is null ? t : t with { Editing = null, EditingPreset = null });
 
@@ -298,10 +316,14 @@ public sealed partial class PosOrderController
             OrderTypeAutoFrom = table is not null ? "table" : t.OrderTypeAutoFrom == "table" ? null : t.OrderTypeAutoFrom,
         });
 
-    /// <summary>The tables of the ticket's location, from the account's table codes.</summary>
-    public void SetTableCodes(IReadOnlyList<TableCode> codes) => Update(t =>
-        t.Location?.Id is not { } loc ? t
-        : t with { AvailableTables = [.. codes.Where(c => c.LocationId == loc)], Table = t.Table is { } cur && codes.All(c => c.Id != cur.Id) ? null : t.Table });
+    /// <summary>The tables of the ticket's location, from the account's table codes (kept by location for a later location change).</summary>
+    public void SetTableCodes(IReadOnlyList<TableCode> codes)
+    {
+        foreach (var at in codes.GroupBy(c => c.LocationId)) _tables[at.Key] = [.. at];
+        Update(t =>
+            t.Location?.Id is not { } loc ? t
+            : t with { AvailableTables = [.. codes.Where(c => c.LocationId == loc)], Table = t.Table is { } cur && codes.All(c => c.Id != cur.Id) ? null : t.Table });
+    }
 
     // ── order type, notes ──
 
