@@ -307,19 +307,8 @@ public sealed partial class PosOrderController
             await CallAsync(path, body, ct).ConfigureAwait(false);
             return done;
         }
-        catch (StaffApiException e)
-        {
-            return (e.Status, e.ErrorCode) switch
-            {
-                (_, "pin_taken") => StaffCredentialsMsg.ErrPinTaken,
-                (_, "pin_invalid") => StaffCredentialsMsg.ErrPinInvalid,
-                (_, "badge_taken") => StaffCredentialsMsg.ErrBadgeTaken,
-                (_, "badge_invalid") => StaffCredentialsMsg.ErrBadgeInvalid,
-                (_, "out_of_scope") => StaffCredentialsMsg.ErrOutOfScope,
-                (401 or 403, _) => StaffCredentialsMsg.ErrNoRights,
-                _ => StaffCredentialsMsg.ErrGeneric,
-            };
-        }
+        // The sheet's own decoder reads the refusal (a server without badges answers 404/501 to a badge save).
+        catch (StaffApiException e) { return StaffCredentialsFlow.ErrorOf(e, badge: path == "staff/set-badge"); }
         catch (HttpRequestException) { return StaffCredentialsMsg.AuthNetwork; }
     }
 

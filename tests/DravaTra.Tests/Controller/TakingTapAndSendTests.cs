@@ -77,6 +77,21 @@ public sealed class TakingTapAndSendTests
     }
 
     [Fact]
+    public void An_armed_quantity_ends_the_tapped_line_at_that_count_new_or_stacked()
+    {
+        var ctl = Controller("http://127.0.0.1:9");
+        var arm = new Garvora.UI.Input.PosQtyArm();
+        foreach (var expected in new[] { 3.0, 5.0 })
+        {
+            arm.Arm(expected == 3 ? 3 : 2, ctl.Taking.Value.Lines);
+            ctl.OpenItemOptions(Tea);                                                     // a new line, then the same line stacked
+            var (lineId, change) = arm.OnLines(ctl.Taking.Value.Lines)!.Value;
+            ctl.ChangeLineQty(lineId, change);                                            // as the screen applies it
+            Assert.Equal(expected, Assert.Single(ctl.Taking.Value.Lines).Quantity);
+        }
+    }
+
+    [Fact]
     public void An_armed_size_opens_the_options_sheet_picked_over_the_default()
     {
         var ctl = Controller("http://127.0.0.1:9");

@@ -28,9 +28,9 @@ public sealed class PosQtyArm
     }
 
     /// <summary>
-    /// The line the armed quantity now applies to and the quantity it should get: a new line gets
-    /// the armed count; a stacked line that grew by one gets its old count plus the armed one.
-    /// Null while nothing was added; a hit disarms.
+    /// The line the armed quantity now applies to and the change its count needs (what
+    /// <c>ChangeLineQty</c> takes): a new line ends at the armed count; a stacked line that grew by
+    /// one ends at its old count plus the armed one. Null while nothing was added; a hit disarms.
     /// </summary>
     public (string LineId, double Quantity)? OnLines(IReadOnlyList<TicketLine> lines)
     {
@@ -38,8 +38,8 @@ public sealed class PosQtyArm
         foreach (var line in lines)
         {
             if (line.IsCompanion) continue;
-            (string, double)? hit = !_before.TryGetValue(line.LineId, out var was) ? (line.LineId, qty)
-                : line.Quantity > was ? (line.LineId, was + qty)
+            (string, double)? hit = !_before.TryGetValue(line.LineId, out var was) ? (line.LineId, qty - line.Quantity)
+                : line.Quantity > was ? (line.LineId, was + qty - line.Quantity)
                 : null;
             if (hit is null) continue;
             Disarm();
