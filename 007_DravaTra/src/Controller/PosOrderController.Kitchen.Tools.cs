@@ -143,7 +143,7 @@ public sealed partial class PosOrderController
             }, _life.Token).ConfigureAwait(false);
         }
         catch (Exception e) when (e is not OperationCanceledException) { Report(e, "prep ahead"); return false; }
-        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { KitchenLocked = true } : l)] });
+        Update(s => s with { Lines = [.. s.Lines.Select(l => l.LineId == lineId ? l with { KitchenLocked = true, Id = l.LineId } : l)] });
         SignalKitchenSent(t, order, [line], created: false);
         return true;
     }

@@ -267,7 +267,7 @@ public sealed partial class PosOrderController
             DraftMode = draft,
             SavedLines = draft ? lines : s.SavedLines,
             Lines = draft ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
-                : [.. s.Lines.Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true } : l)],
+                : [.. s.Lines.Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true, Id = l.LineId } : l)],
             SentNotes = s.OrderNotes,
             SentGuests = s.Guests,
             SentTabName = s.TabName,
@@ -387,6 +387,7 @@ public sealed partial class PosOrderController
     private static TicketLine LineOf(JsonObject o) => new()
     {
         LineId = o["lineId"]?.GetValue<string>() ?? Guid.NewGuid().ToString("N"),
+        Id = o["lineId"]?.GetValue<string>(),
         ItemId = o["itemId"]?.GetValue<string>() ?? "",
         Name = o["name"]?.GetValue<string>() ?? "",
         Quantity = Num(o["quantity"]) ?? 1,

@@ -120,6 +120,7 @@ public sealed class TakingTapAndSendTests
         Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/round");
         Assert.DoesNotContain(cloud.Calls, c => c.Call == "POST /orders/draft");
         Assert.Equal(2, order["items"]!.AsArray().Count);
+        Assert.All(ctl.Taking.Value.Lines, l => Assert.Equal(l.LineId, l.Id));              // sent: the saved order's line id (a guest's "unsent" reads it)
     }
 
     [Fact]
