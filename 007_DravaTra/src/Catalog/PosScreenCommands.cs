@@ -1,6 +1,7 @@
 using DravaTra.Controller;
 using DravaTra.Money.Comp;
 using DravaTra.OrderLifecycle;
+using DravaTra.Service.QuickMenu;
 
 namespace DravaTra.Catalog;
 
@@ -114,7 +115,7 @@ public static class PosScreenCommands
         ["orderReadyCall"] = new("orderReady", Order),
         ["daySummary"] = new("daySummary", Always),
         ["quickMenuEdit"] = new("quickMenu", c => c.CanHallAdmin),
-        ["quickTileSave"] = new("quickMenu", c => c.Flag("quickMenu.target")),
+        ["quickTileSave"] = new("quickMenu", c => PosQuickMenuCommands.WhySave(c) is null),
         ["parcelHandover"] = new("parcel", c => c.Flag("parcel.pickupPoint")),
         ["schoolPay"] = new("school", c => c.Flag("school.education")),
         ["appointmentCheckout"] = new("appt", c => c.Flag("appt.vertical")),

@@ -56,6 +56,8 @@ public sealed class HandledCommandRulesTests
         Assert.False(On("quickMenuEdit", screen));
         Assert.True(On("keypad", admin));
         Assert.True(On("quickMenuEdit", admin));
+        Assert.False(On("quickTileSave", screen.With("quickMenu.target", true)));           // saving a tile needs the right too
+        Assert.True(On("quickTileSave", admin.With("quickMenu.target", true)));
         Assert.True(On("qrPay", ctx.With("qr.providers", true).With("money.due", 12)));     // its own facts, not the pay link's
         Assert.False(On("roomCharge", ctx.With("room.hotel", false)));
         Assert.False(On("networkStock", ctx.With("stockReserve.selectedLine", false)));
