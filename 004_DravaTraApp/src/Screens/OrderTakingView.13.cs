@@ -604,10 +604,10 @@ namespace DravaTra.App.Screens;
             if (order is not null && !_ui.DraftMode)
             {
                 var guestNo = view.GuestNo;
-                // Lines with positive quantity that belong to this guest, or to no guest at all,
-                // count as unsent. When there are none, the guest's rounds print as already
+                // Lines not sent yet with positive quantity that belong to this guest, or to no guest
+                // at all, count as unsent. When there are none, the guest's rounds print as already
                 // applied.
-                var unsent = _ui.Lines.Any(l => l.Quantity > 0 && (l.GuestNo == guestNo || l.GuestNo == null));
+                var unsent = _ui.Lines.Any(l => !l.KitchenLocked && l.Quantity > 0 && (l.GuestNo == guestNo || l.GuestNo == null));
                 var paperRow = Ux.Row(
                     Ux.Button("🧾 " + PosAppStrings.ServiceGuestPrecheck,
                         testId: Ux.Id("pos-guest-precheck"),
