@@ -89,7 +89,7 @@ public sealed partial class OrderTakingView : UserControl
                         CashShiftUiState shiftState = view._shell.Models.Shift.State.Value;
                         // An order in draft mode counts as having no target.
                         bool hasTarget = view._ui.TargetOrder != null && !view._ui.DraftMode;
-                        AdvanceBlock block = PosAdvances.PreBlock(view._ui.Lines.Count > 0, hasTarget, view.Session.Network.IsOnline(), shiftState.HasOpenShift);
+                        AdvanceBlock block = PosAdvances.PreBlock(view._ui.UnsentCount > 0, hasTarget, view.Session.Network.IsOnline(), shiftState.HasOpenShift);
                         if (block == AdvanceBlock.None && view._ui.TargetOrder is OrderSummary target) {
                             view.Session.ShowFlash(this.nqx.t.Loading);
                             prepare = view.Ctl.PrepareAdvanceAsync(target, view.Session.Life).GetAwaiter();

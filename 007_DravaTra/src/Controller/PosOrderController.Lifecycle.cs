@@ -59,6 +59,7 @@ public sealed partial class PosOrderController
         Update(t => t with
         {
             Lines = [.. t.Lines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
+            SavedLines = [.. t.SavedLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
         SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3));

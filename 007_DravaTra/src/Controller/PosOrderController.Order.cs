@@ -200,7 +200,8 @@ public sealed partial class PosOrderController
         }
         Update(s => s with { Submitting = true, Error = null });
         var draft = park || t.DraftMode && t.TargetOrder is not null;
-        var lines = draft ? t.SavedLines.Concat(t.Lines).ToList() : t.Lines.Where(l => !l.KitchenLocked).ToList();
+        // A parked bill's saved lines join the new ones; a live bill parked keeps its sent lines, which stand in Lines.
+        var lines = draft ? (t.DraftMode ? t.SavedLines.Concat(t.Lines) : t.Lines).ToList() : t.Lines.Where(l => !l.KitchenLocked).ToList();
         var body = new JsonObject
         {
             ["locationId"] = t.Location!.Id,
@@ -265,7 +266,7 @@ public sealed partial class PosOrderController
                 Status = draft ? "draft" : "open", TabName = t.TabName, TotalAmount = t.Total, Source = "pos",
             },
             DraftMode = draft,
-            SavedLines = draft ? lines : s.SavedLines,
+            SavedLines = draft ? lines : [.. s.SavedLines, .. lines],
             Lines = draft ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
                 : [.. s.Lines.Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true, Id = l.LineId } : l)],
             SentNotes = s.OrderNotes,
@@ -287,7 +288,7 @@ public sealed partial class PosOrderController
             var lines = (reply?["items"] as JsonArray ?? []).OfType<JsonObject>().Select(LineOf).ToList();
             Update(t => t.TargetOrder?.OrderId != order.OrderId ? t
                 : t.DraftMode ? t with { SavedLines = lines }
-                : t with { Lines = [.. lines.Select(l => l with { KitchenLocked = true }), .. t.Lines.Where(l => !l.KitchenLocked)] });
+                : t with { SavedLines = lines, Lines = [.. lines.Select(l => l with { KitchenLocked = true }), .. t.Lines.Where(l => !l.KitchenLocked)] });
         }
         catch (Exception e) when (e is not OperationCanceledException)
         {

@@ -224,10 +224,10 @@ public sealed partial class PosOrderController
             ? t
             : t with { Lines = [.. t.Lines.Where(l => l.LineId != lineId)] });
 
-    /// <summary>Puts a removed line back where it stood (undo).</summary>
+    /// <summary>Puts a removed line back where it stood (undo); a sent line, voided on the server, does not come back.</summary>
     public void RestoreLine(TicketLine line, int index) => Update(t =>
     {
-        if (t.Lines.Any(l => l.LineId == line.LineId)) return t;
+        if (line.KitchenLocked || t.Lines.Any(l => l.LineId == line.LineId)) return t;
         var lines = t.Lines.ToList();
         lines.Insert(Math.Clamp(index, 0, lines.Count), line);
         return t with { Lines = lines };

@@ -49,16 +49,16 @@ public sealed record TakingUi
     public IReadOnlyList<TicketLine> Lines { get; init; } = [];
 
     /// <summary>
-    /// Lines of <see cref="TargetOrder"/> already sent to the kitchen: the locked lines of <see cref="Lines"/> (set, they
-    /// replace them).
+    /// Lines of <see cref="TargetOrder"/> already sent: on a live order the locked lines of <see cref="Lines"/> (set, they
+    /// replace them), on a parked one its saved lines (the screen's "sent" block).
     /// </summary>
     public IReadOnlyList<TicketLine> SentLines
     {
-        get => [.. Lines.Where(l => l.KitchenLocked)];
+        get => DraftMode ? SavedLines : [.. Lines.Where(l => l.KitchenLocked)];
         init => Lines = [.. value.Select(l => l with { KitchenLocked = true }), .. Lines.Where(l => !l.KitchenLocked)];
     }
 
-    /// <summary>Lines of a parked (draft) order as last saved.</summary>
+    /// <summary>Lines of <see cref="TargetOrder"/> as last saved: a parked order's, or a live order's as the kitchen has them.</summary>
     public IReadOnlyList<TicketLine> SavedLines { get; init; } = [];
 
     /// <summary>The order the ticket adds to; null for a new order.</summary>

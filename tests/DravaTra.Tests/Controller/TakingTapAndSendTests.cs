@@ -130,6 +130,7 @@ public sealed class TakingTapAndSendTests
         var ctl = await LiveOrderAsync(cloud);
         var line = Assert.Single(ctl.Taking.Value.Lines);
         Assert.True(line.KitchenLocked);
+        Assert.Equal(line.LineId, Assert.Single(ctl.Taking.Value.SavedLines).LineId);  // the order's saved lines: staff meal, room-charge slip
         Assert.Equal((6, 0, "2026-12-13T19:30:00Z"), (ctl.Taking.Value.Total, ctl.Taking.Value.UnsentCount, ctl.Taking.Value.ScheduledFor));
         ctl.ChangeLineQty(line.LineId, 1);                                            // a line the kitchen has does not grow
         Assert.Equal(2, Assert.Single(ctl.Taking.Value.Lines).Quantity);
@@ -138,6 +139,10 @@ public sealed class TakingTapAndSendTests
         ctl.ChangeLineQty(line.LineId, -1);
         await WaitAsync(() => ctl.Taking.Value.Lines[0].Quantity == 1);
         Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/void-lines" && c.Body.Contains("guest left"));
+        ctl.RemoveLine(line.LineId);                                                  // voided whole: the screen's undo cannot bring it back
+        await WaitAsync(() => ctl.Taking.Value.Lines.Count == 0);
+        ctl.RestoreLine(line, 0);
+        Assert.Empty(ctl.Taking.Value.Lines);
     }
 
     [Fact]
@@ -148,6 +153,8 @@ public sealed class TakingTapAndSendTests
         ctl.AddLine(Pizza, new Dictionary<string, string>(), [], 1, false, null, false, null);
         var parked = await ctl.ParkTicketAsync(CancellationToken.None);
         Assert.Equal(["tea", "pizza"], cloud.Orders[parked.OrderId!]["items"]!.AsArray().Select(i => i!["itemId"]!.GetValue<string>()));
+        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
+        await WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);                    // reopened: the screen's "sent" block of the parked bill
     }
 
     [Fact]
