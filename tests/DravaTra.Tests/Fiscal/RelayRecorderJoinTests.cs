@@ -26,6 +26,11 @@ public sealed class RelayRecorderJoinTests
         relay.OnFrame("""{"type":"hardware.result","id":"h1","data":{"error":"shift_closed"}}""");
         Assert.Equal(new FiscalOutcome(false, false, "shift_closed"), await sale);
         Assert.Equal("o_9", recorder.Find("o_9")?.OpId);
+
+        sale = channel.SaleAsync("loc1", new JsonObject { ["opId"] = "o_10" }, CancellationToken.None);
+        relay.OnFrame("""{"type":"hardware.result","id":"h1","data":{"ok":false}}""");
+        Assert.Equal(new FiscalOutcome(false, false, "refused"), await sale);
+        Assert.Equal("o_10", recorder.Find("o_10")?.OpId);
     }
 
     [Fact]

@@ -30,7 +30,9 @@ public sealed class PosFiscalChannel(
             var reply = await relay.SendAsync(locationId, "fiscal.sale", payload, SaleTimeout, ct).ConfigureAwait(false) as JsonObject;
             var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
             if (error is "no_fiscal" or "no_device") return new FiscalOutcome(false, true, null);
-            return error is null ? new FiscalOutcome(true, false, null) : new FiscalOutcome(false, false, error);
+            // An "ok": false reply is refused, as the bridge's own answer (LanFiscal) and the sale recorder read it.
+            var refused = reply?["ok"] is JsonValue ok && ok.TryGetValue(out bool good) && !good;
+            return error is null && !refused ? new FiscalOutcome(true, false, null) : new FiscalOutcome(false, false, error ?? "refused");
         }
         catch (Exception ex) when (ex is HardwareCommandException or IOException or TimeoutException)
         {
