@@ -447,11 +447,13 @@ public sealed class CheckoutHost : IDisposable
         Set(s => s with { GiftCard = s.GiftCard with { Busy = true, Error = null } });
         try
         {
-            await post.PostAsync("giftcards/redeem", new JsonObject
-            {
-                ["cardId"] = card.CardId, ["amount"] = take, ["currency"] = p.Currency, ["orderId"] = p.Order.OrderId,
-                ["opId"] = "gc-" + Guid.NewGuid().ToString("N"),
-            }, Life);
+            // A training sale takes nothing off the card.
+            if (!_training.Active)
+                await post.PostAsync("giftcards/redeem", new JsonObject
+                {
+                    ["cardId"] = card.CardId, ["amount"] = take, ["currency"] = p.Currency, ["orderId"] = p.Order.OrderId,
+                    ["opId"] = "gc-" + Guid.NewGuid().ToString("N"),
+                }, Life);
             var minor = BillMoney.ToMinor(take, p.Currency);
             _gift.Add((new AppliedGiftCard(card.CardId, card.Last4, minor, Math.Max(0, card.BalanceMinor - minor)), take));
             Set(s => s with { GiftCard = new GiftCardUiState { Applied = [.. _gift.Select(g => g.Card)] } });
@@ -543,7 +545,8 @@ public sealed class CheckoutHost : IDisposable
         Set(s => s with { Debt = s.Debt with { Busy = true, Error = null, Confirm = null } });
         try
         {
-            var r = await post.PostAsync("debts/charge", new JsonObject
+            // A training sale puts nothing on the guest's tab.
+            var r = _training.Active ? null : await post.PostAsync("debts/charge", new JsonObject
             {
                 ["locationId"] = p.Order.LocationId, ["orderId"] = p.Order.OrderId, ["phone"] = guest.Phone, ["name"] = guest.Name,
                 ["amount"] = amount, ["currency"] = p.Currency, ["confirmed"] = confirmed,

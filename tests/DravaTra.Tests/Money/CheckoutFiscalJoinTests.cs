@@ -157,6 +157,13 @@ public sealed class CheckoutFiscalJoinTests
         Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
         Assert.True(host.State.Value.ResultTraining);
         Assert.Equal((null, 0, 0, 1, 10d), (shell.Charge, cloud.Payments.Count, fiscal, training.State!.Sales, training.State.Total));
+
+        (_, host, _) = await PayingAsync(cloud, training: training);
+        host.State.Value = host.State.Value with { GiftCard = new GiftCardUiState { Preview = new GiftCardPreview("gc1", "1234", 500, null) } };
+        await host.GiftCardApplyAsync(5, 0);
+        await host.PayDebtAsync(0, null, "u1", new DebtGuest("+100", "Ann"), false);
+        Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.DoesNotContain(cloud.Calls, c => c.Call is "POST /giftcards/redeem" or "POST /debts/charge");
     }
 
     [Fact]
