@@ -38,6 +38,7 @@ public sealed class CheckoutHost : IDisposable
     private readonly List<(AppliedGiftCard Card, double Amount)> _gift = [];
     private (AppliedCorporate Account, double Amount)? _corporate;
     private (PayChoice Choice, double Amount)? _cardPending;
+    private (PayChoice Choice, double Amount, JsonObject Card)? _cardCharged;
 
     /// <summary>The sheet of <paramref name="controller"/>'s ticket; sales in <paramref name="training"/> (the register's one mode by default) are practice.</summary>
     public CheckoutHost(PosOrderController controller, ICheckoutPorts ports, CheckoutOptions options, PosTrainingMode? training = null)
@@ -128,6 +129,7 @@ public sealed class CheckoutHost : IDisposable
         _gift.Clear();
         _corporate = null;
         _cardPending = null;
+        _cardCharged = null;
         _last = null;
         _ports.ClearTipAfter();
         _ports.OpenDetail(order);
@@ -194,6 +196,7 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value is not { Paying: { } p, Progress: null }) return;
         _last = choice;
         _lastMix = null;
+        _cardCharged = null;
         var amount = Payable(p, choice);
         if (choice.Method == "card" && _terminal is { } t && amount > 0 && !_training.Active)
         {
@@ -214,6 +217,7 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value is not { Paying: { } p, Progress: null }) return Task.CompletedTask;
         _last = choice with { Method = "card" };
         _lastMix = null;
+        _cardCharged = null;
         return PayAsync(p, _last, Payable(p, _last), new JsonObject { ["manual"] = true }, null);
     }
 
@@ -223,6 +227,7 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value is not { Paying: { } p, Progress: null } || mix is not { Card: { } card }) return Task.CompletedTask;
         _last = new PayChoice(tip, "mixed", shiftId, cashierSub, mix.Cash);
         _lastMix = mix;
+        _cardCharged = null;
         var split = new JsonArray(new JsonObject { ["method"] = "cash", ["amount"] = mix.Cash }, new JsonObject { ["method"] = "card", ["amount"] = card });
         return PayAsync(p, _last, Math.Round(mix.Cash + card, 2), null, split);
     }
@@ -232,6 +237,8 @@ public sealed class CheckoutHost : IDisposable
     {
         if (State.Value is not { Paying: { } p, Progress: PaymentProgress.Failed } || _last is not { } last) return Task.CompletedTask;
         Set(s => s with { Progress = null });
+        // A card the terminal already charged is booked again with its record, not charged a second time.
+        if (_cardCharged is { } charged) return PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
         return last.Method == "mixed" && _lastMix is { } mix
             ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix)
             : ConfirmAsync(last);
@@ -246,6 +253,7 @@ public sealed class CheckoutHost : IDisposable
         var choice = pending.Choice with { Tip = pending.Choice.Tip + tip };
         var card = payment.ToJson();
         card["opId"] = opId;
+        _cardCharged = (choice, pending.Amount + tip, card);
         await PayAsync(p, choice, pending.Amount + tip, card, null);
         return State.Value.Progress is PaymentProgress.Done;
     }

@@ -142,6 +142,20 @@ public sealed class CheckoutFiscalJoinTests
     }
 
     [Fact]
+    public async Task A_charged_card_whose_booking_failed_is_booked_again_on_retry_not_charged_again()
+    {
+        var cloud = await CloudApiServer.StartAsync();
+        var (_, host, shell) = await PayingAsync(cloud, terminal: new TerminalInfo("t1", "Ingenico", null));
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+        var payment = new CardTerminalPayment("op1", "Ingenico", "Ingenico", "t1", 1000, "EUR", "tx1", null, null, null, null, false);
+        await cloud.DisposeAsync();
+        Assert.False(await host.CardApprovedAsync(shell.Charge!, "op1", payment, ReaderTip.Of(ReaderTipRequest.Off, null)));
+        await host.RetryAsync();
+        Assert.Equal(CardTerminalStatus.Ready, host.CardTerminalState());
+        Assert.IsType<PaymentProgress.Failed>(host.State.Value.Progress);
+    }
+
+    [Fact]
     public async Task A_sale_in_training_mode_is_counted_there_and_reaches_no_terminal_cloud_or_fiscal_register()
     {
         await using var cloud = await CloudApiServer.StartAsync();
