@@ -142,6 +142,20 @@ public sealed class CheckoutFiscalJoinTests
     }
 
     [Fact]
+    public async Task A_charged_card_whose_booking_failed_is_booked_again_on_retry_not_charged_again()
+    {
+        var cloud = await CloudApiServer.StartAsync();
+        var (_, host, shell) = await PayingAsync(cloud, terminal: new TerminalInfo("t1", "Ingenico", null));
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+        var payment = new CardTerminalPayment("op1", "Ingenico", "Ingenico", "t1", 1000, "EUR", "tx1", null, null, null, null, false);
+        await cloud.DisposeAsync();
+        Assert.False(await host.CardApprovedAsync(shell.Charge!, "op1", payment, ReaderTip.Of(ReaderTipRequest.Off, null)));
+        await host.RetryAsync();
+        Assert.Equal(CardTerminalStatus.Ready, host.CardTerminalState());
+        Assert.IsType<PaymentProgress.Failed>(host.State.Value.Progress);
+    }
+
+    [Fact]
     public async Task A_sale_in_training_mode_is_counted_there_and_reaches_no_terminal_cloud_or_fiscal_register()
     {
         await using var cloud = await CloudApiServer.StartAsync();
@@ -157,6 +171,13 @@ public sealed class CheckoutFiscalJoinTests
         Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
         Assert.True(host.State.Value.ResultTraining);
         Assert.Equal((null, 0, 0, 1, 10d), (shell.Charge, cloud.Payments.Count, fiscal, training.State!.Sales, training.State.Total));
+
+        (_, host, _) = await PayingAsync(cloud, training: training);
+        host.State.Value = host.State.Value with { GiftCard = new GiftCardUiState { Preview = new GiftCardPreview("gc1", "1234", 500, null) } };
+        await host.GiftCardApplyAsync(5, 0);
+        await host.PayDebtAsync(0, null, "u1", new DebtGuest("+100", "Ann"), false);
+        Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.DoesNotContain(cloud.Calls, c => c.Call is "POST /giftcards/redeem" or "POST /debts/charge");
     }
 
     [Fact]
