@@ -108,7 +108,7 @@ public sealed partial class PosOrderController
             {
                 var printed = await fiscal.SaleAsync(state.LocationId, new JsonObject
                 {
-                    ["type"] = "refund", ["opId"] = opId, ["orderId"] = state.Order.OrderId, ["amount"] = PosLayaways.Major(refunded), ["line"] = lineName,
+                    ["type"] = "refund", ["kind"] = "refund", ["opId"] = opId, ["orderId"] = state.Order.OrderId, ["amount"] = PosLayaways.Major(refunded), ["line"] = lineName,
                 }, ct).ConfigureAwait(false);
                 if (!printed.Ok && !printed.Skipped) fiscalFailed++;
             }

@@ -294,7 +294,7 @@ public sealed partial class PosOrderController
             {
                 fiscal = await channel.SaleAsync(saga.LocationId, new JsonObject
                 {
-                    ["type"] = "refund", ["opId"] = saga.Id, ["method"] = Str(request["method"]), ["receipt"] = ToJson(saga.Refund),
+                    ["type"] = "refund", ["kind"] = "refund", ["opId"] = saga.Id, ["method"] = Str(request["method"]), ["receipt"] = ToJson(saga.Refund),
                 }, ct).ConfigureAwait(false);
             }
             catch (Exception e) when (e is not OperationCanceledException)

@@ -76,7 +76,7 @@ public sealed partial class PosOrderController
         if (deps.Caps.Refunds && _services.Fiscal is { } channel)
             fiscal = await channel.SaleAsync(deps.LocationId, new JsonObject
             {
-                ["type"] = "refund", ["opId"] = opId, ["line"] = line, ["amount"] = PosSchoolPay.Major(draft.AmountMinor), ["method"] = draft.Method,
+                ["type"] = "refund", ["kind"] = "refund", ["opId"] = opId, ["line"] = line, ["amount"] = PosSchoolPay.Major(draft.AmountMinor), ["method"] = draft.Method,
             }, ct).ConfigureAwait(false);
         var movementFailed = draft.Method == "cash" && await SchoolCashAsync(deps, CashMovementType.PayOut, draft.AmountMinor, reason, opId, ct).ConfigureAwait(false);
         var receipt = SchoolReceiptOf(reply);

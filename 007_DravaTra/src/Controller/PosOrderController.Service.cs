@@ -430,7 +430,7 @@ public sealed partial class PosOrderController
         if (!state.FiscalDone)
         {
             var fiscal = _services.Fiscal is { } channel
-                ? await channel.SaleAsync(req.LocationId, new JsonObject { ["type"] = "refund", ["opId"] = req.OpBase + "-fz", ["receipt"] = ToJson(state.Refund) }, ct)
+                ? await channel.SaleAsync(req.LocationId, new JsonObject { ["type"] = "refund", ["kind"] = "refund", ["opId"] = req.OpBase + "-fz", ["receipt"] = ToJson(state.Refund) }, ct)
                     .ConfigureAwait(false)
                 : new FiscalOutcome(false, true, null);
             state = state with { FiscalDone = fiscal.Ok || fiscal.Skipped, Fiscal = fiscal };
