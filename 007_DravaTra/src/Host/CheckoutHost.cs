@@ -267,11 +267,8 @@ public sealed class CheckoutHost : IDisposable
 
     /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding.</summary>
     private double Payable(PayingState p, PayChoice choice) =>
-        Math.Max(0, Math.Round(p.Due - CashDiscount(p, choice.Method) + choice.Tip + (choice.Extras?.Donation ?? 0) - PaidSoFar
+        Math.Max(0, Math.Round(p.Due - CheckoutLogic.CashDiscount(p.Due, p.CashDiscountPercent, choice.Method) + choice.Tip + (choice.Extras?.Donation ?? 0) - PaidSoFar
             + (choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding ?? 0 : 0), 2));
-
-    private static double CashDiscount(PayingState p, string method) => method == "cash" && p.CashDiscountPercent > 0
-        ? Math.Round(p.Due * Math.Min(p.CashDiscountPercent, 100) / 100, 2, MidpointRounding.AwayFromZero) : 0;
 
     private async Task PayAsync(PayingState p, PayChoice choice, double amount, JsonObject? card, JsonArray? split)
     {

@@ -22,11 +22,15 @@ public static class CheckoutLogic
     {
         var tip = tipPercent is { } p ? Round(total * Math.Max(0, p) / 100) : Math.Max(0, CashTender.Parse(customTip) ?? 0);
         var applied = method == "cash" && cashDiscountPercent > 0;
-        var discount = applied ? Round(total * Math.Min(cashDiscountPercent, 100) / 100) : 0;
+        var discount = CashDiscount(total, cashDiscountPercent, method);
         var q = quote(method, tip);
         var payable = total - discount + (q?.Tax ?? 0) + tip - (q?.Paid ?? 0) + (method == "cash" ? q?.CashRounding ?? 0 : 0);
         return new PaySheetFigures(total, tip, discount, applied, q, Math.Max(0, Round(payable)));
     }
+
+    /// <summary>The cash discount on <paramref name="total"/>: its percent (at most 100) when paid in cash, else none.</summary>
+    public static double CashDiscount(double total, double cashDiscountPercent, string method) =>
+        method == "cash" && cashDiscountPercent > 0 ? Round(total * Math.Min(cashDiscountPercent, 100) / 100) : 0;
 
     private static double Round(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 
