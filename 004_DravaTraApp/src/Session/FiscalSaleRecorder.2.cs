@@ -39,10 +39,8 @@ public sealed partial class FiscalSaleRecorder
             if (isSale)
             {
                 // A JSON object whose "ok" is the boolean false, or whose "error" is a reason other
-                // than "no register" (as the fiscal channel reads it), counts as failure.
-                bool reportedFailure = response is JsonObject result
-                    && (result["ok"] is JsonValue ok && ok.TryGetValue(out bool succeeded) && !succeeded
-                        || result["error"] is JsonValue e && e.TryGetValue(out string? error) && error is not ("no_fiscal" or "no_device"));
+                // than "no register", counts as failure, as the fiscal channel reads it.
+                bool reportedFailure = Garvora.Orders.Signals.PosFiscalChannel.RefusalOf(response as JsonObject) is not null;
                 if (!reportedFailure)
                 {
                     owner.Forget(payload);

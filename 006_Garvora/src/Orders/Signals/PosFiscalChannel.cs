@@ -30,14 +30,23 @@ public sealed class PosFiscalChannel(
             var reply = await relay.SendAsync(locationId, "fiscal.sale", payload, SaleTimeout, ct).ConfigureAwait(false) as JsonObject;
             var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
             if (error is "no_fiscal" or "no_device") return new FiscalOutcome(false, true, null);
-            // An "ok": false reply is refused, as the bridge's own answer (LanFiscal) and the sale recorder read it.
-            var refused = reply?["ok"] is JsonValue ok && ok.TryGetValue(out bool good) && !good;
-            return error is null && !refused ? new FiscalOutcome(true, false, null) : new FiscalOutcome(false, false, error ?? "refused");
+            return RefusalOf(reply) is { } refusal ? new FiscalOutcome(false, false, refusal) : new FiscalOutcome(true, false, null);
         }
         catch (Exception ex) when (ex is HardwareCommandException or IOException or TimeoutException)
         {
             return new FiscalOutcome(false, false, ex.Message);
         }
+    }
+
+    /// <summary>
+    /// Why a register refused a relayed sale, as the bridge's own answer (LanFiscal) reads it: its <c>error</c> (other
+    /// than "no register here"), or "refused" for a bare <c>"ok": false</c>; null when it printed or there is no register.
+    /// </summary>
+    public static string? RefusalOf(JsonObject? reply)
+    {
+        var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
+        if (error is not (null or "no_fiscal" or "no_device")) return error;
+        return reply?["ok"] is JsonValue ok && ok.TryGetValue(out bool good) && !good ? error ?? "refused" : null;
     }
 
     /// <summary>The register's status from the bridge, else from the relay; null when neither answers.</summary>
