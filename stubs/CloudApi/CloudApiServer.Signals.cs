@@ -15,8 +15,8 @@ public sealed partial class CloudApiServer
     private void MapSignals() =>
         _app.MapPost("/signals/{kind}", (HttpContext ctx, string kind) =>
         {
-            var body = Calls.LastOrDefault(c => c.Call == "POST " + ctx.Request.Path).Body;
-            if (JsonNode.Parse(body) is not JsonObject command || command["opId"] is null) return Status(ctx, 400);
+            var command = LastBody(ctx);
+            if (command["opId"] is null) return Status(ctx, 400);
             Signals.Enqueue((kind, command));
             return Json(ctx, new JsonObject { ["ok"] = true, ["opId"] = command["opId"]!.DeepClone() });
         });

@@ -58,6 +58,7 @@ public sealed partial class CloudApiServer : IAsyncDisposable
         MapDelivery();
         MapSignals();
         MapHandOver();
+        MapStaff();
     }
 
     public static async Task<CloudApiServer> StartAsync()

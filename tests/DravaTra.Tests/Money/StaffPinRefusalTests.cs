@@ -12,8 +12,8 @@ public sealed class StaffPinRefusalTests
     [Fact]
     public async Task A_pin_the_server_refuses_shows_the_refusal_and_a_saved_one_the_note()
     {
-        await using var cloud = await StaffCredentialsServer.StartAsync();
-        cloud.Taken.Add("1111");
+        await using var cloud = await CloudApiServer.StartAsync();
+        cloud.TakenPins.Add("1111");
         var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
         var ctl = new PosOrderController(new PosControllerServices { Post = money, StationId = "st1" }, new PosControllerOptions { Locale = "en" });
         // Joined as the session joins it: the sheet saves through the controller.
