@@ -144,7 +144,7 @@ public sealed class OrderTakingTests
         Assert.NotNull(ctl.Taking.Value.Error);
     }
 
-    private static async Task WaitAsync(Func<bool> done)
+    internal static async Task WaitAsync(Func<bool> done)
     {
         for (var i = 0; i < 100 && !done(); i++) await Task.Delay(20);
         Assert.True(done());

@@ -137,10 +137,10 @@ public sealed class TakingTapAndSendTests
 
         ctl.VoidGate = _ => Task.FromResult<VoidVerdict?>(new VoidVerdict("guest left", null, null));
         ctl.ChangeLineQty(line.LineId, -1);
-        await WaitAsync(() => ctl.Taking.Value.Lines[0].Quantity == 1);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.Lines[0].Quantity == 1);
         Assert.Contains(cloud.Calls, c => c.Call == "POST /orders/void-lines" && c.Body.Contains("guest left"));
         ctl.RemoveLine(line.LineId);                                                  // voided whole: the screen's undo cannot bring it back
-        await WaitAsync(() => ctl.Taking.Value.Lines.Count == 0);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.Lines.Count == 0);
         ctl.RestoreLine(line, 0);
         Assert.Empty(ctl.Taking.Value.Lines);
     }
@@ -154,7 +154,7 @@ public sealed class TakingTapAndSendTests
         var parked = await ctl.ParkTicketAsync(CancellationToken.None);
         Assert.Equal(["tea", "pizza"], cloud.Orders[parked.OrderId!]["items"]!.AsArray().Select(i => i!["itemId"]!.GetValue<string>()));
         ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
-        await WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);                    // reopened: the screen's "sent" block of the parked bill
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);                    // reopened: the screen's "sent" block of the parked bill
     }
 
     [Fact]
@@ -213,13 +213,7 @@ public sealed class TakingTapAndSendTests
         var sent = await ctl.SubmitTicketAsync(CancellationToken.None);
         ctl.StartNewOrder();
         ctl.StartAddItems(new OrderSummary { OrderId = sent.OrderId!, LocationId = "loc1", Status = "open", ScheduledFor = "2026-12-13T19:30:00Z" });
-        await WaitAsync(() => ctl.Taking.Value.Lines.Count == 1);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.Lines.Count == 1);
         return ctl;
-    }
-
-    private static async Task WaitAsync(Func<bool> done)
-    {
-        for (var i = 0; i < 100 && !done(); i++) await Task.Delay(20);
-        Assert.True(done());
     }
 }
