@@ -1,5 +1,6 @@
 // Stand-in for the cloud orders API of the money service, used by tests only: it creates orders, adds rounds, saves
-// drafts, takes order and line discounts, returns an order's lines and takes risk events. Orders live in memory.
+// drafts, takes order and line discounts, returns an order's lines, fires a held course, cancels an order, counts kitchen
+// repeats and takes risk events. Orders live in memory.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -29,6 +30,15 @@ public sealed partial class CloudApiServer
         _app.MapPost("/orders/move-lines", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
         _app.MapPost("/orders/get", ctx => Answer(ctx, b =>
             Orders.TryGetValue(b["orderId"]?.GetValue<string>() ?? "", out var o) ? o.DeepClone().AsObject() : new JsonObject()));
+        _app.MapPost("/orders/fire-course", ctx => OrderChangeAsync(ctx, (order, body) =>
+        {
+            var fired = (body["lineIds"]?.AsArray() ?? []).Select(id => id?.GetValue<string>()).ToHashSet();
+            foreach (var item in order["items"]!.AsArray().OfType<JsonObject>().Where(i => fired.Contains(i["lineId"]?.GetValue<string>())))
+                item["held"] = false;
+        }));
+        _app.MapPost("/orders/cancel", ctx => OrderChangeAsync(ctx, (order, _) => order["status"] = "cancelled"));
+        _app.MapPost("/orders/kitchen-repeat", ctx => OrderChangeAsync(ctx,
+            (order, _) => order["kitchenRepeats"] = (order["kitchenRepeats"]?.GetValue<int>() ?? 0) + 1));
         _app.MapPost("/risk/events", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
     }
 
@@ -41,6 +51,14 @@ public sealed partial class CloudApiServer
         foreach (var item in body["items"]?.AsArray() ?? []) items.Add(item?.DeepClone());
         order["status"] = status ?? body["status"]?.GetValue<string>() ?? "open";
         return new JsonObject { ["orderId"] = id, ["orderNumber"] = order["orderNumber"]?.DeepClone() };
+    });
+
+    /// <summary>Changes a known order (an unknown one is refused with <c>not_found</c>).</summary>
+    private Task OrderChangeAsync(HttpContext ctx, Action<JsonObject, JsonObject> change) => Answer(ctx, body =>
+    {
+        if (!Orders.TryGetValue(body["orderId"]?.GetValue<string>() ?? "", out var order)) return new JsonObject { ["error"] = "not_found" };
+        lock (order) change(order, body);
+        return new JsonObject { ["ok"] = true };
     });
 
     private async Task Answer(HttpContext ctx, Func<JsonObject, JsonObject> reply)

@@ -12,7 +12,7 @@ public sealed partial class PosOrderController
     /// <summary>
     /// An order change the cloud took that the kitchen prints from, as the order signal the register's kitchen printing
     /// reads: a sent ticket (<c>create</c> with its items, or the round's new lines as <c>itemChanges</c>), sent lines
-    /// voided (their new quantity, or <c>delete</c>), a kitchen reprint (<c>kitchenReprint</c>).
+    /// voided (their new quantity, or <c>delete</c>), a fired course (its lines no longer held), a kitchen reprint (<c>kitchenReprint</c>).
     /// </summary>
     public event Action<SignalCommand, SignalResult>? KitchenSignal;
 

@@ -399,6 +399,7 @@ public sealed partial class PosOrderController
         GuestNo = o["guestNo"] is JsonValue g && g.TryGetValue(out int gn) ? gn : null,
         Course = o["course"] is JsonValue cv && cv.TryGetValue(out int cn) ? cn : null,
         SoldByWeight = o["weighed"] is JsonValue w && w.TryGetValue(out bool wb) && wb,
+        Held = o["held"] is JsonValue h && h.TryGetValue(out bool hb) && hb,
         LineDiscount = o["discount"]?.DeepClone() as JsonObject,
         SerialNumber = Str(o["serial"]),
         ProviderSub = Str(o["staffSub"]),

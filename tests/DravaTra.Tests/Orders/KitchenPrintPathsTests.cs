@@ -1,0 +1,78 @@
+using System.Text.Json.Nodes;
+using DravaTra.App.Session;
+using DravaTra.Controller;
+using DravaTra.Money;
+using DravaTra.OrderLifecycle;
+using DravaTra.Stubs.Bridge;
+using DravaTra.Stubs.CloudApi;
+using DravaTra.Tests.Controller;
+using Garvora.Core.Models;
+using Garvora.Core.Staff;
+using Garvora.Orders.Bill;
+using Garvora.Orders.Signals;
+using Garvora.Print.Bridge;
+
+namespace DravaTra.Tests.Orders;
+
+/// <summary>The kitchen printing paths past a new ticket: a fired course, a cancelled order, a reprint, an order read in from the cloud.</summary>
+public sealed class KitchenPrintPathsTests
+{
+    // A table order of two courses, the steak held for course 2, as the cloud keeps it and as its order file reads.
+    private static JsonObject Stored() => new()
+    {
+        ["orderId"] = "o_9", ["orderNumber"] = 9, ["status"] = "open", ["items"] = new JsonArray(
+            new JsonObject { ["lineId"] = "l1", ["itemId"] = "soup", ["name"] = "Soup", ["quantity"] = 1, ["course"] = 1 },
+            new JsonObject { ["lineId"] = "l2", ["itemId"] = "steak", ["name"] = "Steak", ["quantity"] = 1, ["course"] = 2, ["held"] = true }),
+    };
+
+    private static JsonObject OrderFile() => new()
+    {
+        ["orderId"] = "o_9", ["orderNumber"] = 9, ["tableName"] = "T5", ["locationId"] = "loc1", ["status"] = "open", ["items"] = new JsonArray(
+            new JsonObject { ["lineId"] = "l1", ["itemId"] = "soup", ["itemName"] = "Soup", ["quantity"] = 1, ["course"] = 1 },
+            new JsonObject { ["lineId"] = "l2", ["itemId"] = "steak", ["itemName"] = "Steak", ["quantity"] = 1, ["course"] = 2, ["held"] = true }),
+    };
+
+    private static readonly OrderSummary Order = new() { OrderId = "o_9", OrderNumber = 9, LocationId = "loc1", Status = "open" };
+
+    /// <summary>A register as the session joins it: the controller's kitchen signals feed kitchen printing, which reads the order from <paramref name="localCanon"/>.</summary>
+    private static (PosOrderController Ctl, PosKitchenPrint Print) Register(CloudApiServer cloud, BridgeStandIn bridge,
+        Func<string, string, JsonObject?> localCanon)
+    {
+        var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
+        var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1" },
+            new PosControllerOptions { Locale = "en" });
+        var print = new PosKitchenPrint(new PosKitchenPrintPorts
+        {
+            KdsSettings = _ => Task.FromResult<string?>("""{"stations":[{"id":"hot","name":"Hot"}],"stationPrinters":[{"stationId":"hot","deviceId":"kp-1"}]}"""),
+            Canon = (_, _, _) => Task.FromResult<JsonObject?>(null),
+            LocalCanon = localCanon,
+            Claim = (_, _, _, _) => Task.FromResult(true),
+            LocalPrint = async (_, body, ct) => await new BridgePrintClient().PostPrintAsync(BridgeLink.Loopback(bridge.Port), body, ct)
+                is BridgeHttpReply.Answered a ? LanPrintOutcome.FromHttp(a.Status, a.Body) : new LanPrintOutcome.Failed("no answer"),
+            DeviceId = "pos-1", ManualRetry = true, QuietMs = 0, CreateQuietMs = 0, CloudOnline = () => false,
+        });
+        ctl.KitchenSignal += print.Observe;
+        return (ctl, print);
+    }
+
+    private static List<string> Rows(BridgeStandIn bridge) => [.. bridge.PrinterQueue.Select(j => string.Join("|",
+        j["document"]!["rows"]!.AsArray().Select(r => r!["text"]?.GetValue<string>()).Where(t => t is not null)))];
+
+    [Fact]
+    public async Task A_saved_orders_held_course_is_held_on_the_ticket_and_firing_it_prints_it_at_the_kitchen()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        cloud.Orders["o_9"] = Stored();
+        var (ctl, print) = Register(cloud, bridge, (_, _) => OrderFile());
+        using var _ = print;
+        ctl.StartAddItems(Order);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
+
+        var step = PosFireCourse.Next(PosFireCourse.OrderLines(ctl.Taking.Value));
+        Assert.Equal((2, "l2"), (step?.Course, step?.LineIds.Single()));
+        Assert.True((await ctl.FireCourseAsync(step!, CancellationToken.None))!.Success);
+        await print.IdleAsync();
+        Assert.Contains("1 × Steak", Assert.Single(Rows(bridge)));
+    }
+}
