@@ -12,7 +12,8 @@ public sealed partial class PosOrderController
     /// <summary>
     /// An order change the cloud took that the kitchen prints from, as the order signal the register's kitchen printing
     /// reads: a sent ticket (<c>create</c> with its items, or the round's new lines as <c>itemChanges</c>), sent lines
-    /// voided (their new quantity, or <c>delete</c>), a fired course (its lines no longer held), a kitchen reprint (<c>kitchenReprint</c>).
+    /// voided (their new quantity, or <c>delete</c>), a fired course (its lines no longer held), the order cancelled
+    /// (<c>status</c> <c>cancelled</c>), a kitchen reprint (<c>kitchenReprint</c>).
     /// </summary>
     public event Action<SignalCommand, SignalResult>? KitchenSignal;
 
@@ -38,6 +39,9 @@ public sealed partial class PosOrderController
     /// <summary>The order goes to the kitchen again; each reprint has its own number.</summary>
     private void SignalKitchenReprint(OrderSummary order) =>
         SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Interlocked.Increment(ref _kitchenReprints) } });
+
+    /// <summary>The order was cancelled: the kitchen takes back all it has, as for a void.</summary>
+    private void SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });
 
     private void SignalKitchen(OrderSummary order, string action, JsonObject payload)
     {

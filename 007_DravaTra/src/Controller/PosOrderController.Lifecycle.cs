@@ -75,8 +75,12 @@ public sealed partial class PosOrderController
         if (Taking.Value.TargetOrder is not { } order) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, "no order"));
         if (PosOrderLifecycle.NormalizeReason(reason) is not { } why) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, "reason"));
         return LifecycleCallAsync("orders/cancel", order, new JsonObject { ["reason"] = why, ["approval"] = ApprovalJson(approval) }, ct,
-            () => RecordRisk("order_cancel", order.LocationId, Taking.Value.Total, why, order.OrderId,
-                order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: approval));
+            () =>
+            {
+                RecordRisk("order_cancel", order.LocationId, Taking.Value.Total, why, order.OrderId,
+                    order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: approval);
+                SignalKitchenCancel(order);
+            });
     }
 
     /// <summary>Closes the ticket's order without a payment (nothing is due, or it was comped); online only.</summary>

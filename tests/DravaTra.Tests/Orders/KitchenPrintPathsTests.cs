@@ -9,6 +9,7 @@ using DravaTra.Tests.Controller;
 using Garvora.Core.Models;
 using Garvora.Core.Staff;
 using Garvora.Orders.Bill;
+using Garvora.Orders.Hall;
 using Garvora.Orders.Signals;
 using Garvora.Print.Bridge;
 
@@ -31,6 +32,8 @@ public sealed class KitchenPrintPathsTests
             new JsonObject { ["lineId"] = "l1", ["itemId"] = "soup", ["itemName"] = "Soup", ["quantity"] = 1, ["course"] = 1 },
             new JsonObject { ["lineId"] = "l2", ["itemId"] = "steak", ["itemName"] = "Steak", ["quantity"] = 1, ["course"] = 2, ["held"] = true }),
     };
+
+    private static readonly CdnMenuItem Burger = new() { Id = "burger", Name = "Burger", Price = 10, Status = "active" };
 
     private static readonly OrderSummary Order = new() { OrderId = "o_9", OrderNumber = 9, LocationId = "loc1", Status = "open" };
 
@@ -74,5 +77,21 @@ public sealed class KitchenPrintPathsTests
         Assert.True((await ctl.FireCourseAsync(step!, CancellationToken.None))!.Success);
         await print.IdleAsync();
         Assert.Contains("1 × Steak", Assert.Single(Rows(bridge)));
+    }
+    [Fact]
+    public async Task A_cancelled_order_goes_to_the_kitchen_as_a_void()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        var (ctl, print) = Register(cloud, bridge, (_, _) => null);
+        using var _ = print;
+        ctl.StartNewOrder(locationId: "loc1");
+        ctl.AddLine(Burger, new Dictionary<string, string>(), [], 2, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
+        await ctl.SubmitTicketAsync(CancellationToken.None);
+        await print.IdleAsync();
+
+        Assert.Equal(LifecycleOutcome.Ok, (await ctl.CancelTicketOrderAsync("guest left", null)).Outcome);
+        await print.IdleAsync();
+        Assert.Equal(["VOID", "-2 × Burger"], Rows(bridge)[1].Split('|')[3..5]);
     }
 }
