@@ -7,8 +7,6 @@ namespace DravaTra.Controller;
 
 public sealed partial class PosOrderController
 {
-    private int _kitchenReprints;
-
     /// <summary>
     /// An order change the cloud took that the kitchen prints from, as the order signal the register's kitchen printing
     /// reads: a sent ticket (<c>create</c> with its items, or the round's new lines as <c>itemChanges</c>), sent lines
@@ -36,9 +34,9 @@ public sealed partial class PosOrderController
                 : new JsonObject { ["lineId"] = line.LineId, ["delete"] = true }),
         });
 
-    /// <summary>The order goes to the kitchen again; each reprint has its own number.</summary>
+    /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random, so no restart or other register repeats it.</summary>
     private void SignalKitchenReprint(OrderSummary order) =>
-        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Interlocked.Increment(ref _kitchenReprints) } });
+        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Random.Shared.Next(1, int.MaxValue) } });
 
     /// <summary>The order was cancelled: the kitchen takes back all it has, as for a void.</summary>
     private void SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });

@@ -94,4 +94,20 @@ public sealed class KitchenPrintPathsTests
         await print.IdleAsync();
         Assert.Equal(["VOID", "-2 × Burger"], Rows(bridge)[1].Split('|')[3..5]);
     }
+    [Fact]
+    public async Task Each_reprint_of_an_order_has_its_own_op_id_after_a_restart_too()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        cloud.Orders["o_9"] = Stored();
+        for (var start = 0; start < 2; start++)
+        {
+            var (ctl, print) = Register(cloud, bridge, (_, _) => OrderFile());
+            using var _ = print;
+            ctl.StartAddItems(Order);
+            Assert.Equal(LifecycleOutcome.Done, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
+            await print.IdleAsync();
+        }
+        Assert.Equal(2, bridge.PrinterQueue.Select(j => (string?)j["opId"]).Distinct().Count());
+    }
 }
