@@ -62,7 +62,7 @@ public static class FolioSettleRun
             released = ok;
             if (ok) await deps.SaveHold(hold with { Status = "voided", At = at }, ct).ConfigureAwait(false);
         }
-        return new(FolioSettleStatus.Settled, null, capture, payments, receipt, sent is { Success: true, DeliveryStatus: "delivered" },
+        return new(FolioSettleStatus.Settled, null, capture, payments, receipt, sent is { Success: true },
             released, releaseError);
     }
 

@@ -6,18 +6,28 @@ using DravaTra.OrderLifecycle;
 using DravaTra.Stubs.Bridge;
 using DravaTra.Stubs.CloudApi;
 using DravaTra.Tests.Controller;
+using DravaTra.Data;
+using DravaTra.Hotel;
+using DravaTra.Service;
+using Garvora.Core.Cache;
 using Garvora.Core.Models;
 using Garvora.Core.Staff;
 using Garvora.Orders.Bill;
 using Garvora.Orders.Hall;
 using Garvora.Orders.Signals;
 using Garvora.Print.Bridge;
+using Garvora.Sync;
 
 namespace DravaTra.Tests.Orders;
 
-/// <summary>The kitchen printing paths past a new ticket: a fired course, a cancelled order, a reprint, an order read in from the cloud.</summary>
-public sealed class KitchenPrintPathsTests
+/// <summary>
+/// The kitchen printing paths past a new ticket: a fired course, a cancelled order, a reprint, an order read in from the
+/// cloud; and the folio settle's answer once the journal took its update.
+/// </summary>
+public sealed class KitchenPrintPathsTests : IDisposable
 {
+    private readonly string _dir = Directory.CreateTempSubdirectory("kitchen-paths-").FullName;
+
     // A table order of two courses, the steak held for course 2, as the cloud keeps it and as its order file reads.
     private static JsonObject Stored() => new()
     {
@@ -109,5 +119,24 @@ public sealed class KitchenPrintPathsTests
             await print.IdleAsync();
         }
         Assert.Equal(2, bridge.PrinterQueue.Select(j => (string?)j["opId"]).Distinct().Count());
+    }
+    [Fact]
+    public async Task A_folio_settle_whose_update_the_journal_took_counts_as_delivered()
+    {
+        using var store = new SqliteCommandStore(Path.Combine(_dir, "j.db"));
+        var folios = new FolioRepository(null!, null!, new SyncSignals(() => new CommandJournal(store, "acc-1")));
+        var deps = new FolioSettleDeps(null!, (_, _) => Task.FromResult(new FolioReceiptOutcome(true, "r1", false)),
+            (update, ct) => folios.WriteUpdateAsync(null, "loc1", "f1", update, ct), (_, _) => Task.CompletedTask,
+            () => DateTimeOffset.UnixEpoch, "sh1", "EUR");
+
+        var settled = await FolioSettleRun.RunAsync(new PosFolio { Id = "f1" },
+            new FolioSettlePlan("settle", false, 2000, 0, [new("cash", 2000)]), deps, default);
+        Assert.Equal((FolioSettleStatus.Settled, true), (settled.Status, settled.Delivered));
+    }
+
+    public void Dispose()
+    {
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
     }
 }

@@ -6,8 +6,8 @@ namespace Garvora.Core.Models;
 
 /// <summary>
 /// The end of settling a hotel folio: the <see cref="Status"/>, the hold plan and capture
-/// result, the payments to lay on the folio, the settlement's receipt, whether the order got to
-/// the cloud, and whether the rest of the hold was released (null: no release was tried).
+/// result, the payments to lay on the folio, the settlement's receipt, whether the folio update was
+/// taken for the cloud (sent or journaled), and whether the rest of the hold was released (null: no release was tried).
 /// </summary>
 public sealed record FolioSettleResult(
     FolioSettleStatus Status,
