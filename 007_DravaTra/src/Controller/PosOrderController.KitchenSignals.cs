@@ -16,7 +16,7 @@ public sealed partial class PosOrderController
     public event Action<SignalCommand, SignalResult>? KitchenSignal;
 
     /// <summary>The ticket went out: a new order with its items and header, or the lines of the next round.</summary>
-    private void SignalKitchenSent(TakingUi t, OrderSummary order, IReadOnlyList<TicketLine> lines, bool created) =>
+    private Task SignalKitchenSent(TakingUi t, OrderSummary order, IReadOnlyList<TicketLine> lines, bool created) =>
         SignalKitchen(order, created ? "create" : "update", created
             ? new JsonObject
             {
@@ -26,7 +26,7 @@ public sealed partial class PosOrderController
             : new JsonObject { ["itemChanges"] = new JsonArray([.. lines.Select(KitchenLineJson)]) });
 
     /// <summary>A sent line was voided down to <paramref name="left"/> (none left: the line goes).</summary>
-    private void SignalKitchenVoid(OrderSummary order, TicketLine line, double left) =>
+    private Task SignalKitchenVoid(OrderSummary order, TicketLine line, double left) =>
         SignalKitchen(order, "update", new JsonObject
         {
             ["itemChanges"] = new JsonArray(left > 0
@@ -35,17 +35,23 @@ public sealed partial class PosOrderController
         });
 
     /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random, so no restart or other register repeats it.</summary>
-    private void SignalKitchenReprint(OrderSummary order) =>
+    private Task SignalKitchenReprint(OrderSummary order) =>
         SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Random.Shared.Next(1, int.MaxValue) } });
 
     /// <summary>The order was cancelled: the kitchen takes back all it has, as for a void.</summary>
-    private void SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });
+    private Task SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });
 
-    private void SignalKitchen(OrderSummary order, string action, JsonObject payload)
+    private async Task SignalKitchen(OrderSummary order, string action, JsonObject payload)
     {
         try
         {
-            KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, _services.Orders?.FolderOf(order.LocationId)),
+            var folder = _services.Orders?.FolderOf(order.LocationId);
+            // Kitchen printing reads the order from the local copy: one this register has no copy of is read in first (a
+            // new order's create carries the whole order).
+            if (folder is not null && action != "create")
+                try { await _services.Orders!.KeepOrderAsync(folder, order.OrderId, _life.Token).ConfigureAwait(false); }
+                catch (Exception e) when (e is not OperationCanceledException) { Report(e, "kitchen order copy"); }
+            KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, folder),
                 order.LocationId, payload), new SignalResult(true, "delivered", null, null, DateTimeOffset.UtcNow));
         }
         catch (Exception e) { Report(e, "kitchen signal"); }

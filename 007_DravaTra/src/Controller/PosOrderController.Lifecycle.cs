@@ -62,7 +62,7 @@ public sealed partial class PosOrderController
             SavedLines = [.. t.SavedLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
-        SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3));
+        await SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3)).ConfigureAwait(false);
         RecordRisk("line_void", order.LocationId, Math.Round(line.ItemPrice * qty, 2), line.Name + (verdict.Reason is { } r ? " · " + r : ""),
             order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: verdict.Approval);
     }
@@ -79,7 +79,7 @@ public sealed partial class PosOrderController
             {
                 RecordRisk("order_cancel", order.LocationId, Taking.Value.Total, why, order.OrderId,
                     order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: approval);
-                SignalKitchenCancel(order);
+                _ = SignalKitchenCancel(order);
             });
     }
 
@@ -147,7 +147,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is "cashup_mismatch") return new LifecycleResult(LifecycleOutcome.CashupMismatch, Str(reply["detail"]));
             RecordRisk("kitchen_repeat", order.LocationId, 0, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture));
-            SignalKitchenReprint(order);
+            await SignalKitchenReprint(order).ConfigureAwait(false);
             return new LifecycleResult(Flag(reply["queued"]) ? LifecycleOutcome.Queued : LifecycleOutcome.Done);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return Failed(e); }

@@ -275,7 +275,7 @@ public sealed partial class PosOrderController
             SentGuestAllergy = s.GuestAllergy,
             OrderTypeLocked = !draft,
         });
-        if (!draft && Taking.Value.TargetOrder is { } sentTo) SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null);
+        if (!draft && Taking.Value.TargetOrder is { } sentTo) await SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null).ConfigureAwait(false);
         return new SubmitResult(orderId, false);
     }
 

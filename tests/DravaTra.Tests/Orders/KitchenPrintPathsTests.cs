@@ -3,18 +3,26 @@ using DravaTra.App.Session;
 using DravaTra.Controller;
 using DravaTra.Money;
 using DravaTra.OrderLifecycle;
+using DravaTra.Stubs.AuthCloud;
 using DravaTra.Stubs.Bridge;
 using DravaTra.Stubs.CloudApi;
 using DravaTra.Tests.Controller;
 using DravaTra.Data;
 using DravaTra.Hotel;
 using DravaTra.Service;
+using Garvora.Auth;
+using Garvora.Auth.Net;
+using Garvora.Auth.Orders;
+using Garvora.Auth.Social;
+using Garvora.Auth.Storage;
 using Garvora.Core.Cache;
 using Garvora.Core.Models;
 using Garvora.Core.Staff;
 using Garvora.Orders.Bill;
 using Garvora.Orders.Hall;
 using Garvora.Orders.Signals;
+using Garvora.Orders.State;
+using Garvora.Platform;
 using Garvora.Print.Bridge;
 using Garvora.Sync;
 
@@ -49,10 +57,10 @@ public sealed class KitchenPrintPathsTests : IDisposable
 
     /// <summary>A register as the session joins it: the controller's kitchen signals feed kitchen printing, which reads the order from <paramref name="localCanon"/>.</summary>
     private static (PosOrderController Ctl, PosKitchenPrint Print) Register(CloudApiServer cloud, BridgeStandIn bridge,
-        Func<string, string, JsonObject?> localCanon)
+        Func<string, string, JsonObject?> localCanon, OrdersMonitorPosHost? orders = null)
     {
         var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
-        var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1" },
+        var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1", Orders = orders },
             new PosControllerOptions { Locale = "en" });
         var print = new PosKitchenPrint(new PosKitchenPrintPorts
         {
@@ -120,6 +128,32 @@ public sealed class KitchenPrintPathsTests : IDisposable
         }
         Assert.Equal(2, bridge.PrinterQueue.Select(j => (string?)j["opId"]).Distinct().Count());
     }
+    [Fact]
+    public async Task A_round_on_an_order_taken_on_another_register_prints_with_the_orders_number_and_table()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
+        cloud.Orders["o_9"] = Stored();
+        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = OrderFile().ToJsonString();
+        var auth = new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(_dir, "auth"), "test"),
+            () => new BrandInfo { ApiBase = files.ApiBase, WsUrl = "", AdminWebBase = "", Circuit = default, DataBucket = "data" },
+            new SocialAppConfig("win-pos", "dravatra"), dataDir: _dir);
+        await auth.Gateway.SignInWithPasswordAsync("anna@example.com", "s3cret");
+        // The register's local copy of order files, as the session's kitchen printing reads it; this register has read none.
+        var copy = new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
+        var monitor = new OrdersMonitorController(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
+        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(monitor));
+        using var _ = print;
+        ctl.StartAddItems(Order);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
+
+        ctl.AddLine(Burger, new Dictionary<string, string>(), [], 1, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
+        await ctl.SubmitTicketAsync(CancellationToken.None);
+        await print.IdleAsync();
+        Assert.Equal(["#9", "Table: T5", "1 × Burger"], Assert.Single(Rows(bridge)).Split('|')[2..5]);
+    }
+
     [Fact]
     public async Task A_folio_settle_whose_update_the_journal_took_counts_as_delivered()
     {

@@ -5,8 +5,8 @@ namespace Garvora.Auth.Orders;
 
 /// <summary>
 /// The register's live orders feed as the order controller reaches it: the orders now, one found by
-/// id, an order's folder, a fresh read after the controller changed an order, and a signal when the
-/// feed changes.
+/// id, an order's folder, a fresh read after the controller changed an order, the order's file in the local copy, and a
+/// signal when the feed changes.
 /// </summary>
 public sealed class OrdersMonitorPosHost
 {
@@ -29,4 +29,11 @@ public sealed class OrdersMonitorPosHost
     public string FolderOf(string locationId) => _monitor.OrderFolder(locationId);
 
     public Task RefreshAsync() => _monitor.RefreshAsync();
+
+    /// <summary>Reads the order's file into the local copy when the copy holds none, so what reads the order there (kitchen printing) finds it.</summary>
+    public async Task KeepOrderAsync(string folder, string orderId, CancellationToken ct)
+    {
+        if (_monitor.OrdersRepository.PeekOrderCanon(folder, orderId) is null)
+            await _monitor.OrdersRepository.FetchOrderCanonAsync(folder, orderId, ct).ConfigureAwait(false);
+    }
 }
