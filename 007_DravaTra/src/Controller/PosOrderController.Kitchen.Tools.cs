@@ -124,8 +124,8 @@ public sealed partial class PosOrderController
             if (Str(reply["error"]) is { Length: > 0 } error) return new SignalResult(false, "refused", null, error);
             var fired = step.LineIds.ToHashSet(StringComparer.Ordinal);
             Update(t => t with { Lines = [.. t.Lines.Select(l => fired.Contains(l.LineId) ? l with { Held = false } : l)] });
-            await SignalKitchenSent(Taking.Value, order,
-                [.. PosFireCourse.OrderLines(Taking.Value).Where(l => fired.Contains(l.LineId)).Select(l => l with { Held = false })], created: false).ConfigureAwait(false);
+            await SignalKitchenSent(Taking.Value, order, [.. PosFireCourse.OrderLines(Taking.Value)
+                .Where(l => fired.Contains(l.LineId)).Select(l => l with { Held = false })], created: false).ConfigureAwait(false);
             return new SignalResult(true, "delivered", Str(reply["commandId"]), null, DateTimeOffset.UtcNow);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return new SignalResult(false, "failed", null, e.Message); }

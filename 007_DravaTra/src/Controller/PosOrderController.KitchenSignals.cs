@@ -34,7 +34,8 @@ public sealed partial class PosOrderController
                 : new JsonObject { ["lineId"] = line.LineId, ["delete"] = true }),
         });
 
-    /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random, so no restart or other register repeats it.</summary>
+    /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random so that no restart or
+    /// other register repeats it.</summary>
     private Task SignalKitchenReprint(OrderSummary order) =>
         SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Random.Shared.Next(1, int.MaxValue) } });
 
