@@ -445,6 +445,7 @@ public sealed partial class OrderTakingView : UserControl
         {
             PosCommandWhyKind.ShiftClosed => PosAppStrings.PosShiftClosedChip,
             PosCommandWhyKind.WriteoffBlocked => PosAppStrings.WriteoffBlockedOrder,
+            PosCommandWhyKind.WriteoffEmpty => PosAppStrings.WriteoffBlockedEmpty,
             PosCommandWhyKind.NoQrProviders => QrPayTexts.ForLocale(Session.Locale).NoProviders,
             _ => AutoSaveTexts.Why(why),
         };

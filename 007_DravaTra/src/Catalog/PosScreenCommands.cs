@@ -81,7 +81,7 @@ public static class PosScreenCommands
         ["giftCardSale"] = new(null, c => c.ShiftOpen && c.Online),
         ["debtRepay"] = new(null, c => c.ShiftOpen && c.Online),
         ["membershipSale"] = new(null, Always),
-        ["posWriteoff"] = new(null, c => !c.HasOrder && !c.HasLines),
+        ["posWriteoff"] = new(null, c => !c.HasOrder && c.HasLines),
         ["offlineQueueStatus"] = new(null, Always),
         ["stopList"] = new(null, Always),
         ["lockScreen"] = new(null, Always),

@@ -7,8 +7,10 @@ public enum PosCommandWhyKind
     None,
     /// <summary>No cash shift is open.</summary>
     ShiftClosed,
-    /// <summary>The order is blocked by a pending write-off.</summary>
+    /// <summary>A write-off while an order is open on the ticket.</summary>
     WriteoffBlocked,
+    /// <summary>A write-off with no lines on the ticket to write off.</summary>
+    WriteoffEmpty,
     /// <summary>No QR payment provider is set up for the location.</summary>
     NoQrProviders,
 }

@@ -12,13 +12,14 @@ public static class PosCommandWhy
     };
 
     /// <summary>
-    /// The reason: QR pay without a QR provider at the location, a write-off while a ticket or order is open, a till
-    /// command while no shift is open; <see cref="PosCommandWhyKind.None"/> when the facts name none.
+    /// The reason: QR pay without a QR provider at the location, a write-off while an order is open or with no lines, a
+    /// till command while no shift is open; <see cref="PosCommandWhyKind.None"/> when the facts name none.
     /// </summary>
     public static PosCommandWhyKind Of(string commandId, PosCommandContext ctx) => commandId switch
     {
         "qrPay" when ctx.Has("qr.providers") && !ctx.Flag("qr.providers") => PosCommandWhyKind.NoQrProviders,
-        "posWriteoff" when ctx.HasOrder || ctx.HasLines => PosCommandWhyKind.WriteoffBlocked,
+        "posWriteoff" when ctx.HasOrder => PosCommandWhyKind.WriteoffBlocked,
+        "posWriteoff" when !ctx.HasLines => PosCommandWhyKind.WriteoffEmpty,
         _ when NeedShift.Contains(commandId) && !ctx.ShiftOpen => PosCommandWhyKind.ShiftClosed,
         _ => PosCommandWhyKind.None,
     };
