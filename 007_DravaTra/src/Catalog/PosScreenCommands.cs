@@ -112,7 +112,7 @@ public static class PosScreenCommands
         ["staffBreak"] = new("clock", c => c.Flag("clock.self")),
         ["keypad"] = new("keypad", c => c.CanHallAdmin),
         ["arrange"] = new("arrange", c => c.Flag("arrange.armed") || (c.CanHallAdmin && c.Flag("arrange.tiles"))),
-        ["orderReadyCall"] = new("orderReady", Order),
+        ["orderReadyCall"] = new("orderReady", Always),
         ["daySummary"] = new("daySummary", Always),
         ["quickMenuEdit"] = new("quickMenu", c => c.CanHallAdmin),
         ["quickTileSave"] = new("quickMenu", c => PosQuickMenuCommands.WhySave(c) is null),

@@ -18,4 +18,11 @@ public sealed class WriteoffOrderReadyRulesTests
         Assert.Equal(PosCommandWhyKind.WriteoffBlocked, PosCommandWhy.Of("posWriteoff", order));
         Assert.Equal(PosCommandWhyKind.WriteoffEmpty, PosCommandWhy.Of("posWriteoff", empty));
     }
+
+    [Fact]
+    public void Order_ready_call_opens_on_an_empty_ticket()
+    {
+        var empty = new PosCommandContext { Taking = true }.With("orderReady.on", true);
+        Assert.True(PosScreenCommands.State("orderReadyCall", empty)?.Enabled);
+    }
 }
