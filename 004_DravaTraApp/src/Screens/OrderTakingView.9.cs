@@ -503,7 +503,7 @@ public sealed partial class OrderTakingView : UserControl
 
     /// <summary>방문 예약 명령 — 예약 방문 결제와 방문 예약 열기.</summary>
     PosCommandHandler VisitCommands() => new(
-        VisitContext,
+        WithAppointmentFacts,
         id => id switch
         {
             "appointmentCheckout" => "🕑 " + PosPaymentCommandsTexts.ForLocale(Session.Locale).AppointmentCheckout,

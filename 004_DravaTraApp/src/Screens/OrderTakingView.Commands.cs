@@ -7,7 +7,6 @@ using DravaTra.Catalog;
 using DravaTra.Controller;
 using DravaTra.Host;
 using DravaTra.Hotel;
-using DravaTra.Service.Appointments;
 using DravaTra.Service.Parcels;
 using DravaTra.Taking;
 
@@ -15,11 +14,6 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView : UserControl
 {
-    /// <summary>Facts of the visit commands: a booked visit on the ticket to settle, and a business that books visits.</summary>
-    private PosCommandContext VisitContext(PosCommandContext c) => c
-        .With("appt.visit", Ctl.AppointmentVisit is not null)
-        .With("appt.vertical", PosAppointmentCheckout.IsAppointmentVertical((_ui.Location ?? Session.CurrentLocation)?.BusinessType));
-
     /// <summary>The quick chips may ride in the category strip: the strip is on the screen and has chips to show.</summary>
     private bool QuickStripShown =>
         TakingMenuPanel.Shows(_ui.View, Scr, "categoryStrip") && _area is { } area && area.Strip != CategoryStripKind.None;
