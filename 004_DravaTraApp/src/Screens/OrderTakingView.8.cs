@@ -17,7 +17,6 @@ using DravaTra.Controller;
 using DravaTra.Money.PayLink;
 using DravaTra.Service.OrderReady;
 using DravaTra.Service.Parcels;
-using DravaTra.App.Screens.Components;
 using DravaTra.App.Session;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;

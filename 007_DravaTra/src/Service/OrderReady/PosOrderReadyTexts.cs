@@ -19,12 +19,10 @@ public sealed record PosOrderReadyTexts
     public string CalledToast { get; init; } = "Number {n} called";
     public string ReadyToast { get; init; } = "Order {n} is ready and called";
     public string ReadyFailed { get; init; } = "Could not mark order {n} ready";
-    public string NextTitle { get; init; } = "To call";
     public string GroupReady { get; init; } = "Ready";
     public string GroupPreparing { get; init; } = "Preparing";
     public string Empty { get; init; } = "No orders to call";
     public string Loading { get; init; } = "Loading the board…";
-    public string BoardTitle { get; init; } = "Queue board";
     public string BoardHint { get; init; } = "The number shows on the queue board and is announced.";
     public string BoardOff { get; init; } = "The queue board is off at this location: numbers are not shown to guests";
     public string BoardOffLink { get; init; } = "Set up the board";
@@ -44,9 +42,9 @@ public sealed record PosOrderReadyTexts
         Cmd = "Вызвать заказ", CmdHint = "Вызвать готовый заказ на табло очереди", Title = "Вызов готового заказа",
         NumberLabel = "Номер заказа", Call = "Вызвать", CallAgain = "Вызвать снова", ReadyAndCall = "Готов и вызвать",
         BadNumber = "Введите номер заказа", Offline = "Вызов не ушёл: нет связи", CalledToast = "Номер {n} вызван",
-        ReadyToast = "Заказ {n} готов и вызван", ReadyFailed = "Не удалось отметить заказ {n} готовым", NextTitle = "К вызову",
+        ReadyToast = "Заказ {n} готов и вызван", ReadyFailed = "Не удалось отметить заказ {n} готовым",
         GroupReady = "Готовы", GroupPreparing = "Готовятся", Empty = "Заказов к вызову нет", Loading = "Загружаю табло…",
-        BoardTitle = "Табло очереди", BoardHint = "Номер появится на табло очереди и прозвучит.",
+        BoardHint = "Номер появится на табло очереди и прозвучит.",
         BoardOff = "Табло очереди на этой точке выключено: гости не видят номера", BoardOffLink = "Настроить табло", Close = "Закрыть",
     };
 }
