@@ -159,7 +159,7 @@ public sealed class CheckoutHost : IDisposable
 
     /// <summary>
     /// The quote of the open bill for a method: the ticket's check discount, what stored-value tenders already paid,
-    /// and for cash the rounding of what is left to the location's step. Null without a bill.
+    /// and for cash the rounding of what is left after the cash discount to the location's step. Null without a bill.
     /// </summary>
     public PayQuote? Quote(string method, double tip)
     {
@@ -168,7 +168,7 @@ public sealed class CheckoutHost : IDisposable
         double? rounding = null;
         if (method == "cash" && _opt.CashRoundingOf?.Invoke(p.Order.LocationId) is { Step: > 0 and var step } rule)
         {
-            var left = Math.Max(0, p.Due + tip - paid);
+            var left = Math.Max(0, p.Due - CheckoutLogic.CashDiscount(p.Due, p.CashDiscountPercent, method) + tip - paid);
             var rounded = rule.DownOnly ? Math.Floor(left / step + 1e-9) * step : Math.Round(left / step, MidpointRounding.AwayFromZero) * step;
             rounding = Math.Round(rounded - left, 2, MidpointRounding.AwayFromZero);
         }

@@ -22,7 +22,7 @@ public sealed class CheckoutFiscalJoinTests
 {
     private static readonly CdnMenuItem Soup = new() { Id = "soup", Name = "Soup", Price = 5, Status = "active" };
 
-    private sealed class Shell(double cashDiscount, TerminalInfo? terminal) : ICheckoutPorts
+    internal sealed class Shell(double cashDiscount, TerminalInfo? terminal) : ICheckoutPorts
     {
         public List<TipAfterTarget> TipOffers { get; } = [];
         public int TipClears { get; private set; }
@@ -50,8 +50,8 @@ public sealed class CheckoutFiscalJoinTests
         public void ShowOnCustomerDisplay(IReadOnlyList<string> lines) { }
     }
 
-    private static async Task<(PosOrderController Ctl, CheckoutHost Host, Shell Shell)> PayingAsync(CloudApiServer cloud, double cashDiscount = 0,
-        PosFiscalChannel? fiscal = null, TerminalInfo? terminal = null, PosTrainingMode? training = null)
+    internal static async Task<(PosOrderController Ctl, CheckoutHost Host, Shell Shell)> PayingAsync(CloudApiServer cloud, double cashDiscount = 0,
+        PosFiscalChannel? fiscal = null, TerminalInfo? terminal = null, PosTrainingMode? training = null, CheckoutOptions? options = null)
     {
         var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult("token")));
         var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1", Fiscal = fiscal },
@@ -60,14 +60,14 @@ public sealed class CheckoutFiscalJoinTests
         ctl.Taking.Value = ctl.Taking.Value with { Categories = [new CdnCategory { Id = "mains", Name = "Mains", Items = [Soup] }] };
         ctl.AddLine(Soup, new Dictionary<string, string>(), [], 2, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
         var shell = new Shell(cashDiscount, terminal);
-        var host = new CheckoutHost(ctl, shell, new CheckoutOptions { Locale = "en" }, training);
+        var host = new CheckoutHost(ctl, shell, options ?? new CheckoutOptions { Locale = "en" }, training);
         host.Start();
         await host.CheckoutAsync();
         for (var i = 0; i < 50 && terminal is not null && host.CardTerminalState() == CardTerminalStatus.None; i++) await Task.Delay(10);
         return (ctl, host, shell);
     }
 
-    private static double Amount(CloudApiServer cloud) => cloud.Payments.Last()["amount"]!.GetValue<double>();
+    internal static double Amount(CloudApiServer cloud) => cloud.Payments.Last()["amount"]!.GetValue<double>();
 
     [Fact]
     public async Task Cash_change_and_the_amount_sent_take_the_donation_and_the_cash_discount()

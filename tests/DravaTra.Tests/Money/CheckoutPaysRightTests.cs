@@ -1,0 +1,28 @@
+using System.Text.Json.Nodes;
+using DravaTra.Card;
+using DravaTra.Controller;
+using DravaTra.Host;
+using DravaTra.Icons;
+using DravaTra.Money.FiscalFirst;
+using DravaTra.Stubs.Bridge;
+using DravaTra.Stubs.CloudApi;
+using Garvora.Device;
+using Garvora.Device.Bridge;
+using Garvora.Orders.Pay;
+using Garvora.Orders.Signals;
+using static DravaTra.Tests.Money.CheckoutFiscalJoinTests;
+
+namespace DravaTra.Tests.Money;
+
+/// <summary>What <see cref="CheckoutHost"/> books: the amount, the donation, the cash rounding, and the fiscal receipt of a location without a register.</summary>
+public sealed class CheckoutPaysRightTests
+{
+    [Fact]
+    public async Task Cash_rounding_lands_the_bill_on_the_step_after_the_cash_discount()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, _) = await PayingAsync(cloud, cashDiscount: 12, options: new CheckoutOptions { Locale = "en", CashRoundingOf = _ => new CashRoundingRule(1, false) });
+        await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1", 10));
+        Assert.Equal(9, Amount(cloud));
+    }
+}
