@@ -265,8 +265,8 @@ public sealed class CheckoutHost : IDisposable
         State.Raise(State.Value);
     }
 
-    /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding.</summary>
-    private double Payable(PayingState p, PayChoice choice) =>
+    /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding; a receipt printed fiscal-first asks for the amount it printed.</summary>
+    private double Payable(PayingState p, PayChoice choice) => State.Value.FiscalFirst is { } ff && ff.OrderId == p.Order.OrderId ? ff.Amount :
         Math.Max(0, Math.Round(p.Due - CheckoutLogic.CashDiscount(p.Due, p.CashDiscountPercent, choice.Method) + choice.Tip + (choice.Extras?.Donation ?? 0) - PaidSoFar
             + (choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding ?? 0 : 0), 2));
 

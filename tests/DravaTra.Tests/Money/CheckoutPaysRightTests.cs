@@ -18,6 +18,16 @@ namespace DravaTra.Tests.Money;
 public sealed class CheckoutPaysRightTests
 {
     [Fact]
+    public async Task A_receipt_printed_fiscal_first_books_the_amount_it_printed()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, _) = await PayingAsync(cloud, cashDiscount: 10);
+        host.State.Value = host.State.Value with { FiscalFirst = new FiscalFirstPending(host.State.Value.Paying!.Order.OrderId, "loc1", 9.4, "cash", "77") };
+        await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1"));
+        Assert.Equal(9.4, Amount(cloud));
+    }
+
+    [Fact]
     public async Task Cash_rounding_lands_the_bill_on_the_step_after_the_cash_discount()
     {
         await using var cloud = await CloudApiServer.StartAsync();
