@@ -83,7 +83,7 @@ public sealed class CheckoutHost : IDisposable
 
     /// <summary>
     /// Opens the payment sheet for the ticket: unsent lines are saved first (a new order only where the register may
-    /// create one, e.g. with an open shift). An open sheet is shown again.
+    /// create one, e.g. with an open shift), none in training. An open sheet is shown again.
     /// </summary>
     public async Task CheckoutAsync()
     {
@@ -91,6 +91,13 @@ public sealed class CheckoutHost : IDisposable
         var t = _ctl.Taking.Value;
         if (!t.Active || t.Submitting || t.Location is not { } loc) return;
         if (t.TargetOrder is null && t.Lines.Count == 0) return;
+        // A practice ticket is saved nowhere: the sheet opens on it as it stands.
+        if (_training.Active)
+        {
+            Open(t.TargetOrder ?? new OrderSummary { OrderId = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()), LocationId = loc.Id, TotalAmount = t.Total },
+                t.Currency, t.Total);
+            return;
+        }
         if (t.TargetOrder is null && _opt.ReadyToCreateOrder is { } ready && !await ready(loc.Id, Life)) return;
         if (t.UnsentCount > 0 || t.TargetOrder is null || t.DraftMode)
         {

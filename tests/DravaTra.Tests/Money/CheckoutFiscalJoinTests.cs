@@ -177,7 +177,7 @@ public sealed class CheckoutFiscalJoinTests
         await host.GiftCardApplyAsync(5, 0);
         await host.PayDebtAsync(0, null, "u1", new DebtGuest("+100", "Ann"), false);
         Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
-        Assert.DoesNotContain(cloud.Calls, c => c.Call is "POST /giftcards/redeem" or "POST /debts/charge");
+        Assert.DoesNotContain(cloud.Calls, c => c.Call is "POST /orders" or "POST /giftcards/redeem" or "POST /debts/charge");
     }
 
     [Fact]
