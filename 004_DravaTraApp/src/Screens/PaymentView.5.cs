@@ -101,7 +101,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         _submitted = true;
         // With no matching shift, a null id and cashier are passed.
         CashShiftRecord? sh = _shifts?.FirstOrDefault(x => x.Id == _shiftId);
-        _host.ConfirmMixedAsync(f.Tip, sh?.Id, sh?.Cashier.Sub, mix);
+        _host.ConfirmMixedAsync(f.Tip, sh?.Id, sh?.Cashier.Sub, mix, CheckoutPayOptions.Extras(OptCtx(p), _opts, BaseDue(p), _fxBox?.Text));
         Render();
     }
 

@@ -228,11 +228,11 @@ public sealed class CheckoutHost : IDisposable
         return PayAsync(p, _last, Payable(p, _last), new JsonObject { ["manual"] = true }, null);
     }
 
-    /// <summary>Pays part cash, part card (booked as <c>mixed</c> with both parts).</summary>
-    public Task ConfirmMixedAsync(double tip, string? shiftId, string? cashierSub, PosMixedTender? mix)
+    /// <summary>Pays part cash, part card (booked as <c>mixed</c> with both parts and the extras, e.g. the donation the parts add up to).</summary>
+    public Task ConfirmMixedAsync(double tip, string? shiftId, string? cashierSub, PosMixedTender? mix, PosPayExtras? extras = null)
     {
         if (State.Value is not { Paying: { } p, Progress: null } || mix is not { Card: { } card }) return Task.CompletedTask;
-        _last = new PayChoice(tip, "mixed", shiftId, cashierSub, mix.Cash);
+        _last = new PayChoice(tip, "mixed", shiftId, cashierSub, mix.Cash, extras);
         _lastMix = mix;
         _cardCharged = null;
         var split = new JsonArray(new JsonObject { ["method"] = "cash", ["amount"] = mix.Cash }, new JsonObject { ["method"] = "card", ["amount"] = card });
@@ -247,7 +247,7 @@ public sealed class CheckoutHost : IDisposable
         // A card the terminal already charged is booked again with its record, not charged a second time.
         if (_cardCharged is { } charged) return PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
         return last.Method == "mixed" && _lastMix is { } mix
-            ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix)
+            ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix, last.Extras)
             : ConfirmAsync(last);
     }
 

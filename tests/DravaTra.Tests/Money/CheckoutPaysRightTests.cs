@@ -18,6 +18,16 @@ namespace DravaTra.Tests.Money;
 public sealed class CheckoutPaysRightTests
 {
     [Fact]
+    public async Task A_mixed_payment_carries_its_donation()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, _) = await PayingAsync(cloud);
+        await host.ConfirmMixedAsync(0, null, "u1", new PosMixedTender(4, 6.6), new PosPayExtras(null, null, 0.6, "Fund"));
+        Assert.Equal(0.6, cloud.Payments.Last()["extras"]!["donation"]!.GetValue<double>());
+        Assert.Equal(0.6, host.State.Value.ResultPaper?.Donation);
+    }
+
+    [Fact]
     public async Task A_receipt_printed_fiscal_first_books_the_amount_it_printed()
     {
         await using var cloud = await CloudApiServer.StartAsync();
