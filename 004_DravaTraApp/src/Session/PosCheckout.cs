@@ -55,6 +55,7 @@ public sealed partial class PosCheckout : IPosCheckout, ICardChargeOwner, ICheck
             ViewSettings = new ViewSettingsRepositorySource(new PosViewSettingsRepository(s.Storage, s.Auth.Sessions)),
             Life = s.Life,
             TerminalConfigured = _ => shell.Models.Card.TerminalConfigured,
+            CardSettled = (loc, opId) => shell.Models.Card.Flow.Settled(loc, opId),
             OnError = (e, m) => s.Log.Warn("checkout", m, e),
             ImagesBase = s.Auth.Sessions.Brand.ImagesBase,
             CashRoundingOf = loc => s.TakingSettings.PayOptionsOf(loc).Rounding,

@@ -24,6 +24,9 @@ public sealed class CheckoutOptions
     /// <summary>Whether a card terminal is set up for the location.</summary>
     public Func<string, bool>? TerminalConfigured { get; init; }
 
+    /// <summary>A card charge (location, operation id) is booked: its entry leaves the card journal.</summary>
+    public Action<string, string>? CardSettled { get; init; }
+
     public Action<Exception, string>? OnError { get; init; }
 
     /// <summary>The base of menu photo links (<c>{ImagesBase}/{prefix}/menu-photos/{itemId}/medium.webp</c>).</summary>

@@ -240,15 +240,21 @@ public sealed class CheckoutHost : IDisposable
     }
 
     /// <summary>Sends the last failed payment again.</summary>
-    public Task RetryAsync()
+    public async Task RetryAsync()
     {
-        if (State.Value is not { Paying: { } p, Progress: PaymentProgress.Failed } || _last is not { } last) return Task.CompletedTask;
+        if (State.Value is not { Paying: { } p, Progress: PaymentProgress.Failed } || _last is not { } last) return;
         Set(s => s with { Progress = null });
-        // A card the terminal already charged is booked again with its record, not charged a second time.
-        if (_cardCharged is { } charged) return PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
-        return last.Method == "mixed" && _lastMix is { } mix
+        // A card the terminal already charged is booked again with its record, not charged a second time; once booked,
+        // its card journal entry is settled.
+        if (_cardCharged is { } charged)
+        {
+            await PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
+            if (State.Value.Progress is PaymentProgress.Done) _opt.CardSettled?.Invoke(p.Order.LocationId, Str(charged.Card["opId"])!);
+            return;
+        }
+        await (last.Method == "mixed" && _lastMix is { } mix
             ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix, last.Extras)
-            : ConfirmAsync(last);
+            : ConfirmAsync(last));
     }
 
     /// <summary>The card terminal approved: the payment is booked with the terminal's record (and the tip the reader took).</summary>

@@ -18,6 +18,28 @@ namespace DravaTra.Tests.Money;
 public sealed class CheckoutPaysRightTests
 {
     [Fact]
+    public async Task A_card_charge_booked_again_after_a_failed_booking_leaves_the_card_journal()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        var journal = new FileJournalStorage(Path.Combine(Path.GetTempPath(), "card-journal-" + Guid.NewGuid().ToString("N")));
+        (CardChargeRequest Request, string OpId, CardTerminalPayment Payment, ReaderTip Tip)? approved = null;
+        var flow = new CardChargeFlow(new Venue.StandInTerminal(bridge.Port), journal, (r, op, pay, tip) => approved = (r, op, pay, tip), (_, _, _) => { });
+        var (_, host, shell) = await PayingAsync(cloud, terminal: new TerminalInfo("t1", "Ingenico", null),
+            options: new CheckoutOptions { Locale = "en", CardSettled = flow.Settled });
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+        await flow.StartAsync(shell.Charge!);
+        cloud.OrdersStatus = 503;
+        var (request, opId, payment, tip) = approved!.Value;
+        Assert.False(await host.CardApprovedAsync(request, opId, payment, tip));
+
+        cloud.OrdersStatus = 200;
+        await host.RetryAsync();
+        Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.Null(journal.Read("loc1"));
+    }
+
+    [Fact]
     public async Task A_mixed_payment_carries_its_donation()
     {
         await using var cloud = await CloudApiServer.StartAsync();
