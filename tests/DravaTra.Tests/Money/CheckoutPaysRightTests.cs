@@ -67,4 +67,16 @@ public sealed class CheckoutPaysRightTests
         await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1", 10));
         Assert.Equal(9, Amount(cloud));
     }
+
+    [Fact]
+    public async Task A_bridge_answering_that_the_location_has_no_register_skips_the_fiscal_receipt()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var channel = new PosFiscalChannel((_, _, _) => Task.FromResult<LanSaleOutcome?>(LanFiscal.FromHttp(404, """{"error":"no_fiscal"}""")),
+            (_, _) => Task.FromResult<JsonNode?>(null), null);
+        var (_, host, _) = await PayingAsync(cloud, fiscal: channel);
+        await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
+        var done = Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
+        Assert.Equal((null, "Fiscal receipt not printed"), (done.FiscalOk, done.FiscalText));
+    }
 }

@@ -22,6 +22,7 @@ public sealed class PosFiscalChannel(
         switch (lan)
         {
             case LanSaleOutcome.Success: return new FiscalOutcome(true, false, null);
+            case LanSaleOutcome.Failed { Reason: "no_fiscal" or "no_device" }: return new FiscalOutcome(false, true, null);
             case LanSaleOutcome.Failed f: return new FiscalOutcome(false, false, f.Reason ?? "refused");
         }
         if (relay is null) return lan is null ? new FiscalOutcome(false, true, null) : new FiscalOutcome(false, false, "no bridge");
