@@ -83,7 +83,7 @@ public sealed class CheckoutHost : IDisposable
 
     /// <summary>
     /// Opens the payment sheet for the ticket: unsent lines are saved first (a new order only where the register may
-    /// create one, e.g. with an open shift). An open sheet is shown again.
+    /// create one, e.g. with an open shift), none in training. An open sheet is shown again.
     /// </summary>
     public async Task CheckoutAsync()
     {
@@ -91,6 +91,13 @@ public sealed class CheckoutHost : IDisposable
         var t = _ctl.Taking.Value;
         if (!t.Active || t.Submitting || t.Location is not { } loc) return;
         if (t.TargetOrder is null && t.Lines.Count == 0) return;
+        // A practice ticket is saved nowhere: the sheet opens on it as it stands.
+        if (_training.Active)
+        {
+            Open(t.TargetOrder ?? new OrderSummary { OrderId = Uuid7.Generate(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()), LocationId = loc.Id, TotalAmount = t.Total },
+                t.Currency, t.Total);
+            return;
+        }
         if (t.TargetOrder is null && _opt.ReadyToCreateOrder is { } ready && !await ready(loc.Id, Life)) return;
         if (t.UnsentCount > 0 || t.TargetOrder is null || t.DraftMode)
         {
@@ -159,7 +166,7 @@ public sealed class CheckoutHost : IDisposable
 
     /// <summary>
     /// The quote of the open bill for a method: the ticket's check discount, what stored-value tenders already paid,
-    /// and for cash the rounding of what is left to the location's step. Null without a bill.
+    /// and for cash the rounding of what is left after the cash discount to the location's step. Null without a bill.
     /// </summary>
     public PayQuote? Quote(string method, double tip)
     {
@@ -168,7 +175,7 @@ public sealed class CheckoutHost : IDisposable
         double? rounding = null;
         if (method == "cash" && _opt.CashRoundingOf?.Invoke(p.Order.LocationId) is { Step: > 0 and var step } rule)
         {
-            var left = Math.Max(0, p.Due + tip - paid);
+            var left = Math.Max(0, p.Due - CheckoutLogic.CashDiscount(p.Due, p.CashDiscountPercent, method) + tip - paid);
             var rounded = rule.DownOnly ? Math.Floor(left / step + 1e-9) * step : Math.Round(left / step, MidpointRounding.AwayFromZero) * step;
             rounding = Math.Round(rounded - left, 2, MidpointRounding.AwayFromZero);
         }
@@ -221,11 +228,11 @@ public sealed class CheckoutHost : IDisposable
         return PayAsync(p, _last, Payable(p, _last), new JsonObject { ["manual"] = true }, null);
     }
 
-    /// <summary>Pays part cash, part card (booked as <c>mixed</c> with both parts).</summary>
-    public Task ConfirmMixedAsync(double tip, string? shiftId, string? cashierSub, PosMixedTender? mix)
+    /// <summary>Pays part cash, part card (booked as <c>mixed</c> with both parts and the extras, e.g. the donation the parts add up to).</summary>
+    public Task ConfirmMixedAsync(double tip, string? shiftId, string? cashierSub, PosMixedTender? mix, PosPayExtras? extras = null)
     {
         if (State.Value is not { Paying: { } p, Progress: null } || mix is not { Card: { } card }) return Task.CompletedTask;
-        _last = new PayChoice(tip, "mixed", shiftId, cashierSub, mix.Cash);
+        _last = new PayChoice(tip, "mixed", shiftId, cashierSub, mix.Cash, extras);
         _lastMix = mix;
         _cardCharged = null;
         var split = new JsonArray(new JsonObject { ["method"] = "cash", ["amount"] = mix.Cash }, new JsonObject { ["method"] = "card", ["amount"] = card });
@@ -233,15 +240,21 @@ public sealed class CheckoutHost : IDisposable
     }
 
     /// <summary>Sends the last failed payment again.</summary>
-    public Task RetryAsync()
+    public async Task RetryAsync()
     {
-        if (State.Value is not { Paying: { } p, Progress: PaymentProgress.Failed } || _last is not { } last) return Task.CompletedTask;
+        if (State.Value is not { Paying: { } p, Progress: PaymentProgress.Failed } || _last is not { } last) return;
         Set(s => s with { Progress = null });
-        // A card the terminal already charged is booked again with its record, not charged a second time.
-        if (_cardCharged is { } charged) return PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
-        return last.Method == "mixed" && _lastMix is { } mix
-            ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix)
-            : ConfirmAsync(last);
+        // A card the terminal already charged is booked again with its record, not charged a second time; once booked,
+        // its card journal entry is settled.
+        if (_cardCharged is { } charged)
+        {
+            await PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
+            if (State.Value.Progress is PaymentProgress.Done) _opt.CardSettled?.Invoke(p.Order.LocationId, Str(charged.Card["opId"])!);
+            return;
+        }
+        await (last.Method == "mixed" && _lastMix is { } mix
+            ? ConfirmMixedAsync(last.Tip, last.ShiftId, last.CashierSub, mix, last.Extras)
+            : ConfirmAsync(last));
     }
 
     /// <summary>The card terminal approved: the payment is booked with the terminal's record (and the tip the reader took).</summary>
@@ -265,8 +278,8 @@ public sealed class CheckoutHost : IDisposable
         State.Raise(State.Value);
     }
 
-    /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding.</summary>
-    private double Payable(PayingState p, PayChoice choice) =>
+    /// <summary>What the sheet's figures ask for: the bill less the cash discount (cash only), plus tip and donation, less what is paid, with the cash rounding; a receipt printed fiscal-first asks for the amount it printed.</summary>
+    private double Payable(PayingState p, PayChoice choice) => State.Value.FiscalFirst is { } ff && ff.OrderId == p.Order.OrderId ? ff.Amount :
         Math.Max(0, Math.Round(p.Due - CheckoutLogic.CashDiscount(p.Due, p.CashDiscountPercent, choice.Method) + choice.Tip + (choice.Extras?.Donation ?? 0) - PaidSoFar
             + (choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding ?? 0 : 0), 2));
 
