@@ -24,11 +24,11 @@ public sealed partial class FiscalSaleRecorder
         Wrap(Func<string, JsonObject, CancellationToken, Task<LanSaleOutcome>> inner) =>
         async (loc, payload, ct) =>
         {
-            // The record is made before sending, so a throw or any non-Success outcome leaves it
-            // replayable.
+            // The record is made before sending, so a throw or any refusal leaves it replayable; a location
+            // with no register has nothing to replay.
             Remember(loc, payload);
             var outcome = await inner(loc, payload, ct).ConfigureAwait(false);
-            if (outcome is LanSaleOutcome.Success) Forget(payload);
+            if (outcome is LanSaleOutcome.Success or LanSaleOutcome.Failed { Reason: "no_fiscal" or "no_device" }) Forget(payload);
             return outcome;
         };
 

@@ -1,4 +1,5 @@
 using System.Text.Json.Nodes;
+using DravaTra.App.Session;
 using DravaTra.Card;
 using DravaTra.Controller;
 using DravaTra.Host;
@@ -72,11 +73,13 @@ public sealed class CheckoutPaysRightTests
     public async Task A_bridge_answering_that_the_location_has_no_register_skips_the_fiscal_receipt()
     {
         await using var cloud = await CloudApiServer.StartAsync();
-        var channel = new PosFiscalChannel((_, _, _) => Task.FromResult<LanSaleOutcome?>(LanFiscal.FromHttp(404, """{"error":"no_fiscal"}""")),
-            (_, _) => Task.FromResult<JsonNode?>(null), null);
+        var recorder = new FiscalSaleRecorder();
+        var sale = recorder.Wrap((_, _, _) => Task.FromResult(LanFiscal.FromHttp(404, """{"error":"no_fiscal"}""")));
+        var channel = new PosFiscalChannel(async (l, p, c) => await sale(l, p, c), (_, _) => Task.FromResult<JsonNode?>(null), null);
         var (_, host, _) = await PayingAsync(cloud, fiscal: channel);
         await host.ConfirmAsync(new PayChoice(0, "card", null, "u1"));
         var done = Assert.IsType<PaymentProgress.Done>(host.State.Value.Progress);
         Assert.Equal((null, "Fiscal receipt not printed"), (done.FiscalOk, done.FiscalText));
+        Assert.Null(recorder.Latest);
     }
 }
