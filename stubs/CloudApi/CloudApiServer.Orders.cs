@@ -37,7 +37,7 @@ public sealed partial class CloudApiServer
         var id = body["orderId"]?.GetValue<string>() ?? "o_" + Interlocked.Increment(ref _orderNumber);
         var order = Orders.GetOrAdd(id, _ => new JsonObject { ["orderId"] = id, ["orderNumber"] = _orderNumber, ["items"] = new JsonArray() });
         var items = order["items"]!.AsArray();
-        if (status == "draft") items.Clear();
+        if (status == "draft" || order["status"]?.GetValue<string>() == "draft") items.Clear();      // a draft is saved or sent whole
         foreach (var item in body["items"]?.AsArray() ?? []) items.Add(item?.DeepClone());
         order["status"] = status ?? body["status"]?.GetValue<string>() ?? "open";
         return new JsonObject { ["orderId"] = id, ["orderNumber"] = order["orderNumber"]?.DeepClone() };

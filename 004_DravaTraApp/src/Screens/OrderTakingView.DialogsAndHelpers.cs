@@ -38,6 +38,8 @@ public sealed partial class OrderTakingView
         {
             if (!_sharedPlan.KeepOrder)
                 return await _taking.Host.ParkAsync(Session.Life);
+            // A parked bill sent goes to the kitchen as a live order; saving it as a bill would park it again.
+            if (_ui.DraftMode) return await Ctl.SubmitTicketAsync(Session.Life);
             var save = await _taking.Host.SaveBillAsync(Session.Life);
             switch (save.Kind)
             {

@@ -109,8 +109,8 @@ public sealed partial class PosOrderController
 
     /// <summary>
     /// Sends the ticket: a new order with its lines, or the new lines as the next round of the order it adds to (a
-    /// parked order is saved whole). The lines sent move to the sent lines and lock for the kitchen. Offline or refused,
-    /// nothing moves and the ticket shows the error.
+    /// parked order goes whole, as a live order). The lines sent move to the sent lines and lock for the kitchen. Offline
+    /// or refused, nothing moves and the ticket shows the error.
     /// </summary>
     public async Task<SubmitResult> SubmitTicketAsync(CancellationToken ct, bool tableSheetChecked = false, bool voidPromptsBindDraft = false)
     {
@@ -199,9 +199,9 @@ public sealed partial class PosOrderController
             return SubmitResult.None;
         }
         Update(s => s with { Submitting = true, Error = null });
-        var draft = park || t.DraftMode && t.TargetOrder is not null;
-        // A parked bill's saved lines join the new ones; a live bill parked keeps its sent lines, which stand in Lines.
-        var lines = draft ? (t.DraftMode ? t.SavedLines.Concat(t.Lines) : t.Lines).ToList() : t.Lines.Where(l => !l.KitchenLocked).ToList();
+        var draft = park;
+        // A parked bill's saved lines go with the new ones; a live bill parked keeps its sent lines, which stand in Lines.
+        var lines = (t.DraftMode ? t.SavedLines.Concat(t.Lines) : draft ? t.Lines : t.Lines.Where(l => !l.KitchenLocked)).ToList();
         var body = new JsonObject
         {
             ["locationId"] = t.Location!.Id,
@@ -266,16 +266,16 @@ public sealed partial class PosOrderController
                 Status = draft ? "draft" : "open", TabName = t.TabName, TotalAmount = t.Total, Source = "pos",
             },
             DraftMode = draft,
-            SavedLines = draft ? lines : [.. s.SavedLines, .. lines],
+            SavedLines = draft || t.DraftMode ? lines : [.. s.SavedLines, .. lines],
             Lines = draft ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
-                : [.. s.Lines.Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true, Id = l.LineId } : l)],
+                : [.. (t.DraftMode ? t.SavedLines : []).Concat(s.Lines).Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true, Id = l.LineId } : l)],
             SentNotes = s.OrderNotes,
             SentGuests = s.Guests,
             SentTabName = s.TabName,
             SentGuestAllergy = s.GuestAllergy,
             OrderTypeLocked = !draft,
         });
-        if (!draft && Taking.Value.TargetOrder is { } sentTo) SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null);
+        if (!draft && Taking.Value.TargetOrder is { } sentTo) SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null || t.DraftMode);
         return new SubmitResult(orderId, false);
     }
 

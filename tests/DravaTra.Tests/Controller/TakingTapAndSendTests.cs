@@ -17,7 +17,7 @@ namespace DravaTra.Tests.Controller;
 
 public sealed class TakingTapAndSendTests
 {
-    private static readonly CdnMenuItem Tea = new() { Id = "tea", Name = "Tea", Price = 3, Status = "active" };
+    internal static readonly CdnMenuItem Tea = new() { Id = "tea", Name = "Tea", Price = 3, Status = "active" };
 
     private static readonly CdnMenuItem Pizza = new()
     {
@@ -34,7 +34,7 @@ public sealed class TakingTapAndSendTests
 
     private static readonly CdnMenuItem Cheese = new() { Id = "cheese", Name = "Cheese", Price = 20, Status = "active", SoldByWeight = true };
 
-    private static PosOrderController Controller(string apiBase)
+    internal static PosOrderController Controller(string apiBase)
     {
         var money = MoneyApi.Of(new StaffApi(new HttpClient(), _ => Task.FromResult(apiBase), _ => Task.FromResult("token")));
         var ctl = new PosOrderController(new PosControllerServices { Post = money, IsOnline = () => true, StationId = "st1" },
@@ -206,7 +206,7 @@ public sealed class TakingTapAndSendTests
     }
 
     /// <summary>Two teas sent to the kitchen, then the order opened again on a fresh ticket.</summary>
-    private static async Task<PosOrderController> LiveOrderAsync(CloudApiServer cloud)
+    internal static async Task<PosOrderController> LiveOrderAsync(CloudApiServer cloud)
     {
         var ctl = Controller(cloud.ApiBase);
         ctl.AddLine(Tea, new Dictionary<string, string>(), [], 2, false, null, false, null);
