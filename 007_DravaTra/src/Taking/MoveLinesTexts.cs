@@ -25,6 +25,7 @@ public sealed record MoveLinesTexts(string Done, string Stale, string Duplicate,
             ["online"] = t["MoveLinesErrOnline", "Online-paid orders cannot be changed."],
             ["empty"] = t["MoveLinesErrEmpty", "Pick at least one line."],
             ["nobill"] = t["MoveLinesErrNoBill", "Lines move from a saved bill: send the ticket first."],
+            ["unsent"] = t["ServiceGuestPayUnsent", "Send all items to the kitchen first"],
         });
 
     /// <summary>The message of an outcome: null when done, empty when there is nothing to say (cancelled), else the reason.</summary>

@@ -39,10 +39,9 @@ public sealed class TakingMoveLines
     public bool CanOpen => _ctl.Taking.Value is { TargetOrder: { } o, DraftMode: false } t && o.Status != "draft" && t.AllLines.Any();
 
     private static IReadOnlyList<MovableLine> Movable(TakingUi t) =>
-        [.. t.SentLines.Where(l => !l.IsCompanion).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, true)),
-         .. t.Lines.Where(l => !l.IsCompanion && !l.KitchenLocked).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, false))];
+        [.. t.SentLines.Where(l => !l.IsCompanion).Select(l => new MovableLine(l.LineId, l.Name, l.Quantity, true))];
 
-    /// <summary>Opens the sheet with the bill's lines and loads the targets; without a saved bill it says why.</summary>
+    /// <summary>Opens the sheet with the bill's lines and loads the targets; without a saved bill, or with unsent lines, it says why.</summary>
     public async Task OpenAsync()
     {
         if (!CanOpen)
@@ -52,6 +51,11 @@ public sealed class TakingMoveLines
         }
         if (State.Value is not null) return;
         var t = _ctl.Taking.Value;
+        if (t.UnsentCount > 0)
+        {
+            _flash(_texts.OutcomeError(new MoveLinesOutcome.Refused("unsent"), _noAccess()) ?? "");
+            return;
+        }
         var order = t.TargetOrder!;
         State.Value = new MoveLinesUi { Loading = true, Lines = Movable(t) };
         if (_ctl.HostPost is not { } post || !_ctl.HostOnline)
@@ -131,7 +135,7 @@ public sealed class TakingMoveLines
         {
             State.Value = null;
             if (error is null) _flash(_texts.Done); else if (error.Length > 0) _flash(error);
-            _ctl.StartAddItems(order);
+            _ctl.StartAddItems(order, _ctl.Taking.Value.Table?.Id);
             return;
         }
         if (State.Value is { } now) State.Value = now with { Busy = false, Error = string.IsNullOrEmpty(error) ? null : error };

@@ -1,7 +1,11 @@
 using DravaTra.Controller;
+using DravaTra.Host;
 using DravaTra.Stubs.CloudApi;
+using DravaTra.Taking;
 using Garvora.Core.Models;
 using Garvora.Core.Signal;
+using Garvora.Core.Support;
+using Garvora.Orders.Hall;
 
 namespace DravaTra.Tests.Controller;
 
@@ -27,5 +31,27 @@ public sealed class TakingParkedMoveViewTests
         var kitchen = Assert.Single(signals);
         Assert.Equal("create", Assert.IsType<SignalTarget.Order>(kitchen.Target).Action);
         Assert.Equal(2, kitchen.Payload["items"]!.AsArray().Count);
+    }
+
+    [Fact]
+    public async Task Moving_lines_is_refused_while_lines_are_unsent_and_the_reopened_bill_keeps_its_table()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = await TakingTapAndSendTests.LiveOrderAsync(cloud);
+        ctl.SetTableCodes([new TableCode("t1", "Table 1", "loc1", false, "", 0)]);
+        ctl.StartAddItems(ctl.Taking.Value.TargetOrder!, "t1");
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.Lines.Count == 1);
+        var flashes = new List<string>();
+        var move = TakingMoveLines.For(ctl, MoveLinesTexts.From(PosText.En), () => "no access", flashes.Add, _ => { });
+
+        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
+        await move.OpenAsync();
+        Assert.Equal(["Send all items to the kitchen first"], flashes);
+        Assert.Null(move.State.Value);
+
+        ctl.DiscardTicket();
+        await move.OpenAsync();
+        await move.ConfirmAsync([new LineMoveRef(ctl.Taking.Value.Lines[0].LineId, 1)], new MoveTarget.Table("t2", "Table 2"), CancellationToken.None);
+        Assert.Equal("t1", ctl.Taking.Value.Table?.Id);
     }
 }
