@@ -126,7 +126,7 @@ public static class TakingScreen
 
     /// <summary>The line a tile's minus takes one off: the latest unsent line of the item.</summary>
     public static string? MinusLineId(IReadOnlyList<TicketLine> lines, string itemId) =>
-        lines.LastOrDefault(l => l.ItemId == itemId && !l.IsCompanion)?.LineId;
+        lines.LastOrDefault(l => l.ItemId == itemId && !l.IsCompanion && !l.KitchenLocked)?.LineId;
 
     /// <summary>Stopped or switched off: on the stop list, or a status that takes it off sale; with a ticket also outside the menu period.</summary>
     public static bool IsDisabled(CdnMenuItem item, TakingUi? ui = null) =>

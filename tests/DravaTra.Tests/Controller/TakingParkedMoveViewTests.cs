@@ -54,4 +54,15 @@ public sealed class TakingParkedMoveViewTests
         await move.ConfirmAsync([new LineMoveRef(ctl.Taking.Value.Lines[0].LineId, 1)], new MoveTarget.Table("t2", "Table 2"), CancellationToken.None);
         Assert.Equal("t1", ctl.Taking.Value.Table?.Id);
     }
+
+    [Fact]
+    public async Task The_menu_tile_s_minus_takes_only_an_unsent_line()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = await TakingTapAndSendTests.LiveOrderAsync(cloud);
+        Assert.Null(TakingScreen.MinusLineId(ctl.Taking.Value.Lines, "tea"));                 // the sent line's void stays on the ticket row
+        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
+        var unsent = ctl.Taking.Value.Lines.Single(l => !l.KitchenLocked).LineId;
+        Assert.Equal(unsent, TakingScreen.MinusLineId(ctl.Taking.Value.Lines, "tea"));
+    }
 }
