@@ -84,7 +84,7 @@ public sealed partial class OrderTakingView : UserControl
             loc = loc,
             currency = _ui.Currency,
             amount = _ui.Total,
-            ticketLines = [.. _ui.Lines],
+            ticketLines = [.. _ui.AllLines],
         };
         scope.reload = () => scope.view?.Reload();
         var data = new RoomChargeViewData(PosPaymentCommandsTexts.ForLocale(Session.Locale), scope.amount, scope.Price,
