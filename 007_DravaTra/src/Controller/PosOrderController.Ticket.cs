@@ -17,8 +17,8 @@ public sealed partial class PosOrderController
 
     /// <summary>
     /// A new, empty ticket at a location (<paramref name="locationId"/>; <paramref name="location"/> is the screen's name
-    /// for the same): the menu stays when the location is the same; lines, order, table, guests, discounts and customer
-    /// are cleared.
+    /// for the same): the menu stays when the location is the same, else the location's menu and view settings load;
+    /// lines, order, table, guests, discounts and customer are cleared.
     /// </summary>
     public void StartNewOrder(string? locationId = null, string? location = null)
     {
@@ -27,7 +27,9 @@ public sealed partial class PosOrderController
         var fresh = Taking.Value.Location?.Id != id || Taking.Value.Categories.Count == 0;
         AppointmentVisit = null;
         Update(t => NewTicket(t, id));
-        if (fresh) _ = LoadMenuAsync(id);
+        if (!fresh) return;
+        _ = LoadMenuAsync(id);
+        _ = LoadViewAsync(id);
     }
 
     /// <summary>Loads the ticket's menu again (after a failed load).</summary>
@@ -62,6 +64,19 @@ public sealed partial class PosOrderController
             Report(e, "menu");
             Update(t => t.Location?.Id == locationId ? t with { Loading = false, MenuLoadFailed = t.Categories.Count == 0 } : t);
         }
+        catch (OperationCanceledException) { }
+    }
+
+    /// <summary>Loads a location's view settings as its menu loads: the kept copy at once, then the fresh one.</summary>
+    private async Task LoadViewAsync(string locationId)
+    {
+        if (_services.ViewSettings is not { } views) return;
+        try
+        {
+            if (await views.PeekAsync(locationId, _life.Token).ConfigureAwait(false) is { } kept) ApplyLiveViewSettings(locationId, kept);
+            if (await views.FetchAsync(locationId, _life.Token).ConfigureAwait(false) is { } fresh) ApplyLiveViewSettings(locationId, fresh);
+        }
+        catch (Exception e) when (e is not OperationCanceledException) { Report(e, "view settings"); }
         catch (OperationCanceledException) { }
     }
 

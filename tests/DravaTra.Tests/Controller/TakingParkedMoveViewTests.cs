@@ -1,3 +1,5 @@
+using System.Text.Json.Nodes;
+using DravaTra.Catalog;
 using DravaTra.Controller;
 using DravaTra.Host;
 using DravaTra.Stubs.CloudApi;
@@ -6,6 +8,7 @@ using Garvora.Core.Models;
 using Garvora.Core.Signal;
 using Garvora.Core.Support;
 using Garvora.Orders.Hall;
+using Garvora.Sync.SettingsSync;
 
 namespace DravaTra.Tests.Controller;
 
@@ -64,5 +67,27 @@ public sealed class TakingParkedMoveViewTests
         ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
         var unsent = ctl.Taking.Value.Lines.Single(l => !l.KitchenLocked).LineId;
         Assert.Equal(unsent, TakingScreen.MinusLineId(ctl.Taking.Value.Lines, "tea"));
+    }
+
+    [Fact]
+    public async Task A_ticket_at_another_location_shows_that_location_s_kept_view_then_the_fresh_one()
+    {
+        static PosViewSettings View(string workspace) => PosViewSettings.Compose(JsonNode.Parse(
+            """{"workspaces":{"ws":{"name":"W","layout":{"base":{"zones":{}}}}},"workspaceRouting":{"defaultWorkspaceId":"ws"}}""".Replace("ws", workspace))!.AsObject(),
+            null, null, null);
+        var fresh = new TaskCompletionSource<PosViewSettings?>();
+        var ctl = new PosOrderController(new PosControllerServices { StationId = "st1", ViewSettings = new Views(View("hall"), fresh.Task) },
+            new PosControllerOptions { Locale = "en" });
+        ctl.StartNewOrder(locationId: "loc2");
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.View.Workspace.Workspace?.Id == "hall");
+        fresh.SetResult(View("bar"));
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.View.Workspace.Workspace?.Id == "bar");
+    }
+
+    /// <summary>The session's view source: the kept copy at hand, the cloud's when it answers.</summary>
+    private sealed class Views(PosViewSettings kept, Task<PosViewSettings?> fresh) : IPosViewSettingsSource
+    {
+        public Task<PosViewSettings?> PeekAsync(string locationId, CancellationToken ct = default) => Task.FromResult<PosViewSettings?>(kept);
+        public Task<PosViewSettings?> FetchAsync(string locationId, CancellationToken ct = default) => fresh;
     }
 }
