@@ -1,15 +1,15 @@
 using System.Text.Json.Nodes;
 using DravaTra.App.Session;
 using DravaTra.Controller;
+using DravaTra.Data;
+using DravaTra.Hotel;
 using DravaTra.Money;
 using DravaTra.OrderLifecycle;
+using DravaTra.Service;
 using DravaTra.Stubs.AuthCloud;
 using DravaTra.Stubs.Bridge;
 using DravaTra.Stubs.CloudApi;
 using DravaTra.Tests.Controller;
-using DravaTra.Data;
-using DravaTra.Hotel;
-using DravaTra.Service;
 using Garvora.Auth;
 using Garvora.Auth.Net;
 using Garvora.Auth.Orders;
@@ -36,7 +36,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("kitchen-paths-").FullName;
 
-    // A table order of two courses, the steak held for course 2, as the cloud keeps it and as its order file reads.
+    // A table order of two courses, the steak held for course 2, as the cloud's orders/get gives it.
     private static JsonObject Stored() => new()
     {
         ["orderId"] = "o_9", ["orderNumber"] = 9, ["status"] = "open", ["items"] = new JsonArray(
@@ -44,6 +44,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
             new JsonObject { ["lineId"] = "l2", ["itemId"] = "steak", ["name"] = "Steak", ["quantity"] = 1, ["course"] = 2, ["held"] = true }),
     };
 
+    // The same order's file (with its number and table), as the storage and the register's local copy keep it.
     private static JsonObject OrderFile() => new()
     {
         ["orderId"] = "o_9", ["orderNumber"] = 9, ["tableName"] = "T5", ["locationId"] = "loc1", ["status"] = "open", ["items"] = new JsonArray(
@@ -96,6 +97,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         await print.IdleAsync();
         Assert.Contains("1 × Steak", Assert.Single(Rows(bridge)));
     }
+
     [Fact]
     public async Task A_cancelled_order_goes_to_the_kitchen_as_a_void()
     {
@@ -112,6 +114,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         await print.IdleAsync();
         Assert.Equal(["VOID", "-2 × Burger"], Rows(bridge)[1].Split('|')[3..5]);
     }
+
     [Fact]
     public async Task Each_reprint_of_an_order_has_its_own_op_id_after_a_restart_too()
     {
@@ -128,6 +131,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         }
         Assert.Equal(2, bridge.PrinterQueue.Select(j => (string?)j["opId"]).Distinct().Count());
     }
+
     [Fact]
     public async Task A_round_on_an_order_taken_on_another_register_prints_with_the_orders_number_and_table()
     {
