@@ -7,17 +7,16 @@ namespace DravaTra.Controller;
 
 public sealed partial class PosOrderController
 {
-    private int _kitchenReprints;
-
     /// <summary>
     /// An order change the cloud took that the kitchen prints from, as the order signal the register's kitchen printing
     /// reads: a sent ticket (<c>create</c> with its items, or the round's new lines as <c>itemChanges</c>), sent lines
-    /// voided (their new quantity, or <c>delete</c>), a kitchen reprint (<c>kitchenReprint</c>).
+    /// voided (their new quantity, or <c>delete</c>), a fired course (its lines no longer held), the order cancelled
+    /// (<c>status</c> <c>cancelled</c>), a kitchen reprint (<c>kitchenReprint</c>).
     /// </summary>
     public event Action<SignalCommand, SignalResult>? KitchenSignal;
 
     /// <summary>The ticket went out: a new order with its items and header, or the lines of the next round.</summary>
-    private void SignalKitchenSent(TakingUi t, OrderSummary order, IReadOnlyList<TicketLine> lines, bool created) =>
+    private Task SignalKitchenSent(TakingUi t, OrderSummary order, IReadOnlyList<TicketLine> lines, bool created) =>
         SignalKitchen(order, created ? "create" : "update", created
             ? new JsonObject
             {
@@ -27,7 +26,7 @@ public sealed partial class PosOrderController
             : new JsonObject { ["itemChanges"] = new JsonArray([.. lines.Select(KitchenLineJson)]) });
 
     /// <summary>A sent line was voided down to <paramref name="left"/> (none left: the line goes).</summary>
-    private void SignalKitchenVoid(OrderSummary order, TicketLine line, double left) =>
+    private Task SignalKitchenVoid(OrderSummary order, TicketLine line, double left) =>
         SignalKitchen(order, "update", new JsonObject
         {
             ["itemChanges"] = new JsonArray(left > 0
@@ -35,15 +34,25 @@ public sealed partial class PosOrderController
                 : new JsonObject { ["lineId"] = line.LineId, ["delete"] = true }),
         });
 
-    /// <summary>The order goes to the kitchen again; each reprint has its own number.</summary>
-    private void SignalKitchenReprint(OrderSummary order) =>
-        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Interlocked.Increment(ref _kitchenReprints) } });
+    /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random so that no restart or
+    /// other register repeats it.</summary>
+    private Task SignalKitchenReprint(OrderSummary order) =>
+        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Random.Shared.Next(1, int.MaxValue) } });
 
-    private void SignalKitchen(OrderSummary order, string action, JsonObject payload)
+    /// <summary>The order was cancelled: the kitchen takes back all it has, as for a void.</summary>
+    private Task SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });
+
+    private async Task SignalKitchen(OrderSummary order, string action, JsonObject payload)
     {
         try
         {
-            KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, _services.Orders?.FolderOf(order.LocationId)),
+            var folder = _services.Orders?.FolderOf(order.LocationId);
+            // Kitchen printing reads the order from the local copy: one this register has no copy of is read in first (a
+            // new order's create carries the whole order).
+            if (folder is not null && action != "create")
+                try { await _services.Orders!.KeepOrderAsync(folder, order.OrderId, _life.Token).ConfigureAwait(false); }
+                catch (Exception e) when (e is not OperationCanceledException) { Report(e, "kitchen order copy"); }
+            KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, folder),
                 order.LocationId, payload), new SignalResult(true, "delivered", null, null, DateTimeOffset.UtcNow));
         }
         catch (Exception e) { Report(e, "kitchen signal"); }

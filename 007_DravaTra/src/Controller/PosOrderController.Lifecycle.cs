@@ -62,7 +62,7 @@ public sealed partial class PosOrderController
             SavedLines = [.. t.SavedLines.Select(l => l.LineId != line.LineId ? l : l with { Quantity = Math.Round(l.Quantity - qty, 3) }).Where(l => l.Quantity > 0)],
             Error = null,
         });
-        SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3));
+        await SignalKitchenVoid(order, line, Math.Round(line.Quantity - qty, 3)).ConfigureAwait(false);
         RecordRisk("line_void", order.LocationId, Math.Round(line.ItemPrice * qty, 2), line.Name + (verdict.Reason is { } r ? " · " + r : ""),
             order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: verdict.Approval);
     }
@@ -75,8 +75,12 @@ public sealed partial class PosOrderController
         if (Taking.Value.TargetOrder is not { } order) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, "no order"));
         if (PosOrderLifecycle.NormalizeReason(reason) is not { } why) return Task.FromResult(new LifecycleResult(LifecycleOutcome.Rejected, "reason"));
         return LifecycleCallAsync("orders/cancel", order, new JsonObject { ["reason"] = why, ["approval"] = ApprovalJson(approval) }, ct,
-            () => RecordRisk("order_cancel", order.LocationId, Taking.Value.Total, why, order.OrderId,
-                order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: approval));
+            () =>
+            {
+                RecordRisk("order_cancel", order.LocationId, Taking.Value.Total, why, order.OrderId,
+                    order.OrderNumber.ToString(CultureInfo.InvariantCulture), approval: approval);
+                _ = SignalKitchenCancel(order);
+            });
     }
 
     /// <summary>Closes the ticket's order without a payment (nothing is due, or it was comped); online only.</summary>
@@ -143,7 +147,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is "cashup_mismatch") return new LifecycleResult(LifecycleOutcome.CashupMismatch, Str(reply["detail"]));
             RecordRisk("kitchen_repeat", order.LocationId, 0, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture));
-            SignalKitchenReprint(order);
+            await SignalKitchenReprint(order).ConfigureAwait(false);
             return new LifecycleResult(Flag(reply["queued"]) ? LifecycleOutcome.Queued : LifecycleOutcome.Done);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return Failed(e); }

@@ -275,7 +275,8 @@ public sealed partial class PosOrderController
             SentGuestAllergy = s.GuestAllergy,
             OrderTypeLocked = !draft,
         });
-        if (!draft && Taking.Value.TargetOrder is { } sentTo) SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null || t.DraftMode);
+        if (!draft && Taking.Value.TargetOrder is { } sentTo)
+            await SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null || t.DraftMode).ConfigureAwait(false);
         return new SubmitResult(orderId, false);
     }
 
@@ -399,6 +400,7 @@ public sealed partial class PosOrderController
         GuestNo = o["guestNo"] is JsonValue g && g.TryGetValue(out int gn) ? gn : null,
         Course = o["course"] is JsonValue cv && cv.TryGetValue(out int cn) ? cn : null,
         SoldByWeight = o["weighed"] is JsonValue w && w.TryGetValue(out bool wb) && wb,
+        Held = o["held"] is JsonValue h && h.TryGetValue(out bool hb) && hb,
         LineDiscount = o["discount"]?.DeepClone() as JsonObject,
         SerialNumber = Str(o["serial"]),
         ProviderSub = Str(o["staffSub"]),
