@@ -58,7 +58,8 @@ public sealed partial class CloudApiServer
     {
         if (!Orders.TryGetValue(body["orderId"]?.GetValue<string>() ?? "", out var order)) return new JsonObject { ["error"] = "not_found" };
         lock (order) change(order, body);
-        return new JsonObject { ["ok"] = true };
+        // An order sent to the kitchen again answers its count of repeats, the number of the latest.
+        return new JsonObject { ["ok"] = true, ["reprint"] = order["kitchenRepeats"]?.DeepClone() };
     });
 
     private async Task Answer(HttpContext ctx, Func<JsonObject, JsonObject> reply)

@@ -34,10 +34,10 @@ public sealed partial class PosOrderController
                 : new JsonObject { ["lineId"] = line.LineId, ["delete"] = true }),
         });
 
-    /// <summary>The order goes to the kitchen again; each reprint has its own number, drawn at random so that no restart or
-    /// other register repeats it.</summary>
-    private Task SignalKitchenReprint(OrderSummary order) =>
-        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = Random.Shared.Next(1, int.MaxValue) } });
+    /// <summary>The order goes to the kitchen again with the reprint's number <paramref name="n"/>, which the cloud counts for
+    /// the order, so that no restart or other register repeats it.</summary>
+    private Task SignalKitchenReprint(OrderSummary order, JsonNode? n) =>
+        SignalKitchen(order, "update", new JsonObject { ["kitchenReprint"] = new JsonObject { ["n"] = n?.DeepClone() } });
 
     /// <summary>The order was cancelled: the kitchen takes back all it has, as for a void.</summary>
     private Task SignalKitchenCancel(OrderSummary order) => SignalKitchen(order, "update", new JsonObject { ["status"] = "cancelled" });

@@ -134,7 +134,7 @@ public sealed partial class PosOrderController
                 StartAddItems(plan.Order, plan.Order.QrCode);
             });
 
-    /// <summary>Sends the ticket's order to the kitchen again (a reprint of what it has).</summary>
+    /// <summary>Sends the ticket's order to the kitchen again (a reprint of what it has, numbered as the cloud counts the order's reprints).</summary>
     public async Task<LifecycleResult> RepeatTicketToKitchenAsync(CancellationToken ct = default)
     {
         if (Taking.Value.TargetOrder is not { } order) return new LifecycleResult(LifecycleOutcome.Rejected, "no order");
@@ -147,7 +147,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is "cashup_mismatch") return new LifecycleResult(LifecycleOutcome.CashupMismatch, Str(reply["detail"]));
             RecordRisk("kitchen_repeat", order.LocationId, 0, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture));
-            await SignalKitchenReprint(order).ConfigureAwait(false);
+            await SignalKitchenReprint(order, reply["reprint"]).ConfigureAwait(false);
             return new LifecycleResult(Flag(reply["queued"]) ? LifecycleOutcome.Queued : LifecycleOutcome.Done);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return Failed(e); }

@@ -129,7 +129,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
             Assert.Equal(LifecycleOutcome.Done, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
             await print.IdleAsync();
         }
-        Assert.Equal(2, bridge.PrinterQueue.Select(j => (string?)j["opId"]).Distinct().Count());
+        Assert.Equal(["kr:o_9:hot:1", "kr:o_9:hot:2"], bridge.PrinterQueue.Select(j => (string?)j["opId"]));
     }
 
     [Fact]
