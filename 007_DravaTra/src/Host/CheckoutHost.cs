@@ -331,7 +331,8 @@ public sealed class CheckoutHost : IDisposable
             sale is null ? DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]) : sale.Skipped ? null : sale.Ok);
         var received = choice.Method is "cash" or "mixed" ? choice.CashReceived : null;
         var change = choice.Method == "cash" && received is { } r ? Math.Max(0, Math.Round(r - amount, 2)) : 0;
-        var rounding = choice.Method == "cash" ? Quote("cash", choice.Tip)?.CashRounding : null;
+        // A receipt printed fiscal-first was paid by its printed amount, with no cash rounding on it.
+        var rounding = choice.Method == "cash" && State.Value.FiscalFirst?.OrderId != p.Order.OrderId ? Quote("cash", choice.Tip)?.CashRounding : null;
         Set(s => s with
         {
             Progress = done, ResultCurrency = p.Currency, ResultCashReceived = received, ResultChange = change,

@@ -51,13 +51,14 @@ public sealed class CheckoutPaysRightTests
     }
 
     [Fact]
-    public async Task A_receipt_printed_fiscal_first_books_the_amount_it_printed()
+    public async Task A_receipt_printed_fiscal_first_books_the_amount_it_printed_and_its_copy_shows_no_cash_rounding()
     {
         await using var cloud = await CloudApiServer.StartAsync();
-        var (_, host, _) = await PayingAsync(cloud, cashDiscount: 10);
+        var (_, host, _) = await PayingAsync(cloud, cashDiscount: 12, options: new CheckoutOptions { Locale = "en", CashRoundingOf = _ => new CashRoundingRule(1, false) });
         host.State.Value = host.State.Value with { FiscalFirst = new FiscalFirstPending(host.State.Value.Paying!.Order.OrderId, "loc1", 9.4, "cash", "77") };
         await host.ConfirmAsync(new PayChoice(0, "cash", null, "u1"));
         Assert.Equal(9.4, Amount(cloud));
+        Assert.Null(host.State.Value.ResultPaper?.Rounding);
     }
 
     [Fact]
