@@ -224,8 +224,9 @@ public sealed class CheckoutHost : IDisposable
         if (State.Value is not { Paying: { } p, Progress: null }) return Task.CompletedTask;
         _last = choice with { Method = "card" };
         _lastMix = null;
-        _cardCharged = null;
-        return PayAsync(p, _last, Payable(p, _last), new JsonObject { ["manual"] = true }, null);
+        // The card was charged outside the till: a retry books it again, as one the terminal charged.
+        _cardCharged = (_last, Payable(p, _last), new JsonObject { ["manual"] = true });
+        return PayAsync(p, _last, _cardCharged.Value.Amount, _cardCharged.Value.Card, null);
     }
 
     /// <summary>Pays part cash, part card (booked as <c>mixed</c> with both parts and the extras, e.g. the donation the parts add up to).</summary>
@@ -249,7 +250,7 @@ public sealed class CheckoutHost : IDisposable
         if (_cardCharged is { } charged)
         {
             await PayAsync(p, charged.Choice, charged.Amount, (JsonObject)charged.Card.DeepClone(), null);
-            if (State.Value.Progress is PaymentProgress.Done) _opt.CardSettled?.Invoke(p.Order.LocationId, Str(charged.Card["opId"])!);
+            if (State.Value.Progress is PaymentProgress.Done && Str(charged.Card["opId"]) is { } opId) _opt.CardSettled?.Invoke(p.Order.LocationId, opId);
             return;
         }
         await (last.Method == "mixed" && _lastMix is { } mix

@@ -41,6 +41,20 @@ public sealed class CheckoutPaysRightTests
     }
 
     [Fact]
+    public async Task A_card_keyed_by_hand_is_booked_again_after_a_failed_booking_without_a_terminal_charge()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var (_, host, shell) = await PayingAsync(cloud, terminal: new TerminalInfo("t1", "Ingenico", null));
+        cloud.OrdersStatus = 503;
+        await host.ConfirmManualCardAsync(new PayChoice(0, "card", null, "u1"));
+
+        cloud.OrdersStatus = 200;
+        await host.RetryAsync();
+        Assert.Null(shell.Charge);
+        Assert.True(cloud.Payments.Last()["card"]!["manual"]!.GetValue<bool>());
+    }
+
+    [Fact]
     public async Task A_mixed_payment_carries_its_donation()
     {
         await using var cloud = await CloudApiServer.StartAsync();
