@@ -248,9 +248,9 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         // Quick-cash presets fill the field; the keys are collected afresh on every build.
         var quickKeys = new List<(ToggleButton Key, double Amount)>();
         box.Children.Add(Slot(() => quickCash, () => QuickCashPresets(quickCash, cur, quickKeys)));
-        // The presets follow the centre of the rounded cash settlement and fall back to the raw
-        // Due when there is no rounding.
-        _live.Live(() => RefreshQuickPresets(quickKeys, RenderRoundedSettlement(p).Center ?? p.Due));
+        // The presets follow the centre of the rounded cash settlement and fall back to the payable
+        // (after the cash discount, with tip) when there is no rounding.
+        _live.Live(() => RefreshQuickPresets(quickKeys, RenderRoundedSettlement(p).Center ?? Figures(p).Payable));
         // This slot is keyed on the field text, so the change or shortfall box is rebuilt on every
         // keystroke.
         box.Children.Add(Slot(() => _cash.Text,

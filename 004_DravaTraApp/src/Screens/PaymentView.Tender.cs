@@ -21,7 +21,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
 
     /// <summary>
     /// The cash settlement after rounding: <c>Center</c> is the rounded payable when cash rounding moved this bill,
-    /// null when it did not (then the raw due stands).
+    /// null when it did not (then the payable stands).
     /// </summary>
     (double? Center, double Correction) RenderRoundedSettlement(PayingState p)
     {
@@ -45,7 +45,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             keys.Add((key, 0d));
             row.Children.Add(key);
         }
-        RefreshQuickPresets(keys, RenderRoundedSettlement(p).Center ?? p.Due);
+        RefreshQuickPresets(keys, RenderRoundedSettlement(p).Center ?? Figures(p).Payable);
         return row;
     }
 
