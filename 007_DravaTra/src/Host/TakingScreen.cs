@@ -183,8 +183,8 @@ public static class TakingScreen
     /// <summary>A separate pay button stands next to the send button where sending does not pay (not in the demo).</summary>
     public static bool ShowsPayButton(TakingUi ui, PosServiceMode mode) => SendsWithoutPay(ui, mode) && ui.Location is not null;
 
-    /// <summary>New lines can be submitted: an active ticket with unsent lines and valid delivery details.</summary>
-    public static bool CanSubmit(TakingUi ui) => ui.Active && ui.UnsentCount > 0 && ui.DeliveryValid;
+    /// <summary>New lines can be submitted: an active ticket with unsent lines, or a parked bill with its saved lines, and valid delivery details.</summary>
+    public static bool CanSubmit(TakingUi ui) => ui.Active && (ui.UnsentCount > 0 || ui.DraftMode && ui.SavedLines.Count > 0) && ui.DeliveryValid;
 
     /// <summary>The ticket can be paid: something on it and nothing being submitted.</summary>
     public static bool CanPay(TakingUi ui) => ui.Active && !ui.Submitting && ui.AllLines.Any();

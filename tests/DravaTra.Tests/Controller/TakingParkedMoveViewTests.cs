@@ -37,6 +37,19 @@ public sealed class TakingParkedMoveViewTests
     }
 
     [Fact]
+    public async Task A_parked_bill_opened_again_can_be_sent_with_no_new_lines()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
+        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
+        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
+        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
+
+        Assert.True(TakingScreen.CanSubmit(ctl.Taking.Value));                                 // the ticket's Send stands
+    }
+
+    [Fact]
     public async Task Moving_lines_is_refused_while_lines_are_unsent_and_the_reopened_bill_keeps_its_table()
     {
         await using var cloud = await CloudApiServer.StartAsync();
