@@ -1,5 +1,5 @@
-// Stand-in for the money service's checkout paths, used by tests only: it takes payments of the orders it holds,
-// lists the open cash shifts the test sets, and answers remote approvals (approved on the second poll).
+// Stand-in for the money service's checkout paths, used by tests only: it takes payments of the orders it holds and
+// room charges, lists the open cash shifts the test sets, and answers remote approvals (approved on the second poll).
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -25,6 +25,11 @@ public sealed partial class CloudApiServer
             Payments.Enqueue(b);
             if (Orders.TryGetValue(b["orderId"]?.GetValue<string>() ?? "", out var o)) o["paymentStatus"] = "paid";
             return new JsonObject { ["receiptId"] = "r_" + Interlocked.Increment(ref _receiptNumber), ["fiscal"] = new JsonObject { ["ok"] = true, ["text"] = "FD 1" } };
+        }));
+        _app.MapPost("/pms/folio/charge", ctx => Answer(ctx, b =>
+        {
+            Payments.Enqueue(b);
+            return new JsonObject { ["ok"] = true };
         }));
         _app.MapPost("/cash-shift/list", ctx => Answer(ctx, _ => new JsonObject { ["shifts"] = OpenShifts.DeepClone() }));
         _app.MapPost("/approvals/remote", ctx => Answer(ctx, b => new JsonObject { ["id"] = "ap1", ["status"] = "pending", ["note"] = b["note"]?.DeepClone() }));

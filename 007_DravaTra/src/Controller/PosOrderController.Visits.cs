@@ -116,13 +116,13 @@ public sealed partial class PosOrderController
     private readonly Dictionary<string, (double? MinPrice, IReadOnlyList<string> Categories)> _mealRules = new(StringComparer.Ordinal);
 
     /// <summary>
-    /// Puts the ticket's bill on a guest's room folio (with the meal package it uses, if any): new lines go first, then
-    /// the server charges the folio and the ticket starts over. Fails with the reason.
+    /// Puts the ticket's bill on a guest's room folio (with the meal package it uses, if any): new lines go first (a parked
+    /// bill whole, as a live order), then the server charges the folio and the ticket starts over. Fails with the reason.
     /// </summary>
     public async Task<FolioCharge> ChargeToFolioAsync(string folioId, string? folioLabel, MealChoice? meal, string? reason, CancellationToken ct)
     {
         if (!Online) return new FolioCharge(false, Words.Offline(_locale), "");
-        if (Taking.Value.UnsentCount > 0)
+        if (Taking.Value.UnsentCount > 0 || Taking.Value.DraftMode)
         {
             var sent = await SubmitTicketAsync(ct).ConfigureAwait(false);
             if (sent.OrderId is null) return new FolioCharge(false, Taking.Value.Error ?? "", "");

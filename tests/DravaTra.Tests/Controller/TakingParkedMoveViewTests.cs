@@ -50,6 +50,21 @@ public sealed class TakingParkedMoveViewTests
     }
 
     [Fact]
+    public async Task A_parked_bill_charged_to_a_room_is_made_a_live_order_first()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
+        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
+        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
+        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
+
+        Assert.True((await ctl.ChargeToFolioAsync("f1", "Room 10", null, null, CancellationToken.None)).Ok);
+        Assert.Equal("open", cloud.Orders[parked.OrderId!]["status"]!.GetValue<string>());
+        Assert.Equal(parked.OrderId, Assert.Single(cloud.Payments)["orderId"]!.GetValue<string>());
+    }
+
+    [Fact]
     public async Task Moving_lines_is_refused_while_lines_are_unsent_and_the_reopened_bill_keeps_its_table()
     {
         await using var cloud = await CloudApiServer.StartAsync();
