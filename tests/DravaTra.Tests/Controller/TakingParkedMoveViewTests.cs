@@ -18,17 +18,13 @@ public sealed class TakingParkedMoveViewTests
     public async Task Send_on_a_parked_bill_makes_it_a_live_order_and_its_lines_go_to_the_kitchen()
     {
         await using var cloud = await CloudApiServer.StartAsync();
-        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
+        var (ctl, parked) = await ReopenedParkedBillAsync(cloud);
         var signals = new List<SignalCommand>();
         ctl.KitchenSignal += (c, _) => signals.Add(c);
         ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
-        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
-        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
-        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
-        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
 
-        Assert.Equal(parked.OrderId, (await ctl.SubmitTicketAsync(CancellationToken.None)).OrderId);       // the ticket's Send on a parked bill
-        var order = cloud.Orders[parked.OrderId!];
+        Assert.Equal(parked, (await ctl.SubmitTicketAsync(CancellationToken.None)).OrderId);       // the ticket's Send on a parked bill
+        var order = cloud.Orders[parked];
         Assert.Equal(("open", 2), (order["status"]!.GetValue<string>(), order["items"]!.AsArray().Count));
         Assert.Equal((false, 2, 0), (ctl.Taking.Value.DraftMode, ctl.Taking.Value.SentLines.Count, ctl.Taking.Value.UnsentCount));
         var kitchen = Assert.Single(signals);
@@ -40,11 +36,7 @@ public sealed class TakingParkedMoveViewTests
     public async Task A_parked_bill_opened_again_can_be_sent_with_no_new_lines()
     {
         await using var cloud = await CloudApiServer.StartAsync();
-        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
-        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
-        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
-        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
-        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
+        var (ctl, _) = await ReopenedParkedBillAsync(cloud);
 
         Assert.True(TakingScreen.CanSubmit(ctl.Taking.Value));                                 // the ticket's Send stands
     }
@@ -53,15 +45,11 @@ public sealed class TakingParkedMoveViewTests
     public async Task A_parked_bill_charged_to_a_room_is_made_a_live_order_first()
     {
         await using var cloud = await CloudApiServer.StartAsync();
-        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
-        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
-        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
-        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
-        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
+        var (ctl, parked) = await ReopenedParkedBillAsync(cloud);
 
         Assert.True((await ctl.ChargeToFolioAsync("f1", "Room 10", null, null, CancellationToken.None)).Ok);
-        Assert.Equal("open", cloud.Orders[parked.OrderId!]["status"]!.GetValue<string>());
-        Assert.Equal(parked.OrderId, Assert.Single(cloud.Payments)["orderId"]!.GetValue<string>());
+        Assert.Equal("open", cloud.Orders[parked]["status"]!.GetValue<string>());
+        Assert.Equal(parked, Assert.Single(cloud.Payments)["orderId"]!.GetValue<string>());
     }
 
     [Fact]
@@ -110,6 +98,17 @@ public sealed class TakingParkedMoveViewTests
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.View.Workspace.Workspace?.Id == "hall");
         fresh.SetResult(View("bar"));
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.View.Workspace.Workspace?.Id == "bar");
+    }
+
+    /// <summary>A tea parked as a bill, then opened again on the ticket with its saved line read.</summary>
+    private static async Task<(PosOrderController Ctl, string OrderId)> ReopenedParkedBillAsync(CloudApiServer cloud)
+    {
+        var ctl = TakingTapAndSendTests.Controller(cloud.ApiBase);
+        ctl.OpenItemOptions(TakingTapAndSendTests.Tea);
+        var parked = await ctl.ParkTicketAsync(CancellationToken.None);
+        ctl.StartAddItems(new OrderSummary { OrderId = parked.OrderId!, LocationId = "loc1", Status = "draft" });
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 1);
+        return (ctl, parked.OrderId!);
     }
 
     /// <summary>The session's view source: the kept copy at hand, the cloud's when it answers.</summary>
