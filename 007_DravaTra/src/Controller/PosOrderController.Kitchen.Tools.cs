@@ -123,8 +123,10 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is { Length: > 0 } error) return new SignalResult(false, "refused", null, error);
             var fired = step.LineIds.ToHashSet(StringComparer.Ordinal);
-            Update(t => t with { Lines = [.. t.Lines.Select(l => fired.Contains(l.LineId) ? l with { Held = false } : l)] });
-            await SignalKitchenSent(Taking.Value, order, [.. PosFireCourse.OrderLines(Taking.Value)
+            TicketLine Fire(TicketLine l) => fired.Contains(l.LineId) ? l with { Held = false } : l;
+            Update(t => t with { Lines = [.. t.Lines.Select(Fire)], SavedLines = [.. t.SavedLines.Select(Fire)] });
+            // A parked bill is not at the kitchen: its fired lines go with it when it is sent.
+            if (!Taking.Value.DraftMode) await SignalKitchenSent(Taking.Value, order, [.. PosFireCourse.OrderLines(Taking.Value)
                 .Where(l => fired.Contains(l.LineId)).Select(l => l with { Held = false })], created: false).ConfigureAwait(false);
             return new SignalResult(true, "delivered", Str(reply["commandId"]), null, DateTimeOffset.UtcNow);
         }

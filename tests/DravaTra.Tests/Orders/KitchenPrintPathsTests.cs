@@ -99,6 +99,26 @@ public sealed class KitchenPrintPathsTests : IDisposable
     }
 
     [Fact]
+    public async Task Firing_a_course_of_a_parked_bill_prints_nothing_until_the_bill_is_sent_with_the_course_fired()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        cloud.Orders["o_9"] = Stored();
+        cloud.Orders["o_9"]["status"] = "draft";
+        var (ctl, print) = Register(cloud, bridge, (_, _) => null);
+        using var _ = print;
+        ctl.StartAddItems(Order with { Status = "draft" });
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 2);
+
+        Assert.True((await ctl.FireCourseAsync(PosFireCourse.Next(PosFireCourse.OrderLines(ctl.Taking.Value))!, CancellationToken.None))!.Success);
+        await print.IdleAsync();
+        Assert.Equal((0, null), (bridge.PrinterQueue.Count, PosFireCourse.Next(PosFireCourse.OrderLines(ctl.Taking.Value))));
+        await ctl.SubmitTicketAsync(CancellationToken.None);
+        await print.IdleAsync();
+        Assert.Equal(["1 × Soup", "1 × Steak"], Assert.Single(Rows(bridge)).Split('|').Where(r => r.Contains(" × ")));
+    }
+
+    [Fact]
     public async Task A_cancelled_order_goes_to_the_kitchen_as_a_void()
     {
         await using var cloud = await CloudApiServer.StartAsync();
