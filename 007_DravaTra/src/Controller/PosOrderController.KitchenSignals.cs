@@ -48,9 +48,13 @@ public sealed partial class PosOrderController
         {
             var folder = _services.Orders?.FolderOf(order.LocationId);
             // Kitchen printing reads the order from the local copy: one this register has no copy of is read in first (a
-            // new order's create carries the whole order).
+            // new order's create carries the whole order), for no longer than kitchen printing waits on a read of its own.
             if (folder is not null && action != "create")
-                try { await _services.Orders!.KeepOrderAsync(folder, order.OrderId, _life.Token).ConfigureAwait(false); }
+                try
+                {
+                    await _services.Orders!.KeepOrderAsync(folder, order.OrderId, _life.Token)
+                        .WaitAsync(TimeSpan.FromSeconds(6), _life.Token).ConfigureAwait(false);
+                }
                 catch (Exception e) when (e is not OperationCanceledException) { Report(e, "kitchen order copy"); }
             KitchenSignal?.Invoke(new SignalCommand(new SignalTarget.Order(order.OrderId, action, folder),
                 order.LocationId, payload), new SignalResult(true, "delivered", null, null, DateTimeOffset.UtcNow));

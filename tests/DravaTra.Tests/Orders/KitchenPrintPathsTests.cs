@@ -77,6 +77,20 @@ public sealed class KitchenPrintPathsTests : IDisposable
         return (ctl, print);
     }
 
+    /// <summary>The register's local copy of order files, as the session's kitchen printing reads it; this register has read none, the storage holds o_9's.</summary>
+    private async Task<OrdersRepository> OrderFilesAsync(AuthCloudStandIn files)
+    {
+        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = OrderFile().ToJsonString();
+        var auth = new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(_dir, "auth"), "test"),
+            () => new BrandInfo { ApiBase = files.ApiBase, WsUrl = "", AdminWebBase = "", Circuit = default, DataBucket = "data" },
+            new SocialAppConfig("win-pos", "dravatra"), dataDir: _dir);
+        await auth.Gateway.SignInWithPasswordAsync("anna@example.com", "s3cret");
+        return new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
+    }
+
+    private static OrdersMonitorController OrdersMonitor(OrdersRepository copy) =>
+        new(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
+
     private static List<string> Rows(BridgeStandIn bridge) => [.. bridge.PrinterQueue.Select(j => string.Join("|",
         j["document"]!["rows"]!.AsArray().Select(r => r!["text"]?.GetValue<string>()).Where(t => t is not null)))];
 
@@ -159,15 +173,8 @@ public sealed class KitchenPrintPathsTests : IDisposable
         using var bridge = new BridgeStandIn("loc1");
         using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
         cloud.Orders["o_9"] = Stored();
-        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = OrderFile().ToJsonString();
-        var auth = new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(_dir, "auth"), "test"),
-            () => new BrandInfo { ApiBase = files.ApiBase, WsUrl = "", AdminWebBase = "", Circuit = default, DataBucket = "data" },
-            new SocialAppConfig("win-pos", "dravatra"), dataDir: _dir);
-        await auth.Gateway.SignInWithPasswordAsync("anna@example.com", "s3cret");
-        // The register's local copy of order files, as the session's kitchen printing reads it; this register has read none.
-        var copy = new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
-        var monitor = new OrdersMonitorController(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
-        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(monitor));
+        var copy = await OrderFilesAsync(files);
+        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
         using var _ = print;
         ctl.StartAddItems(Order);
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
@@ -176,6 +183,27 @@ public sealed class KitchenPrintPathsTests : IDisposable
         await ctl.SubmitTicketAsync(CancellationToken.None);
         await print.IdleAsync();
         Assert.Equal(["#9", "Table: T5", "1 × Burger"], Assert.Single(Rows(bridge)).Split('|')[2..5]);
+    }
+
+    [Fact]
+    public async Task A_round_is_sent_and_printed_when_the_order_file_read_hangs()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
+        cloud.Orders["o_9"] = Stored();
+        var copy = await OrderFilesAsync(files);
+        // The order file is read from a peer that never answers.
+        copy.DocReader = async (_, _, ct) => { await Task.Delay(Timeout.Infinite, ct); return ""; };
+        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
+        using var _ = print;
+        ctl.StartAddItems(Order);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
+
+        ctl.AddLine(Burger, new Dictionary<string, string>(), [], 1, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
+        Assert.Equal("o_9", (await ctl.SubmitTicketAsync(CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(15))).OrderId);
+        await print.IdleAsync();
+        Assert.Contains("1 × Burger", Assert.Single(Rows(bridge)));
     }
 
     [Fact]
