@@ -47,8 +47,8 @@ public sealed partial class PosOrderController
         try
         {
             var folder = _services.Orders?.FolderOf(order.LocationId);
-            // Kitchen printing reads the order from the local copy: one this register has no copy of is read in first (a
-            // new order's create carries the whole order), for no longer than kitchen printing waits on a read of its own.
+            // Kitchen printing reads the order from the local copy: the order as it now stands is read in first (a new
+            // order's create carries the whole order), for no longer than kitchen printing waits on a read of its own.
             if (folder is not null && action != "create")
                 try
                 {

@@ -167,6 +167,28 @@ public sealed class KitchenPrintPathsTests : IDisposable
     }
 
     [Fact]
+    public async Task A_reprint_prints_the_order_as_it_now_stands_when_this_registers_copy_is_older()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
+        cloud.Orders["o_9"] = Stored();
+        var copy = await OrderFilesAsync(files);
+        await copy.FetchOrderCanonAsync("users/own-1/locations/loc1/orders", "o_9");
+        // Another register adds a round after this register read the order.
+        var now = OrderFile();
+        now["items"]!.AsArray().Add(new JsonObject { ["lineId"] = "l3", ["itemId"] = "burger", ["itemName"] = "Burger", ["quantity"] = 2, ["course"] = 1 });
+        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = now.ToJsonString();
+        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
+        using var _ = print;
+        ctl.StartAddItems(Order);
+
+        Assert.Equal(LifecycleOutcome.Done, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
+        await print.IdleAsync();
+        Assert.Contains("2 × Burger", Assert.Single(Rows(bridge)));
+    }
+
+    [Fact]
     public async Task A_round_on_an_order_taken_on_another_register_prints_with_the_orders_number_and_table()
     {
         await using var cloud = await CloudApiServer.StartAsync();

@@ -30,10 +30,7 @@ public sealed class OrdersMonitorPosHost
 
     public Task RefreshAsync() => _monitor.RefreshAsync();
 
-    /// <summary>Reads the order's file into the local copy when the copy holds none, so what reads the order there (kitchen printing) finds it.</summary>
-    public async Task KeepOrderAsync(string folder, string orderId, CancellationToken ct)
-    {
-        if (_monitor.OrdersRepository.PeekOrderCanon(folder, orderId) is null)
-            await _monitor.OrdersRepository.FetchOrderCanonAsync(folder, orderId, ct).ConfigureAwait(false);
-    }
+    /// <summary>Reads the order's file into the local copy, so what reads the order there (kitchen printing) finds it as it now stands.</summary>
+    public Task KeepOrderAsync(string folder, string orderId, CancellationToken ct) =>
+        _monitor.OrdersRepository.FetchOrderCanonAsync(folder, orderId, ct);
 }
