@@ -88,8 +88,10 @@ public sealed class KitchenPrintPathsTests : IDisposable
         return new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
     }
 
-    private static OrdersMonitorController OrdersMonitor(OrdersRepository copy) =>
-        new(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
+    /// <summary>A register whose kitchen printing reads the order files of <paramref name="copy"/>, read in through the orders feed's host.</summary>
+    private static (PosOrderController Ctl, PosKitchenPrint Print) Register(CloudApiServer cloud, BridgeStandIn bridge, OrdersRepository copy) =>
+        Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(
+            new OrdersMonitorController(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false)));
 
     private static List<string> Rows(BridgeStandIn bridge) => [.. bridge.PrinterQueue.Select(j => string.Join("|",
         j["document"]!["rows"]!.AsArray().Select(r => r!["text"]?.GetValue<string>()).Where(t => t is not null)))];
@@ -195,7 +197,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         var now = OrderFile();
         now["items"]!.AsArray().Add(new JsonObject { ["lineId"] = "l3", ["itemId"] = "burger", ["itemName"] = "Burger", ["quantity"] = 2, ["course"] = 1 });
         files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = now.ToJsonString();
-        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
+        var (ctl, print) = Register(cloud, bridge, copy);
         using var _ = print;
         ctl.StartAddItems(Order);
 
@@ -212,7 +214,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
         cloud.Orders["o_9"] = Stored();
         var copy = await OrderFilesAsync(files);
-        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
+        var (ctl, print) = Register(cloud, bridge, copy);
         using var _ = print;
         ctl.StartAddItems(Order);
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
@@ -233,7 +235,7 @@ public sealed class KitchenPrintPathsTests : IDisposable
         var copy = await OrderFilesAsync(files);
         // The order file is read from a peer that never answers.
         copy.DocReader = async (_, _, ct) => { await Task.Delay(Timeout.Infinite, ct); return ""; };
-        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(OrdersMonitor(copy)));
+        var (ctl, print) = Register(cloud, bridge, copy);
         using var _ = print;
         ctl.StartAddItems(Order);
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
