@@ -77,6 +77,22 @@ public sealed class KitchenPrintPathsTests : IDisposable
         return (ctl, print);
     }
 
+    /// <summary>The register's local copy of order files, as the session's kitchen printing reads it; this register has read none, the storage holds o_9's.</summary>
+    private async Task<OrdersRepository> OrderFilesAsync(AuthCloudStandIn files)
+    {
+        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = OrderFile().ToJsonString();
+        var auth = new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(_dir, "auth"), "test"),
+            () => new BrandInfo { ApiBase = files.ApiBase, WsUrl = "", AdminWebBase = "", Circuit = default, DataBucket = "data" },
+            new SocialAppConfig("win-pos", "dravatra"), dataDir: _dir);
+        await auth.Gateway.SignInWithPasswordAsync("anna@example.com", "s3cret");
+        return new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
+    }
+
+    /// <summary>A register whose kitchen printing reads the order files of <paramref name="copy"/>, read in through the orders feed's host.</summary>
+    private static (PosOrderController Ctl, PosKitchenPrint Print) Register(CloudApiServer cloud, BridgeStandIn bridge, OrdersRepository copy) =>
+        Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(
+            new OrdersMonitorController(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false)));
+
     private static List<string> Rows(BridgeStandIn bridge) => [.. bridge.PrinterQueue.Select(j => string.Join("|",
         j["document"]!["rows"]!.AsArray().Select(r => r!["text"]?.GetValue<string>()).Where(t => t is not null)))];
 
@@ -96,6 +112,26 @@ public sealed class KitchenPrintPathsTests : IDisposable
         Assert.True((await ctl.FireCourseAsync(step!, CancellationToken.None))!.Success);
         await print.IdleAsync();
         Assert.Contains("1 × Steak", Assert.Single(Rows(bridge)));
+    }
+
+    [Fact]
+    public async Task Firing_a_course_of_a_parked_bill_prints_nothing_until_the_bill_is_sent_with_the_course_fired()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        cloud.Orders["o_9"] = Stored();
+        cloud.Orders["o_9"]["status"] = "draft";
+        var (ctl, print) = Register(cloud, bridge, (_, _) => null);
+        using var _ = print;
+        ctl.StartAddItems(Order with { Status = "draft" });
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SavedLines.Count == 2);
+
+        Assert.True((await ctl.FireCourseAsync(PosFireCourse.Next(PosFireCourse.OrderLines(ctl.Taking.Value))!, CancellationToken.None))!.Success);
+        await print.IdleAsync();
+        Assert.Equal((0, null), (bridge.PrinterQueue.Count, PosFireCourse.Next(PosFireCourse.OrderLines(ctl.Taking.Value))));
+        await ctl.SubmitTicketAsync(CancellationToken.None);
+        await print.IdleAsync();
+        Assert.Equal(["1 × Soup", "1 × Steak"], Assert.Single(Rows(bridge)).Split('|').Where(r => r.Contains(" × ")));
     }
 
     [Fact]
@@ -133,21 +169,52 @@ public sealed class KitchenPrintPathsTests : IDisposable
     }
 
     [Fact]
+    public async Task A_reprint_the_cloud_queued_without_its_count_still_prints()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        cloud.Orders["o_9"] = Stored();
+        cloud.KitchenRepeatsQueued = true;
+        var (ctl, print) = Register(cloud, bridge, (_, _) => OrderFile());
+        using var _ = print;
+        ctl.StartAddItems(Order);
+
+        Assert.Equal(LifecycleOutcome.Queued, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
+        await print.IdleAsync();
+        Assert.Contains("REPRINT", Assert.Single(Rows(bridge)));
+    }
+
+    [Fact]
+    public async Task A_reprint_prints_the_order_as_it_now_stands_when_this_registers_copy_is_older()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
+        cloud.Orders["o_9"] = Stored();
+        var copy = await OrderFilesAsync(files);
+        await copy.FetchOrderCanonAsync("users/own-1/locations/loc1/orders", "o_9");
+        // Another register adds a round after this register read the order.
+        var now = OrderFile();
+        now["items"]!.AsArray().Add(new JsonObject { ["lineId"] = "l3", ["itemId"] = "burger", ["itemName"] = "Burger", ["quantity"] = 2, ["course"] = 1 });
+        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = now.ToJsonString();
+        var (ctl, print) = Register(cloud, bridge, copy);
+        using var _ = print;
+        ctl.StartAddItems(Order);
+
+        Assert.Equal(LifecycleOutcome.Done, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
+        await print.IdleAsync();
+        Assert.Contains("2 × Burger", Assert.Single(Rows(bridge)));
+    }
+
+    [Fact]
     public async Task A_round_on_an_order_taken_on_another_register_prints_with_the_orders_number_and_table()
     {
         await using var cloud = await CloudApiServer.StartAsync();
         using var bridge = new BridgeStandIn("loc1");
         using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
         cloud.Orders["o_9"] = Stored();
-        files.Files["data/users/own-1/locations/loc1/orders/o_9.json"] = OrderFile().ToJsonString();
-        var auth = new AuthServices(new AuthHttp(), new DpapiSecretStore(Path.Combine(_dir, "auth"), "test"),
-            () => new BrandInfo { ApiBase = files.ApiBase, WsUrl = "", AdminWebBase = "", Circuit = default, DataBucket = "data" },
-            new SocialAppConfig("win-pos", "dravatra"), dataDir: _dir);
-        await auth.Gateway.SignInWithPasswordAsync("anna@example.com", "s3cret");
-        // The register's local copy of order files, as the session's kitchen printing reads it; this register has read none.
-        var copy = new OrdersRepository(auth.Storage, auth.Sessions, _ => Task.FromResult(""), _ => Task.FromResult<(string, long)?>(null));
-        var monitor = new OrdersMonitorController(copy, null!, null!, null!, null!, null!, null, (_, _) => Task.FromResult(true), () => false);
-        var (ctl, print) = Register(cloud, bridge, copy.PeekOrderCanon, new OrdersMonitorPosHost(monitor));
+        var copy = await OrderFilesAsync(files);
+        var (ctl, print) = Register(cloud, bridge, copy);
         using var _ = print;
         ctl.StartAddItems(Order);
         await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
@@ -156,6 +223,27 @@ public sealed class KitchenPrintPathsTests : IDisposable
         await ctl.SubmitTicketAsync(CancellationToken.None);
         await print.IdleAsync();
         Assert.Equal(["#9", "Table: T5", "1 × Burger"], Assert.Single(Rows(bridge)).Split('|')[2..5]);
+    }
+
+    [Fact]
+    public async Task A_round_is_sent_and_printed_when_the_order_file_read_hangs()
+    {
+        await using var cloud = await CloudApiServer.StartAsync();
+        using var bridge = new BridgeStandIn("loc1");
+        using var files = new AuthCloudStandIn("anna@example.com", "s3cret", expiresIn: 3600) { Owner = "own-1" };
+        cloud.Orders["o_9"] = Stored();
+        var copy = await OrderFilesAsync(files);
+        // The order file is read from a peer that never answers.
+        copy.DocReader = async (_, _, ct) => { await Task.Delay(Timeout.Infinite, ct); return ""; };
+        var (ctl, print) = Register(cloud, bridge, copy);
+        using var _ = print;
+        ctl.StartAddItems(Order);
+        await OrderTakingTests.WaitAsync(() => ctl.Taking.Value.SentLines.Count == 2);
+
+        ctl.AddLine(Burger, new Dictionary<string, string>(), [], 1, false, null, false, null, new Dictionary<string, IReadOnlyList<string>>());
+        Assert.Equal("o_9", (await ctl.SubmitTicketAsync(CancellationToken.None).WaitAsync(TimeSpan.FromSeconds(15))).OrderId);
+        await print.IdleAsync();
+        Assert.Contains("1 × Burger", Assert.Single(Rows(bridge)));
     }
 
     [Fact]
