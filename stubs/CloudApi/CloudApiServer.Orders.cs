@@ -18,9 +18,6 @@ public sealed partial class CloudApiServer
     /// <summary>Status for the orders paths (set to an error status to refuse).</summary>
     public int OrdersStatus { get; set; } = 200;
 
-    /// <summary>Kitchen repeats are queued for later: answered <c>queued</c>, not counted yet.</summary>
-    public bool KitchenRepeatsQueued { get; set; }
-
     private void MapOrders()
     {
         _app.MapPost("/orders", ctx => OrderAsync(ctx, null));
@@ -40,8 +37,8 @@ public sealed partial class CloudApiServer
                 item["held"] = false;
         }));
         _app.MapPost("/orders/cancel", ctx => OrderChangeAsync(ctx, (order, _) => order["status"] = "cancelled"));
-        _app.MapPost("/orders/kitchen-repeat", ctx => KitchenRepeatsQueued ? Answer(ctx, _ => new JsonObject { ["queued"] = true })
-            : OrderChangeAsync(ctx, (order, _) => order["kitchenRepeats"] = (order["kitchenRepeats"]?.GetValue<int>() ?? 0) + 1));
+        _app.MapPost("/orders/kitchen-repeat", ctx => OrderChangeAsync(ctx,
+            (order, _) => order["kitchenRepeats"] = (order["kitchenRepeats"]?.GetValue<int>() ?? 0) + 1));
         _app.MapPost("/risk/events", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
     }
 

@@ -147,8 +147,7 @@ public sealed partial class PosOrderController
             }, ct).ConfigureAwait(false);
             if (Str(reply["error"]) is "cashup_mismatch") return new LifecycleResult(LifecycleOutcome.CashupMismatch, Str(reply["detail"]));
             RecordRisk("kitchen_repeat", order.LocationId, 0, "", order.OrderId, order.OrderNumber.ToString(CultureInfo.InvariantCulture));
-            // A reply without the count (a queued repeat) numbers the reprint at random, which no restart or register repeats.
-            await SignalKitchenReprint(order, reply["reprint"] ?? Random.Shared.Next(1, int.MaxValue)).ConfigureAwait(false);
+            await SignalKitchenReprint(order, reply["reprint"]).ConfigureAwait(false);
             return new LifecycleResult(Flag(reply["queued"]) ? LifecycleOutcome.Queued : LifecycleOutcome.Done);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return Failed(e); }

@@ -169,22 +169,6 @@ public sealed class KitchenPrintPathsTests : IDisposable
     }
 
     [Fact]
-    public async Task A_reprint_the_cloud_queued_without_its_count_still_prints()
-    {
-        await using var cloud = await CloudApiServer.StartAsync();
-        using var bridge = new BridgeStandIn("loc1");
-        cloud.Orders["o_9"] = Stored();
-        cloud.KitchenRepeatsQueued = true;
-        var (ctl, print) = Register(cloud, bridge, (_, _) => OrderFile());
-        using var _ = print;
-        ctl.StartAddItems(Order);
-
-        Assert.Equal(LifecycleOutcome.Queued, (await ctl.RepeatTicketToKitchenAsync()).Outcome);
-        await print.IdleAsync();
-        Assert.Contains("REPRINT", Assert.Single(Rows(bridge)));
-    }
-
-    [Fact]
     public async Task A_reprint_prints_the_order_as_it_now_stands_when_this_registers_copy_is_older()
     {
         await using var cloud = await CloudApiServer.StartAsync();
