@@ -127,7 +127,7 @@ public sealed partial class PosOrderController
             Update(t => t with { Lines = [.. t.Lines.Select(Fire)], SavedLines = [.. t.SavedLines.Select(Fire)] });
             // A parked bill is not at the kitchen: its fired lines go with it when it is sent.
             if (!Taking.Value.DraftMode) await SignalKitchenSent(Taking.Value, order, [.. PosFireCourse.OrderLines(Taking.Value)
-                .Where(l => fired.Contains(l.LineId)).Select(l => l with { Held = false })], created: false).ConfigureAwait(false);
+                .Where(l => fired.Contains(l.LineId))], created: false).ConfigureAwait(false);
             return new SignalResult(true, "delivered", Str(reply["commandId"]), null, DateTimeOffset.UtcNow);
         }
         catch (Exception e) when (e is not OperationCanceledException) { return new SignalResult(false, "failed", null, e.Message); }
