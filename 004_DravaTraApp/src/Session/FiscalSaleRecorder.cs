@@ -28,7 +28,8 @@ public sealed partial class FiscalSaleRecorder
             // with no register has nothing to replay.
             Remember(loc, payload);
             var outcome = await inner(loc, payload, ct).ConfigureAwait(false);
-            if (outcome is LanSaleOutcome.Success or LanSaleOutcome.Failed { Reason: "no_fiscal" or "no_device" }) Forget(payload);
+            if (outcome is LanSaleOutcome.Success || outcome is LanSaleOutcome.Failed f && Garvora.Orders.Signals.PosFiscalChannel.NoRegister(f.Reason))
+                Forget(payload);
             return outcome;
         };
 

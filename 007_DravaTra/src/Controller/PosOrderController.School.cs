@@ -3,6 +3,7 @@ using DravaTra.Money;
 using DravaTra.Service.School;
 using Garvora.Orders.Data;
 using Garvora.Orders.Pay;
+using Garvora.Orders.Signals;
 
 namespace DravaTra.Controller;
 
@@ -13,7 +14,7 @@ public sealed partial class PosOrderController
     {
         if (_services.Fiscal is not { } fiscal) return new SchoolFiscalCaps(false, false);
         var status = await fiscal.StatusAsync(locationId, ct).ConfigureAwait(false) as JsonObject;
-        if (status is null || Str(status["error"]) is "no_fiscal" or "no_device") return new SchoolFiscalCaps(false, false);
+        if (status is null || PosFiscalChannel.NoRegister(Str(status["error"]))) return new SchoolFiscalCaps(false, false);
         return new SchoolFiscalCaps(true, DravaTra.Catalog.ViewJson.Bool(status["refunds"]) ?? true);
     }
 

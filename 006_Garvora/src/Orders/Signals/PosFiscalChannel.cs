@@ -22,7 +22,7 @@ public sealed class PosFiscalChannel(
         switch (lan)
         {
             case LanSaleOutcome.Success: return new FiscalOutcome(true, false, null);
-            case LanSaleOutcome.Failed { Reason: "no_fiscal" or "no_device" }: return new FiscalOutcome(false, true, null);
+            case LanSaleOutcome.Failed f when NoRegister(f.Reason): return new FiscalOutcome(false, true, null);
             case LanSaleOutcome.Failed f: return new FiscalOutcome(false, false, f.Reason ?? "refused");
         }
         if (relay is null) return lan is null ? new FiscalOutcome(false, true, null) : new FiscalOutcome(false, false, "no bridge");
@@ -30,7 +30,7 @@ public sealed class PosFiscalChannel(
         {
             var reply = await relay.SendAsync(locationId, "fiscal.sale", payload, SaleTimeout, ct).ConfigureAwait(false) as JsonObject;
             var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
-            if (error is "no_fiscal" or "no_device") return new FiscalOutcome(false, true, null);
+            if (NoRegister(error)) return new FiscalOutcome(false, true, null);
             return RefusalOf(reply) is { } refusal ? new FiscalOutcome(false, false, refusal) : new FiscalOutcome(true, false, null);
         }
         catch (Exception ex) when (ex is HardwareCommandException or IOException or TimeoutException)
@@ -46,9 +46,12 @@ public sealed class PosFiscalChannel(
     public static string? RefusalOf(JsonObject? reply)
     {
         var error = reply?["error"] is JsonValue e && e.TryGetValue(out string? s) ? s : null;
-        if (error is not (null or "no_fiscal" or "no_device")) return error;
+        if (error is not null && !NoRegister(error)) return error;
         return reply?["ok"] is JsonValue ok && ok.TryGetValue(out bool good) && !good ? error ?? "refused" : null;
     }
+
+    /// <summary>Whether a register's answer (<c>error</c>, or the bridge's reason) says the location has no register at all.</summary>
+    public static bool NoRegister(string? reason) => reason is "no_fiscal" or "no_device";
 
     /// <summary>The register's status from the bridge, else from the relay; null when neither answers.</summary>
     public async Task<JsonNode?> StatusAsync(string locationId, CancellationToken ct)
