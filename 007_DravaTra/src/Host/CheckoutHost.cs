@@ -319,8 +319,9 @@ public sealed class CheckoutHost : IDisposable
         var total = Math.Round(amount + PaidSoFar, 2);
         var fiscal = reply?["fiscal"] as JsonObject;
         // The sale's receipt goes through the register's fiscal channel (bridge, else relay), as a part payment's does;
-        // a receipt printed fiscal-first is not printed again.
-        var sale = _ctl.HostFiscal is { } channel && !training && State.Value.FiscalFirst?.OrderId != p.Order.OrderId
+        // a receipt printed fiscal-first is not printed again, and was paid by its printed amount with no cash rounding.
+        var fiscalFirst = State.Value.FiscalFirst?.OrderId == p.Order.OrderId;
+        var sale = _ctl.HostFiscal is { } channel && !training && !fiscalFirst
             ? await channel.SaleAsync(p.Order.LocationId, new JsonObject
             {
                 ["type"] = "sale", ["opId"] = p.Order.OrderId, ["orderId"] = p.Order.OrderId, ["method"] = choice.Method, ["amount"] = total,
@@ -332,8 +333,7 @@ public sealed class CheckoutHost : IDisposable
             sale is null ? DravaTra.Catalog.ViewJson.Bool(fiscal?["ok"]) : sale.Skipped ? null : sale.Ok);
         var received = choice.Method is "cash" or "mixed" ? choice.CashReceived : null;
         var change = choice.Method == "cash" && received is { } r ? Math.Max(0, Math.Round(r - amount, 2)) : 0;
-        // A receipt printed fiscal-first was paid by its printed amount, with no cash rounding on it.
-        var rounding = choice.Method == "cash" && State.Value.FiscalFirst?.OrderId != p.Order.OrderId ? Quote("cash", choice.Tip)?.CashRounding : null;
+        var rounding = choice.Method == "cash" && !fiscalFirst ? Quote("cash", choice.Tip)?.CashRounding : null;
         Set(s => s with
         {
             Progress = done, ResultCurrency = p.Currency, ResultCashReceived = received, ResultChange = change,
