@@ -199,9 +199,8 @@ public sealed partial class PosOrderController
             return SubmitResult.None;
         }
         Update(s => s with { Submitting = true, Error = null });
-        var draft = park;
         // A parked bill's saved lines go with the new ones; a live bill parked keeps its sent lines, which stand in Lines.
-        var lines = (t.DraftMode ? t.SavedLines.Concat(t.Lines) : draft ? t.Lines : t.Lines.Where(l => !l.KitchenLocked)).ToList();
+        var lines = (t.DraftMode ? t.SavedLines.Concat(t.Lines) : park ? t.Lines : t.Lines.Where(l => !l.KitchenLocked)).ToList();
         var body = new JsonObject
         {
             ["locationId"] = t.Location!.Id,
@@ -225,7 +224,7 @@ public sealed partial class PosOrderController
         if (t.TargetOrder is { } target)
         {
             body["orderId"] = target.OrderId;
-            path = draft ? "orders/draft" : "orders/round";
+            path = park ? "orders/draft" : "orders/round";
         }
         else
         {
@@ -263,19 +262,19 @@ public sealed partial class PosOrderController
             TargetOrder = new OrderSummary
             {
                 OrderId = orderId, OrderNumber = number, LocationId = t.Location.Id, OrderType = t.OrderType,
-                Status = draft ? "draft" : "open", TabName = t.TabName, TotalAmount = t.Total, Source = "pos",
+                Status = park ? "draft" : "open", TabName = t.TabName, TotalAmount = t.Total, Source = "pos",
             },
-            DraftMode = draft,
-            SavedLines = draft || t.DraftMode ? lines : [.. s.SavedLines, .. lines],
-            Lines = draft ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
+            DraftMode = park,
+            SavedLines = park || t.DraftMode ? lines : [.. s.SavedLines, .. lines],
+            Lines = park ? [.. s.Lines.Where(l => !sentIds.Contains(l.LineId))]
                 : [.. (t.DraftMode ? t.SavedLines : []).Concat(s.Lines).Select(l => sentIds.Contains(l.LineId) ? l with { KitchenLocked = true, Id = l.LineId } : l)],
             SentNotes = s.OrderNotes,
             SentGuests = s.Guests,
             SentTabName = s.TabName,
             SentGuestAllergy = s.GuestAllergy,
-            OrderTypeLocked = !draft,
+            OrderTypeLocked = !park,
         });
-        if (!draft && Taking.Value.TargetOrder is { } sentTo)
+        if (!park && Taking.Value.TargetOrder is { } sentTo)
             await SignalKitchenSent(t, sentTo, lines, t.TargetOrder is null || t.DraftMode).ConfigureAwait(false);
         return new SubmitResult(orderId, false);
     }
