@@ -37,8 +37,10 @@ public sealed partial class CloudApiServer
                 item["held"] = false;
         }));
         _app.MapPost("/orders/cancel", ctx => OrderChangeAsync(ctx, (order, _) => order["status"] = "cancelled"));
+        // An order sent to the kitchen again answers its count of repeats, the number of the latest.
         _app.MapPost("/orders/kitchen-repeat", ctx => OrderChangeAsync(ctx,
-            (order, _) => order["kitchenRepeats"] = (order["kitchenRepeats"]?.GetValue<int>() ?? 0) + 1));
+            (order, _) => order["kitchenRepeats"] = (order["kitchenRepeats"]?.GetValue<int>() ?? 0) + 1,
+            order => new JsonObject { ["ok"] = true, ["reprint"] = order["kitchenRepeats"]!.DeepClone() }));
         _app.MapPost("/risk/events", ctx => Answer(ctx, _ => new JsonObject { ["ok"] = true }));
     }
 
@@ -53,13 +55,15 @@ public sealed partial class CloudApiServer
         return new JsonObject { ["orderId"] = id, ["orderNumber"] = order["orderNumber"]?.DeepClone() };
     });
 
-    /// <summary>Changes a known order (an unknown one is refused with <c>not_found</c>).</summary>
-    private Task OrderChangeAsync(HttpContext ctx, Action<JsonObject, JsonObject> change) => Answer(ctx, body =>
+    /// <summary>Changes a known order (an unknown one is refused with <c>not_found</c>) and answers ok, or what <paramref name="reply"/> makes of it.</summary>
+    private Task OrderChangeAsync(HttpContext ctx, Action<JsonObject, JsonObject> change, Func<JsonObject, JsonObject>? reply = null) => Answer(ctx, body =>
     {
         if (!Orders.TryGetValue(body["orderId"]?.GetValue<string>() ?? "", out var order)) return new JsonObject { ["error"] = "not_found" };
-        lock (order) change(order, body);
-        // An order sent to the kitchen again answers its count of repeats, the number of the latest.
-        return new JsonObject { ["ok"] = true, ["reprint"] = order["kitchenRepeats"]?.DeepClone() };
+        lock (order)
+        {
+            change(order, body);
+            return reply?.Invoke(order) ?? new JsonObject { ["ok"] = true };
+        }
     });
 
     private async Task Answer(HttpContext ctx, Func<JsonObject, JsonObject> reply)
