@@ -854,6 +854,8 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
             tb = f;
         if (tb is not null)
         {
+            if (DeniedOnPath(tb) is { } deniedBox)
+                return deniedBox;
             if (!tb.IsEnabled || tb.IsReadOnly)
                 return new Verdict("unsupported", "element");
             using var _ = Synthetic.Enter();
@@ -871,7 +873,7 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
         }
         if ((focused ?? el) is not { } into)
             return new Verdict("no_focus");
-        // Routed text to anything other than a TextBox checks deny marks on its path first.
+        // Routed text checks deny marks on its path first, as text into a TextBox does above.
         if (DeniedOnPath(into) is { } denied)
             return denied;
         using var syn = Synthetic.Enter();
