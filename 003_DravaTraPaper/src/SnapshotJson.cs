@@ -153,7 +153,7 @@ public static class SnapshotJson
                 ["packagingFeeMinor"] = N(s.Money.PackagingFeeMinor),
                 ["tipMinor"] = N(s.Money.TipMinor),
                 ["discountMinor"] = N(s.Money.DiscountMinor),
-                ["promoCodes"] = new JsonArray(s.Money.PromoCodes.Select(c => (JsonNode?)JsonValue.Create(c)).ToArray()),
+                ["promoCodes"] = s.Money.PromoCodes is null ? null : new JsonArray(s.Money.PromoCodes.Select(c => (JsonNode?)JsonValue.Create(c)).ToArray()),
                 ["payment"] = new JsonObject
                 {
                     ["state"] = p.State,
