@@ -157,6 +157,7 @@ public static class CompanionsSheet
 
         // Set now so the text doesn't wait up to a second for the first tick.
         countdown.Text = CountdownText(v, t);
+        Detach(countdown);
 
         // Once a phone has scanned, the code is no longer shown, and a blank square of the same
         // size keeps the layout from jumping.
@@ -244,6 +245,16 @@ public static class CompanionsSheet
         // Declining the question leaves the device untouched.
         if (!await GarvoraDialogs.ConfirmIrreversibleAsync(anchor, t.Revoke, t.RevokeQuestion(name), t.Revoke, tid: "pos-station-revoke-ask")) return;
         await hub.RevokeAsync(d.DeviceId, "cashier");
+    }
+
+    static void Detach(FrameworkElement e)
+    {
+        switch (e.Parent)
+        {
+            case Panel p: p.Children.Remove(e); break;
+            case Decorator d: d.Child = null; break;
+            case ContentControl c: c.Content = null; break;
+        }
     }
 
     static FrameworkElement Spaced(FrameworkElement e)
