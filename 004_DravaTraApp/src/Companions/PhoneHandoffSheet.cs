@@ -124,6 +124,7 @@ public static class PhoneHandoffSheet
                 countdown.Text = Countdown(v, t);
                 FrameworkElement qr = QrCode(v.QrText ?? "", QrSize, "pos-phone-handoff-qr-img");
                 qr.HorizontalAlignment = HorizontalAlignment.Center;
+                Detach(countdown);
                 var qrPanel = Ux.Column(8, qr, Ux.Group("pos-phone-handoff-expires", countdown, null), Ux.Caption(t.WaitingPhone));
                 if (!v.QrHttps) qrPanel.Children.Add(Ux.Banner(t.QrAppOnly, BannerTone.Info, "pos-phone-handoff-appform"));
                 qrPanel.Children.Add(againBtn);
@@ -209,6 +210,14 @@ public static class PhoneHandoffSheet
         qr.HorizontalAlignment = HorizontalAlignment.Center;
         var col = Ux.Column(6, Ux.Caption(t.AdminLine(code)), qr);
         return Ux.Group("pos-phone-handoff-admin", col, t.AdminCodeAlt);
+    }
+
+    private static void Detach(FrameworkElement e)
+    {
+        // The shared label may still sit in the tree of an earlier build.
+        if (e.Parent is Panel p) p.Children.Remove(e);
+        else if (e.Parent is Decorator d) d.Child = null;
+        else if (e.Parent is ContentControl c) c.Content = null;
     }
 
     private static FrameworkElement Spaced(FrameworkElement e)
