@@ -691,6 +691,8 @@ public sealed class PosDesignEditor
         BuildMoreLists(r);
         foreach (var (zone, box) in _moreButtons) _layer.Children.Add(MoreToggle(zone, box));
         RenderMoreLists(r, _mode.Session.Selected);
+        // Selecting an element leaves the empty key.
+        if (_mode.Session.Selected is not null) _emptyKey = null;
         RenderEmptyKeys(r);
         if (_placing != null || _dragId != null)
         {
