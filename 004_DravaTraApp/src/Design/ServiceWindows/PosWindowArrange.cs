@@ -142,7 +142,7 @@ internal static class PosWindowArrange
     internal static void Face(System.Collections.Generic.IEnumerable<UIElement> items, PosWindowPlan? plan,
         string zone, PosShell? shell)
     {
-        if (plan?.Looks is null)
+        if (plan?.Looks is null || shell is null)
             return;
         foreach (var item in items)
         {
