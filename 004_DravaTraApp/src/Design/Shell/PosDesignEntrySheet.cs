@@ -212,8 +212,12 @@ public sealed class PosDesignEntrySheet : UserControl, IPosSheet
                 mode.Shell.Close(sheet!);
                 discard();
             }, ButtonKind.Danger);
-        // Enter runs resume directly, the same as the continue button.
-        sheet = new PosDesignEntrySheet(mode, PosAppStrings.DesignModeResumeTitle, Body(line), "pos-dm-resume", resume, Footer(drop, keep), keep);
+        // Enter closes the sheet and runs resume, the same as the continue button.
+        sheet = new PosDesignEntrySheet(mode, PosAppStrings.DesignModeResumeTitle, Body(line), "pos-dm-resume", () =>
+        {
+            mode.Shell.Close(sheet!);
+            resume();
+        }, Footer(drop, keep), keep);
         return sheet;
     }
 
