@@ -224,9 +224,9 @@ public sealed class BarPreauthView : UserControl, IPosSheet
 
         // The local hold flips to voided only after the terminal confirmed the release, stamped
         // with the release time.
-        await _d.Save(_d.FolioId, hold with { Status = "voided",
+        var saved = await _d.Save(_d.FolioId, hold with { Status = "voided",
             At = Hotel.BarPreauth.IsoNow(DateTimeOffset.UtcNow) });
-        _d.Notify(_d.Texts.Released);
+        _d.Notify(saved.Success ? _d.Texts.Released : (_d.Texts.SaveFailed + " " + saved.Error).Trim());
         Set(Stage.Idle);
     }
 
