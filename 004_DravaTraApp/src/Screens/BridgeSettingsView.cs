@@ -240,10 +240,10 @@ namespace DravaTra.App.Screens
             // inside RenderLocal while _local is still being filled. The queued render shows the
             // busy refresh button.
             Dispatcher.BeginInvoke(new Action(RenderLocal));
-            // Only cancellation is turned into an Unavailable roster. The finally clears the
+            // Cancellation and any other failure are turned into an Unavailable roster. The finally clears the
             // loading flag on every exit, so Refresh is enabled again even after a failure.
             try { _roster = await _bridge.LocalRosterAsync(); }
-            catch (OperationCanceledException) { _roster = new BridgeRoster.Unavailable("cancelled"); }
+            catch (Exception ex) { _roster = new BridgeRoster.Unavailable(ex is OperationCanceledException ? "cancelled" : ex.Message); }
             finally { _rosterLoading = false; }
             // When started on the UI thread, the await resumes there, so the roster can be drawn
             // directly.
