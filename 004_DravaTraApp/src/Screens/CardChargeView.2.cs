@@ -25,7 +25,7 @@ public sealed class CardChargeView : UserControl, IPosSheet
     /// Created only by Attach, which keeps at most one instance open per model.
     /// </summary>
     private readonly PosCardModel _model;
-    private readonly StackPanel _body = new();
+    private StackPanel _body = new();
     private readonly ContentControl _frame = new() { IsTabStop = false, Focusable = false };
     private CardChargeSheetView? _view;
     private Action? _primary;
@@ -104,7 +104,8 @@ public sealed class CardChargeView : UserControl, IPosSheet
         _view = view;
         // Reset so Enter does nothing when the new view has no primary button.
         _primary = null;
-        _body.Children.Clear();
+        // A fresh panel each render, since the previous one stays parented by the old frame.
+        _body = new StackPanel();
         foreach (var line in view.Lines)
         {
             var tb = line.Small ? Ux.Caption(line.Text) : Ux.Text(line.Text, "Garvora.Text.Body");
