@@ -72,10 +72,10 @@ public sealed class CardChargeView : UserControl, IPosSheet
                 }
                 return;
             }
-            if (open is null)
+            if (open is null || open._closed)
             {
-                // Created only once per actionable stretch. Later actionable states re-render this
-                // same sheet.
+                // Created once per actionable stretch, and again if the cashier closed it. Later
+                // actionable states re-render this same sheet.
                 open = new CardChargeView(shell, model);
                 shell.Open(open, "card-charge", SheetPlacement.Center, 480);
             }
@@ -115,10 +115,12 @@ public sealed class CardChargeView : UserControl, IPosSheet
 
     public void OnClosed()
     {
+        _closed = true;
         // A locked view never runs its dismiss action on close.
         if (_view is { Locked: false, DismissAction: { } dismiss }) Run(dismiss);
     }
 
+    private bool _closed;
     private bool _voiding;
     /// <summary>The unresolved saved entry this sheet is showing, if the state carries one
     /// marked for cashier void. Set by <see cref="Attach"/> from the state it was rendered with
@@ -248,7 +250,7 @@ public sealed class CardChargeView : UserControl, IPosSheet
             onBack: () =>
             {
                 // Back follows the same rule as OnClosed: a locked view dismisses nothing.
-                if (view is { Locked: false, DismissAction: { } dismiss }) Run(dismiss);
+                if (!_voiding && view is { Locked: false, DismissAction: { } dismiss }) Run(dismiss);
             },
             actions: buttons.Count > 0 ? PosSheet.Actions(buttons.ToArray()) : null);
     }
