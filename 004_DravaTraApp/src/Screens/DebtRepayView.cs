@@ -33,7 +33,13 @@ internal sealed class DebtRepayView : UserControl, IPosSheet
         _model = model;
         // Every keystroke in the search box rebuilds the list so the matches follow the typed
         // text.
-        _search.TextChanged += (_, _) => Rerender();
+        _search.TextChanged += (_, _) =>
+        {
+            var hadFocus = _search.IsKeyboardFocusWithin;
+            Rerender();
+            // Rerender moves the box into a new wrapper, so focus is queued back to it.
+            if (hadFocus) _ = Dispatcher.BeginInvoke(() => _search.Focus());
+        };
         // Typing in the amount box rebuilds the sheet only to clear a local error, so normal
         // typing leaves the tree as it is.
         _amount.TextChanged += (_, _) =>
