@@ -54,6 +54,13 @@ public sealed class DevicePrinterView : UserControl
         // stays.
         try { _printers = await PosBillPrinters.ListAsync(_s, _locationId, _s.Life); }
         catch (OperationCanceledException) { return; }
+        catch (Exception ex)
+        {
+            _printers = Array.Empty<LocationPrinter>();
+            Render();
+            _list.Children.Add(Ux.Caption(ex.Message));
+            return;
+        }
         Render();
     }
 
