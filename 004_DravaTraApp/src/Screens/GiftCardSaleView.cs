@@ -37,7 +37,15 @@ internal sealed class GiftCardSaleView : UserControl, IPosSheet
         };
         // The email box rebuilds on every keystroke so the email hint appears and disappears with
         // it.
-        _email.TextChanged += (_, _) => Rerender();
+        _email.TextChanged += (_, _) =>
+        {
+            var focused = _email.IsKeyboardFocused;
+            var caret = _email.CaretIndex;
+            Rerender();
+            if (!focused) return;
+            _email.Focus();
+            _email.CaretIndex = caret;
+        };
         Content = PosSheet.Frame(PosAppStrings.StoredValueGcSellTitle, _body, model.DismissGiftCardSale,
             "pos-gc-sale-sheet", footer: _footer);
         Loaded += (_, _) => _amount.Focus();
