@@ -374,7 +374,8 @@ internal sealed class KeypadSetupView : UserControl, IPosSheet
             // An empty import goes through the same error path as unreadable JSON.
             if (parsed.Count == 0) throw new System.Text.Json.JsonException("no bindings");
             Commit(parsed);
-            _message = _t.Imported.Replace("{count}", parsed.Count.ToString(CultureInfo.CurrentCulture), System.StringComparison.Ordinal);
+            if (ReferenceEquals(_list, parsed))
+                _message = _t.Imported.Replace("{count}", parsed.Count.ToString(CultureInfo.CurrentCulture), System.StringComparison.Ordinal);
         }
         catch (System.Exception ex) when (ex is System.Text.Json.JsonException or System.IO.IOException or System.UnauthorizedAccessException)
         {
