@@ -332,7 +332,7 @@ public sealed partial class OrderTakingView : UserControl
             // card.
             if (!lastShown && ui0.CanCard)
             {
-                var card = Ux.Button("💳 " + t.Card, Ux.Id("pos-equal-split-card"), () => action = "card");
+                var card = Ux.Button("💳 " + t.Card, Ux.Id("pos-equal-split-card"), () => { action = "card"; dlg.RequestClose(true); });
                 card.Margin = new Thickness(0, 8, 0, 0);
                 sheet.Children.Add(card);
             }
