@@ -73,7 +73,13 @@ public sealed partial class OrderTakingView : UserControl
             SecondaryTestId = Ux.Id("pos-qty-multiplier-cancel"),
             IsPrimaryEnabled = false
         }.TestId("pos-qty-multiplier-sheet");
-        input.TextChanged += (_, _) => QueueRender();
+        input.TextChanged += (_, _) =>
+        {
+            dlg.IsPrimaryEnabled = picked != null || PosQtyMultiplier.Parse(input.Text) is not null;
+            QueueRender();
+        };
+        foreach (UIElement pb in presets.Children)
+            ((Button)pb).Click += (_, _) => dlg.IsPrimaryEnabled = true;
 
         if (!await GarvoraDialogs.ShowAsync(this, dlg))
             return;
@@ -263,6 +269,11 @@ public sealed partial class OrderTakingView : UserControl
             Button apply = Ux.Button(ct.ApplyButton, Ux.Id("pos-coupon-apply"), () => _ = Apply(), ButtonKind.Primary);
             // Apply needs a non-blank code and no check in flight.
             apply.IsEnabled = !checking && result == null && code.Trim().Length > 0;
+            box.TextChanged += (_, _) =>
+            {
+                code = box.Text;
+                apply.IsEnabled = !checking && result == null && code.Trim().Length > 0;
+            };
             col.Children.Add(Ux.Labeled(ct.FieldLabel, box));
             col.Children.Add(apply);
             if (result != null) col.Children.Add(Ux.Muted(result));
