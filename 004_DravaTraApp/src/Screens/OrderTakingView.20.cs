@@ -350,7 +350,8 @@ public sealed partial class OrderTakingView : UserControl
             overLimit.Content = PosLineMore.OverLimitHint(perm, t, type == "pct"
                 ? PosNumpad.Clamp(double.TryParse(value.Text, out var p2) ? p2 : 0, 0, 100) : null);
             // The reason row is shown only when the operator's permissions require a reason.
-            reasonRow.Content = PosLineMore.RequireReason(perm) ? Ux.Labeled(st.DiscountReason, reasonInput) : null;
+            reasonRow.Visibility = PosLineMore.RequireReason(perm) ? Visibility.Visible : Visibility.Collapsed;
+            if (dlg is not null) dlg.IsPrimaryEnabled = !PosLineMore.RequireReason(perm) || reasonInput.Text.Trim().Length > 0;
         }
         void Retype(string to)
         {
@@ -384,8 +385,8 @@ public sealed partial class OrderTakingView : UserControl
         rows.Children.Add(value);
         rows.Children.Add(Ux.Group("pos-line-discount-preview", preview));
         rows.Children.Add(overLimit);
-        rows.Children.Add(Ux.Labeled(st.DiscountReason, reasonRow));
-        rows.Children.Add(reasonInput);
+        rows.Children.Add(reasonRow);
+        reasonRow.Content = Ux.Labeled(st.DiscountReason, reasonInput);
         dlg = new Garvora.UI.Controls.GarvoraDialog
         {
             Title = t.LineDiscountTitle, Content = rows,
@@ -402,6 +403,7 @@ public sealed partial class OrderTakingView : UserControl
             : PosLineMore.AmountRule(double.TryParse(value.Text, out var v3) ? v3 : 0, gross);
         // A null rule applies nothing. The sheet closes without a change.
         if (picked is null) return;
+        var reason = (reasonInput.Text ?? "").Trim();
         ReceiptApproval? approval = null;
         var detail = PosLineMore.Detail(line.Name, picked, sym);
         // Approval is asked only when the permissions and the size of the discount against the
@@ -411,7 +413,9 @@ public sealed partial class OrderTakingView : UserControl
             approval = TakingApprovals.ToTaking(await _shell.Models.Operator.RequestApprovalAsync(ApprovalKind.Discount, detail));
             if (approval is null) return;
         }
-        var res = await Ctl.SetLineCompAsync(lineId, PosLineMore.Rule(picked), approval);
+        var rule = PosLineMore.Rule(picked);
+        if (rule is not null && reason.Length > 0) rule["reason"] = reason;
+        var res = await Ctl.SetLineCompAsync(lineId, rule, approval);
         // A failed set flashes and returns, so the risk record is only written after the discount
         // is set. The record also needs a known location. The order number is sent only when it is
         // above 0, and it is formatted invariantly.
