@@ -150,14 +150,14 @@ public sealed partial class OrderTakingView : UserControl
                 Ux.Text(Ux.Price(due, _ui.Currency), "Pos.Text.Total", null, false, false));
             totalRow.Margin = new Thickness(0, 12, 0, 0);
             if (!webDock) tail.Children.Add(totalRow);
-            // The cash discount applies to the subtotal only, and the service fee is then added
-            // undiscounted; a null result hides the cash price row.
+            // The cash discount applies to the subtotal only, and the service and delivery fees
+            // are then added undiscounted; a null result hides the cash price row.
             var cashPrice = TakingScreen.CashPrice(
                 subtotal, _ui.Location?.CashDiscountPercent ?? 0d);
             if (cashPrice is { } cash)
                 tail.Children.Add(Ux.Split(
                     Ux.Muted(PosAppStrings.PosCashPrice),
-                    Ux.Muted(Ux.Price(cash + _ui.ServiceFeeAmount, _ui.Currency))));
+                    Ux.Muted(Ux.Price(cash + _ui.ServiceFeeAmount + _ui.DeliveryFeeAmount, _ui.Currency))));
 
             if (includeSubmit)
             {
