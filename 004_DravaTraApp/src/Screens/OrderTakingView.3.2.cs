@@ -32,6 +32,7 @@ public sealed partial class OrderTakingView
         (string Number, GiftCardLoadMode Mode)? checkedCard = null;
         string? checkError = null;
         var checking = false;
+        var checkSeq = 0;
         Button? checkButton = null;
         var host = new ContentControl();
         var amount = Ux.TextBox("", t.AmountPlaceholder, Ux.Id("pos-giftcard-load-amount"), 160);
@@ -57,14 +58,16 @@ public sealed partial class OrderTakingView
         async Task CheckAsync(string raw)
         {
             var code = PosGiftCardLoad.Normalize(raw);
-            if (checking || code.Length == 0) return;
-            if (!PosGiftCardLoad.IsCardNumber(code)) { checkError = t.BlockedInvalid; Refresh(); return; }
+            if (code.Length == 0) return;
+            var seq = ++checkSeq;
+            if (!PosGiftCardLoad.IsCardNumber(code)) { checking = false; checkError = t.BlockedInvalid; Refresh(); return; }
             // The previous card is cleared before the lookup, so confirm stays disabled while it
             // runs.
             checking = true; checkedCard = null; checkError = null; Refresh();
             try
             {
                 var mode = await Session.Controller.GiftCardLoadLookupAsync(location.Id, code, Session.Life);
+                if (seq != checkSeq) return;
                 checkedCard = (code, mode);
                 // The amount box is focused only for a card that can be loaded or activated.
                 if (mode.Kind is not null) _ = Dispatcher.InvokeAsync(() => amount.Focus());
@@ -72,12 +75,16 @@ public sealed partial class OrderTakingView
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 Session.Log.Warn("giftcard-load", "lookup", ex);
+                if (seq != checkSeq) return;
                 checkError = Loc.GcFailed;
             }
             finally
             {
-                checking = false;
-                Refresh();
+                if (seq == checkSeq)
+                {
+                    checking = false;
+                    Refresh();
+                }
             }
         }
 
@@ -156,10 +163,13 @@ public sealed partial class OrderTakingView
         // Editing the number drops the earlier check, so a stale state cannot be confirmed.
         number.TextChanged += (_, _) =>
         {
+            var wasChecking = checking;
+            checkSeq++;
+            checking = false;
             if (checkButton is not null) checkButton.IsEnabled = !checking && !string.IsNullOrWhiteSpace(number.Text);
             // When there is no check to drop, the handler skips the rebuild, so plain typing does
             // not redraw the body.
-            if (checkedCard is null && checkError is null) return;
+            if (!wasChecking && checkedCard is null && checkError is null) return;
             checkedCard = null;
             checkError = null;
             Refresh();
