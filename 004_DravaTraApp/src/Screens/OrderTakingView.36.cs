@@ -163,7 +163,8 @@ public sealed partial class OrderTakingView : UserControl
                 _adForbidden = true;
                 QueueRender();
             }
-            host.Content = build();
+            if (dialog.ResultTask.IsCompleted) host.Content = build();
+            else dialog.Content = build();
         }
 
         dialog = new GarvoraDialog
