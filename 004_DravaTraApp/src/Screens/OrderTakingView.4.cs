@@ -108,9 +108,12 @@ public sealed partial class OrderTakingView
 
             checking = true;
             check.IsEnabled = false;
+            var read = number.Text;
             try
             {
                 var r = await GcLoad.CheckAsync(parsed.CardNumber);
+                // A number changed during the read gets its own read below.
+                if (number.Text != read) return;
                 // A null outcome is shown as no session.
                 if (r is null)
                     result.Content = DravaTra.App.Ui.Ux.Group("pos-giftcard-balance-no-session",
@@ -141,6 +144,7 @@ public sealed partial class OrderTakingView
                 // Re-enabled even if the read throws.
                 checking = false;
                 check.IsEnabled = true;
+                if (number.Text != read) _ = CheckAsync();
             }
         }
     }
