@@ -382,8 +382,8 @@ public sealed partial class OrderTakingView
     {
         Key.Up or Key.Left => CategoryMoveKind.Up,
         Key.Down or Key.Right => CategoryMoveKind.Down,
-        Key.Home => CategoryMoveKind.Reset,
-        Key.End => CategoryMoveKind.Top,
+        Key.Home => CategoryMoveKind.Top,
+        Key.End => CategoryMoveKind.Reset,
         _ => null,
     };
 
