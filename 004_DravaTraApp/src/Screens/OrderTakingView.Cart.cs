@@ -51,8 +51,8 @@ public sealed partial class OrderTakingView
 			bool wide = _session.Theme.IsTicketTouch && i == 3 && line.Kind is TicketLineKind.Crayfish or TicketLineKind.Ask or TicketLineKind.Measured;
 			// The column is i+1 below index 4 and i+2 from there on, and column 0 (Fill) stays
 			// empty. Touch example: guest 1, course 2, minus 3, quantity 4, plus 6. A widened
-			// quantity cell starts at column 3 and spans 3–4.
-			Grid.SetColumn(rail[i], wide ? 3 : i < 4 ? i + 1 : i + 2); Grid.SetColumnSpan(rail[i], wide ? 2 : 1); actions.Children.Add(rail[i]);
+			// quantity cell starts at column 4 and spans 4–5.
+			Grid.SetColumn(rail[i], wide ? 4 : i < 4 ? i + 1 : i + 2); Grid.SetColumnSpan(rail[i], wide ? 2 : 1); actions.Children.Add(rail[i]);
 		}
 		return actions;
 	}
