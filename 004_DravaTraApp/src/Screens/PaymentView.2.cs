@@ -173,8 +173,8 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         // An applied corporate credit and each applied gift card, each on its own line.
         if (_host.CorporateApplied() is { } c)
         {
-            // Redeemed amounts are held in minor units, so 1250 is shown as 12.50.
-            var corpText = $"🏢 {PosAppStrings.StoredValueCorpTicketLabel}: {Ux.Price(c.RedeemedMinor / 100.0, cur)} · {c.EmployeeName}"
+            // Redeemed amounts are held in minor units, so 1250 is shown as 12.50 in a two-decimal currency.
+            var corpText = $"🏢 {PosAppStrings.StoredValueCorpTicketLabel}: {Ux.Price(c.RedeemedMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)} · {c.EmployeeName}"
                 + (string.IsNullOrWhiteSpace(c.ClientName) ? "" : " · " + c.ClientName);
             var corp = Ux.Caption(corpText); corp.Margin = new Thickness(0, 2, 0, 0);
             box.Children.Add(Ux.Group("payment-corporate-applied", corp, corpText));
@@ -183,7 +183,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         {
             // The card suffix appears only when the last four digits are known.
             var text = $"🎁 {PosAppStrings.StoredValueGcTicketLabel}{(ag.Last4 != null ? " ••" + ag.Last4 : "")}: "
-                + $"{Ux.Price(ag.AppliedMinor / 100.0, cur)} · {PosAppStrings.StoredValueGcRemaining}: {Ux.Price(ag.BalanceMinor / 100.0, cur)}";
+                + $"{Ux.Price(ag.AppliedMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)} · {PosAppStrings.StoredValueGcRemaining}: {Ux.Price(ag.BalanceMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)}";
             var line = Ux.Caption(text); line.Margin = new Thickness(0, 2, 0, 0);
             box.Children.Add(Ux.Group("payment-giftcard-applied", line, text));
         }
