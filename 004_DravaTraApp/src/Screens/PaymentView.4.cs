@@ -106,10 +106,11 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         }
 
         var byId = all.Select(x => (Element: PosMoneyWindowIds.MethodElement(x.Tag), x.View))
+            .Where(p => p.Element != null)
             .ToDictionary(p => p.Element!, p => p.View, StringComparer.Ordinal);
         // When the design changes the order, all chips go into one wrap row in the design's order,
         // and ids the design leaves out are not shown.
-        col.Children.Add(Ux.Wrap(placed.Select(id => byId[id]).ToArray()));
+        col.Children.Add(Ux.Wrap(placed.Where(id => id != null).Select(id => byId[id!]).ToArray()));
     }
 
     // Registers a finish-screen button so ArrangeDone can apply its design face and placement.
@@ -274,18 +275,20 @@ public sealed partial class PaymentView : UserControl, IPosSheet
                     _method = "cash";
                     // Picking cash by key starts with an empty tendered amount.
                     _cash.Text = "";
+                    ArmQuickConfirm("cash");
                     Render();
                     break;
 
                 case PosHotkey.PayCard:
+                    ArmQuickConfirm("card");
                     PickMethod("card");
                     break;
             }
 
             // Every resolved payment key ends here, the method keys included. The key is marked
-            // handled and the current primary action runs, if one exists.
+            // handled; only the confirm key runs the current primary action, if one exists.
             e.Handled = true;
-            _primary?.Invoke();
+            if (hk == PosHotkey.Confirm) _primary?.Invoke();
         }
     }
 
