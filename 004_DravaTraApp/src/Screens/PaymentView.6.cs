@@ -213,7 +213,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             _primaryOf = () => () => ClearDebtConfirm(st);
             // Deferred to Input priority because the button is not yet in the visual tree when
             // this runs.
-            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, () => overrideBtn.Focus());
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input, () => keep.Focus());
         }
         return s;
     }
