@@ -21,6 +21,7 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
     private readonly StackPanel _status = new();
     private readonly ContentControl _footer = new() { IsTabStop = false, Focusable = false };
     private IReadOnlyList<CdnMenuItem>? _shown;
+    private bool _replaced;
 
     private PosBarcodeBindView(PosBarcodeBindModel model, string code)
     {
@@ -59,6 +60,7 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
                 {
                     var sheet = open;
                     open = null;
+                    sheet._replaced = st.Open;
                     shell.Close(sheet);
                 }
                 // When only the code changed, the state is still open, so the code continues on to
@@ -101,9 +103,9 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
 
     /// <summary>
     /// Both a shell close and the close button dismiss through the model, so its state ends up
-    /// closed either way.
+    /// closed either way. A sheet replaced for a new code closes without dismissing.
     /// </summary>
-    public void OnClosed() => _model.Dismiss();
+    public void OnClosed() { if (!_replaced) _model.Dismiss(); }
 
     private void Close() => _model.Dismiss();
 
