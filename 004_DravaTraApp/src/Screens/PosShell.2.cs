@@ -431,8 +431,14 @@ public sealed class PosShell : UserControl
             // the top is read inside the callback, not captured now.
             Dispatcher.BeginInvoke(
                 System.Windows.Threading.DispatcherPriority.Input,
-                () => _sheets[^1].Sheet.MoveFocus(
-                    new TraversalRequest(FocusNavigationDirection.First)));
+                () =>
+                {
+                    if (_sheets.Count > 0)
+                    {
+                        _sheets[^1].Sheet.MoveFocus(
+                            new TraversalRequest(FocusNavigationDirection.First));
+                    }
+                });
             return;
         }
 
