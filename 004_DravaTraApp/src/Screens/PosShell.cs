@@ -603,7 +603,11 @@ public sealed class PosShell : UserControl
         if (_sheets.Count > 0)
         {
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Input,
-                () => _sheets[^1].Content.MoveFocus(new TraversalRequest(FocusNavigationDirection.First)));
+                () =>
+                {
+                    if (_sheets.Count == 0) return;
+                    _sheets[^1].Content.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+                });
         }
         else
         {
