@@ -314,6 +314,7 @@ public sealed class PrintDocsView : UserControl, IPosSheet
         if (_quiet) // ввод поля: без Render — иначе каждая буква перестраивает экран
         {
             RenderPreview();
+            RenderFooter();
             return;
         }
 
@@ -366,7 +367,7 @@ public sealed class PrintDocsView : UserControl, IPosSheet
                 return;
             }
 
-            // Under _quiet the model's Changed only redraws the preview, so the list is rebuilt
+            // Under _quiet the model's Changed only redraws the preview and footer, so the list is rebuilt
             // here by hand. RenderDocs re-adds this same TextBox as the first child, which keeps
             // focus and caret while the user types.
             _quiet = true;
@@ -2293,7 +2294,7 @@ public sealed class PrintDocsView : UserControl, IPosSheet
     {
         PrintDocsUiState? u = _m.Ui;
         // Returns true even when nothing is saved.
-        if (u is { Kind: not null, Dirty: true, Busy: false })
+        if (u is { Kind: not null, Dirty: true, Busy: false } && !_m.HasCodeErrors)
         {
             _ = _m.SaveAsync();
         }
