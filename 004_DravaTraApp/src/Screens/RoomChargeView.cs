@@ -124,6 +124,10 @@ public sealed class RoomChargeView : UserControl, IPosSheet
                 done = await _d.Confirm(pick);
             }
         }
+        catch
+        {
+            done = false;
+        }
         finally
         {
             // The flag is reset even when the call throws.
@@ -195,6 +199,7 @@ public sealed class RoomChargeView : UserControl, IPosSheet
         // The same search box is reused so its text survives. It has to be taken out of its old
         // panel first, because a WPF element can have only one parent.
         if (_search.Parent is Panel holder) holder.Children.Remove(_search);
+        if (_list.Parent is Panel listHolder) listHolder.Children.Remove(_list);
         _body.Content = Ux.Column(8, _search, _list);
         _footer.Content = null;
         RenderList();
