@@ -59,7 +59,14 @@ internal sealed class TaxFreeView : UserControl, IPosSheet
         _pick = Ux.Input(Ux.Id("pos-tax-free-pick"), t.PickOther, "", true, maxLength: 9);
         // Enter is marked handled so it stops at this box.
         _pick.KeyDown += (_, e) => { if (e.Key is System.Windows.Input.Key.Enter) { e.Handled = true; ChoosePick(); } };
-        _pick.TextChanged += (_, _) => Rerender();
+        _pick.TextChanged += (_, _) =>
+        {
+            // The rebuild moves the box to a new layout, so focus and caret are put back afterwards.
+            bool hadFocus = _pick.IsKeyboardFocusWithin; int caret = _pick.CaretIndex;
+            Rerender();
+            if (hadFocus) Dispatcher.InvokeAsync(() => { _pick.Focus(); _pick.CaretIndex = caret; },
+                System.Windows.Threading.DispatcherPriority.Input);
+        };
         _name = Ux.Input(Ux.Id("pos-tax-free-name"), t.TouristName, maxLength: 80);
         _passport = Ux.Input(Ux.Id("pos-tax-free-passport"), t.TouristPassport, maxLength: 30);
         _form = Ux.Input(Ux.Id("pos-tax-free-form-number"), t.FormNumber, maxLength: 40);
