@@ -83,7 +83,7 @@ public sealed class TipDeclareView : UserControl, IPosSheet
     private void Refresh(TipDeclareUiState st)
     {
         // The body is rebuilt on every refresh. _amount is one instance kept across refreshes, and
-        // clearing the children first detaches it so it can be added again.
+        // it is taken out of its previous labeled container before it is added again.
         _body.Children.Clear();
         if (st.Loading) _body.Children.Add(Ux.Group("pos-tips-loading", Ux.Caption(PosAppStrings.ServiceTipsLoading), PosAppStrings.ServiceTipsLoading));
         if (st.Shift is { } shift)
@@ -97,6 +97,7 @@ public sealed class TipDeclareView : UserControl, IPosSheet
             }
             if (_amount.Text != st.Text) _amount.Text = st.Text;
             _amount.IsEnabled = !st.Busy;
+            DetachAmount();
             _body.Children.Add(Ux.Labeled(PosAppStrings.ServiceTipsAmount, _amount));
         }
         if (st.Error is { } err) _body.Children.Add(Ux.Group("pos-tips-error", MoneyUx.ToneLine(err, BannerTone.Error, "Pos.Text.Caption", false), err));
@@ -117,5 +118,15 @@ public sealed class TipDeclareView : UserControl, IPosSheet
                 ButtonKind.Primary, !st.Busy));
         }
         _footer.Content = PosSheet.Actions([.. actions]);
+    }
+
+    private void DetachAmount()
+    {
+        switch (_amount.Parent)
+        {
+            case Panel p: p.Children.Remove(_amount); break;
+            case Decorator d: d.Child = null; break;
+            case ContentControl c: c.Content = null; break;
+        }
     }
 }
