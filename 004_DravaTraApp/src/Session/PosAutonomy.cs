@@ -261,7 +261,7 @@ public sealed class PosAutonomy : IAsyncDisposable
             var msg = await Task.Run(() => work(st)).ConfigureAwait(false);
             Ui.Value = Ui.Value with { Busy = false, Message = msg };
         }
-        catch (Exception ex) when (ex is not OperationCanceledException)
+        catch (Exception ex)
         { _log.Warn("autonomy", "подготовка кассы: " + ex.Message);
             Ui.Value = Ui.Value with { Busy = false, Error = AutonomyLogic.ErrorText(ex, Texts) }; }
         finally { Renewer.Gate.Release(); }
