@@ -41,7 +41,7 @@ public static class PosFirstTaking
 
         // A cancel can land after the last delay. An already active taking must not be replaced by
         // a second one.
-        if (ct.IsCancellationRequested || takingActive())
+        if (ct.IsCancellationRequested || !hasLocations() || takingActive())
         {
             return false;
         }
