@@ -34,7 +34,7 @@ public sealed class PosGuestPay : ICardChargeOwner
     /// Kept after terminal approval until the part is paid or the window is dismissed, so a retry
     /// after a failed payment reuses the approved charge instead of charging the card again.
     /// </summary>
-    private (string OrderId, string PartId, JsonObject Terminal)? _approvedCard;
+    private (string OrderId, int GuestNo, string PartId, JsonObject Terminal)? _approvedCard;
 
     /// <summary>Состояние под UiStore: открытое окно, занятость, ошибка.</summary>
     public StateCell<GuestPayUi?> State { get; } = new(null);
@@ -182,9 +182,10 @@ public sealed class PosGuestPay : ICardChargeOwner
     public async Task ConfirmAsync(string method)
     {
         if (State.Value is not { Busy: false } ui) return;
-        // An approved card for this order always goes straight to payment, whatever method was
-        // chosen, so the card is never charged twice.
-        if (_approvedCard is { } approved && approved.OrderId == ui.Order.OrderId)
+        // An approved card for this guest of the order always goes straight to payment, whatever
+        // method was chosen, so the card is never charged twice.
+        if (_approvedCard is { } approved && approved.OrderId == ui.Order.OrderId
+            && approved.GuestNo == ui.GuestNo)
         {
             await RunAsync(ui, "card", approved.PartId, approved.Terminal);
             return;
@@ -258,7 +259,7 @@ public sealed class PosGuestPay : ICardChargeOwner
         _cardCtx = null;
         // The terminal payment is stored before paying so a failed payment can be retried with it.
         var terminal = payment.ToJson();
-        _approvedCard = (ctx.Ui.Order.OrderId, ctx.PartId, terminal);
+        _approvedCard = (ctx.Ui.Order.OrderId, ctx.Ui.GuestNo, ctx.PartId, terminal);
         return await RunAsync(ctx.Ui, "card", ctx.PartId, terminal);
     }
 
