@@ -210,7 +210,7 @@ public sealed class PosGuestPay : ICardChargeOwner
     }
 
     /// <summary>
-    /// Кассир выбрал способ оплаты. Если по этому заказу уже есть одобренный картой платёж —
+    /// Кассир выбрал способ оплаты. Если этому гостю заказа уже одобрен платёж картой —
     /// применяется он. Картой — запрос на терминал, применение после одобрения
     /// (<see cref="ApprovedAsync"/>); иначе — сразу.
     /// </summary>
@@ -218,10 +218,10 @@ public sealed class PosGuestPay : ICardChargeOwner
     {
         var ui = State.Value;
         if (ui is not { Busy: false }) return;
-        // An approved card payment for this order takes priority over the chosen method. It is
-        // reapplied as "card" with its original PartId, so a retry after a failed apply never
-        // charges the card again.
-        if (_approvedCard is { } ap && ap.SettleId == ui.Order.OrderId)
+        // An approved card payment for this guest of the order takes priority over the chosen
+        // method. It is reapplied as "card" with its original PartId, so a retry after a failed
+        // apply never charges the card again.
+        if (_approvedCard is { } ap && ap.SettleId == $"{ui.Order.OrderId}|{ui.GuestNo}")
         {
             await RunAsync(ui, "card", ap.PartId, ap.Payment);
             return;
@@ -303,7 +303,7 @@ public sealed class PosGuestPay : ICardChargeOwner
         var terminal = payment.ToJson();
         // Stored before applying, so if RunAsync fails, the next ConfirmAsync reuses this payment.
         // It is cleared only on success or by Dismiss.
-        _approvedCard = (ctx.Ui.Order.OrderId, ctx.PartId, terminal);
+        _approvedCard = ($"{ctx.Ui.Order.OrderId}|{ctx.Ui.GuestNo}", ctx.PartId, terminal);
         return await RunAsync(ctx.Ui, "card", ctx.PartId, terminal);
     }
 
