@@ -225,5 +225,5 @@ public sealed class PosOperatorModel
         };
     }
 
-    ReceiptApproval? _approval;
+    TaskCompletionSource<ReceiptApproval?>? _approval;
 }
