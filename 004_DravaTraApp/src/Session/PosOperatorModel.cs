@@ -145,6 +145,8 @@ public sealed class PosOperatorModel
             return;
         }
 
+        // The pad may have been locked or replaced while the verification was awaited.
+        if (!ReferenceEquals(Pad.Value.Request, req)) return;
         switch (req)
         {
             case PinPadRequest.Switch:
