@@ -214,7 +214,7 @@ public sealed class PosPrintDocsStore
         string? written;
         try
         {
-            var owner = await _ownerId(ct).ConfigureAwait(false);
+            var owner = await _ownerId(ct);
             path = PosViewSettingsRepository.LocationPath(owner, loc);
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
@@ -229,7 +229,7 @@ public sealed class PosPrintDocsStore
             return gone;
         }
 
-        answer = await _sync.FlushAsync(path, loc, ct).ConfigureAwait(false);
+        answer = await _sync.FlushAsync(path, loc, ct);
         // Every answer is logged except a Saved one that carries no text.
         if (answer.Kind != PrintDocsSaveKind.Saved || answer.Text is not null)
             _log($"printDocs {loc}: {answer.Kind}");
@@ -258,7 +258,7 @@ public sealed class PosPrintDocsStore
 
         // The count is read before the discard, which takes the pending edits away.
         var had = Pending.Get(loc).Count;
-        await _sync.DiscardAsync(loc, ct).ConfigureAwait(false);
+        await _sync.DiscardAsync(loc, ct);
         if (had > 0) _log($"printDocs {loc}: сняты правки кассы ({had})");
         Raise(loc);
         StatusChanged?.Invoke(loc, Pending.Status(loc));
@@ -282,7 +282,7 @@ public sealed class PosPrintDocsStore
             // answer about the token — has nothing to retry; re-reading
             // Conflict every heartbeat is noise.
             if (Pending.Last(loc) == PrintDocsSaveKind.Conflict) continue;
-            await FlushQuietAsync(loc, ct).ConfigureAwait(false);
+            await FlushQuietAsync(loc, ct);
         }
     }
 
