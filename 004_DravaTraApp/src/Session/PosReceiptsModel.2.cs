@@ -62,7 +62,12 @@ public sealed class PosReceiptsModel
         { _s.Log.Error("receipts", "профиль точки (лояльность)", e); }
         // The list of unfinished refunds is read before the receipts, outside the try, so the
         // screen can show pending refunds even when the receipts fail to load.
-        var unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life);
+        var unfinished = S.Unfinished;
+        try { unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life); }
+        catch (Exception e) when (e is not OperationCanceledException)
+        {
+            _s.Log.Error("receipts", "реестр возвратов", e);
+        }
         try
         {
             var receipts = await _s.Controller.LoadReceiptsAsync(loc, _s.Life);
@@ -254,9 +259,15 @@ public sealed class PosReceiptsModel
             {
                 receipts = S.Receipts ?? Array.Empty<Receipt>();
             }
+            var unfinished = S.Unfinished;
+            try { unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life); }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _s.Log.Error("receipts", "реестр возвратов", e);
+            }
             S = S with {
                 Busy = false, Receipts = receipts,
-                Unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life),
+                Unfinished = unfinished,
                 RefundTarget = null,
                 Message = (exchange ? PosAppStrings.PosExchangeStartNew
                     : prep.Done ?? PosAppStrings.PosRefundDone) + flashTail,
@@ -278,8 +289,12 @@ public sealed class PosReceiptsModel
             _s.Log.Warn("receipts", "возврат: реестр не ответил", ex);
             // The refund target is closed because the refund now lives in the pending list and is
             // retried from there.
-            S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain,
-                Unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life) };
+            S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain };
+            try { S = S with { Unfinished = await _s.Controller.UnfinishedRefundsAsync(loc, _s.Life) }; }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _s.Log.Error("receipts", "реестр возвратов", e);
+            }
         }
         catch (RefundExceedsException ex)
         {
