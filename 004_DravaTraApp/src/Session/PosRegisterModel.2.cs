@@ -82,7 +82,7 @@ public sealed class PosRegisterModel
                             // cancellation is let through so stopping the session ends it.
                             await _ctl.RefreshAsync(loc, Self(), ct);
                         }
-                        catch (Exception ex) when (ex is not OperationCanceledException)
+                        catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested)
                         {
                             // ለጊዜያዊ ኔትወርክ ስህተት — ከታች ሌላ ጊዜ ይሞክረዋል
                         }
