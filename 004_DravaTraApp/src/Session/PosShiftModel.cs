@@ -74,7 +74,7 @@ public sealed partial class PosShiftModel
     // The state change runs on the snapshot as it is after the await, with Busy already cleared,
     // so changes made during the call are not lost.
     try{var apply=await op(loc);S=apply(S with{Busy=false});}
-    catch(OperationCanceledException){throw;}
+    catch(OperationCanceledException){S=S with{Busy=false};throw;}
     catch(Exception ex){dle.Log.Error("shift",what,ex);S=S with{Busy=false,Error=errorText};}
   }
 }
