@@ -482,18 +482,21 @@ public sealed class PosStationCompanion
 
     private void Save()
     {
-        CompanionState snapshot;
-        // Snapshot under the lock, so the file always holds a complete state.
-        lock (_sync) snapshot = _state;
-        Directory.CreateDirectory(Path.GetDirectoryName(_stateFile)!);
-        // Written to a temp file, flushed to disk, then renamed over the old one. A crash leaves
-        // either the previous file or the new one, never a partial file.
-        var tmp = _stateFile + ".tmp";
-        using (var fs = new FileStream(tmp, FileMode.Create, FileAccess.Write, FileShare.None))
+        lock (_sync)
         {
-            fs.Write(JsonSerializer.SerializeToUtf8Bytes(snapshot, PosStationApi.Json));
-            fs.Flush(true);
+            CompanionState snapshot;
+            // Snapshot under the lock, so the file always holds a complete state.
+            snapshot = _state;
+            Directory.CreateDirectory(Path.GetDirectoryName(_stateFile)!);
+            // Written to a temp file, flushed to disk, then renamed over the old one. A crash leaves
+            // either the previous file or the new one, never a partial file.
+            var tmp = _stateFile + ".tmp";
+            using (var fs = new FileStream(tmp, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                fs.Write(JsonSerializer.SerializeToUtf8Bytes(snapshot, PosStationApi.Json));
+                fs.Flush(true);
+            }
+            File.Move(tmp, _stateFile, overwrite: true);
         }
-        File.Move(tmp, _stateFile, overwrite: true);
     }
 }
