@@ -210,18 +210,26 @@ namespace DravaTra.App.Session
             _qrApp = app;
             var old = View.Qr;
             Publish(v => v with { Busy = true, Error = null, Notice = null });
-            var (r, qr) = await _api.IssueAsync(app, ct: ct).ConfigureAwait(false);
-            // The old code is declined only after the new issue returns, and only if its state is
-            // still issued.
-            if (old != null && View.QrState == "issued")
-                await DeclineQuietAsync(old.PairId).ConfigureAwait(false);
-            Publish(v => v with
+            try
             {
-                Busy = false,
-                Qr = qr ?? v.Qr,
-                Error = qr == null ? Code(r) : null,
-                Mode = qr == null && r.Transport ? StationMode.NoBridge : v.Mode,
-            });
+                var (r, qr) = await _api.IssueAsync(app, ct: ct).ConfigureAwait(false);
+                // The old code is declined only after the new issue returns, and only if its state is
+                // still issued.
+                if (old != null && View.QrState == "issued")
+                    await DeclineQuietAsync(old.PairId).ConfigureAwait(false);
+                Publish(v => v with
+                {
+                    Busy = false,
+                    Qr = qr ?? v.Qr,
+                    Error = qr == null ? Code(r) : null,
+                    Mode = qr == null && r.Transport ? StationMode.NoBridge : v.Mode,
+                });
+            }
+            catch
+            {
+                Publish(v => v with { Busy = false });
+                throw;
+            }
             await RefreshAsync(ct).ConfigureAwait(false);
         }
 
@@ -282,7 +290,13 @@ namespace DravaTra.App.Session
         private async Task ActAsync(Func<Task<StationReply>> act, string notice, CancellationToken ct)
         {
             Publish(v => v with { Busy = true, Error = null, Notice = null });
-            var r = await act().ConfigureAwait(false);
+            StationReply r;
+            try { r = await act().ConfigureAwait(false); }
+            catch
+            {
+                Publish(v => v with { Busy = false });
+                throw;
+            }
             // The notice is set only on success, and the error only on failure.
             Publish(v => v with { Busy = false, Error = r.Ok ? null : Code(r), Notice = r.Ok ? notice : null });
             await RefreshAsync(ct).ConfigureAwait(false);
@@ -319,7 +333,13 @@ namespace DravaTra.App.Session
         {
             if (Companion == null) return;
             Publish(v => v with { Busy = true, Error = null, Notice = null });
-            var r = await Companion.PairSelfAsync(name, ct).ConfigureAwait(false);
+            StationStep r;
+            try { r = await Companion.PairSelfAsync(name, ct).ConfigureAwait(false); }
+            catch
+            {
+                Publish(v => v with { Busy = false });
+                throw;
+            }
             Publish(v => v with
             {
                 Busy = false,
