@@ -78,6 +78,9 @@ public sealed class PosTipAfter : ICardChargeOwner
             // recorded directly like cash.
             if (method == "card" && _card.Terminal.Value is { } info)
             {
+                // A terminal charge is already running; wait for its approval or cancellation.
+                if (_card.Flow.Busy)
+                    return;
                 // Сервер проверяет чек до оплаты картой: при отказе платёж не уходит.
                 if (await _session.Controller.TipAfterPaymentAsync(t.LocationId, t.OrderId, amount, method, t.ShiftId,
                         "tip_check", null, false, _session.Life) is TipAfterPlan.Rejected gate)
