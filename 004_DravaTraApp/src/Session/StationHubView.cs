@@ -46,7 +46,7 @@ public sealed record StationHubView
     /// One whose decide-by time has <b>run out</b> is not listed; one without a decide-by time is.
     /// </remarks>
     public IReadOnlyList<StationPair> Pending =>
-        Pairs.Where(p => p.AwaitsCashier && (p.DecideBy == 0 || p.DecideBy >= Now)).ToList();
+        Pairs.Where(p => p.AwaitsCashier && (p.DecideBy == 0 || p.DecideBy >= Now * 1000)).ToList();
 
     /// <summary>The devices the server trusts — what the store view lists.</summary>
     public IReadOnlyList<StationDevice> Trusted => Devices.Where(d => d.Trusted).ToList();
