@@ -367,6 +367,7 @@ internal sealed class MenuPhotoLoader<T> where T : class
                     if (_decoded.TryGetValue(url, out var newer)) shown = newer;
                     else { start = AttachLocked(demand); shown = null!; }
                 }
+                else if (!IsAliveLocked(demand)) continue;
             }
             if (start != null) Task.Run(() => FetchAsync(start));
             else if (shown == null) Pump();
