@@ -61,7 +61,7 @@ internal static class PosChoiceButtons
         more.Collapse = () => CloseList(group);
         more.Click += (_, _) => OpenList(group, more, s, pick);
         // The primary callback acts first. Only a true result also opens the list.
-        primaryButton.Click += (_, _) => { if (primary()) OpenList(group, more, s, pick); };
+        primaryButton.Click += (_, _) => { if (!s.Enabled || PosWriteGate.Current.Frozen) return; if (primary()) OpenList(group, more, s, pick); };
         PosTouch.Hold(primaryButton, () => OpenList(group, more, s, pick), () => s.Enabled);
         WireAltDown(group, () => OpenList(group, more, s, pick), () => s.Enabled);
         return group;
