@@ -837,8 +837,8 @@ public sealed class PosCustomerScreen : DravaTra.App.Session.IPosCustomerScreen,
             // The board subscribes to the static Ready event only while loaded, so an unloaded
             // board is not kept alive by the cache. On unload it reports an empty key set, so its
             // images no longer count as shown.
-            Loaded += (_, _) => Images.Ready += OnImageReady;
-            Unloaded += (_, _) => { Images.Ready -= OnImageReady; Images.Show(this, Array.Empty<string>()); };
+            Loaded += (_, _) => { Images.Ready += OnImageReady; _slideTimer?.Start(); };
+            Unloaded += (_, _) => { Images.Ready -= OnImageReady; Images.Show(this, Array.Empty<string>()); _slideTimer?.Stop(); };
             SizeChanged += (_, _) =>
             {
                 // Size changes of half a pixel or less do not rebuild the board.
@@ -867,7 +867,8 @@ public sealed class PosCustomerScreen : DravaTra.App.Session.IPosCustomerScreen,
                     Interval = TimeSpan.FromSeconds(_slideInterval)
                 };
                 _slideTimer.Tick += (_, _) => { if (ShowsSlides) Draw(); };
-                _slideTimer.Start();
+                // An unloaded board starts its timer when it is loaded again.
+                if (IsLoaded) _slideTimer.Start();
             }
             Draw();
         }
