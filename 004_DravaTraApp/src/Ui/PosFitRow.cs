@@ -59,6 +59,15 @@ public sealed class PosFitRow : Panel
     private List<UIElement> Items() => InternalChildren.Cast<UIElement>().Where(c => !ReferenceEquals(c, More)).ToList();
     private readonly HashSet<UIElement> _hidden = [];
 
+    /// <summary>The callers' local values of hidden children, put back when they are shown.</summary>
+    private readonly Dictionary<UIElement, (object o, object h, object f)> _saved = new();
+
+    private static void Restore(UIElement e, DependencyProperty p, object v)
+    {
+        if (v == DependencyProperty.UnsetValue) e.ClearValue(p);
+        else e.SetValue(p, v);
+    }
+
     /// <summary>Whether the More button is on at this measure (set during Fit, read by Lay).</summary>
     private bool _showMore;
 
@@ -161,8 +170,14 @@ public sealed class PosFitRow : Panel
                 // An empty rect, not Visibility, takes the child out, so the Visibility callers
                 // set is left alone.
                 if (gone) child.Arrange(new Rect(0, 0, 0, 0));
-                if (gone) { child.Opacity = 0; child.IsHitTestVisible = false; child.Focusable = false; }
-                else { child.ClearValue(OpacityProperty); child.ClearValue(IsHitTestVisibleProperty); child.ClearValue(FocusableProperty); }
+                if (gone)
+                {
+                    if (!_saved.ContainsKey(child))
+                        _saved[child] = (child.ReadLocalValue(OpacityProperty), child.ReadLocalValue(IsHitTestVisibleProperty), child.ReadLocalValue(FocusableProperty));
+                    child.Opacity = 0; child.IsHitTestVisible = false; child.Focusable = false;
+                }
+                else if (_saved.Remove(child, out var v))
+                { Restore(child, OpacityProperty, v.o); Restore(child, IsHitTestVisibleProperty, v.h); Restore(child, FocusableProperty, v.f); }
             }
         // The height is the last line's top plus its height, and the width is the widest line.
         return new Size(used, y + lineH);
