@@ -115,6 +115,9 @@ internal static class PosTouch
     {
         if ((bool)target.GetValue(HoldWiredProperty)) return;
         target.SetValue(HoldWiredProperty, true);
+        // LongPress owns the touch hold; the stylus press-and-hold would raise a second one as a
+        // right click on lift.
+        Stylus.SetIsPressAndHoldEnabled(target, false);
 
         // With no enabled callback, the hold is always allowed.
         bool HoldAllowed() => enabled?.Invoke() ?? true;
