@@ -145,7 +145,8 @@ public static class RsWire
         // An unchunked part is decoded as is, without the size and seq checks below.
         if (c0 is not { ValueKind: JsonValueKind.Object })
             return J.Str(J.Get(p0, "data")) is { } sole && parts.Count == 1
-                ? (RsBytes.Unb64(sole), null)
+                    && RsBytes.Unb64(sole) is { } one
+                ? (one, null)
                 : (null, new Invalid("chunk", null));
         int n = J.Int(J.Get(c0, "n"));
         if (parts.Count != n)
