@@ -268,7 +268,7 @@ public sealed class RsChannel
         Queue.Clear();
         // Backoff restarts only after a connection that stayed up at least 30 s. A link that flaps
         // sooner keeps growing the delay.
-        if (_now() - _openedAt >= 30000) _attempt = 0;
+        if (ws != null && _now() - _openedAt >= 30000) _attempt = 0;
         if (wasJoined) _deliver(_listener.OnDisconnected);
         ScheduleReconnect();
         return Task.CompletedTask;
