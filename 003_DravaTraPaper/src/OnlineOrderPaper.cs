@@ -416,7 +416,7 @@ public static partial class OnlineOrderPaper
         }
         if (blocks.Promo)
         {
-            var codes = money.PromoCodes.Select(Clean).Where(x => x.Length > 0).ToList();
+            var codes = (money.PromoCodes ?? []).Select(Clean).Where(x => x.Length > 0).ToList();
             if (codes.Count > 0)
                 totals.Add(new PaperTotal(OnlinePaperTexts.Get(txt, "promo") + " " + string.Join(", ", codes), ""));
             if (money.DiscountMinor is { } disc && disc != 0)
