@@ -64,6 +64,24 @@ public sealed class RemoteSupportJobTests
         Assert.Equal(("unauthorized", 401), (e.Code, e.Status));
     }
 
+    [Fact]
+    public async Task UnreachableDaemonBacksOffFurtherOnEachFailedConnect()
+    {
+        var connects = new ConcurrentQueue<long>();
+        var clock = Stopwatch.StartNew();
+        var ep = new RemoteEndpoints(_ => Task.FromResult("http://127.0.0.1:1"), _ => Task.FromResult("ws://127.0.0.1:1/rs"),
+            _ => Task.FromResult(Token), _ => Task.FromResult<string>(null!), () => false);
+        // The host has run for a minute, so the clock is well past the 30 s stable-link window.
+        var channel = new RsChannel("h", ep, null!, a => a(), () => 60_000 + clock.ElapsedMilliseconds,
+            () => new DeadSocket(connects, clock), new HighRoll());
+        channel.Open();
+        await Until(() => connects.Count >= 3);
+        channel.Close();
+        var at = connects.ToArray();
+        // Delays are 0.999 of the cap: 499 ms after the first failure, 999 ms after the second.
+        Assert.True(at[2] - at[1] >= 900, $"second retry after {at[2] - at[1]} ms");
+    }
+
     private static RemoteEndpoints Endpoints(RemoteCloudServer cloud, string token) => new(
         _ => Task.FromResult(cloud.ApiBase), _ => Task.FromResult(cloud.WsUrl), _ => Task.FromResult(token),
         _ => Task.FromResult<string>(null!), () => false);
@@ -76,6 +94,27 @@ public sealed class RemoteSupportJobTests
             Assert.True(limit.Elapsed < TimeSpan.FromSeconds(20), "timed out");
             await Task.Delay(20);
         }
+    }
+
+    /// <summary>A daemon that cannot be reached: every connect fails, and its time is logged.</summary>
+    private sealed class DeadSocket(ConcurrentQueue<long> connects, Stopwatch clock) : IRsSocket
+    {
+        public Task ConnectAsync(Uri uri, string origin, CancellationToken ct)
+        {
+            connects.Enqueue(clock.ElapsedMilliseconds);
+            return Task.FromException(new System.Net.WebSockets.WebSocketException());
+        }
+
+        public Task SendAsync(string text, CancellationToken ct) => Task.CompletedTask;
+        public Task<string> ReceiveAsync(CancellationToken ct) => Task.FromResult<string>(null!);
+        public Task CloseAsync(string reason) => Task.CompletedTask;
+        public void Abort() { }
+        public void Dispose() { }
+    }
+
+    private sealed class HighRoll : Random
+    {
+        public override double NextDouble() => 0.999;
     }
 
     /// <summary>A single UI thread: posted actions and timer ticks run on it in order.</summary>
