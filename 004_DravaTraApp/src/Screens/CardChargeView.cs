@@ -27,7 +27,7 @@ public sealed class CardChargeView : UserControl, IPosSheet
 
     private readonly PosCardModel _model;
     private readonly PosShell _shell;
-    private readonly StackPanel _body = new();
+    private StackPanel _body = new();
     private readonly ContentControl _frame = new() { IsTabStop = false, Focusable = false };
     /// <summary>
     /// Null means closing the sheet runs no dismiss action.
@@ -172,7 +172,8 @@ public sealed class CardChargeView : UserControl, IPosSheet
         // from an earlier view.
         _view = view;
         _primary = null;
-        _body.Children.Clear();
+        // A fresh panel each render, since the previous one stays parented by the old frame.
+        _body = new StackPanel();
         var reasonPrefix = CardChargeTexts.ReasonPrefix(_shell.Session.Text);
         var details = new List<string>();
         foreach (var line in view.Lines)
