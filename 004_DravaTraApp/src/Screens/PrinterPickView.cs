@@ -103,6 +103,7 @@ internal static class PrinterPickView
             IReadOnlyList<LocationPrinter>? got;
             try { got = await PosBillPrinters.ListAsync(s, locationId, s.Life); }
             catch (System.OperationCanceledException) { return; }
+            catch (System.Exception) { got = System.Array.Empty<LocationPrinter>(); }
             // Render touches controls, so it is marshalled onto the dialog's dispatcher.
             await dlg.Dispatcher.BeginInvoke(() => Render(got));
         });
