@@ -182,7 +182,7 @@ public sealed partial class OrderTakingView : UserControl
         {
             // Remove closes the dialog as if Apply were pressed. The removed flag is what tells
             // the two apart afterwards.
-            var remove = Ux.Button("✕ " + t.CompRemove, Ux.Id("pos-comp-item-remove"), () => { removed = true; dlg.Result = true; }, ButtonKind.Danger);
+            var remove = Ux.Button("✕ " + t.CompRemove, Ux.Id("pos-comp-item-remove"), () => { removed = true; dlg!.RequestClose(true); }, ButtonKind.Danger);
             remove.Margin = new Thickness(0, 8, 0, 0);
             panel.Children.Add(remove);
         }
