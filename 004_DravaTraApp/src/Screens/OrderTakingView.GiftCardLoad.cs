@@ -57,19 +57,23 @@ public sealed partial class OrderTakingView
             checking = true;
             checkError = null;
             Render();
+            var read = number.Text;
             try
             {
                 var mode = await model.CheckAsync(location.Id, card, Session.Life);
+                // A number changed during the check gets its own check below.
+                if (number.Text != read) return;
                 // Any other mode counts as a rejection and shows its error.
                 checkedCard = mode.Value is GiftCardLoadMode.Load or GiftCardLoadMode.Activate ? (card, mode.Value) : null;
                 if (checkedCard == null) checkError = PosGiftCardLoadMessages.CheckText(t, mode.Error);
             }
             catch (Exception e) when (e is not OperationCanceledException)
             {
+                if (number.Text != read) return;
                 checkedCard = null;
                 checkError = PosGiftCardLoadMessages.CheckText(t, e.Message);
             }
-            finally { checking = false; Render(); }
+            finally { checking = false; Render(); if (number.Text != read) _ = DoCheck(); }
         }
 
         void OnNumber(object sender, System.Windows.Input.KeyEventArgs e)
