@@ -29,6 +29,7 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
     private readonly StackPanel _status = new();
     private readonly ContentControl _footer = new() { IsTabStop = false, Focusable = false };
     private IReadOnlyList<CdnMenuItem>? _shown;
+    private bool _replaced;
 
     // Outcome cards on the pick step, rebuilt on every Refresh while that step shows.
     private readonly StackPanel _outcomes = new() { Margin = new Thickness(0d, 0d, 0d, 8d) };
@@ -102,7 +103,7 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
             {
                 // `open` is cleared before `shell.Close` runs. A state change raised during the
                 // close then finds no sheet and cannot close the same one twice.
-                if (open is not null) { var closing = open; open = null; shell.Close(closing); }
+                if (open is not null) { var closing = open; open = null; closing._replaced = st.Open; shell.Close(closing); }
                 if (!st.Open) return;
             }
 
@@ -268,8 +269,8 @@ public sealed class PosBarcodeBindView : UserControl, IPosSheet
         _newTax.Content = Group("pos-barcode-new-item-tax", row, _t.Tax);
     }
 
-    /// <summary>Closed without an answer: the model is dismissed.</summary>
-    public void OnClosed() => _model.Dismiss();
+    /// <summary>Closed without an answer: the model is dismissed. A sheet replaced for a new code closes without dismissing.</summary>
+    public void OnClosed() { if (!_replaced) _model.Dismiss(); }
 
     /// <summary>
     /// The close button dismisses the model just as closing from the shell does.
