@@ -78,9 +78,12 @@ namespace DravaTra.App.Session
             {
                 _session.Log.Error("receipts", "профиль точки (лояльность)", e);
             }
-            // This read is outside the try, so its failure leaves this method with Loading still
-            // set.
-            var unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life);
+            var unfinished = S.Unfinished;
+            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _session.Log.Error("receipts", "реестр возвратов", e);
+            }
             try
             {
                 var list = await ReadRegistry(loc);
@@ -123,7 +126,12 @@ namespace DravaTra.App.Session
                     error = PosAppStrings.PosReceiptsLoadError;
                 }
             }
-            var unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life);
+            var unfinished = S.Unfinished;
+            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _session.Log.Error("receipts", "реестр возвратов", e);
+            }
             S = S with { Loading = false, Unfinished = unfinished, Error = error };
             await ResumeAcceptedAsync(loc, unfinished);
         }
@@ -262,7 +270,12 @@ namespace DravaTra.App.Session
             {
                 _session.Log.Error("receipts", "профиль точки (лояльность)", e);
             }
-            var unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life);
+            var unfinished = S.Unfinished;
+            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _session.Log.Error("receipts", "реестр возвратов", e);
+            }
             await RefreshPagedAsync();
             // The page error is shown in the main state too.
             S = S with { Loading = false, Unfinished = unfinished, Error = P.Error };
@@ -607,9 +620,15 @@ namespace DravaTra.App.Session
                 {
                     receipts = S.Receipts ?? Array.Empty<Receipt>();
                 }
+                var unfinished = S.Unfinished;
+                try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    _session.Log.Error("receipts", "реестр возвратов", e);
+                }
                 S = S with {
                     Busy = false, Receipts = receipts,
-                    Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life),
+                    Unfinished = unfinished,
                     RefundTarget = null,
                     Message = (exchange ? PosAppStrings.PosExchangeStartNew
                         : prep.Done ?? PosAppStrings.PosRefundDone) + flashTail,
@@ -632,8 +651,12 @@ namespace DravaTra.App.Session
                 _session.Log.Warn("receipts", "возврат: реестр не ответил", ex);
                 // The refund target is closed because the refund now lives in the pending list and is
                 // retried from there.
-                S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain,
-                    Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life) };
+                S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain };
+                try { S = S with { Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life) }; }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    _session.Log.Error("receipts", "реестр возвратов", e);
+                }
             }
             catch (RefundExceedsException ex)
             {
