@@ -101,7 +101,7 @@ public sealed partial class PosShiftModel{
     try{var r=await Ctl.XReportAsync(loc,dle.Life);
       var seen=await SeenAsync(loc,r.Report,r.Provisional);
       S=S with{Busy=false,Current=r.Shift,CloseXReport=seen,CloseXProvisional=r.Provisional};}
-    catch(OperationCanceledException){throw;}
+    catch(OperationCanceledException){S=S with{Busy=false};throw;}
     catch(Exception ex){
       // An offline close proceeds with no summary and no error text. CloseOffline tells the close
       // screen to go without one.
