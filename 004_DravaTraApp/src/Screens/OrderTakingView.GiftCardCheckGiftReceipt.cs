@@ -19,7 +19,7 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView : UserControl
 {
-    private sealed partial class aic
+    private sealed partial class GiftCardLoadCheck
     {
         internal async Task checkAsync(string raw)
         {
@@ -32,12 +32,12 @@ public sealed partial class OrderTakingView : UserControl
             if (!DravaTra.Money.GiftCardLoad.PosGiftCardLoad.IsCardNumber(normalized))
             {
                 checkedCard = (normalized, new DravaTra.Money.GiftCardLoad.GiftCardLoadMode.Blocked("invalid"));
-                lkd();
+                Render();
                 return;
             }
 
             checking = true;
-            lkd();
+            Render();
 
             try
             {
@@ -47,7 +47,7 @@ public sealed partial class OrderTakingView : UserControl
                 if (mode.Kind != null)
                 {
                     // Success opens the amount step: put the keyboard in the amount box at once.
-                    _ = ljz.Dispatcher.BeginInvoke(new Func<bool>(() => amount.Focus()));
+                    _ = view.Dispatcher.BeginInvoke(new Func<bool>(() => amount.Focus()));
                 }
             }
             catch (OperationCanceledException)
@@ -57,14 +57,14 @@ public sealed partial class OrderTakingView : UserControl
             }
             catch (Exception ex)
             {
-                ljz.Session.Log.Warn("giftcard-load", "lookup", ex);
+                view.Session.Log.Warn("giftcard-load", "lookup", ex);
                 // Any other failure leaves checkedCard null and shows the offline message.
                 checkError = t.ErrOffline;
             }
             finally
             {
                 checking = false;
-                lkd();
+                Render();
             }
         }
     }
@@ -72,7 +72,7 @@ public sealed partial class OrderTakingView : UserControl
     private sealed class ScanCapture
     {
         public ScanEvent e = default!;
-        public aic owner = default!;
+        public GiftCardLoadCheck owner = default!;
 
         internal void Apply()
         {
@@ -83,7 +83,7 @@ public sealed partial class OrderTakingView : UserControl
             }
 
             owner.number.Text = DravaTra.Scan.PosScanInput.CodeOf(e);
-            owner.lke(owner.number.Text);
+            owner.StartCheck(owner.number.Text);
         }
     }
 

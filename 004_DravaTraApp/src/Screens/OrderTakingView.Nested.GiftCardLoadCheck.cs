@@ -9,9 +9,9 @@ namespace DravaTra.App.Screens;
 public sealed partial class OrderTakingView
 {
     /// <summary>The gift-card load check: the number, the looked-up card state and the amount box.</summary>
-    private sealed partial class aic
+    private sealed partial class GiftCardLoadCheck
     {
-        public OrderTakingView ljz = null!;
+        public OrderTakingView view = null!;
         public PosGiftCardLoadModel model = null!;
         public PosGiftCardLoadTexts t = null!;
         public LocationInfo location = null!;
@@ -25,7 +25,7 @@ public sealed partial class OrderTakingView
 
         /// <summary>Redraws the check: number, a running check, its error, the card state and, for a
         /// card that takes a load or activation, the amount box.</summary>
-        internal void lkd()
+        internal void Render()
         {
             var panel = Ux.Column(ArrangeDragSlop);
             // The boxes are reused, so they leave the old panel first to keep their text.
@@ -53,6 +53,6 @@ public sealed partial class OrderTakingView
         }
 
         /// <summary>Starts a check of the typed or scanned number without waiting for it.</summary>
-        internal void lke(string raw) => _ = checkAsync(raw);
+        internal void StartCheck(string raw) => _ = checkAsync(raw);
     }
 }
