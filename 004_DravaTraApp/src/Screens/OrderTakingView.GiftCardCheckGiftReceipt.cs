@@ -87,7 +87,7 @@ public sealed partial class OrderTakingView : UserControl
         }
     }
 
-    private sealed partial class aii
+    private sealed partial class GiftReceiptDrawer
     {
         public PosGiftReceiptTexts t = default!;
         public string receiptId = default!;
@@ -182,15 +182,15 @@ public sealed partial class OrderTakingView : UserControl
 
         internal UIElement LineRow(GiftReceiptLine l)
         {
-            aij row = new aij();
-            row.llr = this;
+            GiftLineRow row = new GiftLineRow();
+            row.drawer = this;
             row.l = l;
             // A line with no entry in qty counts as its full quantity, so every line starts
             // picked.
             row.cur = qty.TryGetValue(l.Idx, out double q) ? q : l.Qty;
             string line = string.IsNullOrEmpty(l.Options) ? l.Name : l.Name + "\n" + l.Options;
             string labeled = (row.cur > 0 ? "☑ " : "☐ ") + line;
-            ToggleButton toggle = Ux.Chip(labeled, row.cur > 0, Ux.Id("pos-gift-receipt-line-" + l.Idx), row.lls);
+            ToggleButton toggle = Ux.Chip(labeled, row.cur > 0, Ux.Id("pos-gift-receipt-line-" + l.Idx), row.Toggle);
             toggle.HorizontalAlignment = HorizontalAlignment.Stretch;
             toggle.HorizontalContentAlignment = HorizontalAlignment.Left;
             // The quantity field shows only for a picked line with more than one unit.
@@ -204,7 +204,7 @@ public sealed partial class OrderTakingView : UserControl
             // current culture.
             row.field = Ux.Input(Ux.Id("pos-gift-receipt-qty-" + l.Idx), qty2, row.cur.ToString("0.###", CultureInfo.InvariantCulture), true, false, 4);
             row.field.Width = TopMinHeight;
-            row.field.LostFocus += row.llt;
+            row.field.LostFocus += row.OnQtyLostFocus;
             StackPanel qtyCol = Ux.Row(row.field, Ux.Muted(qty2));
             qtyCol.VerticalAlignment = VerticalAlignment.Center;
             qtyCol.Margin = new Thickness(8, 0, 0, 0);
@@ -276,10 +276,10 @@ public sealed partial class OrderTakingView : UserControl
             ];
             foreach ((GiftReceiptKind kind, string key, string label) in options)
             {
-                aik choice = new aik();
-                choice.llu = this;
+                GiftKindChip choice = new GiftKindChip();
+                choice.drawer = this;
                 choice.k = kind;
-                kinds.Add(Ux.Chip(label, prefs.Kind == choice.k, Ux.Id("pos-gift-receipt-kind-" + key), choice.llv));
+                kinds.Add(Ux.Chip(label, prefs.Kind == choice.k, Ux.Id("pos-gift-receipt-kind-" + key), choice.Select));
             }
 
             root.Children.Add(Ux.Labeled(t.KindLabel, Ux.Group(Ux.Id("pos-gift-receipt-kind"), Ux.Wrap(kinds.ToArray()), t.KindLabel)));
@@ -380,7 +380,7 @@ public sealed partial class OrderTakingView : UserControl
 
         internal async Task IssueAndCloseAsync()
         {
-            if (await lll())
+            if (await PrintPickedAsync())
             {
                 dialog.RequestClose(true);
             }

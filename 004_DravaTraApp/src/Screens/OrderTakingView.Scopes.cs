@@ -41,20 +41,20 @@ namespace DravaTra.App.Screens
                 // awaiting.
                 if (current == null || !PosGiftReceipt.Allowed(current) || busy)
                     return false;
-                IReadOnlyList<GiftReceiptLine> lines = llf();
+                IReadOnlyList<GiftReceiptLine> lines = PickedLines();
                 if (lines.Count == 0)
                     return false;
                 int? exchangeDays = PosGiftReceipt.DaysOf(days.Text);
                 // The chosen kind and exchange days are saved before printing, so they persist
                 // even when printing fails.
-                lld.Session.Prefs.SetGiftReceiptPrefs(location.Id, PosGiftReceipt.PrefsJson(prefs with { ExchangeDays = exchangeDays }));
+                view.Session.Prefs.SetGiftReceiptPrefs(location.Id, PosGiftReceipt.PrefsJson(prefs with { ExchangeDays = exchangeDays }));
                 busy = true;
-                llg();
+                Refresh();
                 try
                 {
                     // Prefers the guest's primary language for this location and uses the session
                     // locale when that is null.
-                    PosGiftReceiptTexts texts = PosGiftReceiptTexts.ForLocale(ReceiptLang.GuestPrimary(lld.Session.Location(location.Id)) ?? lld.Session.Locale);
+                    PosGiftReceiptTexts texts = PosGiftReceiptTexts.ForLocale(ReceiptLang.GuestPrimary(view.Session.Location(location.Id)) ?? view.Session.Locale);
                     var labels = new GiftReceiptPrintLabels(
                         texts.PaperTitleGift,
                         texts.PaperTitleExchange,
@@ -71,7 +71,7 @@ namespace DravaTra.App.Screens
                         : null;
                     var data = new GiftReceiptPrintData(prefs.Kind, location.DisplayName, current, lines, exchangeDays, labels, issued, 42);
 
-                    var (applied, target) = await PosGuestPaper.PrepareAsync(lld.Session, "pos.gift-receipt", location.Id, null, false, null, null, lld.Session.Life);
+                    var (applied, target) = await PosGuestPaper.PrepareAsync(view.Session, "pos.gift-receipt", location.Id, null, false, null, null, view.Session.Life);
                     // Starts as Failed so that a null document skips printing and goes on to the
                     // browser fallback below.
                     PrecheckOutcome outcome = new PrecheckOutcome.Failed("no-document", true);
@@ -79,26 +79,26 @@ namespace DravaTra.App.Screens
                     if (document != null)
                     {
                         outcome = await PosGuestPaper.PrintAsync(
-                            lld.Session,
+                            view.Session,
                             applied,
                             location.Id,
                             PrintDocPaper.Decorate(document, applied, false, null),
                             PosGiftReceipt.NewOpId(current.Id, null),
-                            lld.Session.PrecheckText(),
+                            view.Session.PrecheckText(),
                             null,
                             target,
-                            lld.Session.Life);
+                            view.Session.Life);
                     }
 
                     if (outcome is PrecheckOutcome.Queued)
                     {
-                        lld.Session.ShowFlash(t.Queued);
+                        view.Session.ShowFlash(t.Queued);
                         return true;
                     }
                     // Any outcome that is neither Queued nor Failed counts as printed.
                     if (!(outcome is PrecheckOutcome.Failed))
                     {
-                        lld.Session.ShowFlash(t.Printed);
+                        view.Session.ShowFlash(t.Printed);
                         return true;
                     }
 
@@ -110,16 +110,16 @@ namespace DravaTra.App.Screens
                     // The name is keyed by receipt number, so reprinting the same receipt
                     // overwrites the earlier file.
                     string path = Path.Combine(Path.GetTempPath(), $"garvora-gift-receipt-{current.Number}.html");
-                    await File.WriteAllTextAsync(path, html, lld.Session.Life);
+                    await File.WriteAllTextAsync(path, html, view.Session.Life);
                     string url = new Uri(path).AbsoluteUri;
                     if (OpenInBrowser(url))
                         return true;
-                    lld.Session.ShowFlash(PosAppStrings.WinDesignBrowserFailed(url));
+                    view.Session.ShowFlash(PosAppStrings.WinDesignBrowserFailed(url));
                     return false;
                 }
                 catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
                 {
-                    lld.Session.Log.Warn("gift-receipt", "офисная печать: " + ex.GetType().Name, null);
+                    view.Session.Log.Warn("gift-receipt", "офисная печать: " + ex.GetType().Name, null);
                     return false;
                 }
                 finally
@@ -127,7 +127,7 @@ namespace DravaTra.App.Screens
                     // Runs on every exit, including the early returns inside try, so busy is
                     // always cleared.
                     busy = false;
-                    llg();
+                    Refresh();
                 }
             }
         }
@@ -144,7 +144,7 @@ namespace DravaTra.App.Screens
                 // A selected line (current > 0) is cleared to 0. Otherwise the line is selected
                 // with its full quantity.
                 scope.qty[line.Idx] = current > 0d ? 0d : line.Qty;
-                scope.llg();
+                scope.Refresh();
             }
 
             internal void OnQtyCommitted(object sender, RoutedEventArgs e)
@@ -155,7 +155,7 @@ namespace DravaTra.App.Screens
                 // only Toggle deselects a line.
                 int value = int.TryParse(qtyBox.Text, NumberStyles.None, CultureInfo.InvariantCulture, out int parsed) ? parsed : 1;
                 scope.qty[line.Idx] = Math.Min(line.Qty, Math.Max(1, value));
-                scope.llg();
+                scope.Refresh();
             }
         }
 
@@ -168,7 +168,7 @@ namespace DravaTra.App.Screens
             {
                 // Replaces prefs with a copy. It is stored only when a receipt is printed.
                 scope.prefs = scope.prefs with { Kind = kind };
-                scope.llg();
+                scope.Refresh();
             }
         }
 
