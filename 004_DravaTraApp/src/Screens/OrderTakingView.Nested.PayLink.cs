@@ -7,7 +7,7 @@ namespace DravaTra.App.Screens;
 public sealed partial class OrderTakingView
 {
     /// <summary>
-    /// The PayLink dialog's state and its error, channel and shown-link rules; <see cref="aku"/>
+    /// The PayLink dialog's state and its error, channel and shown-link rules; <see cref="PayLinkForm"/>
     /// draws it.
     /// </summary>
     private abstract partial class PayLinkDialog
@@ -17,21 +17,21 @@ public sealed partial class OrderTakingView
     }
 
     /// <summary>The PayLink dialog as drawn: the form, the issued link, and send, check and cancel.</summary>
-    private sealed partial class aku : PayLinkDialog
+    private sealed partial class PayLinkForm : PayLinkDialog
     {
         internal override void Paint() => Render();
 
-        private OrderTakingView lwh => owner;
+        private OrderTakingView view => owner;
 
         private GarvoraDialog dlg => dialog;
 
-        private void lwi(string? text) => SetError(text);
+        private void ShowError(string? text) => SetError(text);
 
-        private void lwj(string c) => Channel(c);
+        private void PickChannel(string c) => Channel(c);
 
-        private PayLinkView? lwk() => ShownLink();
+        private PayLinkView? LinkToShow() => ShownLink();
 
         // Gives the built rows their bottom gap.
-        private static void dxf(Panel p) => SpaceChildren(p);
+        private static void SpaceRows(Panel p) => SpaceChildren(p);
     }
 }

@@ -17,11 +17,11 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView : UserControl
 {
-    private sealed partial class aku
+    private sealed partial class PayLinkForm
     {
         internal void Render()
         {
-            PayLinkView v = lwk();
+            PayLinkView v = LinkToShow();
             // Both boxes are cleared and rebuilt on every call, so each Render reflects busy,
             // channel and cancelArmed from scratch.
             formBox.Children.Clear();
@@ -37,7 +37,7 @@ public sealed partial class OrderTakingView : UserControl
                 {
                     string cc = c;
                     ToggleButton chip = Ux.Chip(t.ChannelLabel(c), c == channel,
-                        Ux.Id("pos-pay-link-channel-" + c), () => lwj(cc));
+                        Ux.Id("pos-pay-link-channel-" + c), () => PickChannel(cc));
                     chip.Margin = new Thickness(0, 0, 6, 6);
                     row.Children.Add(chip);
                 }
@@ -56,13 +56,13 @@ public sealed partial class OrderTakingView : UserControl
                 send = Ux.Button(busy ? t.Sending : t.Send, Ux.Id("pos-pay-link-send"),
                     () => SendAsync(), ButtonKind.Primary, enabled: !busy);
                 formBox.Children.Add(send);
-                dxf(formBox);
+                SpaceRows(formBox);
                 return;
             }
             string state = v.EffectiveState(DateTimeOffset.UtcNow);
             // When done is null, the link was not issued in this dialog, so the caption shows the
             // waiting time until expiry instead of the channel it was sent by.
-            string caption = done is null ? PosPayLinkTexts.Fill(t.Waiting, "time", lwh.PayLinkTime(v.ExpiresAt))
+            string caption = done is null ? PosPayLinkTexts.Fill(t.Waiting, "time", view.PayLinkTime(v.ExpiresAt))
                 : done.Channel switch
                 {
                     "email" => t.SentEmail,
@@ -93,11 +93,11 @@ public sealed partial class OrderTakingView : UserControl
                         try
                         {
                             Clipboard.SetText(url);
-                            lwh.Session.ShowFlash(t.Copied);
+                            view.Session.ShowFlash(t.Copied);
                         }
                         catch (Exception ex)
                         {
-                            lwh.Session.Log.Warn("pay-link", "ссылка в буфер", ex);
+                            view.Session.Log.Warn("pay-link", "ссылка в буфер", ex);
                         }
                     }, ButtonKind.Normal, enabled: true));
                 resultBox.Children.Add(Ux.Caption(t.QrHint));
@@ -119,7 +119,7 @@ public sealed partial class OrderTakingView : UserControl
                     null));
             }
             resultBox.Children.Add(Ux.Caption(t.Frozen));
-            dxf(resultBox);
+            SpaceRows(resultBox);
         }
 
         internal void Send()
@@ -142,13 +142,13 @@ public sealed partial class OrderTakingView : UserControl
             // The busy guard drops a second press while a call is in flight, so one tap can never
             // issue two links.
             if (busy) return;
-            lwi(null);
+            ShowError(null);
             // Offline state, channel and contact are checked locally first, so a refusal is shown
             // without any network call and without setting busy.
-            string? local = PosPayLink.LocalRefusal(lwh.Session.Network.IsOnline(), channel, contact.Text);
+            string? local = PosPayLink.LocalRefusal(view.Session.Network.IsOnline(), channel, contact.Text);
             if (local is not null)
             {
-                lwi(lwh.PayLinkRefusalText(local));
+                ShowError(view.PayLinkRefusalText(local));
                 return;
             }
             // Busy is set and the view rebuilt before the first await, so the Send, Check and
@@ -157,39 +157,39 @@ public sealed partial class OrderTakingView : UserControl
             Render();
             try
             {
-                string? url = await lwh.Ctl.PayLinkOrderUrlAsync(order, lwh.Session.Locale, lwh.Session.Life);
+                string? url = await view.Ctl.PayLinkOrderUrlAsync(order, view.Session.Locale, view.Session.Life);
                 // The send stops here only when both the order URL and PayLinkServer are missing;
                 // either one lets the create call go ahead.
-                if (url is null && lwh.PayLinkServer is null)
+                if (url is null && view.PayLinkServer is null)
                 {
-                    lwi(t.Error);
+                    ShowError(t.Error);
                     return;
                 }
                 // opId is reused across repeated sends and is replaced only after a successful
                 // cancel, so every create between two cancels carries the same id.
-                PayLinkCall r = await lwh.PayLinkCall("create", order, () => lwh.Ctl.PayLinkCreateAsync(order, channel,
-                    contact.Text, null, lwh.Session.Locale, url, opId, lwh.Session.Life));
+                PayLinkCall r = await view.PayLinkCall("create", order, () => view.Ctl.PayLinkCreateAsync(order, channel,
+                    contact.Text, null, view.Session.Locale, url, opId, view.Session.Life));
                 if (r is PayLinkCall.Refused rf)
                 {
-                    lwi(lwh.PayLinkRefusalText(rf.Code));
+                    ShowError(view.PayLinkRefusalText(rf.Code));
                     return;
                 }
                 // Anything that is not Refused is treated as Ok, so this cast relies on
                 // PayLinkCall having just these two outcomes.
                 PayLinkView v = ((PayLinkCall.Ok)r).View;
                 done = v;
-                var st = lwh._payLink;
+                var st = view._payLink;
                 // The previous view is read before the cache is overwritten, and only when the
                 // cached entry belongs to this order. PayLinkAdopt receives both the old and the
                 // new view.
                 PayLinkView? prev = st is { } s && s.Item1 == order.OrderId ? s.Item2 : null;
-                lwh._payLink = (order.OrderId, v, DateTime.UtcNow, false);
-                lwh.PayLinkAdopt(order, prev, v);
+                view._payLink = (order.OrderId, v, DateTime.UtcNow, false);
+                view.PayLinkAdopt(order, prev, v);
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                lwh.Session.Log.Error("pay-link", "выпуск ссылки", ex);
-                lwi(t.Error);
+                view.Session.Log.Error("pay-link", "выпуск ссылки", ex);
+                ShowError(t.Error);
             }
             finally
             {
@@ -205,8 +205,8 @@ public sealed partial class OrderTakingView : UserControl
             Render();
             try
             {
-                await lwh.PayLinkRefreshAsync(order);
-                var st = lwh._payLink;
+                await view.PayLinkRefreshAsync(order);
+                var st = view._payLink;
                 // If the refreshed cache holds another order's link, the last known view is kept.
                 current = st is { } s && s.Item1 == order.OrderId ? s.Item2 : current;
                 // "paid" is read from the raw State and closes the dialog with true. Any other
@@ -220,7 +220,7 @@ public sealed partial class OrderTakingView : UserControl
                 {
                     // Clearing done makes the caption fall back from the per-channel "sent" text.
                     done = null;
-                    lwi(dead.EffectiveState(DateTimeOffset.UtcNow) == "expired" ? t.WaitingExpired : t.WaitingCancelled);
+                    ShowError(dead.EffectiveState(DateTimeOffset.UtcNow) == "expired" ? t.WaitingExpired : t.WaitingCancelled);
                 }
             }
             finally
@@ -248,23 +248,23 @@ public sealed partial class OrderTakingView : UserControl
             Render();
             try
             {
-                PayLinkCall r = await lwh.PayLinkCall("cancel", order, () =>
-                    lwh.Ctl.PayLinkCancelAsync(order, lwh.Session.Life));
+                PayLinkCall r = await view.PayLinkCall("cancel", order, () =>
+                    view.Ctl.PayLinkCancelAsync(order, view.Session.Life));
                 if (r is PayLinkCall.Refused rf)
                 {
-                    lwi(lwh.PayLinkRefusalText(rf.Code));
+                    ShowError(view.PayLinkRefusalText(rf.Code));
                     return;
                 }
                 PayLinkView v = ((PayLinkCall.Ok)r).View;
-                var st = lwh._payLink;
+                var st = view._payLink;
                 PayLinkView? prev = st is { } s && s.Item1 == order.OrderId ? s.Item2 : null;
-                lwh._payLink = (order.OrderId, v, DateTime.UtcNow, false);
+                view._payLink = (order.OrderId, v, DateTime.UtcNow, false);
                 current = v;
                 done = null;
                 // A new opId makes the next send a separate operation from the cancelled link.
                 opId = PosPayLink.NewOpId();
-                lwh.Session.ShowFlash(t.Cancelled);
-                lwh.PayLinkAdopt(order, prev, v);
+                view.Session.ShowFlash(t.Cancelled);
+                view.PayLinkAdopt(order, prev, v);
             }
             finally
             {
@@ -278,7 +278,7 @@ public sealed partial class OrderTakingView : UserControl
         /// </summary>
         internal void OnContactChanged(object? sender, TextChangedEventArgs e)
         {
-            lwi(null);
+            ShowError(null);
         }
         internal bool MarkClosed(Task<bool> task)
         {

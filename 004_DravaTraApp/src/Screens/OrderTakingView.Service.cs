@@ -204,7 +204,7 @@ public sealed partial class OrderTakingView : UserControl
         var contact = Ux.Input(Ux.Id("pos-pay-link-contact"), t.Phone, phone ?? "", maxLength: 120);
         var errorText = Toned(Ux.Caption(""), "Pos.DangerText");
         errorText.TextWrapping = TextWrapping.Wrap;
-        var d = new aku
+        var d = new PayLinkForm
         {
             owner = this,
             t = t,
