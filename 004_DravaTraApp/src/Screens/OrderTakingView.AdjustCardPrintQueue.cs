@@ -14,7 +14,7 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView
 {
-    private sealed partial class aky
+    private sealed partial class PaymentAdjustCard
     {
         internal void RefreshCard()
         {
@@ -35,7 +35,7 @@ public sealed partial class OrderTakingView
                     marked = false;
                     // Invariant "0.##" keeps at most two decimals and drops trailing zeros: 12.50
                     // becomes "12.5" and 3 becomes "3".
-                    amount.Text = lxe().ToString("0.##", CultureInfo.InvariantCulture);
+                    amount.Text = SourceLeft().ToString("0.##", CultureInfo.InvariantCulture);
                     // The whole card is rebuilt, so the target chips follow the new source's
                     // allowed list.
                     RefreshCard();
@@ -86,7 +86,7 @@ public sealed partial class OrderTakingView
             markHolder.Content = mark == null
                 ? null
                 : Ux.Chip("☑ " + mark, marked, Ux.Id(from == "card" ? "pos-payment-adjust-terminal-voided" : "pos-payment-adjust-card-taken"), ToggleMark);
-            lxi();
+            RefreshState();
         }
 
         internal void ToggleMark()
@@ -97,12 +97,12 @@ public sealed partial class OrderTakingView
 
         internal void OnFirstInputChanged(object sender, TextChangedEventArgs e)
         {
-            lxi();
+            RefreshState();
         }
 
         internal void OnSecondInputChanged(object sender, TextChangedEventArgs e)
         {
-            lxi();
+            RefreshState();
         }
 
         internal string RecordLabel(AdjustRecord record)
@@ -112,13 +112,13 @@ public sealed partial class OrderTakingView
 
         internal bool PassesPrecheck()
         {
-            string? refusalCode = PosPaymentAdjust.Precheck(lxf(), lxg(null));
-            // The card passes only when there is no refusal code and lxh() is false. If lxh() is
+            string? refusalCode = PosPaymentAdjust.Precheck(CurrentGiven(), CurrentInput(null));
+            // The card passes only when there is no refusal code and UnmarkedCashToCard() is false. If UnmarkedCashToCard() is
             // true with no refusal code, the banner falls back to the manual card-to-cash code.
-            if (refusalCode == null && !lxh())
+            if (refusalCode == null && !UnmarkedCashToCard())
                 return true;
             // The probe reaches the banner only when isRu is set; otherwise null is passed.
-            refusal.Content = lxb.AdjustRefusalBanner(refusalCode ?? "adjust.manual_card_to_cash", settings, isRu ? probe : null);
+            refusal.Content = view.AdjustRefusalBanner(refusalCode ?? "adjust.manual_card_to_cash", settings, isRu ? probe : null);
             return false;
         }
     }

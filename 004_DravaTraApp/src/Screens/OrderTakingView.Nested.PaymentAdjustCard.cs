@@ -5,19 +5,19 @@ namespace DravaTra.App.Screens;
 public sealed partial class OrderTakingView
 {
     /// <summary>The payment-adjust card's steps under the names its chip and input handlers call.</summary>
-    private sealed partial class aky
+    private sealed partial class PaymentAdjustCard
     {
-        private OrderTakingView lxb => owner;
+        private OrderTakingView view => owner;
 
         /// <summary>What the picked source method still holds; it prefills the amount.</summary>
-        private double lxe() => Left();
+        private double SourceLeft() => Left();
 
-        private AdjustGiven lxf() => Given();
+        private AdjustGiven CurrentGiven() => Given();
 
-        private AdjustInput lxg(AdjustApprover? approver) => Input(approver);
+        private AdjustInput CurrentInput(AdjustApprover? approver) => Input(approver);
 
-        private bool lxh() => IsUnmarkedCashToCard();
+        private bool UnmarkedCashToCard() => IsUnmarkedCashToCard();
 
-        private void lxi() => Refresh();
+        private void RefreshState() => Refresh();
     }
 }

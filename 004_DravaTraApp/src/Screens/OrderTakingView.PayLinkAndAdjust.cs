@@ -286,7 +286,7 @@ public sealed partial class OrderTakingView : UserControl
         }
     }
 
-    private sealed partial class aky
+    private sealed partial class PaymentAdjustCard
     {
         internal bool IsSameOrder(PaymentAdjustDebt d)
         {
