@@ -258,7 +258,7 @@ public sealed partial class OrderTakingView
         }
     }
 
-    private partial class alm
+    private partial class PrintLogState
     {
         public HashSet<string> selected = null!;
         public PrintQueueTexts t = null!;
@@ -276,7 +276,7 @@ public sealed partial class OrderTakingView
         {
             // A copy of the selection is passed, so later changes to the set do not alter the
             // batch. The task is not awaited.
-            _ = lzk([.. selected]);
+            _ = RetryFailedAsync([.. selected]);
         }
 
         internal string AtTime(DateTimeOffset at)
@@ -310,19 +310,19 @@ public sealed partial class OrderTakingView
             };
             // Only a failed cancel gets the danger tone. In every case the queue is reloaded
             // afterwards.
-            dxp(bridgeNote, note, result == BridgeJobCancel.Failed ? BannerTone.Error : BannerTone.Neutral, Ux.Id("pos-print-queue-note"));
-            await lzh();
+            ShowNote(bridgeNote, note, result == BridgeJobCancel.Failed ? BannerTone.Error : BannerTone.Neutral, Ux.Id("pos-print-queue-note"));
+            await ReloadBridgeAsync();
         }
 
         internal void RenderFailures()
         {
-            var scope = new alo();
-            scope.lzp = this;
+            var scope = new FailedPrints();
+            scope.panel = this;
             failBox.Children.Clear();
             scope.items = log.Items;
             // The selection is pruned before the retry button's state is set, so the enabled check
             // counts only what remains.
-            selected.RemoveWhere(scope.lzq);
+            selected.RemoveWhere(scope.IsGone);
             retrySelected.IsEnabled = !retrying && selected.Count > 0;
             // Batch retry is offered only when more than one failure is listed.
             retrySelected.Visibility = scope.items.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
@@ -335,8 +335,8 @@ public sealed partial class OrderTakingView
             var list = Ux.Column(4);
             foreach (var failure in scope.items)
             {
-                var row = new alq();
-                row.lzs = scope;
+                var row = new FailedPrintRow();
+                row.rows = scope;
                 string title = KindLabel(failure.Kind) + (string.IsNullOrWhiteSpace(failure.Caption) ? "" : " · " + failure.Caption);
                 var body = Ux.Column(0,
                     Ux.Text(title, "Garvora.Text.Body", null, true, true),
@@ -350,9 +350,9 @@ public sealed partial class OrderTakingView
                     body.Children.Add(Toned(Ux.Caption(t.MayHavePrinted), "Pos.WarningText"));
                 row.opId = failure.OpId;
                 var actions = Ux.Row(
-                    Ux.Chip("✓", selected.Contains(row.opId), Ux.Id("pos-print-queue-failed-select"), row.lzt),
-                    Ux.Button(t.Retry, Ux.Id("pos-print-queue-retry"), row.lzu, ButtonKind.Tonal, !retrying),
-                    Ux.Button(t.Dismiss, Ux.Id("pos-print-queue-dismiss"), row.lzv, ButtonKind.Quiet, !retrying));
+                    Ux.Chip("✓", selected.Contains(row.opId), Ux.Id("pos-print-queue-failed-select"), row.Toggle),
+                    Ux.Button(t.Retry, Ux.Id("pos-print-queue-retry"), row.Retry, ButtonKind.Tonal, !retrying),
+                    Ux.Button(t.Dismiss, Ux.Id("pos-print-queue-dismiss"), row.Dismiss, ButtonKind.Quiet, !retrying));
                 list.Children.Add(Ux.Group("pos-print-queue-failed-item", Ux.Split(body, actions), title));
             }
             failBox.Children.Add(Ux.Group("pos-print-queue-failed", list, null));
@@ -367,7 +367,7 @@ public sealed partial class OrderTakingView
 
         internal async void OnReload(object? sender, EventArgs e)
         {
-            await lzh();
+            await ReloadBridgeAsync();
         }
     }
 }

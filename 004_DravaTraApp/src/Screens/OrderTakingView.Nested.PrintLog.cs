@@ -10,22 +10,22 @@ public sealed partial class OrderTakingView
     /// The log panel's print-queue state and its failed-prints list; <see cref="PrintLogPanel"/>
     /// adds the bridge queue read and the batch retry.
     /// </summary>
-    private abstract partial class alm
+    private abstract partial class PrintLogState
     {
         /// <summary>Reloads the bridge print queue section.</summary>
-        internal abstract Task lzh();
+        internal abstract Task ReloadBridgeAsync();
 
         /// <summary>Retries the failed prints the ids name.</summary>
-        internal abstract Task lzk(IReadOnlyList<string> ids);
+        internal abstract Task RetryFailedAsync(IReadOnlyList<string> ids);
 
-        private static void dxp(ContentControl box, string text, BannerTone tone, string testId) => ShowBanner(box, text, tone, testId);
+        private static void ShowNote(ContentControl box, string text, BannerTone tone, string testId) => ShowBanner(box, text, tone, testId);
     }
 
-    private sealed partial class PrintLogPanel : alm
+    private sealed partial class PrintLogPanel : PrintLogState
     {
-        internal override Task lzh() => RefreshBridgeAsync();
+        internal override Task ReloadBridgeAsync() => RefreshBridgeAsync();
 
-        internal override Task lzk(IReadOnlyList<string> ids) => RetryAsync(ids);
+        internal override Task RetryFailedAsync(IReadOnlyList<string> ids) => RetryAsync(ids);
 
         /// <summary>Redraws the failed-prints list with the current selection.</summary>
         internal void Render() => RenderFailures();
@@ -35,34 +35,34 @@ public sealed partial class OrderTakingView
     }
 
     /// <summary>The failed prints one render of the list shows.</summary>
-    private sealed class alo
+    private sealed class FailedPrints
     {
-        public alm lzp = null!;
+        public PrintLogState panel = null!;
         public IReadOnlyList<PrintFailure> items = [];
 
         /// <summary>Whether no listed failure carries the id any more; such ids leave the selection.</summary>
-        internal bool lzq(string id) => items.All(f => f.OpId != id);
+        internal bool IsGone(string id) => items.All(f => f.OpId != id);
     }
 
     /// <summary>One failed print's row: select, retry and dismiss.</summary>
-    private sealed class alq
+    private sealed class FailedPrintRow
     {
-        public alo lzs = null!;
+        public FailedPrints rows = null!;
         public string opId = "";
 
-        internal void lzt()
+        internal void Toggle()
         {
             // Remove returns false when the id was absent, so this flips the selection either way.
-            if (!lzs.lzp.selected.Remove(opId)) lzs.lzp.selected.Add(opId);
-            lzs.lzp.RenderFailures();
+            if (!rows.panel.selected.Remove(opId)) rows.panel.selected.Add(opId);
+            rows.panel.RenderFailures();
         }
 
-        internal void lzu() => _ = lzs.lzp.lzk([opId]);
+        internal void Retry() => _ = rows.panel.RetryFailedAsync([opId]);
 
-        internal void lzv()
+        internal void Dismiss()
         {
-            lzs.lzp.log.Dismiss(opId);
-            lzs.lzp.RenderFailures();
+            rows.panel.log.Dismiss(opId);
+            rows.panel.RenderFailures();
         }
     }
 }
