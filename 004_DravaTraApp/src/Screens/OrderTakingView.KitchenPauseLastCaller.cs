@@ -264,7 +264,7 @@ public sealed partial class OrderTakingView : UserControl
         string owner;
         try { owner = await Session.Auth.Sessions.CurrentOwnerIdAsync(Session.Life); }
         catch (OperationCanceledException) { return; }
-        var v = new anh { mea = this, loc = owner, modes = PosCaller.Modes(O.OrderType && _ui.View.ShowOrderTypeToggle, true) };
+        var v = new RecentCallsDialog { view = this, loc = owner, modes = PosCaller.Modes(O.OrderType && _ui.View.ShowOrderTypeToggle, true) };
         var host = v.host = new ContentControl { IsTabStop = false, Focusable = false };
         var dialog = v.dialog = new GarvoraDialog
         {
@@ -278,7 +278,7 @@ public sealed partial class OrderTakingView : UserControl
         // alive stops ticks that are already queued from fetching after the dialog closes.
         timer.Tick += (_, _) => { if (v.alive) _ = Fetch(false); };
 
-        host.Content = v.mee();
+        host.Content = v.BuildList();
         dialog.Content = Scrolled(host, 520);
         // The first fetch runs at once, without waiting one poll interval for the timer.
         _ = Fetch(true);
@@ -295,7 +295,7 @@ public sealed partial class OrderTakingView : UserControl
             if (res is CallerLiveOutcome.Done d) { v.calls = d.Calls; v.state = "ready"; if (_lcNoJournalLocation == loc) { _lcNoJournalLocation = null; QueueRender(); } }
             else if (res is CallerLiveOutcome.NoJournal) { v.state = "none"; _lcNoJournalLocation = loc; QueueRender(); }
             else if (first) v.state = "error";
-            host.Content = v.mee();
+            host.Content = v.BuildList();
         }
     }
 

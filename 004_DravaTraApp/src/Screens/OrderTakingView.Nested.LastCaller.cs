@@ -11,9 +11,9 @@ namespace DravaTra.App.Screens;
 public sealed partial class OrderTakingView
 {
     /// <summary>The recent-calls dialog: its call list, the caller names looked up so far, and ticket starts.</summary>
-    private sealed class anh
+    private sealed class RecentCallsDialog
     {
-        public OrderTakingView mea = null!;
+        public OrderTakingView view = null!;
         // The account the caller directory is keyed by; the name lookups pass it.
         public string loc = "";
         public IReadOnlyList<CallerCall> calls = [];
@@ -27,20 +27,20 @@ public sealed partial class OrderTakingView
         public GarvoraDialog? dialog;
 
         /// <summary>Starts a ticket for the caller; the dialog closes only once the ticket started.</summary>
-        internal async Task med(CallerCandidate c, CallerTicketMode mode, string? name)
+        internal async Task StartTicketAsync(CallerCandidate c, CallerTicketMode mode, string? name)
         {
             if (pending) return;
             pending = true;
-            host.Content = mee();
-            try { if (await mea.StartCallerTicketAsync(c, mode, name)) dialog?.RequestClose(true); }
-            finally { pending = false; if (alive) host.Content = mee(); }
+            host.Content = BuildList();
+            try { if (await view.StartCallerTicketAsync(c, mode, name)) dialog?.RequestClose(true); }
+            finally { pending = false; if (alive) host.Content = BuildList(); }
         }
 
         /// <summary>The list as it stands: loading, error or no journal, else a row per recent caller
         /// with its name, facts and one start button per ticket mode.</summary>
-        internal UIElement mee()
+        internal UIElement BuildList()
         {
-            var t = mea.LcTexts;
+            var t = view.LcTexts;
             var now = DateTimeOffset.UtcNow;
             var intro = Ux.Caption(modes.Contains(CallerTicketMode.Delivery) ? t.Intro : t.PcIntro);
             intro.TextWrapping = TextWrapping.Wrap;
@@ -62,7 +62,7 @@ public sealed partial class OrderTakingView
             foreach (var c in rows)
             {
                 // Each phone is looked up once; the answer redraws the list.
-                if (asked.Add(c.Phone)) _ = new ani { meh = this, phone = c.Phone }.kix();
+                if (asked.Add(c.Phone)) _ = new CallerLookup { owner = this, phone = c.Phone }.LookupAsync();
                 identities.TryGetValue(c.Phone, out var ident);
                 var name = string.IsNullOrWhiteSpace(ident?.Name) ? null : ident!.Name;
                 var meta = new List<string>();
@@ -95,18 +95,18 @@ public sealed partial class OrderTakingView
     }
 
     /// <summary>One caller's name lookup.</summary>
-    private sealed partial class ani
+    private sealed partial class CallerLookup
     {
-        public anh meh = null!;
+        public RecentCallsDialog owner = null!;
         public string phone = "";
     }
 
     /// <summary>The network return search's lambdas that capture nothing.</summary>
-    private sealed class afp
+    private sealed class NetworkReturnLambdas
     {
-        public static readonly afp krj = new();
+        public static readonly NetworkReturnLambdas Instance = new();
 
         /// <summary>Keeps the caption parts that have text; an unreadable time gives an empty one.</summary>
-        internal bool kzd(string part) => !string.IsNullOrEmpty(part);
+        internal bool HasText(string part) => !string.IsNullOrEmpty(part);
     }
 }

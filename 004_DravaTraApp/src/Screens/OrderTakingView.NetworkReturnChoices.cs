@@ -25,32 +25,32 @@ using LastCaller = DravaTra.Service.LastCaller;
 namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView {
-  private sealed partial class ani {
-    internal async Task kix() {
+  private sealed partial class CallerLookup {
+    internal async Task LookupAsync() {
       IdentityReady ready = new IdentityReady();
       ready.lookup = this;
-      ready.idt = await meh.mea.LcClient.IdentityAsync(meh.loc, phone, meh.mea.Session.Life);
+      ready.idt = await owner.view.LcClient.IdentityAsync(owner.loc, phone, owner.view.Session.Life);
       // Apply touches view state and controls, so it runs on the dispatcher rather than on the
       // continuation of the lookup.
-      await meh.mea.Dispatcher.InvokeAsync(ready.Apply);
+      await owner.view.Dispatcher.InvokeAsync(ready.Apply);
     }
   }
 
   private sealed class IdentityReady {
     public LastCaller.CallerIdentity idt;
-    public ani lookup;
+    public CallerLookup lookup;
 
     internal void Apply() {
       // The identity is cached by phone even after the view has closed. Content is rebuilt only
       // while the view is alive.
-      lookup.meh.identities[lookup.phone] = idt;
-      if (lookup.meh.alive) lookup.meh.host.Content = lookup.meh.mee();
+      lookup.owner.identities[lookup.phone] = idt;
+      if (lookup.owner.alive) lookup.owner.host.Content = lookup.owner.BuildList();
     }
   }
 
   private sealed class CallerPickName {
     public string name;
-    public anh owner;
+    public RecentCallsDialog owner;
   }
 
   private sealed class CallerPick {
@@ -59,7 +59,7 @@ public sealed partial class OrderTakingView {
     public CallerPickName scope;
 
     internal void Run() {
-      scope.owner.med(cand, mode, scope.name);
+      scope.owner.StartTicketAsync(cand, mode, scope.name);
     }
   }
 
@@ -195,7 +195,7 @@ public sealed partial class OrderTakingView {
       if (!flag) {
         list.Add(t.FullyRefunded);
       }
-      stackPanel.Children.Add(Ux.Caption(string.Join(" · ", list.Where(afp.krj.kzd))));
+      stackPanel.Children.Add(Ux.Caption(string.Join(" · ", list.Where(NetworkReturnLambdas.Instance.HasText))));
       // At most six items are listed per receipt.
       foreach (ReceiptItem item in receipt.Items.Take(6)) {
         stackPanel.Children.Add(Ux.Caption("• " + item.Name + " × " + item.Qty.ToString("0.###", CultureInfo.InvariantCulture)));
