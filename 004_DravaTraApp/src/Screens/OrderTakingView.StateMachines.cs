@@ -22,13 +22,13 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView : UserControl
 {
-    private partial struct avd : global::System.Runtime.CompilerServices.IAsyncStateMachine {
+    private partial struct AdvanceStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine {
         void global::System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
             const int StepBegin = 0, StepPrepared = 1, StepExplained = 2, StepShift = 3, StepForm = 4,
                 StepConfirm = 5, StepConfirmed = 6, StepSave = 7, StepSaved = 8, StepRetryAnswered = 9, StepFinished = 10;
-            // nqu is the resume point: -1 while running and -2 once finished.
-            int state = this.nqu;
-            SC view = this.nqw;
+            // resumePoint is the resume point: -1 while running and -2 once finished.
+            int state = this.resumePoint;
+            SC view = this.owner;
             try {
                 global::System.Runtime.CompilerServices.TaskAwaiter explain = default;
                 global::System.Runtime.CompilerServices.TaskAwaiter<AdvancePrepare> prepare = default;
@@ -43,15 +43,15 @@ public sealed partial class OrderTakingView : UserControl
                 case 0:
                 case 2:
                 case 4:
-                    explain = this.nrg;
-                    this.nrg = default;
-                    this.nqu = state = -1;
+                    explain = this.explainAwaiter;
+                    this.explainAwaiter = default;
+                    this.resumePoint = state = -1;
                     step = StepExplained;
                     break;
                 case 1:
-                    prepare = this.nrh;
-                    this.nrh = default;
-                    this.nqu = state = -1;
+                    prepare = this.prepareAwaiter;
+                    this.prepareAwaiter = default;
+                    this.resumePoint = state = -1;
                     step = StepPrepared;
                     break;
                 // State 3 is left as it is here on purpose: StepShift tests state == 3 to take the
@@ -60,21 +60,21 @@ public sealed partial class OrderTakingView : UserControl
                     step = StepShift;
                     break;
                 case 5:
-                    dialog = this.nrj;
-                    this.nrj = default;
-                    this.nqu = state = -1;
+                    dialog = this.dialogAwaiter;
+                    this.dialogAwaiter = default;
+                    this.resumePoint = state = -1;
                     step = StepConfirmed;
                     break;
                 case 6:
-                    save = this.nrk;
-                    this.nrk = default;
-                    this.nqu = state = -1;
+                    save = this.saveAwaiter;
+                    this.saveAwaiter = default;
+                    this.resumePoint = state = -1;
                     step = StepSaved;
                     break;
                 case 7:
-                    dialog = this.nrj;
-                    this.nrj = default;
-                    this.nqu = state = -1;
+                    dialog = this.dialogAwaiter;
+                    this.dialogAwaiter = default;
+                    this.resumePoint = state = -1;
                     step = StepRetryAnswered;
                     break;
                 default:
@@ -84,23 +84,23 @@ public sealed partial class OrderTakingView : UserControl
                 while (step != StepFinished) {
                     switch (step) {
                     case StepBegin: {
-                        this.nqx = new SC.ahf();
-                        this.nqx.t = view.Adv;
+                        this.picker = new SC.AdvanceMethodChips();
+                        this.picker.t = view.Adv;
                         CashShiftUiState shiftState = view._shell.Models.Shift.State.Value;
                         // An order in draft mode counts as having no target.
                         bool hasTarget = view._ui.TargetOrder != null && !view._ui.DraftMode;
                         AdvanceBlock block = PosAdvances.PreBlock(view._ui.UnsentCount > 0, hasTarget, view.Session.Network.IsOnline(), shiftState.HasOpenShift);
                         if (block == AdvanceBlock.None && view._ui.TargetOrder is OrderSummary target) {
-                            view.Session.ShowFlash(this.nqx.t.Loading);
+                            view.Session.ShowFlash(this.picker.t.Loading);
                             prepare = view.Ctl.PrepareAdvanceAsync(target, view.Session.Life).GetAwaiter();
                             // If the task has already finished, the flow continues in the same
                             // call without suspending.
                             if (!prepare.IsCompleted) {
-                                this.nqu = state = 1;
-                                this.nrh = prepare;
+                                this.resumePoint = state = 1;
+                                this.prepareAwaiter = prepare;
                                 // The state and awaiter are stored before the method returns. The
                                 // resumed MoveNext reads them back through the dispatch above.
-                                this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<AdvancePrepare>, avd>(ref prepare, ref this);
+                                this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<AdvancePrepare>, AdvanceStateMachine>(ref prepare, ref this);
                                 return;
                             }
                             step = StepPrepared;
@@ -110,9 +110,9 @@ public sealed partial class OrderTakingView : UserControl
                         // is explained as NoOrder rather than left silent.
                         explain = view.ExplainAdvanceAsync(block == AdvanceBlock.None ? AdvanceBlock.NoOrder : block).GetAwaiter();
                         if (!explain.IsCompleted) {
-                            this.nqu = state = 0;
-                            this.nrg = explain;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, avd>(ref explain, ref this);
+                            this.resumePoint = state = 0;
+                            this.explainAwaiter = explain;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, AdvanceStateMachine>(ref explain, ref this);
                             return;
                         }
                         step = StepExplained;
@@ -120,7 +120,7 @@ public sealed partial class OrderTakingView : UserControl
                     }
                     case StepPrepared: {
                         AdvancePrepare prepared = prepare.GetResult();
-                        if (prepared.Block == AdvanceBlock.None && (this.nqy = prepared.Quote) != null) {
+                        if (prepared.Block == AdvanceBlock.None && (this.quote = prepared.Quote) != null) {
                             step = StepShift;
                             break;
                         }
@@ -128,9 +128,9 @@ public sealed partial class OrderTakingView : UserControl
                         // as NothingDue.
                         explain = view.ExplainAdvanceAsync(prepared.Block == AdvanceBlock.None ? AdvanceBlock.NothingDue : prepared.Block).GetAwaiter();
                         if (!explain.IsCompleted) {
-                            this.nqu = state = 2;
-                            this.nrg = explain;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, avd>(ref explain, ref this);
+                            this.resumePoint = state = 2;
+                            this.explainAwaiter = explain;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, AdvanceStateMachine>(ref explain, ref this);
                             return;
                         }
                         step = StepExplained;
@@ -144,38 +144,38 @@ public sealed partial class OrderTakingView : UserControl
                         try {
                             global::System.Runtime.CompilerServices.TaskAwaiter<CashShiftRecord> shift;
                             // Only on a fresh pass is the shift lookup started. On resume the
-                            // awaiter saved in nri is read back and cleared before GetResult.
+                            // awaiter saved in shiftAwaiter is read back and cleared before GetResult.
                             if (state != 3) {
-                                shift = view.Ctl.CurrentShiftAsync(this.nqy.LocationId, view.Session.Life).GetAwaiter();
+                                shift = view.Ctl.CurrentShiftAsync(this.quote.LocationId, view.Session.Life).GetAwaiter();
                                 if (!shift.IsCompleted) {
-                                    this.nqu = state = 3;
-                                    this.nri = shift;
-                                    this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<CashShiftRecord>, avd>(ref shift, ref this);
+                                    this.resumePoint = state = 3;
+                                    this.shiftAwaiter = shift;
+                                    this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<CashShiftRecord>, AdvanceStateMachine>(ref shift, ref this);
                                     return;
                                 }
                             } else {
-                                shift = this.nri;
-                                this.nri = default;
-                                this.nqu = state = -1;
+                                shift = this.shiftAwaiter;
+                                this.shiftAwaiter = default;
+                                this.resumePoint = state = -1;
                             }
                             CashShiftRecord record = shift.GetResult();
                             // Only an open shift yields an id. A null record or a closed shift
-                            // leaves nqz null, and the payment is then refused below.
-                            this.nqz = record != null && record.IsOpen ? record.Id : null;
+                            // leaves shiftId null, and the payment is then refused below.
+                            this.shiftId = record != null && record.IsOpen ? record.Id : null;
                         }
                         catch (System.Exception ex) when (!(ex is global::System.OperationCanceledException)) {
                             Garvora.Core.Support.CoreLogExtensions.Warn(view.Session.Log, "advance", "смена для аванса", ex);
-                            this.nqz = null;
+                            this.shiftId = null;
                         }
-                        if (!string.IsNullOrEmpty(this.nqz)) {
+                        if (!string.IsNullOrEmpty(this.shiftId)) {
                             step = StepForm;
                             break;
                         }
                         explain = view.ExplainAdvanceAsync(AdvanceBlock.Shift).GetAwaiter();
                         if (!explain.IsCompleted) {
-                            this.nqu = state = 4;
-                            this.nrg = explain;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, avd>(ref explain, ref this);
+                            this.resumePoint = state = 4;
+                            this.explainAwaiter = explain;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter, AdvanceStateMachine>(ref explain, ref this);
                             return;
                         }
                         step = StepExplained;
@@ -185,51 +185,51 @@ public sealed partial class OrderTakingView : UserControl
                         // The amount box is prefilled with the full remaining sum, using the
                         // invariant culture so the decimal point is always '.'. For example, 10
                         // becomes "10", 1234.5 becomes "1234.5" and 3.456 becomes "3.46".
-                        this.nra = Ux.Input(Ux.Id("pos-advance-amount"), this.nqx.t.AmountLabel, this.nqy.Remaining.ToString("0.##", CultureInfo.InvariantCulture), false, true, 16, null);
+                        this.amountBox = Ux.Input(Ux.Id("pos-advance-amount"), this.picker.t.AmountLabel, this.quote.Remaining.ToString("0.##", CultureInfo.InvariantCulture), false, true, 16, null);
                         // Cash is preselected, so a confirm without touching the chips pays in
                         // cash.
-                        this.nqx.method = "cash";
-                        this.nqx.cardNote = Ux.Caption(this.nqx.t.CardNote);
-                        this.nqx.cardNote.TextWrapping = TextWrapping.Wrap;
-                        this.nqx.cardNote.Visibility = Visibility.Collapsed;
-                        this.nqx.chips = new ContentControl {
+                        this.picker.method = "cash";
+                        this.picker.cardNote = Ux.Caption(this.picker.t.CardNote);
+                        this.picker.cardNote.TextWrapping = TextWrapping.Wrap;
+                        this.picker.cardNote.Visibility = Visibility.Collapsed;
+                        this.picker.chips = new ContentControl {
                             IsTabStop =
                                 false,
                             Focusable = false
                         };
-                        this.nqx.lgt();
+                        this.picker.RedrawChips();
                         // This error caption stays hidden until an amount check fails.
-                        this.nrb = SC.Toned(Ux.Caption(this.nqx.t.TooMuch), "Pos.DangerText");
-                        this.nrb.Visibility = Visibility.Collapsed;
-                        TextBlock hint = Ux.Caption(this.nqx.t.Hint);
+                        this.errorText = SC.Toned(Ux.Caption(this.picker.t.TooMuch), "Pos.DangerText");
+                        this.errorText.Visibility = Visibility.Collapsed;
+                        TextBlock hint = Ux.Caption(this.picker.t.Hint);
                         hint.TextWrapping = TextWrapping.Wrap;
-                        this.nrc = Ux.Column(8, hint);
+                        this.form = Ux.Column(8, hint);
                         // The already-prepaid row appears only when something was paid before.
-                        if (this.nqy.Prior > 0)
-                            this.nrc.Children.Add(Ux.Group("pos-advance-prior", Ux.Split(Ux.Text(this.nqx.t.Prepaid, "Garvora.Text.Body", null, false, true), Ux.Text(Ux.Price(this.nqy.Prior, this.nqy.Currency), "Garvora.Text.Body", null, false, false)), this.nqx.t.Prepaid));
-                        this.nrc.Children.Add(Ux.Group("pos-advance-remaining", Ux.Caption(this.nqx.t.Remaining + " " + Ux.Price(this.nqy.Remaining, this.nqy.Currency)), this.nqx.t.Remaining));
-                        this.nrc.Children.Add(Ux.Section(this.nqx.t.AmountLabel));
-                        this.nrc.Children.Add(this.nra);
-                        this.nrc.Children.Add(this.nrb);
-                        this.nrc.Children.Add(Ux.Section(this.nqx.t.Method));
-                        this.nrc.Children.Add(this.nqx.chips);
-                        this.nrc.Children.Add(this.nqx.cardNote);
+                        if (this.quote.Prior > 0)
+                            this.form.Children.Add(Ux.Group("pos-advance-prior", Ux.Split(Ux.Text(this.picker.t.Prepaid, "Garvora.Text.Body", null, false, true), Ux.Text(Ux.Price(this.quote.Prior, this.quote.Currency), "Garvora.Text.Body", null, false, false)), this.picker.t.Prepaid));
+                        this.form.Children.Add(Ux.Group("pos-advance-remaining", Ux.Caption(this.picker.t.Remaining + " " + Ux.Price(this.quote.Remaining, this.quote.Currency)), this.picker.t.Remaining));
+                        this.form.Children.Add(Ux.Section(this.picker.t.AmountLabel));
+                        this.form.Children.Add(this.amountBox);
+                        this.form.Children.Add(this.errorText);
+                        this.form.Children.Add(Ux.Section(this.picker.t.Method));
+                        this.form.Children.Add(this.picker.chips);
+                        this.form.Children.Add(this.picker.cardNote);
                         step = StepConfirm;
                         break;
                     }
                     case StepConfirm:
                         dialog = GarvoraDialogs.ShowAsync(view, new GarvoraDialog {
-                            Title = this.nqx.t.Title,
-                            Content = this.nrc,
-                            PrimaryText = this.nqx.t.Confirm,
-                            SecondaryText = this.nqx.t.Cancel,
+                            Title = this.picker.t.Title,
+                            Content = this.form,
+                            PrimaryText = this.picker.t.Confirm,
+                            SecondaryText = this.picker.t.Cancel,
                             PrimaryTestId = Ux.Id("pos-advance-confirm"),
                             SecondaryTestId = Ux.Id("pos-advance-cancel")
                         }.TestId("pos-advance-dialog")).GetAwaiter();
                         if (!dialog.IsCompleted) {
-                            this.nqu = state = 5;
-                            this.nrj = dialog;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, avd>(ref dialog, ref this);
+                            this.resumePoint = state = 5;
+                            this.dialogAwaiter = dialog;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, AdvanceStateMachine>(ref dialog, ref this);
                             return;
                         }
                         step = StepConfirmed;
@@ -240,15 +240,15 @@ public sealed partial class OrderTakingView : UserControl
                             step = StepFinished;
                             break;
                         }
-                        this.nrd = PosAdvances.ParseAmount(this.nra.Text);
-                        AdvanceAmountCheck check = PosAdvances.Check(this.nrd, this.nqy.Remaining);
+                        this.amount = PosAdvances.ParseAmount(this.amountBox.Text);
+                        AdvanceAmountCheck check = PosAdvances.Check(this.amount, this.quote.Remaining);
                         // A failed check shows the message and goes back to StepConfirm. That
                         // reopens the same content column, so the typed amount stays and the error
                         // caption is now visible. Any result other than TooMuch reuses the amount
                         // label as its message.
                         if (check != AdvanceAmountCheck.Ok) {
-                            this.nrb.Text = check == AdvanceAmountCheck.TooMuch ? this.nqx.t.TooMuch : this.nqx.t.AmountLabel;
-                            this.nrb.Visibility = Visibility.Visible;
+                            this.errorText.Text = check == AdvanceAmountCheck.TooMuch ? this.picker.t.TooMuch : this.picker.t.AmountLabel;
+                            this.errorText.Visibility = Visibility.Visible;
                             step = StepConfirm;
                             break;
                         }
@@ -256,18 +256,18 @@ public sealed partial class OrderTakingView : UserControl
                         // check. A retry jumps back to StepSave, so every retry sends the same
                         // key, amount, method and shift as the first attempt. Creating them inside
                         // StepSave would give each retry a new key.
-                        this.nre = PosAdvances.NewDraftKey(TimeProvider.System);
-                        this.nrf = view._shell.Models.Operator.BuildAudit(null);
+                        this.draftKey = PosAdvances.NewDraftKey(TimeProvider.System);
+                        this.audit = view._shell.Models.Operator.BuildAudit(null);
                         step = StepSave;
                         break;
                     }
                     case StepSave:
-                        view.Session.ShowFlash(this.nqx.t.Saving);
-                        save = view.Ctl.TakeAdvanceAsync(this.nqy, this.nrd, this.nqx.method, this.nqz, this.nre, this.nqx.t.LineName, this.nrf, view.Session.Life).GetAwaiter();
+                        view.Session.ShowFlash(this.picker.t.Saving);
+                        save = view.Ctl.TakeAdvanceAsync(this.quote, this.amount, this.picker.method, this.shiftId, this.draftKey, this.picker.t.LineName, this.audit, view.Session.Life).GetAwaiter();
                         if (!save.IsCompleted) {
-                            this.nqu = state = 6;
-                            this.nrk = save;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<AdvanceResult>, avd>(ref save, ref this);
+                            this.resumePoint = state = 6;
+                            this.saveAwaiter = save;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<AdvanceResult>, AdvanceStateMachine>(ref save, ref this);
                             return;
                         }
                         step = StepSaved;
@@ -277,7 +277,7 @@ public sealed partial class OrderTakingView : UserControl
                         // A refusal ends the flow with no retry offered. The server error is
                         // appended only when it has text.
                         if (result.Refused) {
-                            view.Session.ShowFlash(this.nqx.t.Error + (string.IsNullOrWhiteSpace(result.Error) ? "" : ": " + result.Error));
+                            view.Session.ShowFlash(this.picker.t.Error + (string.IsNullOrWhiteSpace(result.Error) ? "" : ": " + result.Error));
                             step = StepFinished;
                             break;
                         }
@@ -286,26 +286,26 @@ public sealed partial class OrderTakingView : UserControl
                         // as taken.
                         if (result.Signalled) {
                             FiscalOutcome fiscal = result.Receipt?.Fiscal;
-                            view.Session.ShowFlash(fiscal != null && !fiscal.Ok && !fiscal.Skipped ? PosAdvanceTexts.Fill(this.nqx.t.FiscalFailed, fiscal.Error) : this.nqx.t.Taken);
+                            view.Session.ShowFlash(fiscal != null && !fiscal.Ok && !fiscal.Skipped ? PosAdvanceTexts.Fill(this.picker.t.FiscalFailed, fiscal.Error) : this.picker.t.Taken);
                             step = StepFinished;
                             break;
                         }
                         // Neither refused nor signalled. The user is offered a retry, and Retry
                         // goes back to StepSave.
-                        TextBlock notice = Ux.Caption(PosAdvanceTexts.Fill(this.nqx.t.NotSignalled, result.Error));
+                        TextBlock notice = Ux.Caption(PosAdvanceTexts.Fill(this.picker.t.NotSignalled, result.Error));
                         notice.TextWrapping = TextWrapping.Wrap;
                         dialog = GarvoraDialogs.ShowAsync(view, new GarvoraDialog {
-                            Title = this.nqx.t.Title,
-                            Content = Ux.Group("pos-advance-not-signalled", notice, this.nqx.t.Title),
-                            PrimaryText = this.nqx.t.Retry,
-                            SecondaryText = this.nqx.t.Close,
+                            Title = this.picker.t.Title,
+                            Content = Ux.Group("pos-advance-not-signalled", notice, this.picker.t.Title),
+                            PrimaryText = this.picker.t.Retry,
+                            SecondaryText = this.picker.t.Close,
                             PrimaryTestId = Ux.Id("pos-advance-retry"),
                             SecondaryTestId = Ux.Id("pos-advance-retry-close")
                         }.TestId("pos-advance-retry-dialog")).GetAwaiter();
                         if (!dialog.IsCompleted) {
-                            this.nqu = state = 7;
-                            this.nrj = dialog;
-                            this.nqv.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, avd>(ref dialog, ref this);
+                            this.resumePoint = state = 7;
+                            this.dialogAwaiter = dialog;
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, AdvanceStateMachine>(ref dialog, ref this);
                             return;
                         }
                         step = StepRetryAnswered;
@@ -320,36 +320,36 @@ public sealed partial class OrderTakingView : UserControl
             catch (System.Exception ex) {
                 // Reference fields are cleared on both exits so the finished machine does not keep
                 // the view's controls or quote alive.
-                this.nqu = -2;
-                this.nqx = null;
-                this.nqy = null;
-                this.nqz = null;
-                this.nra = null;
-                this.nrb = null;
-                this.nrc = null;
-                this.nre = null;
-                this.nrf = null;
-                this.nqv.SetException(ex);
+                this.resumePoint = -2;
+                this.picker = null;
+                this.quote = null;
+                this.shiftId = null;
+                this.amountBox = null;
+                this.errorText = null;
+                this.form = null;
+                this.draftKey = null;
+                this.audit = null;
+                this.builder.SetException(ex);
                 return;
             }
             // This clears the same set of fields as the fault path, then completes the task.
-            this.nqu = -2;
-            this.nqx = null;
-            this.nqy = null;
-            this.nqz = null;
-            this.nra = null;
-            this.nrb = null;
-            this.nrc = null;
-            this.nre = null;
-            this.nrf = null;
-            this.nqv.SetResult();
+            this.resumePoint = -2;
+            this.picker = null;
+            this.quote = null;
+            this.shiftId = null;
+            this.amountBox = null;
+            this.errorText = null;
+            this.form = null;
+            this.draftKey = null;
+            this.audit = null;
+            this.builder.SetResult();
         }
         /// <summary>
         /// The builder needs this when the machine is boxed, so that it keeps the boxed copy.
         /// </summary>
         [global::System.Diagnostics.DebuggerHidden]
         void global::System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(global::System.Runtime.CompilerServices.IAsyncStateMachine stateMachine) {
-            this.nqv.SetStateMachine(stateMachine);
+            this.builder.SetStateMachine(stateMachine);
         }
     }
     /// <summary>
