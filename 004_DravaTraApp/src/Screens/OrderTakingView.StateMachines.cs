@@ -356,14 +356,14 @@ public sealed partial class OrderTakingView : UserControl
     /// Auto layout lets the runtime reorder these fields, so nothing may depend on their order.
     /// </summary>
     [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto)]
-    private struct avi : global::System.Runtime.CompilerServices.IAsyncStateMachine {
-        public int nst;
-        public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder nsu;
+    private struct PaymentAdjustStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine {
+        public int resumePoint;
+        public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder builder;
         public PaymentAdjustDebt debt;
         public PaymentAdjustAttempt attempt;
-        public SC nsv;
+        public SC owner;
         public string locationId;
-        private SC.alc closure;
+        private SC.PaymentAdjustClosure closure;
         public string orderNumber;
         public string receiptId;
         public DravaTra.Money.ReceiptApproval approval;
@@ -371,23 +371,23 @@ public sealed partial class OrderTakingView : UserControl
         private global::System.Runtime.CompilerServices.TaskAwaiter<PaymentAdjustStage> runAwaiter;
         private global::System.Runtime.CompilerServices.TaskAwaiter<bool> resumeAwaiter;
         void global::System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext() {
-            int state = this.nst;
-            SC view = this.nsv;
+            int state = this.resumePoint;
+            SC view = this.owner;
             try {
                 global::System.Runtime.CompilerServices.TaskAwaiter<PaymentAdjustStage> run = default;
                 global::System.Runtime.CompilerServices.TaskAwaiter<bool> resume = default;
                 // The closure and ports are built only on first entry. On resume from state 0 or 1
                 // they must survive, because the retry loop reuses the same attempt.
                 if (state != 0 && state != 1) {
-                    this.closure = new SC.alc();
+                    this.closure = new SC.PaymentAdjustClosure();
                     this.closure.debt = this.debt;
                     this.closure.attempt = this.attempt;
-                    this.closure.lxv = this.nsv;
+                    this.closure.Owner = this.owner;
                     this.closure.locationId = this.locationId;
                     this.closure.t = view.AdjustTexts;
                     // Port sources set on the view take precedence. Otherwise the closure's own
                     // members are used.
-                    this.ports = new PaymentAdjustPorts(view.AdjustOrderSource ?? this.closure.lxz, view.AdjustSignalSink ?? this.closure.lya, this.closure.lyb, null, null);
+                    this.ports = new PaymentAdjustPorts(view.AdjustOrderSource ?? this.closure.FetchOrderAsync, view.AdjustSignalSink ?? this.closure.SignalAsync, this.closure.CorrectAsync, null, null);
                 }
                 bool again;
                 do {
@@ -396,17 +396,17 @@ public sealed partial class OrderTakingView : UserControl
                     // dialog.
                     if (state != 1) {
                         if (state != 0) {
-                            run = PosPaymentAdjustRun.RunAsync(this.closure.attempt, this.ports, this.closure.lxw ?? (this.closure.lxw = this.closure.lyc), view.Session.Life).GetAwaiter();
+                            run = PosPaymentAdjustRun.RunAsync(this.closure.attempt, this.ports, this.closure.progress ?? (this.closure.progress = this.closure.ReportProgress), view.Session.Life).GetAwaiter();
                             if (!run.IsCompleted) {
-                                this.nst = state = 0;
+                                this.resumePoint = state = 0;
                                 this.runAwaiter = run;
-                                this.nsu.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<PaymentAdjustStage>, avi>(ref run, ref this);
+                                this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<PaymentAdjustStage>, PaymentAdjustStateMachine>(ref run, ref this);
                                 return;
                             }
                         } else {
                             run = this.runAwaiter;
                             this.runAwaiter = default;
-                            this.nst = state = -1;
+                            this.resumePoint = state = -1;
                         }
                         PaymentAdjustStage stage = run.GetResult();
                         if (stage == PaymentAdjustStage.Done) {
@@ -420,7 +420,7 @@ public sealed partial class OrderTakingView : UserControl
                             // The mirror call is not awaited, so the flash below does not wait for
                             // it. Its continuation runs on the default scheduler, not the UI
                             // thread.
-                            _ = view.Ctl.PaymentAdjustMirrorAsync(PosPaymentAdjust.ReceiptMirrorBody(this.closure.locationId, this.closure.attempt.OpId, this.receiptId, verdict), view.Session.Life).ContinueWith(this.closure.lxx ?? (this.closure.lxx = this.closure.lyd), TaskScheduler.Default);
+                            _ = view.Ctl.PaymentAdjustMirrorAsync(PosPaymentAdjust.ReceiptMirrorBody(this.closure.locationId, this.closure.attempt.OpId, this.receiptId, verdict), view.Session.Life).ContinueWith(this.closure.reload ?? (this.closure.reload = this.closure.ReloadAfterMirror), TaskScheduler.Default);
                             // Pair decides which success text is shown.
                             view.Session.ShowFlash(this.closure.attempt.Pair == null ? this.closure.t.Done : this.closure.t.RuDone);
                             break;
@@ -431,7 +431,7 @@ public sealed partial class OrderTakingView : UserControl
                             view.Ctl.RemovePaymentAdjustDebt(this.closure.debt.OpId);
                             this.closure.debt = null;
                         }
-                        this.closure.lxy(true);
+                        this.closure.StoreAttempt(true);
                         string message;
                         switch (stage) {
                         case PaymentAdjustStage.Compensated:
@@ -470,15 +470,15 @@ public sealed partial class OrderTakingView : UserControl
                         GarvoraDialog modal = resumeDialog.TestId("pos-payment-adjust-resume-modal");
                         resume = GarvoraDialogs.ShowAsync(view, modal).GetAwaiter();
                         if (!resume.IsCompleted) {
-                            this.nst = state = 1;
+                            this.resumePoint = state = 1;
                             this.resumeAwaiter = resume;
-                            this.nsu.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, avi>(ref resume, ref this);
+                            this.builder.AwaitUnsafeOnCompleted<global::System.Runtime.CompilerServices.TaskAwaiter<bool>, PaymentAdjustStateMachine>(ref resume, ref this);
                             return;
                         }
                     } else {
                         resume = this.resumeAwaiter;
                         this.resumeAwaiter = default;
-                        this.nst = state = -1;
+                        this.resumePoint = state = -1;
                     }
                     // Resume loops back with state -1, so RunAsync runs again with the same
                     // attempt and ports.
@@ -495,20 +495,20 @@ public sealed partial class OrderTakingView : UserControl
                 } while (again);
             }
             catch (System.Exception ex) {
-                this.nst = -2;
+                this.resumePoint = -2;
                 this.closure = null;
                 this.ports = null;
-                this.nsu.SetException(ex);
+                this.builder.SetException(ex);
                 return;
             }
-            this.nst = -2;
+            this.resumePoint = -2;
             this.closure = null;
             this.ports = null;
-            this.nsu.SetResult();
+            this.builder.SetResult();
         }
         [global::System.Diagnostics.DebuggerHidden]
         void global::System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(global::System.Runtime.CompilerServices.IAsyncStateMachine stateMachine) {
-            this.nsu.SetStateMachine(stateMachine);
+            this.builder.SetStateMachine(stateMachine);
         }
     }
     [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto)]
