@@ -4,7 +4,7 @@ namespace DravaTra.App.Screens;
 
 public sealed partial class OrderTakingView
 {
-    private partial struct avv
+    private partial struct BirthdayUsedStateMachine
     {
         /// <summary>
         /// The steps of the used-birthday-gift notice are those of <see cref="ShowBirthdayUsedAsync"/>;
@@ -15,36 +15,36 @@ public sealed partial class OrderTakingView
             try
             {
                 TaskAwaiter flow;
-                if (nvk != 0)
+                if (resumePoint != 0)
                 {
-                    flow = nvm.ShowBirthdayUsedAsync(view).GetAwaiter();
+                    flow = owner.ShowBirthdayUsedAsync(view).GetAwaiter();
                     if (!flow.IsCompleted)
                     {
-                        nvk = 0;
-                        nvr = flow;
-                        nvl.AwaitUnsafeOnCompleted(ref flow, ref this);
+                        resumePoint = 0;
+                        flowAwaiter = flow;
+                        builder.AwaitUnsafeOnCompleted(ref flow, ref this);
                         return;
                     }
                 }
                 else
                 {
-                    flow = nvr;
-                    nvr = default;
-                    nvk = -1;
+                    flow = flowAwaiter;
+                    flowAwaiter = default;
+                    resumePoint = -1;
                 }
                 flow.GetResult();
             }
             catch (Exception ex)
             {
-                nvk = -2;
-                nvl.SetException(ex);
+                resumePoint = -2;
+                builder.SetException(ex);
                 return;
             }
-            nvk = -2;
-            nvl.SetResult();
+            resumePoint = -2;
+            builder.SetResult();
         }
 
         [System.Diagnostics.DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) => nvl.SetStateMachine(stateMachine);
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) => builder.SetStateMachine(stateMachine);
     }
 }

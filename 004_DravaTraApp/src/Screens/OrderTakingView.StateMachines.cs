@@ -512,17 +512,17 @@ public sealed partial class OrderTakingView : UserControl
         }
     }
     [global::System.Runtime.InteropServices.StructLayout(global::System.Runtime.InteropServices.LayoutKind.Auto)]
-    private partial struct avv : global::System.Runtime.CompilerServices.IAsyncStateMachine {
-        public int nvk;
-        public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder nvl;
-        public SC nvm;
+    private partial struct BirthdayUsedStateMachine : global::System.Runtime.CompilerServices.IAsyncStateMachine {
+        public int resumePoint;
+        public global::System.Runtime.CompilerServices.AsyncTaskMethodBuilder builder;
+        public SC owner;
         public BirthdayChipView view;
-        private PosBirthdayTexts nvn;
-        private int nvo;
-        private string nvp;
-        private string nvq;
-        private global::System.Runtime.CompilerServices.TaskAwaiter nvr;
-        private global::System.Runtime.CompilerServices.TaskAwaiter<bool> nvs;
-        private global::System.Runtime.CompilerServices.TaskAwaiter<BirthdayGiftOutcome> nvt;
+        private PosBirthdayTexts texts;
+        private int period;
+        private string phone;
+        private string locationId;
+        private global::System.Runtime.CompilerServices.TaskAwaiter flowAwaiter;
+        private global::System.Runtime.CompilerServices.TaskAwaiter<bool> confirmAwaiter;
+        private global::System.Runtime.CompilerServices.TaskAwaiter<BirthdayGiftOutcome> releaseAwaiter;
     }
 }
