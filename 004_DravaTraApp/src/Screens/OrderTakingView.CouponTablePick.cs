@@ -30,7 +30,7 @@ public sealed partial class OrderTakingView : UserControl
     {
         internal void section(bool focus = false)
         {
-            TakingUi taking = mix.Ctl.Taking.Value;
+            TakingUi taking = owner.Ctl.Taking.Value;
             StackPanel root = new();
             PosAppliedCoupon applied = taking.Coupon;
             if (applied != null)
@@ -110,7 +110,7 @@ public sealed partial class OrderTakingView : UserControl
             checking = true;
             result = null;
             section();
-            result = await mix.Ctl.ApplyCouponCodeAsync(code);
+            result = await owner.Ctl.ApplyCouponCodeAsync(code);
             checking = false;
             if (result is PosCouponResult.Applied)
                 code = "";
@@ -118,7 +118,7 @@ public sealed partial class OrderTakingView : UserControl
             // or unavailable code the typed text stays and the box takes focus again, so it can be
             // corrected.
             section(result is not PosCouponResult.Applied);
-            mix.QueueRender();
+            owner.QueueRender();
         }
 
         internal async Task removeCouponAsync()
@@ -128,15 +128,15 @@ public sealed partial class OrderTakingView : UserControl
             // Same pending pattern as apply: disable, redraw, then await.
             checking = true;
             section();
-            string reason = await mix.Ctl.RemoveCouponAsync();
+            string reason = await owner.Ctl.RemoveCouponAsync();
             checking = false;
             result = null;
             // A non-null reason means the removal was refused. It is flashed, and the sheet is
             // redrawn either way.
             if (reason != null)
-                mix.Session.ShowFlash(reason);
+                owner.Session.ShowFlash(reason);
             section();
-            mix.QueueRender();
+            owner.QueueRender();
         }
     }
 

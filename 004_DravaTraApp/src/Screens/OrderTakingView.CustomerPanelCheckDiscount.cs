@@ -25,7 +25,7 @@ namespace DravaTra.App.Screens
                 dirHost.Content = u.DirectoryOff && !u.LoadingSources
                     ? DravaTra.App.Ui.Ux.Banner(st.DirectoryOff, BannerTone.Info, "pos-customer-directory-off") : null;
                 string q = search.Text.Trim();
-                IReadOnlyList<PosCustomerCandidate> hits = mhs.Ctl.CustomerCandidates(q);
+                IReadOnlyList<PosCustomerCandidate> hits = view.Ctl.CustomerCandidates(q);
                 StackPanel col = DravaTra.App.Ui.Ux.Column(6, Array.Empty<UIElement>());
                 if (u.LoadingSources)
                 {
@@ -71,7 +71,7 @@ namespace DravaTra.App.Screens
                         {
                             meta.Add(st.Fill(st.DebtBadge, term,
                                 new Dictionary<string, string> { { "sum",
-                                    DravaTra.App.Ui.Ux.Price(debt, mhs._ui.Currency) } }));
+                                    DravaTra.App.Ui.Ux.Price(debt, view._ui.Currency) } }));
                         }
                     }
                     // Every hit is disabled while an attach or detach runs or the ticket is being
@@ -81,7 +81,7 @@ namespace DravaTra.App.Screens
                             + string.Join(" · ", meta),
                         DravaTra.App.Ui.Ux.Id("pos-customer-hit-" + id),
                         () => AttachAsync(new PosTicketCustomer(h.Phone, h.Name)),
-                        ButtonKind.Normal, !busy && !mhs._ui.Submitting);
+                        ButtonKind.Normal, !busy && !view._ui.Submitting);
                     b.HorizontalContentAlignment = HorizontalAlignment.Left;
                     col.Children.Add(b);
                 }
@@ -91,11 +91,11 @@ namespace DravaTra.App.Screens
                 Button attach = DravaTra.App.Ui.Ux.Button(st.Attach,
                     DravaTra.App.Ui.Ux.Id("pos-customer-attach-new"),
                     () => AttachAsync(new PosTicketCustomer(newPhone.Text, newName.Text)),
-                    ButtonKind.Primary, !busy && !mhs._ui.Submitting
+                    ButtonKind.Primary, !busy && !view._ui.Submitting
                         && PosCustomer.PhoneOk(newPhone.Text));
                 attach.HorizontalAlignment = HorizontalAlignment.Left;
                 attachHost.Content = attach;
-                lockedHost.Content = mhs._ui.Submitting
+                lockedHost.Content = view._ui.Submitting
                     ? DravaTra.App.Ui.Ux.Banner(st.Locked, BannerTone.Warning, null) : null;
                 return findPanel;
             }
@@ -106,7 +106,7 @@ namespace DravaTra.App.Screens
             internal UIElement RenderCard(PosCustomerUi u)
             {
                 StackPanel col = DravaTra.App.Ui.Ux.Column(6, Array.Empty<UIElement>());
-                PosTicketCustomer c = mhs._ui.Customer;
+                PosTicketCustomer c = view._ui.Customer;
                 if (c is null)
                 {
                     col.Children.Add(DravaTra.App.Ui.Ux.Caption(st.NoneOnTicket));
@@ -140,9 +140,9 @@ namespace DravaTra.App.Screens
                         {
                             visits += " · " + st.Fill(st.Spent, term,
                                 new Dictionary<string, string> { { "sum",
-                                    DravaTra.App.Ui.Ux.Price(h.Spent, mhs._ui.Currency) } });
+                                    DravaTra.App.Ui.Ux.Price(h.Spent, view._ui.Currency) } });
                         }
-                        string last = mhs.LastVisit(h.LastAt);
+                        string last = view.LastVisit(h.LastAt);
                         if (last != null)
                         {
                             visits += " · " + st.Fill(st.LastVisit, term,
@@ -168,7 +168,7 @@ namespace DravaTra.App.Screens
                                 st.Fill(st.Debt, term,
                                     new Dictionary<string, string>
                                     {
-                                        { "sum", DravaTra.App.Ui.Ux.Price(d, mhs._ui.Currency) }
+                                        { "sum", DravaTra.App.Ui.Ux.Price(d, view._ui.Currency) }
                                     }),
                                 BannerTone.Warning, "pos-customer-debt"));
                         }
@@ -210,7 +210,7 @@ namespace DravaTra.App.Screens
                                     {
                                         { "sum", DravaTra.App.Ui.Ux.Price(
                                             bm.GetValueOrDefault() / 100.0,
-                                            string.IsNullOrEmpty(m.Currency) ? mhs._ui.Currency : m.Currency) }
+                                            string.IsNullOrEmpty(m.Currency) ? view._ui.Currency : m.Currency) }
                                     }) : "";
                             }
                             // With neither visits nor balance, only the plan name is shown.
@@ -222,7 +222,7 @@ namespace DravaTra.App.Screens
                 }
                 Button detach = DravaTra.App.Ui.Ux.Button(st.Detach,
                     DravaTra.App.Ui.Ux.Id("pos-customer-detach"),
-                    () => DetachAsync(), ButtonKind.Danger, !busy && !mhs._ui.Submitting);
+                    () => DetachAsync(), ButtonKind.Danger, !busy && !view._ui.Submitting);
                 detach.HorizontalAlignment = HorizontalAlignment.Left;
                 // ArrangeDragSlop is reused here as the top spacing above the detach button.
                 detach.Margin = new Thickness(0, ArrangeDragSlop, 0, 0);
@@ -235,7 +235,7 @@ namespace DravaTra.App.Screens
             }
             internal void Render()
             {
-                PosCustomerUi u = mhs.Ctl.CustomerUi.Value;
+                PosCustomerUi u = view.Ctl.CustomerUi.Value;
                 // A closed panel renders nothing, so state changes cost nothing while it is
                 // hidden.
                 if (!u.Open)
@@ -243,7 +243,7 @@ namespace DravaTra.App.Screens
                     return;
                 }
                 WrapPanel tabs = new WrapPanel();
-                bool haveCustomer = mhs._ui.Customer != null;
+                bool haveCustomer = view._ui.Customer != null;
                 tabs.Children.Add(DravaTra.App.Ui.Ux.Chip(st.FindTab, u.Tab == "find",
                     DravaTra.App.Ui.Ux.Id("pos-customer-tab-find"), () => ShowFindTab()));
                 // The card tab exists only while a customer is attached to the ticket.
@@ -266,23 +266,23 @@ namespace DravaTra.App.Screens
             }
             internal void ShowFindTab()
             {
-                mhs.Ctl.SetCustomerTab("find");
+                view.Ctl.SetCustomerTab("find");
             }
             internal void ShowCardTab()
             {
-                mhs.Ctl.SetCustomerTab("card");
+                view.Ctl.SetCustomerTab("card");
             }
             internal void OnCustomerUiChanged(PosCustomerUi a)
             {
                 // Queues the render on the dispatcher, so it runs on the UI thread whichever
                 // thread raised the change, and only after the current handler returns.
-                mhs.Dispatcher.BeginInvoke((Action)(() => Render()), Array.Empty<object>());
+                view.Dispatcher.BeginInvoke((Action)(() => Render()), Array.Empty<object>());
             }
             internal void OnTakingUiChanged(TakingUi a)
             {
                 // Taking-state changes also re-render, because submitting and the attached
                 // customer decide which tabs show and whether buttons are enabled.
-                mhs.Dispatcher.BeginInvoke((Action)(() => Render()), Array.Empty<object>());
+                view.Dispatcher.BeginInvoke((Action)(() => Render()), Array.Empty<object>());
             }
             internal void OnSearchTextChanged(object sender, TextChangedEventArgs e)
             {
@@ -302,7 +302,7 @@ namespace DravaTra.App.Screens
                 }
                 busy = true;
                 Render();
-                string err = await mhs.Ctl.AttachCustomerAsync(c, mhs.OperatorSub, default(CancellationToken));
+                string err = await view.Ctl.AttachCustomerAsync(c, view.OperatorSub, default(CancellationToken));
                 // Busy is cleared before either branch re-renders, so the buttons come back on
                 // both failure and success.
                 busy = false;
@@ -310,7 +310,7 @@ namespace DravaTra.App.Screens
                 // retry or pick someone else.
                 if (err != null)
                 {
-                    mhs.Session.ShowFlash(err);
+                    view.Session.ShowFlash(err);
                     Render();
                     return;
                 }
@@ -318,7 +318,7 @@ namespace DravaTra.App.Screens
                 // number never shows.
                 string name = string.IsNullOrWhiteSpace(c.Name)
                     ? PosCustomer.Mask(c.Phone) : c.Name.Trim();
-                mhs.Session.ShowFlash(st.Fill(st.Attached, term,
+                view.Session.ShowFlash(st.Fill(st.Attached, term,
                     new Dictionary<string, string> { { "name", name } }));
                 dlg?.RequestClose(true);
             }
@@ -330,12 +330,12 @@ namespace DravaTra.App.Screens
                 }
                 busy = true;
                 Render();
-                string err = await mhs.Ctl.DetachCustomerAsync(default(CancellationToken));
+                string err = await view.Ctl.DetachCustomerAsync(default(CancellationToken));
                 busy = false;
                 // A null error means success. QueueRender refreshes the ticket view, and the local
                 // Render then shows the find tab because no customer is attached.
-                mhs.Session.ShowFlash(err ?? st.Detached);
-                mhs.QueueRender();
+                view.Session.ShowFlash(err ?? st.Detached);
+                view.QueueRender();
                 Render();
             }
         }

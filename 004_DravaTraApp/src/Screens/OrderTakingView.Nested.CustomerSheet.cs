@@ -30,7 +30,7 @@ public sealed partial class OrderTakingView
     {
         public CustomerSheet sheet = null!;
 
-        private OrderTakingView mhs => sheet.View;
+        private OrderTakingView view => sheet.View;
         private PosCustomerTexts st => sheet.St;
         private string? term => sheet.Term;
         private TextBox search => sheet.Search;

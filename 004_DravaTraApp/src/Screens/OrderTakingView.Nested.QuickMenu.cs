@@ -13,7 +13,7 @@ public sealed partial class OrderTakingView
     {
         internal override void RenderTabs() => Draw();
 
-        private OrderTakingView mah => view;
+        private OrderTakingView owner => view;
 
         private void ApplyTabs(IReadOnlyList<IReadOnlyList<string>> next) => SetTabs(next);
     }

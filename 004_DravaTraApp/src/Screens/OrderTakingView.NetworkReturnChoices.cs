@@ -511,10 +511,10 @@ public sealed partial class OrderTakingView {
     }
   }
 
-  private sealed partial class aoo {
+  private sealed partial class CustomerSheetFields {
     public bool busy;
 
-    public OrderTakingView mhs;
+    public OrderTakingView view;
 
     public PosCustomerTexts st;
 

@@ -64,10 +64,10 @@ public sealed partial class OrderTakingView : UserControl
                 // This is never null here, because the filter above kept only entries with an id.
                 var tileId = PosQuickTiles.IdOf(raw)!;
                 var tile = tiles.GetValueOrDefault(tileId);
-                var item = tile is null ? null : mah.Ctl.MenuItem(tile.ItemId);
+                var item = tile is null ? null : owner.Ctl.MenuItem(tile.ItemId);
                 // A tile id missing from the tiles map is still listed under its raw id, so it can
                 // be removed.
-                var title = tile is null ? tileId : PosQuickTiles.Title(tile, item?.Name ?? tile.ItemId, mah.Ctl.QuickTileNames);
+                var title = tile is null ? tileId : PosQuickTiles.Title(tile, item?.Name ?? tile.ItemId, owner.Ctl.QuickTileNames);
                 // The quantity suffix is added only above 1. For example, a quantity of 3 gives
                 // "Title ×3".
                 if (tile is not null && tile.Quantity > 1)
@@ -96,7 +96,7 @@ public sealed partial class OrderTakingView : UserControl
             // is case-insensitive. An empty or blank query lists every item.
             var q = query.Trim().ToLowerInvariant();
             var shown = false;
-            foreach (var cat in mah._ui.Categories)
+            foreach (var cat in owner._ui.Categories)
             {
                 var items = cat.Items.Where(i => q.Length == 0 || i.Name.ToLowerInvariant().Contains(q, StringComparison.Ordinal)).ToList();
                 if (items.Count == 0)
@@ -148,10 +148,10 @@ public sealed partial class OrderTakingView : UserControl
             // The tab list is captured before the await, so edits made during the write don't
             // change what is sent.
             var snapshot = tabs;
-            var result = await mah.WriteQuickMenuAsync((_, _) => new QuickMenuEdit(snapshot, null, null, null));
+            var result = await owner.WriteQuickMenuAsync((_, _) => new QuickMenuEdit(snapshot, null, null, null));
             if (result.Kind != QuickMenuSaveKind.Saved)
             {
-                mah.Session.ShowFlash(t.TileOrderSaveError);
+                owner.Session.ShowFlash(t.TileOrderSaveError);
             }
         }
 
