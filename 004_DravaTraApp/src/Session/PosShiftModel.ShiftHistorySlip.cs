@@ -6,13 +6,13 @@ namespace DravaTra.App.Session;
 /// <summary>Печать сводки смены и подписи чеков смены.</summary>
 public sealed partial class PosShiftModel{
   /// <summary>Печать показанного отчёта (X или Z) на принтер точки.</summary>
-  public async Task PrintReportAsync(){var view=S.Report;if(view==null)return;var loc=S.LocationId??((view.Report.LocationId is{Length:>0} l)?l:null);if(loc==null)return;var lab=ReportLabels();var (prepared,target)=await PosGuestPaper.PrepareAsync(dle,CashSlips.ReportPrintDoc(view.Kind==ReportKind.Z),loc,null,false,null,null,dle.Life);
+  public async Task PrintReportAsync(){var view=S.Report;if(view==null)return;var loc=S.LocationId??((view.Report.LocationId is{Length:>0} l)?l:null);if(loc==null)return;var lab=ReportLabels();var (prepared,target)=await PosGuestPaper.PrepareAsync(_session,CashSlips.ReportPrintDoc(view.Kind==ReportKind.Z),loc,null,false,null,null,_session.Life);
     // A Z report prints as Z and anything else as X. The document is laid out for the printer
     // picked by PrepareAsync, and a missing location name prints as empty text.
     var doc=CashSlips.CashReport(S.LocationName??"",view.Kind==ReportKind.Z,view.Report,lab,Currency(),ShiftSlipTime,printer:prepared);
     // Every print gets a fresh operation id from CashSlips.NewOpId, so repeating a print is never
     // folded into an earlier job.
-    var r=await PosGuestPaper.PrintAsync(dle,prepared,loc,doc,CashSlips.NewOpId(),dle.PrecheckText(),null,target,dle.Life);NoteSlip(r);}
+    var r=await PosGuestPaper.PrintAsync(_session,prepared,loc,doc,CashSlips.NewOpId(),_session.PrecheckText(),null,target,_session.Life);NoteSlip(r);}
 
   /// <summary>Подписи чека отчёта X/Z.</summary>
   internal static CashReportPrintLabels ReportLabels()=>new(PosAppStrings.PosXReport,PosAppStrings.PosZReport,PosAppStrings.PosShiftCashierLabel,PosAppStrings.PosShiftOpenedAt,PosAppStrings.PosShiftClosedAt,
@@ -49,5 +49,5 @@ public sealed partial class PosShiftModel{
   /// Any result other than Queued or Failed counts as printed. A failure shows its reason in the
   /// flash.
   /// </summary>
-  private void NoteSlip(PrecheckOutcome o)=>dle.ShowFlash(o switch{PrecheckOutcome.Queued=>PosAppStrings.CashShiftPrintQueued,PrecheckOutcome.Failed f=>PosAppStrings.BillPrintFailed(f.Reason),_=>PosAppStrings.CashShiftPrintedOk});
+  private void NoteSlip(PrecheckOutcome o)=>_session.ShowFlash(o switch{PrecheckOutcome.Queued=>PosAppStrings.CashShiftPrintQueued,PrecheckOutcome.Failed f=>PosAppStrings.BillPrintFailed(f.Reason),_=>PosAppStrings.CashShiftPrintedOk});
 }

@@ -14,8 +14,8 @@ namespace DravaTra.App.Session;
 /// </summary>
 public sealed partial class PosShiftModel
 {
-  private PosSession dle;
-  public PosShiftModel(PosSession session){dle=session;State=new StateCell<CashShiftUiState>(new CashShiftUiState());Drawer=new ShiftDrawerChip();}
+  private PosSession _session;
+  public PosShiftModel(PosSession session){_session=session;State=new StateCell<CashShiftUiState>(new CashShiftUiState());Drawer=new ShiftDrawerChip();}
 
   public StateCell<CashShiftUiState> State{get;}
   public ShiftDrawerChip Drawer{get;}
@@ -32,8 +32,8 @@ public sealed partial class PosShiftModel
     Drawer.RememberBase(shift,st.CloseXReport);
     // The signed-in operator's role wins when it is non-empty. Otherwise the account's own role
     // decides blind close.
-    var role=dle.Operator.Value.Operator?.Role is{Length:>0}op?op:dle.Me.Value?.Role;
-    var blind=CashShiftMath.ProvisionalBlind(dle.TakingSettings.BlindShiftCloseOf(shift.LocationId),DaySummaryCalc.IsManagerRole(role));
+    var role=_session.Operator.Value.Operator?.Role is{Length:>0}op?op:_session.Me.Value?.Role;
+    var blind=CashShiftMath.ProvisionalBlind(_session.TakingSettings.BlindShiftCloseOf(shift.LocationId),DaySummaryCalc.IsManagerRole(role));
     return ShiftDrawerChip.AmountText(shift,Drawer.BaseFor(shift),blind,price);
   }
 
@@ -42,7 +42,7 @@ public sealed partial class PosShiftModel
   /// <summary>Открытая точка: одна — берём её; несколько — выбор; нет — текст ошибки.</summary>
   private string? LocationId()
   {
-    switch(dle.ResolveLocation())
+    switch(_session.ResolveLocation())
     {
       // Resolving a location clears any pending choice list but keeps the existing error text.
       case ShiftLocationResolution.Resolved r: S=S with{LocationId=r.Location.Id,LocationName=r.Location.DisplayName,LocationCurrency=r.Location.Currency,LocationChoices=[]}; return r.Location.Id;
@@ -50,15 +50,15 @@ public sealed partial class PosShiftModel
       case ShiftLocationResolution.Choose c: S=S with{LocationId=null,LocationName=null,LocationChoices=c.Candidates,Error=PosAppStrings.PosShiftChooseLocation}; return null;
       // With no location, both the id and the choice list are emptied, and the error text names
       // the cause.
-      default: S=S with{LocationId=null,LocationName=null,LocationChoices=[],Error=dle.NoLocationText(PosAppStrings.PosShiftNoLocation)}; return null;
+      default: S=S with{LocationId=null,LocationName=null,LocationChoices=[],Error=_session.NoLocationText(PosAppStrings.PosShiftNoLocation)}; return null;
     }
   }
 
   /// <summary>Кассир выбрал точку из списка — запомнить, взять её смену.</summary>
-  public Task SelectLocationAsync(string id){dle.Prefs.ShiftLocationId=id;S=S with{LocationChoices=[],Error=null};return RefreshAsync();}
+  public Task SelectLocationAsync(string id){_session.Prefs.ShiftLocationId=id;S=S with{LocationChoices=[],Error=null};return RefreshAsync();}
 
   /// <summary>Идёт другая операция — сказать кассиру и не начинать.</summary>
-  private bool Busy(){if(!S.Busy)return false;dle.ShowFlash(PosAppStrings.PosShiftBusyToast);return true;}
+  private bool Busy(){if(!S.Busy)return false;_session.ShowFlash(PosAppStrings.PosShiftBusyToast);return true;}
 
   /// <summary>
   /// Действие экрана смены: занятость, вызов ядра, разбор ошибок. needsShift — действие над открытой сменой: без открытой смены —
@@ -75,6 +75,6 @@ public sealed partial class PosShiftModel
     // so changes made during the call are not lost.
     try{var apply=await op(loc);S=apply(S with{Busy=false});}
     catch(OperationCanceledException){S=S with{Busy=false};throw;}
-    catch(Exception ex){dle.Log.Error("shift",what,ex);S=S with{Busy=false,Error=errorText};}
+    catch(Exception ex){_session.Log.Error("shift",what,ex);S=S with{Busy=false,Error=errorText};}
   }
 }
