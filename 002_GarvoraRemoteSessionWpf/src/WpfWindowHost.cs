@@ -143,7 +143,7 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
                 || fe.ActualWidth <= 0 || fe.ActualHeight <= 0
                 || fe.Dispatcher != _window.Dispatcher)
                 continue;
-            FrameworkElement why = fe;
+            FrameworkElement surfaceRoot = fe;
             if (fe is Window w)
             {
                 // Only this window's own dialogs/pickers; never another app window.
@@ -153,23 +153,23 @@ public sealed partial class WpfWindowHost : IFrameSource, IUiTreeSource, IComman
                     continue;
                 // Owned windows are measured by their first visual child, the same way MainRoot
                 // is, so offsets and sizes match.
-                why = moi;
+                surfaceRoot = moi;
             }
             else if (fe.GetType().Name != "PopupRoot")
                 continue;
             // Surfaces lying entirely outside the main window are skipped.
             Point p;
-            try { p = why.PointToScreen(new Point(0, 0)); }
+            try { p = surfaceRoot.PointToScreen(new Point(0, 0)); }
             catch (InvalidOperationException) { continue; }
             var ox = p.X - origin.X;
             var oy = p.Y - origin.Y;
-            var pw = why.ActualWidth * dpi.DpiScaleX;
-            var ph = why.ActualHeight * dpi.DpiScaleY;
+            var pw = surfaceRoot.ActualWidth * dpi.DpiScaleX;
+            var ph = surfaceRoot.ActualHeight * dpi.DpiScaleY;
             // Example: with a main width of 1200, a popup at ox=1150 and 200 wide is kept, while
             // one at ox=1200 is skipped.
             if (ox >= mw || oy >= mh || ox + pw <= 0 || oy + ph <= 0)
                 continue;
-            list.Add(new Surface(why, ox, oy, false));
+            list.Add(new Surface(surfaceRoot, ox, oy, false));
         }
         return list;
     }

@@ -131,7 +131,7 @@ namespace DravaTra.App.Companions
 				}
 			}
 
-			(StationReply reply, bool unsupported) =
+			(StationReply reply, bool recorded) =
 				await ConfirmAsync(pair, code == null || outcome == null ? null : (outcome, reason), ct).ConfigureAwait(false);
 
 			// Код отдаём дальше, только если доступ так и не передан.
@@ -139,7 +139,7 @@ namespace DravaTra.App.Companions
 			// The code is returned for the admin only while access was not handed over, including
 			// after a failed or skipped approval.
 			HandoffDone done = new(reply, code == null ? null : outcome,
-				reason, unsupported, code != null && !handed ? code : null);
+				reason, recorded, code != null && !handed ? code : null);
 			log?.Info("handoff", $"пара {pair.PairId}: {done}");
 			return done;
 		}
@@ -149,7 +149,7 @@ namespace DravaTra.App.Companions
 		/// сервер отвечает <c>invalid_command</c> — ровно ОДИН повтор без него:
 		/// пара состоится, передачи не будет.
 		/// </summary>
-		public async System.Threading.Tasks.Task<(StationReply Reply, bool Unsupported)> ConfirmAsync(
+		public async System.Threading.Tasks.Task<(StationReply Reply, bool Recorded)> ConfirmAsync(
 			HandoffPair pair, (string Outcome, string? Reason)? login, CancellationToken ct = default)
 		{
 			if (login != null)

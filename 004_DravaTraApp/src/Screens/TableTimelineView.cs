@@ -364,22 +364,22 @@ public sealed class TableTimelineView : UserControl, IPosSheet
     {
         // The first tuple item is display text for both kinds and goes into the label and tooltip;
         // resource is the fill brush key.
-        string bg, fg, resource;
+        string caption, fg, resource;
         if (bar.Kind == TimelineBarKind.Reservation)
-            (bg, fg, resource) = StatusTone(bar.Status);
+            (caption, fg, resource) = StatusTone(bar.Status);
         else
-            (bg, fg, resource) = (_t.Seating, "Pos.OnAccent", "Pos.Accent");
+            (caption, fg, resource) = (_t.Seating, "Pos.OnAccent", "Pos.Accent");
         var resv = bar.Reservation;
         var label = resv is not null
             ? $"{ReservationTimeline.Clock(bar.StartMs, _zone)} {resv.Name} · {resv.PartySize}"
-            : ReservationTimeline.Clock(bar.StartMs, _zone) + " " + bg;
+            : ReservationTimeline.Clock(bar.StartMs, _zone) + " " + caption;
         if (bar.Conflict) label = "⚠ " + label;
         var text = new TextBlock { Text = label, TextTrimming = TextTrimming.CharacterEllipsis, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 6, 0) };
         text.SetResourceReference(TextBlock.ForegroundProperty, fg);
         var top = bar.Lane * _laneHeight + 4;
         var height = _laneHeight - 4;
         var selected = resv is not null && resv.Id == _selectedId;
-        var tip = bar.Conflict ? label + " · " + _t.Conflict : label + " · " + bg;
+        var tip = bar.Conflict ? label + " · " + _t.Conflict : label + " · " + caption;
         // Reservation visuals are plain borders that ignore hits; a transparent overlay sized to
         // the hit span takes taps instead. Open-order visuals are BarBorder without OnInvoke, so
         // their peer reports Custom with no Invoke pattern.
@@ -565,10 +565,10 @@ public sealed class TableTimelineView : UserControl, IPosSheet
         // While a request for this booking is in flight, the table combo and all actions are
         // disabled.
         var busy = s.BusyReservationIds.Contains(r.Id);
-        var (statusText, statusBg, statusFg) = StatusTone(r.Status);
+        var (statusText, statusFg, statusFill) = StatusTone(r.Status);
         var start = HallLogic.ParseIsoMillis(r.Start) ?? 0;
         var panel = new StackPanel();
-        panel.Children.Add(Ux.Split(Ux.Section(_t.EditTitle), ScreenTone.Pill(statusText, statusBg, statusFg,
+        panel.Children.Add(Ux.Split(Ux.Section(_t.EditTitle), ScreenTone.Pill(statusText, statusFg, statusFill,
             Ux.Id("pos-timeline-card-status-" + r.Id))));
         var info = $"{ReservationTimeline.Clock(start, _zone)}  {r.Name} · {r.PartySize} {PosAppStrings.PosHallRsvGuests}";
         panel.Children.Add(Ux.Text(info, "Garvora.Text.Body", null, true, true));

@@ -1453,7 +1453,7 @@ public sealed class PosSession : IAsyncDisposable
     /// Адрес редактора с автовходом, когда кабинету выдан код обмена; иначе — обычная ссылка.
     /// Второй член — автовход не выдан.
     /// </summary>
-    public async Task<(string Url, bool WalletRefused)> DesignerLaunchAsync(string platform, CancellationToken ct = default)
+    public async Task<(string Url, bool AutoLoginFailed)> DesignerLaunchAsync(string platform, CancellationToken ct = default)
     {
         var plain = DesignerUrl(platform);
         if (!DesignerAutoLogin) return (plain, false);

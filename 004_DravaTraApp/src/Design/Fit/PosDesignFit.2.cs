@@ -114,9 +114,9 @@ public static class PosDesignFit
         bool wide = mode == PosDesignLayoutMode.Wide;
         // Medium gets the side slot only from 1000 wide. Below that its panel goes under the
         // screen.
-        bool small = mode == PosDesignLayoutMode.Medium && width >= MediumSideFrom;
+        bool mediumSide = mode == PosDesignLayoutMode.Medium && width >= MediumSideFrom;
         // With a 36 dip target this gives 44, and the next derived size (target + 4) gives 40.
-        var baking = Math.Ceiling(minTarget + 8);
+        var barHeight = Math.Ceiling(minTarget + 8);
         // The last argument is millimetres per dip. It is null when there is no positive scale.
         return new PosDesignFitLayout(
             mode, width, height,
@@ -124,10 +124,10 @@ public static class PosDesignFit
             !wide,
             wide,
             narrow ? PosDesignPanelPlacement.Bottom : PosDesignPanelPlacement.Side,
-            wide || small ? PosDesignPanelPlacement.Side : PosDesignPanelPlacement.Bottom,
+            wide || mediumSide ? PosDesignPanelPlacement.Side : PosDesignPanelPlacement.Bottom,
             SidePanel,
             minTarget,
-            baking,
+            barHeight,
             Math.Ceiling(minTarget + 4),
             dipPerMm is { } d && d > 0 ? 1 / d : null);
     }
