@@ -1,6 +1,7 @@
 #nullable enable
 
 using System.Globalization;
+using System.Text.Json.Nodes;
 using Garvora.Core.Json;
 using Garvora.Core.Models;
 using Garvora.Core.Signal;
@@ -8,8 +9,6 @@ using Garvora.Orders.Bill;
 using Garvora.Orders.KitchenPaper;
 using DravaTra.Print;
 using Settings = Garvora.Orders.KitchenPaper.KitchenStations.Settings;
-using WebJson = System.Text.Json.Nodes.JsonNode;
-using WebObject = System.Text.Json.Nodes.JsonObject;
 
 namespace DravaTra.App.Session;
 
@@ -27,8 +26,8 @@ public static class PosKitchenPrintPlan
             // A non-object root, a missing sharedTerminal or an unlisted value all reach the
             // "stations" default. Only JsonException is caught, so other exceptions propagate.
             if (!string.IsNullOrWhiteSpace(appearanceJson) &&
-                WebJson.Parse(appearanceJson) is WebObject root &&
-                root["sharedTerminal"] as WebObject is { } shared &&
+                JsonNode.Parse(appearanceJson) is JsonObject root &&
+                root["sharedTerminal"] as JsonObject is { } shared &&
                 PosKitchenSignals.Str(shared, "printOnSave") is { } p && p is "stations" or "changes" or "ask" or "off")
             {
                 return p;
@@ -77,7 +76,7 @@ public static class PosKitchenPrintPlan
     public static List<KitchenTicketLine> LinesOf(PosKitchenOrder order, PosKitchenMenu menu, string locale)
     {
         List<KitchenCanonItem> items = [];
-        foreach (WebObject jitem in order.Items)
+        foreach (JsonObject jitem in order.Items)
         {
             OrderItem? decoded;
             try
@@ -140,19 +139,19 @@ public static class PosKitchenPrintPlan
         foreach (SignalCommand c in sent)
         {
             if (c.Target is not SignalTarget.Order order) continue;
-            WebObject payload = c.Payload;
+            JsonObject payload = c.Payload;
             // Any order command, not only create, can raise the cancel flag.
             if (PosKitchenSignals.Str(payload, "status") == "cancelled") cancelled = true;
             // For a create, every item's lineId counts as touched. itemChanges count for any
             // action. Entries without a lineId are ignored.
             if (order.Action == "create" && payload["items"] is System.Text.Json.Nodes.JsonArray items)
             {
-                foreach (WebObject i in items.OfType<WebObject>())
+                foreach (JsonObject i in items.OfType<JsonObject>())
                     if (PosKitchenSignals.Str(i, "lineId") is { } k) ids.Add(k);
             }
             if (payload["itemChanges"] is System.Text.Json.Nodes.JsonArray changes)
             {
-                foreach (WebObject ch in changes.OfType<WebObject>())
+                foreach (JsonObject ch in changes.OfType<JsonObject>())
                     if (PosKitchenSignals.Str(ch, "lineId") is { } k) ids.Add(k);
             }
         }
@@ -185,7 +184,7 @@ public static class PosKitchenPrintPlan
         // batch's lines are added and its voids are subtracted.
         if (canon is null || canon.N <= batch.BatchNo - 1) return batch.Next.Clone();
         JsMap<KitchenLedgerLine> m = [];
-        foreach (WebObject l in canon.L)
+        foreach (JsonObject l in canon.L)
         {
             string? id = PosKitchenSignals.Str(l, "id");
             if (id is null) continue;
@@ -381,9 +380,9 @@ public static class PosKitchenPrintPlan
     /// <summary>jobBodyJson's print body: {document, opId, role (+ deviceId +
     /// intent)}. The relay's deviceId is the client's CONNECTION id (stations map),
     /// the LAN one this terminal's slug.</summary>
-    public static WebObject PrintBody(KitchenDocument doc, string opId, string role, string deviceId)
+    public static JsonObject PrintBody(KitchenDocument doc, string opId, string role, string deviceId)
     {
-        WebObject body = new()
+        JsonObject body = new()
         {
             ["document"] = doc.ToJson(),
             ["opId"] = opId,
@@ -396,9 +395,9 @@ public static class PosKitchenPrintPlan
     }
 
     /// <summary>kitchenResultState (relay): queued / printed / failed.</summary>
-    public static (string State, string? Note) FromRelay(WebJson data)
+    public static (string State, string? Note) FromRelay(JsonNode data)
     {
-        if (data is WebObject r)
+        if (data is JsonObject r)
         {
             // The order of checks matters: queued wins over an error, and a response without
             // error, ok:false or queued, including a non-object, counts as printed.
