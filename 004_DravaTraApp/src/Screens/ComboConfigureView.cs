@@ -12,7 +12,7 @@ using Garvora.UI.Controls;
 namespace DravaTra.App.Screens;
 
 /// <summary>
-/// «Настроить набор» — выбор позиций по слотам набора (#1698). Недоступный выбор не нажимается,
+/// «Настроить набор» — выбор позиций по слотам набора. Недоступный выбор не нажимается,
 /// причина видна рядом и в подсказке.
 /// </summary>
 internal static class ComboConfigureView
@@ -20,7 +20,7 @@ internal static class ComboConfigureView
     /// <summary>
     /// Показывает диалог. <paramref name="previous"/> — прежний выбор, когда набор уже в заказе; без
     /// <paramref name="adding"/> это правка набора. <paramref name="blocked"/> возвращает не <c>null</c>, если
-    /// <c>itemId</c> выбрать нельзя (#1698): тогда выбор недоступен, а обязательный слот без выбора не даёт подтвердить.
+    /// <c>itemId</c> выбрать нельзя: тогда выбор недоступен, а обязательный слот без выбора не даёт подтвердить.
     /// </summary>
     public static async Task<IReadOnlyDictionary<string, string>?> ShowAsync(DependencyObject anchor,
         CdnMenuItem combo, IReadOnlyList<OrderComboSelection>? previous,

@@ -16,7 +16,7 @@ using Garvora.UI.Localization;
 namespace DravaTra.App.Screens;
 
 /// <summary>
-/// Как окно «Сегодня» посчитано по чекам (#121), прямо в окне отделения.
+/// Как окно «Сегодня» посчитано по чекам, прямо в окне отделения.
 /// </summary>
 /// <param name="LocationId">Отделение, за которое считается день.</param>
 /// <param name="TimeZone">Часовой пояс отделения: календарный день считается в нем.</param>
@@ -28,7 +28,7 @@ internal sealed record DaySummaryViewArgs(string LocationId, string TimeZone, st
     string? ViewerSub, string? SessionSub, DaySummaryAccess Access);
 
 /// <summary>
-/// «Сегодня» по чекам (#121): выручка, чаевые, продажи по часам, самые продаваемые позиции и доли
+/// «Сегодня» по чекам: выручка, чаевые, продажи по часам, самые продаваемые позиции и доли
 /// сотрудников, посчитанные на этом устройстве.
 /// </summary>
 /// <remarks>

@@ -24,7 +24,7 @@ using Garvora.UI.Input;
 namespace DravaTra.App.Screens;
 
 /// <summary>
-/// Taking-side Phase 3a (web §9): the staff handoff order — menu grid + ticket + modifier sheet + notes sheet + submit command —
+/// Taking side (web §9): the staff handoff order — menu grid + ticket + modifier sheet + notes sheet + submit command —
 /// under the desktop rails, ported onto the shared <see cref="TakingUi"/> decision rather than duplicating cart, quota, package or hold rules.
 /// </summary>
 public sealed partial class OrderTakingView : UserControl

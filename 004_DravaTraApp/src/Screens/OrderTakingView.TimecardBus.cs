@@ -344,7 +344,7 @@ public sealed partial class OrderTakingView
             body.Children.Add(marks);
         }
         body.Children.Add(error);
-        // The first commit's save dialog writes the tile into the picked tab and closes on success.
+        // The save dialog writes the tile into the picked tab and closes on success.
         var save = new QuickTileSaveDialog { view = this, line = line, t = t, tabs = tabs, tabRow = tabRow, tabFull = tabFull, error = error, qty = qty, name = name };
 
         async Task Refresh()

@@ -334,7 +334,7 @@ public sealed class ReceiptsView : UserControl, IPosSheet
         // Refund state is computed only for sales, against the whole receipt list. Refund receipts
         // get null and show no refund badge.
         var state = sale ? ReceiptsMath.RefundStateOf(r, all) : (RefundState?)null;
-        // Decorated by the unique receipt number (#78). The per-terminal
+        // Decorated by the unique receipt number. The per-terminal
         // ownLocalCounter is NOT shown — two terminals share a number only in the
         // offline window before their shifts merge.
         var head = new StackPanel();
@@ -381,7 +381,7 @@ public sealed class ReceiptsView : UserControl, IPosSheet
             actions.Margin = new Thickness(0, 6, 0, 0);
             group.Children.Add(actions);
         }
-        // Loyalty claim by phone (зал чарів, #62 — the retro of #60). A phone on the
+        // Loyalty claim by phone. A phone on the
         // bill: earn now; no phone — claim by phone later, here.
         if (sale && state != RefundState.Full && _model.CanClaimLoyalty(r))
         {
@@ -394,9 +394,9 @@ public sealed class ReceiptsView : UserControl, IPosSheet
         return Ux.Group("receipt-row-" + r.Id, group, $"{PosAppStrings.PosReceiptNumberLabel} #{r.Number}");
     }
 
-    // Claim the loyalty card by the guest's phone (зал чарів, #62): the sum already
+    // Claim the loyalty card by the guest's phone: the sum already
     // counts toward whatever tier the bill's total put them in; the holder number
-    // (#64) is noted on the receipt (loyaltyHolder), audited and synced; points from
+    // is noted on the receipt (loyaltyHolder), audited and synced; points from
     // the next receipt.
     async Task AskLoyaltyClaimAsync(Receipt r)
     {
@@ -531,7 +531,7 @@ public sealed class ReceiptsView : UserControl, IPosSheet
                 box = Ux.Input(Ux.Id("refund-qty-" + line.Idx), line.Name, "", false, true);
                 box.Width = 96;
                 box.TextChanged += (_, _) => UpdateLive(target);
-                // A stored-value line (gift card — #55, a certificate — #56)
+                // A stored-value line (gift card or certificate)
                 // refunds whole: no partial qty, the whole amount handed back.
                 if (StoredValueRefund.KindOf(target) != null)
                     box.Text = Qty(left);
@@ -582,10 +582,10 @@ public sealed class ReceiptsView : UserControl, IPosSheet
             _restock = box;
         }
 
-        // Quick reasons (#63): common complaint / write-off reasons one tap
+        // Quick reasons: common complaint / write-off reasons one tap
         // away — they fill the reason box, which stays free text. The chips
         // render (and highlight) off the TYPED reason, so they keep it when a
-        // receipt is opened again or the page re-renders (#64).
+        // receipt is opened again or the page re-renders.
         _reasonChips = new WrapPanel { Margin = new Thickness(0, 12, 0, 0) };
         _body.Children.Add(_reasonChips);
         RenderReasonChips();
@@ -654,7 +654,7 @@ public sealed class ReceiptsView : UserControl, IPosSheet
         Render();
     }
 
-    // The quick-reason chips (#63): common complaint / write-off reasons one tap
+    // The quick-reason chips: common complaint / write-off reasons one tap
     // away — the chip fills the reason box, the tap highlights, and a changed
     // box drops the highlight, so a cashier's own text always wins. The reasons
     // are microcopy — every mobile language (po/win-refund.po / core-i18n.ts).

@@ -4,7 +4,7 @@ using DravaTra.Money;
 namespace DravaTra.App.Screens;
 
 /// <summary>
-/// Движение наличности смены и его фискальная сторона (#1702, #1628): внесение/выплата в копейках
+/// Движение наличности смены и его фискальная сторона: внесение/выплата в копейках
 /// и словари исхода на трёх языках.
 /// </summary>
 internal static class ShiftMoveKkt
@@ -24,18 +24,18 @@ internal static class ShiftMoveKkt
     public static string Text(string? reason, string category) => PosFiscalOps.CashTextOf(string.IsNullOrWhiteSpace(reason) ? category : reason);
 
     /// <summary>
-    /// «ККТ на связи» (#1702): только код <see cref="FiscalOpResult.Ok"/>. Любой иной код — не на связи.
+    /// «ККТ на связи»: только код <see cref="FiscalOpResult.Ok"/>. Любой иной код — не на связи.
     /// </summary>
     public static bool Connected(FiscalOpResult status) => status is FiscalOpResult.Ok;
 
     /// <summary>
     /// Линия под кассой, пока операция проводится по ККТ: без неё касса молчала, и кассир
-    /// мог нажать «Внести» второй раз (#1298).
+    /// мог нажать «Внести» второй раз.
     /// </summary>
     public static FiscalOpLine Running(string lang) => new(FiscalOpTone.Warning, For(lang).Running);
 
     /// <summary>
-    /// Движение смены и, если оно записалось и ККТ на связи, оно же на ККТ (#1628): одна галка «Также провести
+    /// Движение смены и, если оно записалось и ККТ на связи, оно же на ККТ: одна галка «Также провести
     /// по ККТ», один словарь исхода. Движение смены никогда не отменяется из-за ККТ. <paramref name="kkt"/>
     /// запускается только при связи; сбой ККТ (кроме отмены) даёт предупреждение «ККТ не ответила».
     /// </summary>
@@ -122,7 +122,7 @@ internal static class ShiftMoveKkt
         Unknown: "სალარო აპარატმა არ უპასუხა — გამეორებამდე შეამოწმეთ ლენტი.");
 
     /// <summary>
-    /// Тексты галки и исходов фискальной стороны внесения/выплаты (#1702).
+    /// Тексты галки и исходов фискальной стороны внесения/выплаты.
     /// </summary>
     public sealed record Texts(string Label, string Running, string Prefix, string Recorded, string Cancelled,
         string RetryHint, string Unknown);

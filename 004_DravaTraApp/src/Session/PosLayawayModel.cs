@@ -11,10 +11,10 @@ using Garvora.Core.Support;
 namespace DravaTra.App.Session;
 
 /// <summary>
-/// Сессия отложенного платежа (Phase 131): toolbar-sheet взноса — статус, cash/card/point,
-/// отмена с approval (Phase 127). Честно (Phase 105): деньги считаются по `deposit-due`
+/// Сессия отложенного платежа: toolbar-sheet взноса — статус, cash/card/point,
+/// отмена с approval. Честно: деньги считаются по `deposit-due`
 /// (сервер = истина), провал — «не сохранён», движение по взносу честно «не проведено».
-/// Своя стойка, смена по полномочию (Phase 121), Phase 124/130-аудит — продажа уже проведена,
+/// Своя стойка, смена по полномочию, аудит — продажа уже проведена,
 /// отмена не критична.
 /// </summary>
 public sealed class PosLayawayModel : ICardChargeOwner
@@ -25,15 +25,15 @@ public sealed class PosLayawayModel : ICardChargeOwner
         PosOperatorModel op) { _session = session; _shift = shift; _card = card; _operator = op; }
 
     public PosLayawayTexts T => PosLayawayTexts.ForLocale(_session.Locale);
-    /// <summary>Выполняется взнос/отмена — идемпотентно (Phase 114): один в run, второй на
+    /// <summary>Выполняется взнос/отмена — идемпотентно: один в run, второй на
     /// кассе с тем же key не проводится (в `Controller.Layaway/deposit`).</summary>
     public bool Busy { get; private set; }
     public string LineName => PosAdvanceTexts.ForLocale(_session.Locale).LineName;
     public string Today => PosLayaways.LocalDay(DateTimeOffset.Now, null);
 
     /// <summary>
-    /// Id смены для взноса в СУЩЕСТВУЮЩЕЙ точке (Phase 131/133/134): та же смена, что и
-    /// у резерва, наличный взнос попадает в кассу смены (Phase 121). Смены ещё нет —
+    /// Id смены для взноса в СУЩЕСТВУЮЩЕЙ точке: та же смена, что и
+    /// у резерва, наличный взнос попадает в кассу смены. Смены ещё нет —
     /// `null` (взнос отперт). Online-first.
     /// </summary>
     public async Task<string?> ShiftIdAsync(string locationId)
@@ -52,8 +52,8 @@ public sealed class PosLayawayModel : ICardChargeOwner
         }
     }
 
-    /// <summary>Взнос: cash/point — сразу; карта — через модель карты с владельцем
-    /// (Phase 131); online-first.</summary>
+    /// <summary>Взнос: cash/point — сразу; карта — через модель карты с владельцем;
+    /// online-first.</summary>
     public async Task<bool> DepositAsync(LayawayState s, PosLayaway layaway, bool created,
         long amountMinor, string method, string? shiftId)
     {
@@ -83,7 +83,7 @@ public sealed class PosLayawayModel : ICardChargeOwner
         PosLayawayTexts t = T;
         try
         {
-            // Phase 132: op_id на взнос — провал сети ретраится с ТЕМ ЖЕ key (сервер
+            // op_id на взнос — провал сети ретраится с ТЕМ ЖЕ key (сервер
             // вернёт прежний результат, без двойного начисления); смена
             // суммы/метода — новый key.
             string forKey = $"{c.State.Order.OrderId}|{c.AmountMinor}|{method}";
@@ -127,7 +127,7 @@ public sealed class PosLayawayModel : ICardChargeOwner
         finally { Busy = false; }
     }
 
-    /// <summary>Approval отмены/списания (Phase 127): отмена резерва — чувствительная
+    /// <summary>Approval отмены/списания: отмена резерва — чувствительная
     /// операция; сотрудник с правом `canVoid` — паспорт, гость подтверждает PIN/пультом.
     /// `null` — отменено.</summary>
     public async Task<(ReceiptAudit Audit, ReceiptApproval? Approval)?> ApproveRefundAsync(string detail,
@@ -164,7 +164,7 @@ public sealed class PosLayawayModel : ICardChargeOwner
 
     // одна операция карты (взнос), живёт от подбора до approved/cancelled
     Ctx? _cardCtx;
-    /// <summary>op_id текущей попытки взноса (Phase 132): новый только на новую совокупность
+    /// <summary>op_id текущей попытки взноса: новый только на новую совокупность
     /// (order|amount|method) — ретраи одной и той же сигналятся без дублей.</summary>
     string? RetryOpId, RetryFor;
 
@@ -196,7 +196,7 @@ public sealed class PosLayawayModel : ICardChargeOwner
 public sealed record LayawayDepositDone(bool Ok, bool Created,
     LayawayDepositResult? Result, long AmountMinor);
 
-/// <summary>Итог toolbar-продажи абонемента (Phase 113/150): Code — код на чек, Last4 — последние
+/// <summary>Итог toolbar-продажи абонемента: Code — код на чек, Last4 — последние
 /// цифры карты, AmountMinor — цена тарифа, ExpiresAt — до какого числа включительно.</summary>
 public sealed record MembershipSaleDone(string Code, string Last4, string PlanName,
     long AmountMinor, string CustomerName, string? ExpiresAt = null);

@@ -3,8 +3,8 @@ using DravaTra.App.Ui.Resources;
 namespace DravaTra.App.Ui;
 
 /// <summary>
-/// Pure, WPF-free sizing contract for AD slots — the QT <c>CustomerScreenImagePlan</c> mirror
-/// (#289). The slot box arrives already in physical pixels (the WPF surface owns the device-pixel
+/// Pure, WPF-free sizing contract for AD slots — the QT <c>CustomerScreenImagePlan</c> mirror.
+/// The slot box arrives already in physical pixels (the WPF surface owns the device-pixel
 /// conversion, whose SLOT-space desired size alone defines the near-perceptually-lossless
 /// acceptance), so this only rounds to the cache bucket, clamps, and delegates the
 /// aspect/pixel-cap/overflow budget decision to <see cref="PhotoDecodePlan.Fit"/>.
@@ -94,7 +94,7 @@ public static class CustomerScreenImagePlan
 }
 
 /// <summary>
-/// Exact-key fast-path result (#289): a cached Exact entry, a cached sticky failure
+/// Exact-key fast-path result: a cached Exact entry, a cached sticky failure
 /// (logo-or-nothing fired once), or a miss (<c>Image</c> null and <c>Failed</c> false).
 /// </summary>
 public readonly record struct CustomerScreenImageLookup<T>(
@@ -103,7 +103,7 @@ public readonly record struct CustomerScreenImageLookup<T>(
     bool Exact,
     bool Failed) where T : class;
 
-/// <summary>The customer-screen decode-cache usage (#289) — <c>nabi.monitor</c> counter surface.</summary>
+/// <summary>The customer-screen decode-cache usage — <c>nabi.monitor</c> counter surface.</summary>
 public readonly record struct CustomerScreenImageUsage(
     int Entries,
     long ResidentBytes,

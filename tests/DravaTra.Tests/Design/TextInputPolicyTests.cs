@@ -4,7 +4,7 @@ using Garvora.UI.Input;
 
 namespace DravaTra.Tests.Design;
 
-/// <summary>Which keyboard a design text field gets (the built-in register keyboard, job 1.8).</summary>
+/// <summary>Which keyboard a design text field gets (the built-in register keyboard).</summary>
 public sealed class TextInputPolicyTests
 {
     private static PosKbEnvironment Env(bool touch = true, bool system = true, bool locked = false, bool kiosk = false, bool forced = false) =>

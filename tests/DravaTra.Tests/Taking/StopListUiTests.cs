@@ -2,7 +2,7 @@ using DravaTra.App.Ui;
 
 namespace DravaTra.Tests.Taking;
 
-/// <summary>The stop-list sheet's state across a stop write (job 3.31).</summary>
+/// <summary>The stop-list sheet's state across a stop write.</summary>
 public sealed class StopListUiTests
 {
     [Fact]

@@ -19,13 +19,13 @@ using Garvora.RemoteSession;
 namespace DravaTra.App.Views.Identify;
 
 /// <summary>
-/// The camera identification badge (#128) — the QT status strip’s WPF sibling. Gate + core
+/// The camera identification badge — the QT status strip’s WPF sibling. Gate + core
 /// linking is <see cref="PosIdentifyBlock"/> / <see cref="PosIdentify"/> (unit-tested); this owns
 /// the WPF half: the overlay <c>Grid</c> in the live view stack, the elevated card, the
-/// <see cref="PosSession.CloudMessage"/> relay of <c>pos.identify</c> (#126 delivery), a 1 s gate
+/// <see cref="PosSession.CloudMessage"/> relay of <c>pos.identify</c>, a 1 s gate
 /// tick that starts the idle countdown, a tap = dismiss. Automation ids (<see cref="BadgeId"/> /
 /// <see cref="NumberId"/> / <see cref="NameId"/> / <see cref="HintId"/>) are SHARED with the QT
-/// strip for the cross-platform e2e harness (#130).
+/// strip for the cross-platform e2e harness.
 /// </summary>
 public static class PosIdentifyHost
 {
@@ -58,7 +58,7 @@ public static class PosIdentifyHost
             // status feed is tagged with, falling back to the session's current location.
             // Null (menu / offline) reports nothing.
             LocationId = () => s.Controller.Taking.Value.Location?.Id ?? s.CurrentLocation?.Id,
-            // The forwarding mode at the screen: a string the cloud never parses (review B2).
+            // The forwarding mode at the screen: a string the cloud never parses.
             Form = () => (s.DeviceReport.Current.Value?["form"] as JsonValue) is { } f && f.TryGetValue(out string? form) ? form : null,
             Name = () => s.Actions.Register?.DeviceName,
             Connected = () => s.Monitor.FeedState == Garvora.Core.Net.WsState.Connected,
@@ -71,9 +71,9 @@ public static class PosIdentifyHost
         // never delays the till.
         DispatcherTimer timer = new(DispatcherPriority.Background, shell.Dispatcher) { Interval = TimeSpan.FromSeconds(1) };
         timer.Tick += (_, _) => Tick();
-        // Wire on Loaded AND unwire on Unloaded — same balanced pattern as StatusStrip (#131):
+        // Wire on Loaded AND unwire on Unloaded — same balanced pattern as StatusStrip:
         // one-shot += without -= stacked a duplicate subscription on any shell re-attach, whose
-        // redundant @go flipped the cloud's json register to off (review C1).
+        // redundant @go flipped the cloud's json register to off.
         void Wire()
         {
             // Unwiring first keeps exactly one subscription of each handler even if Loaded fires
@@ -200,7 +200,7 @@ public static class PosIdentifyHost
             PosIdentifyRequest? r = _core.Visible;
             // With no request the card collapses. The old texts stay but are not shown.
             if (r is null) { Visibility = Visibility.Collapsed; return; }
-            // The digits read FROM the sheet (readback, #130): change the sheet and the badge
+            // The digits read FROM the sheet (readback): change the sheet and the badge
             // changes with it — the harness asserts this badge against the printed sheet.
             _number.Text = r.N.ToString(System.Globalization.CultureInfo.InvariantCulture);
             _name.Text = r.Name;
@@ -255,7 +255,7 @@ public static class PosIdentifyHost
         /// The 5-figure number as LARGE as the panel allows (ID 68) so the lens can see it — the
         /// QT strip’s rule, one formula on both platforms: a line height of 38 % of the panel's
         /// shorter side (at least 140), with the font a little smaller so the digits are never
-        /// clipped and the badge keeps agreeing with the sheet (#130).
+        /// clipped and the badge keeps agreeing with the sheet.
         /// </summary>
         private void Fit()
         {
