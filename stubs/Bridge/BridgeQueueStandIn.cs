@@ -41,7 +41,7 @@ public sealed class BridgeQueueStandIn : IDisposable
             var body = ctx.Request.HasEntityBody ? JsonNode.Parse(ctx.Request.InputStream) as JsonObject : null;
             var (status, reply) = Old ? (404, Error("not_found")) : (ctx.Request.HttpMethod, ctx.Request.Url!.AbsolutePath) switch
             {
-                ("GET", "/jobs") => (200, new JsonObject { ["jobs"] = new JsonArray([.. Jobs.Values.Select(j => (JsonNode)j.DeepClone())]) }),
+                ("GET", "/jobs") => (200, new JsonObject { ["jobs"] = new JsonArray([.. Jobs.Values.Select(j => j.DeepClone())]) }),
                 ("POST", "/jobs/cancel") when body?["opId"]?.GetValue<string>() is { } id =>
                     id == Printing ? (409, Error("printing")) : Jobs.TryRemove(id, out _) ? (200, new JsonObject { ["ok"] = true }) : (404, Error("not_found")),
                 _ => (404, Error("not_found")),

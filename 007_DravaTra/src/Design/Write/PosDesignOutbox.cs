@@ -48,7 +48,7 @@ public sealed class PosDesignOutbox(PosDesignWriter writer, PosDesignDraftStore 
             ["draft"] = new JsonObject
             {
                 ["locationId"] = p.Draft.LocationId, ["workspace"] = p.Draft.Workspace, ["part"] = p.Draft.Part,
-                ["ops"] = new JsonArray([.. p.Draft.Ops.Select(o => (JsonNode)o.DeepClone())]), ["startedAt"] = p.Draft.StartedAt,
+                ["ops"] = new JsonArray([.. p.Draft.Ops.Select(o => o.DeepClone())]), ["startedAt"] = p.Draft.StartedAt,
                 ["deviceId"] = p.Draft.DeviceId, ["baseRev"] = p.Draft.BaseRev, ["savedTarget"] = p.Draft.SavedTarget,
             },
         };
