@@ -43,10 +43,10 @@ public sealed partial class OrderTakingView : UserControl
             .Select(l => new BirthdayGiftLine(l.LineId, l.ItemId, l.Quantity, l.GrossTotal,
                 l.LineDiscount is not null, false))
             .ToList();
-        var tuerca = PosBirthdayGift.Resolve(reward, cand);
-        if (!tuerca.Ok)
+        var resolved = PosBirthdayGift.Resolve(reward, cand);
+        if (!resolved.Ok)
         {
-            this.Session.ShowFlash(PosBirthdayGift.RefusalText(t, tuerca.Refusal, BdayItemName(reward.ItemId ?? "")));
+            this.Session.ShowFlash(PosBirthdayGift.RefusalText(t, resolved.Refusal, BdayItemName(reward.ItemId ?? "")));
             return;
         }
 
@@ -71,14 +71,14 @@ public sealed partial class OrderTakingView : UserControl
         var outcome = await bday.ClaimAsync(loc, phone, reward, _ui.TargetOrder?.OrderId, operatorName,
             async (dedup, period, rew) =>
             {
-                if (tuerca.IsLine)
+                if (resolved.IsLine)
                 {
                     // When IsLine is true, LineId must be set.
-                    var d = PosBirthdayGift.LineDiscount(tuerca.Unit, tuerca.LineGross, t.DiscountReason, dedup);
-                    var set = await Ctl.SetLineCompAsync(tuerca.LineId!, d);
-                    return set.Ok ? new BirthdayGiftApplied(dedup, period, phone, rew, null, tuerca.LineId) : null;
+                    var d = PosBirthdayGift.LineDiscount(resolved.Unit, resolved.LineGross, t.DiscountReason, dedup);
+                    var set = await Ctl.SetLineCompAsync(resolved.LineId!, d);
+                    return set.Ok ? new BirthdayGiftApplied(dedup, period, phone, rew, null, resolved.LineId) : null;
                 }
-                var rule = PosBirthdayGift.OrderRule(tuerca.Pct, t.DiscountReason);
+                var rule = PosBirthdayGift.OrderRule(resolved.Pct, t.DiscountReason);
                 var err = await Ctl.ApplyCheckDiscountAsync(rule);
                 return err is null ? new BirthdayGiftApplied(dedup, period, phone, rew, rule, null) : null;
             });

@@ -192,8 +192,8 @@ public sealed partial class OrderTakingView : UserControl
         else if (r.Released == false) Session.ShowFlash($"{bt.SettleReleaseFailed} {r.ReleaseError}".Trim());
         // The balance is in minor units and its sign is dropped for display. For example, -250
         // becomes 2.50.
-        var change = Math.Abs(plan.BalanceMinor / 100.0);
-        return new FolioSettleDone(change, plan.Change,
+        var total = Math.Abs(plan.BalanceMinor / 100.0);
+        return new FolioSettleDone(total, plan.Change,
             plan.Tenders.Count == 1 ? plan.Tenders[0].Method : "other",
             receipt?.Receipt is { Number: > 0 } p ? "#" + p.Number : null, plan.PayOnly);
     }
