@@ -17,7 +17,7 @@ using Garvora.UI.Controls;
 
 namespace DravaTra.Tests.App;
 
-/// <summary>The app's own job rules (004 sources without WPF, linked into this project).</summary>
+/// <summary>The app's own job rules (DravaTra.App sources without WPF, linked into this project).</summary>
 public sealed class AppJobRulesTests
 {
     private sealed class Log : ICoreLog

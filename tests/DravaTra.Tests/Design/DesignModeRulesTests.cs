@@ -5,7 +5,7 @@ using DravaTra.Design.Session;
 
 namespace DravaTra.Tests.Design;
 
-/// <summary>The design-mode rules of the app (004 sources without WPF, linked into this project).</summary>
+/// <summary>The design-mode rules of the app (DravaTra.App sources without WPF, linked into this project).</summary>
 public sealed class DesignModeRulesTests
 {
     private static PosDesignEntryFacts Facts(bool canPublish = true, bool locked = false, PosDesignTicketState ticket = PosDesignTicketState.Empty,
