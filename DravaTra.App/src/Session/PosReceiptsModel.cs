@@ -78,12 +78,7 @@ namespace DravaTra.App.Session
             {
                 _session.Log.Error("receipts", "профиль точки (лояльность)", e);
             }
-            var unfinished = S.Unfinished;
-            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
-            catch (Exception e) when (e is not OperationCanceledException)
-            {
-                _session.Log.Error("receipts", "реестр возвратов", e);
-            }
+            var unfinished = await UnfinishedOrLastAsync(loc);
             try
             {
                 var list = await ReadRegistry(loc);
@@ -97,6 +92,19 @@ namespace DravaTra.App.Session
             }
             // Accepted refunds are finished after the list is shown.
             await ResumeAcceptedAsync(loc, unfinished);
+        }
+
+        /// <summary>The unfinished refunds of the location; when the read fails it is logged and the
+        /// list shown so far stays.</summary>
+        private async Task<IReadOnlyList<RefundSaga>> UnfinishedOrLastAsync(string loc)
+        {
+            var last = S.Unfinished;
+            try { return await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
+            catch (Exception e) when (e is not OperationCanceledException)
+            {
+                _session.Log.Error("receipts", "реестр возвратов", e);
+                return last;
+            }
         }
 
         /// <summary>Перечитать чеки после записи (плоский или страничный режим).</summary>
@@ -126,12 +134,7 @@ namespace DravaTra.App.Session
                     error = PosAppStrings.PosReceiptsLoadError;
                 }
             }
-            var unfinished = S.Unfinished;
-            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
-            catch (Exception e) when (e is not OperationCanceledException)
-            {
-                _session.Log.Error("receipts", "реестр возвратов", e);
-            }
+            var unfinished = await UnfinishedOrLastAsync(loc);
             S = S with { Loading = false, Unfinished = unfinished, Error = error };
             await ResumeAcceptedAsync(loc, unfinished);
         }
@@ -270,12 +273,7 @@ namespace DravaTra.App.Session
             {
                 _session.Log.Error("receipts", "профиль точки (лояльность)", e);
             }
-            var unfinished = S.Unfinished;
-            try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
-            catch (Exception e) when (e is not OperationCanceledException)
-            {
-                _session.Log.Error("receipts", "реестр возвратов", e);
-            }
+            var unfinished = await UnfinishedOrLastAsync(loc);
             await RefreshPagedAsync();
             // The page error is shown in the main state too.
             S = S with { Loading = false, Unfinished = unfinished, Error = P.Error };
@@ -620,12 +618,7 @@ namespace DravaTra.App.Session
                 {
                     receipts = S.Receipts ?? Array.Empty<Receipt>();
                 }
-                var unfinished = S.Unfinished;
-                try { unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life); }
-                catch (Exception e) when (e is not OperationCanceledException)
-                {
-                    _session.Log.Error("receipts", "реестр возвратов", e);
-                }
+                var unfinished = await UnfinishedOrLastAsync(loc);
                 S = S with {
                     Busy = false, Receipts = receipts,
                     Unfinished = unfinished,
@@ -652,11 +645,7 @@ namespace DravaTra.App.Session
                 // The refund target is closed because the refund now lives in the pending list and is
                 // retried from there.
                 S = S with { Busy = false, RefundTarget = null, Error = PosAppStrings.WinRefundUncertain };
-                try { S = S with { Unfinished = await _session.Controller.UnfinishedRefundsAsync(loc, _session.Life) }; }
-                catch (Exception e) when (e is not OperationCanceledException)
-                {
-                    _session.Log.Error("receipts", "реестр возвратов", e);
-                }
+                S = S with { Unfinished = await UnfinishedOrLastAsync(loc) };
             }
             catch (RefundExceedsException ex)
             {
