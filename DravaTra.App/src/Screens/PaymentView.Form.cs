@@ -6,6 +6,7 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
+using Garvora.Orders.Bill;
 using Garvora.Orders.Pay;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
@@ -174,7 +175,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         if (_host.CorporateApplied() is { } c)
         {
             // Redeemed amounts are held in minor units, so 1250 is shown as 12.50 in a two-decimal currency.
-            var corpText = $"🏢 {PosAppStrings.StoredValueCorpTicketLabel}: {Ux.Price(c.RedeemedMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)} · {c.EmployeeName}"
+            var corpText = $"🏢 {PosAppStrings.StoredValueCorpTicketLabel}: {Ux.Price(BillMoney.FromMinor(c.RedeemedMinor, cur), cur)} · {c.EmployeeName}"
                 + (string.IsNullOrWhiteSpace(c.ClientName) ? "" : " · " + c.ClientName);
             var corp = Ux.Caption(corpText); corp.Margin = new Thickness(0, 2, 0, 0);
             box.Children.Add(Ux.Group("payment-corporate-applied", corp, corpText));
@@ -183,7 +184,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
         {
             // The card suffix appears only when the last four digits are known.
             var text = $"🎁 {PosAppStrings.StoredValueGcTicketLabel}{(ag.Last4 != null ? " ••" + ag.Last4 : "")}: "
-                + $"{Ux.Price(ag.AppliedMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)} · {PosAppStrings.StoredValueGcRemaining}: {Ux.Price(ag.BalanceMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)}";
+                + $"{Ux.Price(BillMoney.FromMinor(ag.AppliedMinor, cur), cur)} · {PosAppStrings.StoredValueGcRemaining}: {Ux.Price(BillMoney.FromMinor(ag.BalanceMinor, cur), cur)}";
             var line = Ux.Caption(text); line.Margin = new Thickness(0, 2, 0, 0);
             box.Children.Add(Ux.Group("payment-giftcard-applied", line, text));
         }

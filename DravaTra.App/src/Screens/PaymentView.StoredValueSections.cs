@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using Garvora.Orders.Bill;
 using Garvora.Orders.Pay;
 using DravaTra.App.Strings;
 using DravaTra.App.Ui;
@@ -60,7 +61,7 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             StackPanel card = new() { Margin = new Thickness(0, 8, 0, 0) };
             card.Children.Add(Row2(PosAppStrings.StoredValueGcCardLabel, p.Last4 is { } l4 ? "••" + l4 : ""));
             // The balance arrives in minor units, so 1250 shows as 12.50 in a two-decimal currency.
-            card.Children.Add(Row2(PosAppStrings.StoredValueGcBalanceLabel, Ux.Price(p.BalanceMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)));
+            card.Children.Add(Row2(PosAppStrings.StoredValueGcBalanceLabel, Ux.Price(BillMoney.FromMinor(p.BalanceMinor, cur), cur)));
             // Keeps only the first ten characters of the expiry string. Shorter strings are shown
             // whole.
             if (!string.IsNullOrWhiteSpace(p.ExpiresAt)) card.Children.Add(Row2(PosAppStrings.StoredValueGcExpiresLabel, p.ExpiresAt.Length > 10 ? p.ExpiresAt[..10] : p.ExpiresAt));
@@ -111,8 +112,8 @@ public sealed partial class PaymentView : UserControl, IPosSheet
             card.Children.Add(Row2(PosAppStrings.StoredValueCorpEmployeeLabel, p.EmployeeName));
             if (!string.IsNullOrWhiteSpace(p.ClientName)) card.Children.Add(Row2(PosAppStrings.StoredValueCorpCompanyLabel, p.ClientName));
             // Postpaid accounts get no balance row. The spendable-today row is always shown.
-            if (!p.Postpaid) card.Children.Add(Row2(PosAppStrings.StoredValueCorpBalanceLabel, Ux.Price(p.BalanceMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur)));
-            string spend = Ux.Price(p.SpendableMinor / Math.Pow(10, StoredValueRefund.Decimals(cur)), cur);
+            if (!p.Postpaid) card.Children.Add(Row2(PosAppStrings.StoredValueCorpBalanceLabel, Ux.Price(BillMoney.FromMinor(p.BalanceMinor, cur), cur)));
+            string spend = Ux.Price(BillMoney.FromMinor(p.SpendableMinor, cur), cur);
             card.Children.Add(Ux.Group("payment-corporate-spendable", Row2(PosAppStrings.StoredValueCorpSpendableToday, spend, true), PosAppStrings.StoredValueCorpSpendableToday + ": " + spend));
             s.Children.Add(card);
             FrameworkElement amountBox = Ux.Labeled(PosAppStrings.StoredValueCorpAmountLabel + " (" + cur + ")", _corpAmount);
