@@ -166,7 +166,22 @@ internal static class SerialCaptureView
 
         async Task ApplyAsync(string? serial)
         {
-            var r = await ctl.ApplyLineSerialAsync(line.LineId, serial, session.Life);
+            // The checking flag is held through the apply too, so a second OK, a scan or Clear
+            // while it runs cannot apply the line twice.
+            if (checking)
+            {
+                return;
+            }
+            checking = true;
+            LineEditResult r;
+            try
+            {
+                r = await ctl.ApplyLineSerialAsync(line.LineId, serial, session.Life);
+            }
+            finally
+            {
+                checking = false;
+            }
             if (r.Ok)
             {
                 // applied and rest must be set before the close, because the code after ShowAsync
@@ -190,8 +205,8 @@ internal static class SerialCaptureView
 
         async Task SaveTypedAsync(string raw)
         {
-            // The checking flag stops a double OK or a scan arriving mid-check from starting a
-            // second server query.
+            // The checking flag stops a double OK or a scan arriving mid-check or mid-apply from
+            // starting a second server query.
             if (!canEdit || checking)
             {
                 return;
