@@ -139,10 +139,11 @@ public sealed class PosMembershipSaleModel : ICardChargeOwner
                 _session.ShowFlash(t.IssueErrorCharged);
                 return false;
             }
-            // The key is cleared only once the issue has landed, so the next sale gets a new key.
-            _saleKey.Clear();
             var name = PosMembershipSale.LineName(t.ReceiptLine, draft.PlanName);
             var result = await _session.Controller.RecordMembershipSaleAsync(loc, shiftId, draft, issued, name, _op.BuildAudit(approval), terminal, _session.Life);
+            // The key is cleared only once the sale is recorded, so a retry after a failed record
+            // gets the same membership back and the next sale gets a new key.
+            _saleKey.Clear();
             _shift.Apply(result.Shift);
             // Expiry is cut to its first 10 characters; a shorter value or null passes through
             // unchanged.
