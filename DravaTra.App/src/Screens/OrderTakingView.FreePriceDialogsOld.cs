@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using DravaTra.App.Ui;
 using DravaTra.Catalog;
+using DravaTra.Host;
+using DravaTra.Money;
 using DravaTra.Money.FreePrice;
 using Garvora.UI.Controls;
 
@@ -47,8 +49,8 @@ public sealed partial class OrderTakingView
         return (holder, () => code, comment);
     }
 
-    /// <summary>Open amount · one money box, quantity, name, reason and comment; with a barcode it sells an unknown code by price.</summary>
-    private FreePriceApprover? ShowOpenAmountDialog(PosFreePriceTexts t, PosFreePriceSettings s, FreePriceOperator op, string lineId, string category, double? prefill = null, string? barcode = null, bool ruMarking = false)
+    /// <summary>Open amount · one money box, quantity, name, reason and comment; with a barcode it sells an unknown code by price. Adds the line on a confirm and returns the PIN approver, if one was asked.</summary>
+    private async Task<FreePriceApprover?> ShowOpenAmountDialog(PosFreePriceTexts t, PosFreePriceSettings s, FreePriceOperator op, string lineId, string category, double? prefill = null, string? barcode = null, bool ruMarking = false)
     {
         // The prefix only changes the automation ids, which keeps the two uses of this dialog
         // apart in tests.
@@ -105,10 +107,23 @@ public sealed partial class OrderTakingView
                 Ux.Labeled(t.ReasonText, reasons.Item3),
                 refusal),
         };
-        _ = GarvoraDialogs.ShowAsync(this, dlg);
+        var shown = GarvoraDialogs.ShowAsync(this, dlg);
         // Focus is queued on the dispatcher so it runs after ShowAsync has put the box on screen.
         _ = Dispatcher.InvokeAsync(() => amount.Focus());
-        return null;
+        if (!await shown) return null;
+        // The confirm let a PIN verdict through: the approver is asked for now and the verdict
+        // taken again with it. A declined PIN or a refusal adds nothing.
+        var v = Verdict(null);
+        FreePriceApprover? approver = null;
+        if (v.NeedsPin)
+        {
+            var approval = TakingApprovals.ToTaking(await _shell.Models.Operator.RequestApprovalAsync(ApprovalKind.FreePrice, t.OpenAmount + ": " + amount.Text));
+            if (approval is null) return null;
+            v = Verdict(approver = new FreePriceApprover(approval.BySub, true));
+        }
+        if (!v.Ok) { Session.ShowFlash(t.RefusalText(v.Refusal) ?? t.RefusalFeatureOff); return null; }
+        Ctl.AddOpenAmountLine(v, v.Name ?? s.OpenAmountName ?? t.DefaultName, v.Comment, PosFreePrice.TaxProfileOf(s));
+        return approver;
     }
 
     /// <summary>Price override · re-prices a line with a reason; the reset button sets the base price back.</summary>
