@@ -126,8 +126,8 @@ public sealed partial class OrderTakingView
         return approver;
     }
 
-    /// <summary>Price override · re-prices a line with a reason; the reset button sets the base price back.</summary>
-    private FreePriceApprover? ShowPriceOverrideDialog(PosFreePriceTexts t, PosFreePriceSettings s, FreePriceOperator op, string lineId, PriceLineState state)
+    /// <summary>Price override · re-prices a line with a reason; the reset button sets the base price back. Returns the PIN approver, if one was asked.</summary>
+    private async Task<FreePriceApprover?> ShowPriceOverrideDialog(PosFreePriceTexts t, PosFreePriceSettings s, FreePriceOperator op, string lineId, PriceLineState state)
     {
         var line = Ctl.Ticket!.Lines.FirstOrDefault(l => l.LineId == lineId);
         // No dialog opens when the line is not on the ticket.
@@ -178,9 +178,23 @@ public sealed partial class OrderTakingView
                 Ux.Labeled(t.ReasonText, reasons.Item3),
                 refusal),
         };
-        _ = GarvoraDialogs.ShowAsync(this, dlg);
+        var shown = GarvoraDialogs.ShowAsync(this, dlg);
         // Select-all lets the first keystroke replace the prefilled base price.
         _ = Dispatcher.InvokeAsync(() => { price.Focus(); price.SelectAll(); });
-        return null;
+        if (!await shown) return null;
+        // A confirm or a reset let a PIN verdict through: the approver is asked for now and the
+        // verdict taken again with it. A declined PIN or a refusal leaves the price as it was.
+        var v = V(null);
+        ReceiptApproval? approval = null;
+        if (v.NeedsPin)
+        {
+            approval = TakingApprovals.ToTaking(await _shell.Models.Operator.RequestApprovalAsync(ApprovalKind.FreePrice, t.PriceOverride + ": " + line.Name.Value));
+            if (approval is null) return null;
+            v = V(new FreePriceApprover(approval.BySub, true));
+        }
+        if (!v.Ok) { Session.ShowFlash(t.RefusalText(v.Refusal) ?? t.RefusalFeatureOff); return null; }
+        var comp = await Ctl.SetLinePriceAsync(v, approval);
+        if (!comp.Ok) { CompFlash(comp, t.ChangedToast); return null; }
+        return approval is null ? null : new FreePriceApprover(approval.BySub, true);
     }
 }
