@@ -383,7 +383,9 @@ public sealed partial class OrderTakingView : UserControl
         internal PosPaymentCommandsTexts t;
         internal IReadOnlyList<Reservation> list;
         internal TimeZoneInfo zone;
-        internal IReadOnlyList<EmployeeEntry> staff;
+        // Empty until the staff read answers, so a search typed before it draws the bookings
+        // without provider names instead of failing.
+        internal IReadOnlyList<EmployeeEntry> staff = Array.Empty<EmployeeEntry>();
         internal TextBox search;
         internal Reservation picked;
         internal GarvoraDialog dlg;
