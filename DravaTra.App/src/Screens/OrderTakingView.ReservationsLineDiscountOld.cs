@@ -39,18 +39,23 @@ public sealed partial class OrderTakingView : UserControl
 {
     // ---- рабочая область ---------------------------------------------------
 
+    // What RenderReservations paints: the staff list, the location's reservations (null while
+    // unread) and whether the reservations read failed.
+    private bool _reservationsFailed;
+    private IReadOnlyList<Garvora.Orders.Hall.Reservation>? _reservations;
+    private IReadOnlyList<EmployeeEntry> _reservationStaff = Array.Empty<EmployeeEntry>();
+
     // Reads the staff list and the location's reservations, repainting before and after; a failed
     // reservations read is logged and flagged, a failed staff read leaves the list empty.
     private async Task LoadReservationsAsync(LocationInfo loc)
     {
-        bool failed = false;
-        IReadOnlyList<Garvora.Orders.Hall.Reservation>? list = null;
-        IReadOnlyList<EmployeeEntry> staff;
+        _reservationsFailed = false;
+        _reservations = null;
         // Painted once before the reads start and again after both finish, whether or not they
         // failed.
         RenderReservations();
-        try { staff = await Session.Staff.EmployeesAsync(Session.Life); }
-        catch (Exception ex) when (ex is not OperationCanceledException) { staff = Array.Empty<EmployeeEntry>(); }
+        try { _reservationStaff = await Session.Staff.EmployeesAsync(Session.Life); }
+        catch (Exception ex) when (ex is not OperationCanceledException) { _reservationStaff = Array.Empty<EmployeeEntry>(); }
         try
         {
             CopyRead<IReadOnlyList<Garvora.Orders.Hall.Reservation>> read = await new ReservationsRepository(Session.Storage, Session.Auth.Sessions, null, null).ReadReservationsAsync(loc.Id, Session.Life);
@@ -61,12 +66,12 @@ public sealed partial class OrderTakingView : UserControl
                 // an OperationCanceledException.
                 throw read.Error ?? new InvalidOperationException("reservations unavailable");
             }
-            list = read.Value;
+            _reservations = read.Value;
         }
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             CoreLogExtensions.Warn(Session.Log, "appointment-picker", "записи точки", ex);
-            failed = true;
+            _reservationsFailed = true;
         }
         RenderReservations();
     }
