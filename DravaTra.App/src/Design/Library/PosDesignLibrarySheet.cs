@@ -366,7 +366,7 @@ public sealed class PosDesignLibrary
         // Editing opens at step 2 unless it starts over, skipping the first step that a new button
         // begins with.
         Shell.Open(new PosDesignButtonWizard(this, draft, step: fromStart ? 1 : 2, before: b),
-            "design-own-button", place, Math.Max(480, wide));
+            "design-own-button", place, wide);
     }
 
     /// <summary>Asks before removing a button; without a label the editor's name for it
