@@ -570,7 +570,7 @@ public sealed class PosSession : IAsyncDisposable
             Labels = PosKitchenTexts.Labels,
             Paper = (kind, loc) => PosKitchenPrintPlan.PaperOf(PrintDocs.Resolve(kind, null, loc)),
             Devices = (_, ct) => PosKitchenPrintPaper.DevicesAsync(this, ct),
-            ChangesLabels = () => (PosAppStrings.KitchenPaperTicketOrder, PosAppStrings.KitchenPaperTicketOrder),
+            ChangesLabels = () => (PosAppStrings.KitchenPaperTicketServiceCopy, PosAppStrings.KitchenPaperTicketOrder),
             DeviceId = DeviceId,
             LedgerPath = Path.Combine(layout.Root, "kitchen-print-ledger.json"),
         };
