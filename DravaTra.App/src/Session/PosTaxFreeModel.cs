@@ -282,6 +282,7 @@ public sealed class PosTaxFreeModel
         // Issue and void keep separate counters for each receipt.
         var key = r.Id + "|issue";
         var attempt = _attempts.GetValueOrDefault(key);
+        _attempts[key] = attempt + 1;
         Set(u => u with { Busy = "issue", Error = null });
         try
         {
@@ -289,7 +290,6 @@ public sealed class PosTaxFreeModel
                 kind == "document" ? "self" : ui.Settings.Operator,
                 formNumber, tourist, check);
             var mark = await _session.Controller.TaxFreeClient.IssueAsync(body, _session.Life);
-            _attempts[key] = attempt + 1;
             // The mark is stored before printing, so a sheet that fails to open still leaves the
             // receipt marked and the success message shown.
             Remember(r.Id, mark);
