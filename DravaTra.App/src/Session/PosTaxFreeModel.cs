@@ -323,12 +323,12 @@ public sealed class PosTaxFreeModel
 
         var key = r.Id + "|void";
         var attempt = _attempts.GetValueOrDefault(key);
+        _attempts[key] = attempt + 1;
         Set(u => u with { Busy = "void", Error = null });
         try
         {
             var mark = await _session.Controller.TaxFreeClient.VoidAsync(
                 VoidBody(ui.LocationId, r.Id, OpId(r.Id, "void", attempt), reason), _session.Life);
-            _attempts[key] = attempt + 1;
             Remember(r.Id, mark);
             _session.ShowFlash(T.DoneVoided);
         }
