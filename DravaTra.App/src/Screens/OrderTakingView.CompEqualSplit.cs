@@ -299,8 +299,8 @@ public sealed partial class OrderTakingView : UserControl
             var closed = false;
             GarvoraDialog? dlg = null;
             var sheet = Ux.Column(6);
-            var minus = Ux.Button("−", Ux.Id("pos-equal-split-parts-minus"), () => action = "relayout");
-            var plus = Ux.Button("+", Ux.Id("pos-equal-split-parts-plus"), () => action = "relayout");
+            var minus = Ux.Button("−", Ux.Id("pos-equal-split-parts-minus"), () => { if (pay.Want(ui0.Share.Parts - 1, t)) { action = "relayout"; dlg!.RequestClose(false); } });
+            var plus = Ux.Button("+", Ux.Id("pos-equal-split-parts-plus"), () => { if (pay.Want(ui0.Share.Parts + 1, t)) { action = "relayout"; dlg!.RequestClose(false); } });
             var countText = Ux.Text("", "Garvora.Text.Body", null, true, true);
             var counter = Ux.Group("pos-equal-split-parts", countText, t.Parts);
             counter.VerticalAlignment = VerticalAlignment.Center;
