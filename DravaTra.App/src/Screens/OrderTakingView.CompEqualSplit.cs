@@ -337,12 +337,20 @@ public sealed partial class OrderTakingView : UserControl
                 sheet.Children.Add(card);
             }
 
-            // Updates from the pay state are ignored after the dialog closes and once the split
-            // reaches its last part. Only the error line is refreshed live.
+            // Updates from the pay state are ignored after the dialog closes, and on a sheet before
+            // the last part once the split reaches its last part. The part count, the amounts and
+            // the error line are refreshed live.
             void Render(EqualSplitUi? ui)
             {
                 if (closed) return;
-                if (ui?.Last == true) return;
+                if (ui?.Last == true && !lastShown) return;
+                if (ui is { Share: var share })
+                {
+                    countText.Text = share.Parts.ToString(CultureInfo.CurrentCulture);
+                    shareText.Text = Ux.Price(Minor(share.ShareMinor), ui.Currency);
+                    indexText.Text = EqualSplitTexts.Fill(EqualSplitTexts.Fill(t.PartOf, "n", share.Index.ToString(CultureInfo.CurrentCulture)), "count", share.Parts.ToString(CultureInfo.CurrentCulture));
+                    remainingText.Text = $"{t.Remaining}: {Ux.Price(Minor(share.RemainingMinor), ui.Currency)}";
+                }
                 errorText.Text = ui?.Error ?? "";
                 // The error group sits in the slot only while an error is present, so no empty
                 // error box is shown.
