@@ -204,6 +204,8 @@ public sealed partial class OrderTakingView
                 ]),
                 Margin = new Thickness(0, 12, 0, 0),
             };
+            // The number and amount boxes are reused, so the previous column lets go of them first.
+            if (host.Content is Panel old) old.Children.Clear();
             host.Content = Ux.Column([Ux.Body(t.Help), checkButton, number, amount, state]);
             amount.Visibility = checkedCard == null ? Visibility.Collapsed : Visibility.Visible;
             // The primary button is hidden once there is an outcome or while a load is busy.
