@@ -95,7 +95,11 @@ public sealed partial class OrderTakingView
         number.TextChanged += OnNumberChanged;
 
         void OnAmountChanged(object sender, TextChangedEventArgs e)
-            => amountText = amount.Text.Trim();
+        {
+            amountText = amount.Text.Trim();
+            // Only the confirm button follows the amount; a render here would move the focused box.
+            dialog.PrimaryEnabled = !model.Busy.Value && IsPositiveLoadAmount(amountText);
+        }
         amount.TextChanged += OnAmountChanged;
 
         bool BeforePrimary()
