@@ -129,6 +129,7 @@ public sealed partial class OrderTakingView
         {
             if (dialog.IsOpen)
             {
+                Render();
                 dialog.PrimaryIsBusy = busy;
                 dialog.PrimaryEnabled = busy || checking || (checkedCard == null
                     ? GiftCardLoadRule.TryIdentity(number.Text) != null
@@ -138,7 +139,7 @@ public sealed partial class OrderTakingView
 
         void OnResult(GiftCardLoadResultView result)
         {
-            if (dialog.IsOpen) dialog.SecondaryText = result.Done ? t.Done : t.Cancel;
+            if (dialog.IsOpen) Render();
         }
 
         var cardsZone = Ux.Id("pos-keyboard-scan-cards");
